@@ -1,0 +1,35 @@
+using H5;
+using H5.Core.es5;
+
+namespace Mosaik.FrontEnd.Helpers
+{
+    public static class RegExpHelper
+    {
+        /// <summary>
+        /// The result of Symbol.matchAll is a lazy iterator, which is materialised into an array
+        /// here.
+        /// </summary>
+        public static RegExpMatch[] MatchAll(this RegExp regExp, string text) => Script.Write<RegExpMatch[]>("{0}[Symbol.matchAll]({1}).toArray();", regExp, text);
+        /// <summary>
+        /// The result of Symbol.match is null when nothing matches, so calling toArray on it
+        /// throws.
+        /// </summary>
+        public static string[] Match(this RegExp regExp, string text) => Script.Write<string[]>("{0}[Symbol.match]({1}).toArray();", regExp, text);
+
+        /// <summary>
+        /// ObjectLiteral maps these members directly onto the plain JavaScript match object.
+        /// </summary>
+        [ObjectLiteral]
+        public class RegExpMatch
+        {
+            /// <summary>
+            /// Index 0 of the match object holds the full matched text.
+            /// </summary>
+            public string MatchedText => this["0"].As<string>();
+            public object groups { get; set; }
+            public int index { get; set; }
+            public string input { get; set; }
+        }
+
+    }
+}
