@@ -666,11 +666,5 @@ namespace Mosaik
                 return await CustomSearchRenderer.RenderSearchAreaContent(req);
             }).S();
         }
-
-        public static partial class DefaultRouting
-        {
-            internal static Action<UID.UID128> RedirectAppsConfirmation { get; set; }
-            static String _lastShownToast;
-        }
     }
 }

@@ -19,7 +19,7 @@ namespace Mosaik
 {
     public static partial class App
     {
-        public static class DefaultRouting
+        public static partial class DefaultRouting
         {
 
             /// <summary>

@@ -82,8 +82,8 @@ namespace Mosaik
                         break;
                 }
 
-                _goBackButton = new SidebarCommand(UIcons.Aw).Tooltip("Go Back").OnClick(App.GoBack);
-                _goForwardButton = new SidebarCommand(UIcons.Ar).Tooltip("Go Forward").OnClick(App.GoForward).LightFade();
+                _goBackButton = new SidebarCommand(UIcons.Aw).Tooltip("Go Back").OnClick(GoBack);
+                _goForwardButton = new SidebarCommand(UIcons.Ar).Tooltip("Go Forward").OnClick(GoForward).LightFade();
 
                 var navigationCommands = new SidebarCommands("NAVIGATION_COMMANDS",
                     openClose,

@@ -701,6 +701,7 @@ namespace Mosaik
                 console.log(ex);
             }
         }
+        public delegate void NavigatedHandler();
         internal static event NavigatedHandler onNavigated;
         internal static string LicensedTo { get; private set; }
         private static Modal _lastFullDiskAccessModal;

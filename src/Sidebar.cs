@@ -23,6 +23,18 @@ namespace Mosaik
             const String SidebarClosed = "sidebar-was-closed";
 
             /// <summary>
+            /// Selects which set of sidebar controls Rebuild shows; only the App list is sortable.
+            /// Refreshing is passed through briefly to force a rebuild.
+            /// </summary>
+            public enum Mode
+            {
+                App,
+                Settings,
+                Preferences,
+                Refreshing
+            }
+
+            /// <summary>
             /// Called when the sidebar is constructed fresh.
             /// </summary>
             public static event Action<Tesserae.Sidebar, RefreshTracker> OnSidebarRebuild_BeforeHeader;

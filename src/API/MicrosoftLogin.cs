@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Mosaik.API
+{
+    public static class MicrosoftLogin
+    {
+        public static Task StartLogin() => SsoLogin.StartAsync("microsoft");
+    }
+}

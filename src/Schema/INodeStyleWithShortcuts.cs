@@ -1,0 +1,7 @@
+namespace Mosaik.Schema
+{
+    public interface INodeStyleWithShortcuts
+    {
+        string[] Shortcuts { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Mosaik.Schema
+{
+    public class JsonNotification
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Mosaik.Schema
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum PreferredTheme
+    {
+        Auto,
+        Dark,
+        Light,
+    }
+}

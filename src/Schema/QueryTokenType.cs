@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Mosaik.Schema
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum QueryTokenType
+    {
+        Text,
+        NeedsDecoding,
+        NodeAlreadyProcessed,
+        ExistsFilter
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mosaik.Schema
+{
+    public class SearchHitsPage
+    {
+        public SearchHit[] Results { get; set; }
+        public int TotalCount { get; set; }
+        public int ProCount { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Mosaik.Schema
+{
+    /// <summary>How search results are ordered.</summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum SortModeEnum
+    {
+        ApproximateCount,
+        Boosted,
+        ByCreationTimeNewestFirst,
+        ByCreationTimeOldestFirst,
+        ByInterestLevel,
+        ByNodeSimilarity,
+        Connectivity,
+        CosineSimilarity,
+        Date,
+        Descending,
+        Distance,
+        ElasticScore_Desc,
+        Experiment,
+        FAVORITES,
+        Modified,
+        MostRecentFirst,
+        Newest,
+        NewestAdded,
+        NewestCreated,
+        Normal,
+        NormalButSimilarityFirst,
+        PROBABILITY,
+        QueryScore,
+        RECENT_BASIC,
+        Recent,
+        Relevance,
+        Relevant,
+        SortOrderEdge,
+        SortQuery,
+        Timestamp,
+        Unsorted,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mosaik.Schema
+{
+    /// <summary>One named option of a task or model, its value kept as text.</summary>
+    public sealed class Setting
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+}

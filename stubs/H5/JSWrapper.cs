@@ -1,0 +1,140 @@
+// Stand-in for the H5 toolchain's [External] JS types: the base of every C# wrapper over one JS object.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices.JavaScript;
+
+namespace H5
+{
+    public class JSWrapper
+    {
+        private JSObject _js;
+        private bool _strong;
+        private Dictionary<string, Delegate> _handlers;
+        private Dictionary<string, List<(Delegate d, JSObject fn)>> _listeners;
+
+        /// <summary>The wrapped JS object.</summary>
+        public JSObject JsObject => _js;
+
+        protected JSWrapper() { }
+        protected JSWrapper(JSObject js) { Attach(js); }
+
+        // For wrappers made with `new` (e.g. new Blob(...)): binds the new JS object to this wrapper.
+        protected void Attach(JSObject js)
+        {
+            _js = js;
+            Interop.SetWrapper(js, new WeakReference<JSWrapper>(this));
+        }
+
+        // ---- wrapping ----
+        private static readonly Dictionary<string, Type> _byJsName = new();
+        private static bool _scanned;
+
+        /// <summary>Makes the C# type `t` the wrapper for JS objects whose constructor is named `jsName`.</summary>
+        public static void Register(string jsName, Type t) { lock (_byJsName) _byJsName[jsName] = t; }
+
+        private static void Scan()
+        {
+            if (_scanned) return;
+            _scanned = true;
+            foreach (var t in typeof(JSWrapper).Assembly.GetTypes())
+                if (typeof(JSWrapper).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition && !_byJsName.ContainsKey(t.Name))
+                    _byJsName[t.Name] = t;
+            _byJsName["HTMLDocument"] = typeof(Core.dom.Document);
+        }
+
+        public static T Wrap<T>(JSObject js) where T : class => (T)Wrap(js, typeof(T));
+
+        public static object Wrap(JSObject js, Type t)
+        {
+            if (js == null) return null;
+            var cached = Interop.GetWrapper(js);
+            var existing = cached as JSWrapper ?? (cached is WeakReference<JSWrapper> wr && wr.TryGetTarget(out var w0) ? w0 : null);
+            if (existing != null && t.IsInstanceOfType(existing)) return existing;
+
+            Type natural = null;
+            lock (_byJsName)
+            {
+                Scan();
+                foreach (var k in Interop.KindsOf(js).Split(','))
+                    if (_byJsName.TryGetValue(k, out natural)) break;
+            }
+            Type make;
+            if (natural != null && t.IsAssignableFrom(natural)) make = natural;
+            else if (typeof(JSWrapper).IsAssignableFrom(t) && !t.IsAbstract) make = t;
+            else make = typeof(JSWrapper);
+
+            var w = (JSWrapper)Activator.CreateInstance(make, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null);
+            w._js = js;
+            if (existing == null) Interop.SetWrapper(js, new WeakReference<JSWrapper>(w));
+            return w;
+        }
+
+        // Keeps this wrapper as the one for its JS object while it holds state (event handlers).
+        private void MakeStrong()
+        {
+            if (_strong) return;
+            _strong = true;
+            Interop.SetWrapper(_js, this);
+        }
+
+        // ---- member access for the wrappers ----
+        protected T Get<T>(string name) => Interop.Get<T>(_js, name);
+        protected void Set(string name, object value) => Interop.Set(_js, name, value);
+        protected T Call<T>(string name, params object[] args) => Interop.Call<T>(_js, name, args);
+        protected void Call(string name, params object[] args) => Interop.CallVoid(_js, name, args);
+
+        /// <summary>Reads or writes any JS member of the wrapped object.</summary>
+        public object this[string name]
+        {
+            get => Interop.Get<object>(_js, name);
+            set => Interop.Set(_js, name, value);
+        }
+
+        // ---- events: `el.onclick = ...`, `+=`, `-=` map to add/removeEventListener ----
+        protected T GetHandler<T>(string type) where T : Delegate
+            => _handlers != null && _handlers.TryGetValue(type, out var d) ? (T)d : null;
+
+        protected void SetHandler(string type, Delegate value)
+        {
+            MakeStrong();
+            _handlers ??= new();
+            var old = _handlers.TryGetValue(type, out var o) ? new List<Delegate>(o.GetInvocationList()) : new List<Delegate>();
+            var added = new List<Delegate>();
+            if (value != null)
+                foreach (var d in value.GetInvocationList())
+                {
+                    var i = old.FindIndex(x => x.Equals(d));
+                    if (i >= 0) old.RemoveAt(i); else added.Add(d);
+                }
+            foreach (var d in old) RemoveListener(type, d, false);
+            foreach (var d in added) AddListener(type, d, false);
+            if (value == null) _handlers.Remove(type); else _handlers[type] = value;
+        }
+
+        internal void AddListener(string type, Delegate d, object options)
+        {
+            if (d == null) return;
+            MakeStrong();
+            _listeners ??= new();
+            if (!_listeners.TryGetValue(type, out var list)) _listeners[type] = list = new();
+            var fn = Interop.ToJsFunction(d);
+            list.Add((d, fn));
+            Interop.CallVoid(_js, "addEventListener", type, fn, options);
+        }
+
+        internal void RemoveListener(string type, Delegate d, object options)
+        {
+            if (d == null) return;
+            JSObject fn = null;
+            if (_listeners != null && _listeners.TryGetValue(type, out var list))
+            {
+                var i = list.FindIndex(x => x.d.Equals(d));
+                if (i >= 0) { fn = list[i].fn; list.RemoveAt(i); }
+            }
+            Interop.CallVoid(_js, "removeEventListener", type, fn ?? Interop.ToJsFunction(d), options);
+        }
+
+        public override string ToString() => Interop.Call<string>(Interop.Global, "String", _js);
+    }
+}

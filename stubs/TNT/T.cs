@@ -1,0 +1,26 @@
+// Stand-in for the TNT translation library: there are no translation tables here, so text passes
+// through unchanged, with its format arguments put in.
+using System.Threading.Tasks;
+
+namespace TNT
+{
+    public static class T
+    {
+        public static string t(string text) => text;
+        public static string t(string text, params object[] args) => args is null || args.Length == 0 ? text : string.Format(text, args);
+    }
+
+    public static class Terms { }
+
+    public static class Translation
+    {
+        public static object CurrentLanguage { get; private set; }
+        public static Task SetLanguage(object language)
+        {
+            CurrentLanguage = language;
+            return Task.CompletedTask;
+        }
+    }
+}
+
+namespace TNT.Client { }

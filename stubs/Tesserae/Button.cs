@@ -1,0 +1,168 @@
+// Stand-in for the Tesserae UI library: a button with text and an optional icon; runs its click handlers.
+using System;
+using System.Threading.Tasks;
+using static H5.Core.dom;
+
+namespace Tesserae
+{
+    public class Button : ComponentBase<Button, HTMLButtonElement>
+    {
+        private readonly HTMLElement _textSpan;
+        private HTMLElement _iconEl;
+        private bool _iconAfterText;
+        private bool _spinning;
+        private HTMLElement[] _savedContent;
+
+        public Button(string text = "")
+        {
+            InnerElement = (HTMLButtonElement)document.createElement("button");
+            InnerElement.className = "tss-btn tss-btn-default";
+            InnerElement.type = "button";
+            _textSpan = TssDom.Span("tss-btn-text");
+            InnerElement.appendChild(_textSpan);
+            Text = text;
+        }
+
+        public string Text
+        {
+            get => _textSpan.textContent;
+            set
+            {
+                _textSpan.textContent = value ?? "";
+                _textSpan.style.display = string.IsNullOrEmpty(value) ? "none" : "";
+            }
+        }
+
+        public string Title
+        {
+            get => InnerElement.title;
+            set => InnerElement.title = value ?? "";
+        }
+
+        public bool IsEnabled
+        {
+            get => !InnerElement.disabled;
+            set { InnerElement.disabled = !value; InnerElement.classList.toggle("tss-disabled", !value); }
+        }
+
+        public bool IsPrimary
+        {
+            get => InnerElement.classList.contains("tss-btn-primary");
+            set => SetVariant(value ? "tss-btn-primary" : null);
+        }
+
+        public string Icon => _iconEl?.className;
+
+        private void SetVariant(string cls)
+        {
+            foreach (var v in new[] { "tss-btn-primary", "tss-btn-danger", "tss-btn-success", "tss-btn-link" }) InnerElement.classList.remove(v);
+            if (cls != null) InnerElement.classList.add(cls);
+            InnerElement.classList.toggle("tss-btn-default", cls == null);
+        }
+
+        public Button Primary() { SetVariant("tss-btn-primary"); return this; }
+        public Button Danger() { SetVariant("tss-btn-danger"); return this; }
+        public Button Success() { SetVariant("tss-btn-success"); return this; }
+        public Button Link() { SetVariant("tss-btn-link"); return this; }
+        public Button NoBorder() { InnerElement.classList.add("tss-btn-noborder"); return this; }
+        public Button NoBackground() { InnerElement.classList.add("tss-btn-nobg"); return this; }
+        public Button NoHover() { InnerElement.classList.add("tss-btn-nohover"); return this; }
+        public Button Compact() { InnerElement.classList.add("tss-btn-compact"); return this; }
+        public Button LessPadding() { InnerElement.classList.add("tss-btn-lesspadding"); return this; }
+        public Button NoPadding() { InnerElement.style.padding = "0"; return this; }
+        public Button NoMinSize() { InnerElement.style.minWidth = "0"; InnerElement.style.minHeight = "0"; return this; }
+        public Button Disabled(bool value = true) { IsEnabled = !value; return this; }
+        public Button Enabled(bool value = true) { IsEnabled = value; return this; }
+        public Button SetTitle(string title) { Title = title; return this; }
+        public Button Focus() { InnerElement.focus(); return this; }
+
+        public Button SetText(string text) { Text = text; return this; }
+
+        public Button SetIcon(string icon, string color = "", bool afterText = false)
+        {
+            _iconEl?.remove();
+            _iconEl = null;
+            if (string.IsNullOrWhiteSpace(icon)) return this;
+            _iconEl = TssDom.El("i", "tss-btn-icon " + icon);
+            if (!string.IsNullOrEmpty(color)) _iconEl.style.color = color;
+            _iconAfterText = afterText;
+            if (afterText) InnerElement.appendChild(_iconEl);
+            else InnerElement.insertBefore(_iconEl, InnerElement.firstChild);
+            return this;
+        }
+
+        public Button SetIcon(UIcons icon, string color = "", TextSize size = TextSize.Small, UIconsWeight weight = UIconsWeight.Regular)
+        {
+            SetIcon(icon.ToClassName(weight), color);
+            _iconEl.style.fontSize = size.ToFontSize();
+            return this;
+        }
+
+        public Button SetIcon(UIcons icon, UIconsWeight weight) => SetIcon(icon, "", TextSize.Small, weight);
+
+        public Button RemoveIcon() => SetIcon((string)null);
+
+        public Button ReplaceContent(IComponent content)
+        {
+            TssDom.ClearChildren(InnerElement);
+            if (content != null) InnerElement.appendChild(content.Render());
+            return this;
+        }
+
+        public Button ReplaceContent(HTMLElement content)
+        {
+            TssDom.ClearChildren(InnerElement);
+            if (content != null) InnerElement.appendChild(content);
+            return this;
+        }
+
+        public Button ToSpinner(string text = null)
+        {
+            if (_spinning) return this;
+            _spinning = true;
+            var kids = new HTMLElement[(int)InnerElement.children.length];
+            for (int i = 0; i < kids.Length; i++) kids[i] = (HTMLElement)InnerElement.children[i];
+            _savedContent = kids;
+            TssDom.ClearChildren(InnerElement);
+            InnerElement.appendChild(TssDom.Div("tss-spinner tss-spinner-small"));
+            if (!string.IsNullOrEmpty(text)) { var s = TssDom.Span("tss-btn-text"); s.textContent = text; InnerElement.appendChild(s); }
+            InnerElement.classList.add("tss-btn-spinning");
+            return this;
+        }
+
+        public Button UndoSpinner()
+        {
+            if (!_spinning) return this;
+            _spinning = false;
+            TssDom.ClearChildren(InnerElement);
+            foreach (var k in _savedContent) InnerElement.appendChild(k);
+            InnerElement.classList.remove("tss-btn-spinning");
+            return this;
+        }
+
+        public Button OnClickSpinWhile(Func<Task> action, string text = null, Action<Button, Exception> onError = null)
+        {
+            OnClick((s, e) => { _ = SpinWhile(action, text, onError); });
+            return this;
+        }
+
+        public async Task SpinWhile(Func<Task> action, string text = null, Action<Button, Exception> onError = null)
+        {
+            if (_spinning) return;
+            var wasEnabled = IsEnabled;
+            IsEnabled = false;
+            ToSpinner(text);
+            try { await action(); }
+            catch (Exception ex)
+            {
+                if (onError != null) onError(this, ex);
+                else console.error(ex.ToString());
+            }
+            finally
+            {
+                UndoSpinner();
+                IsEnabled = wasEnabled;
+            }
+        }
+    }
+}

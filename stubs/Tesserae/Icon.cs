@@ -1,0 +1,48 @@
+// Stand-in for the Tesserae UI library: an icon-font glyph (<i class="...">).
+using static H5.Core.dom;
+
+namespace Tesserae
+{
+    public class Icon : ComponentBase<Icon, HTMLElement>
+    {
+        private string _iconClass;
+
+        public Icon(string icon, string color = null, TextSize size = TextSize.Small)
+        {
+            InnerElement = TssDom.El("i", "tss-icon");
+            SetIcon(icon, color);
+            this.SetTextSize(size);
+        }
+
+        public Icon(UIcons icon, UIconsWeight weight = UIconsWeight.Regular, TextSize size = TextSize.Small, string color = null)
+            : this(icon.ToClassName(weight), color, size) { }
+
+        public string IconClass => _iconClass;
+
+        public Icon SetIcon(string icon, string color = null)
+        {
+            if (!string.IsNullOrEmpty(_iconClass)) foreach (var c in _iconClass.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)) InnerElement.classList.remove(c);
+            _iconClass = icon ?? "";
+            foreach (var c in _iconClass.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)) InnerElement.classList.add(c);
+            if (color != null) Color = color;
+            return this;
+        }
+
+        public Icon SetIcon(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) => SetIcon(icon.ToClassName(weight));
+
+        public string Color
+        {
+            get => InnerElement.style.color;
+            set => TssDom.Css(InnerElement, "color", value);
+        }
+
+        public string Title
+        {
+            get => InnerElement.title;
+            set => InnerElement.title = value ?? "";
+        }
+
+        public Icon SetColor(string color) { Color = color; return this; }
+        public Icon SetTitle(string title) { Title = title; return this; }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for the Tesserae UI library: flex main-axis justification.
+namespace Tesserae
+{
+    public enum ItemJustify { Normal, Start, End, Left, Right, Center, Between, SpaceBetween = Between, Around, Evenly, Stretch }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the Tesserae UI library: wraps a plain DOM element (or an empty div) as a component.
+using static H5.Core.dom;
+
+namespace Tesserae
+{
+    public class Raw : ComponentBase<Raw, HTMLElement>
+    {
+        private HTMLElement _content;
+
+        public Raw(HTMLElement content = null)
+        {
+            InnerElement = TssDom.Div("tss-raw");
+            Content(content);
+        }
+
+        public Raw Content(HTMLElement content)
+        {
+            _content = content;
+            TssDom.ClearChildren(InnerElement);
+            if (content != null) InnerElement.appendChild(content);
+            return this;
+        }
+
+        public Raw Content(IComponent content) => Content(content?.Render());
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for the Tesserae UI library: plain HTML element helpers (UI._, UI.Div, UI.Span ...).
+using System;
+using static H5.Core.dom;
+
+namespace Tesserae
+{
+    public static partial class UI
+    {
+        public static Attributes _(string className = null, string id = null, string src = null, string href = null, string rel = null, string target = null,
+            string text = null, string type = null, string role = null, string alt = null, string name = null, string value = null, string title = null,
+            Action<CSSStyleDeclaration> styles = null, string ariaLabel = null, bool? disabled = null, int? tabIndex = null, string download = null)
+        {
+            return new Attributes
+            {
+                ClassName = className, Id = id, Src = src, Href = href, Rel = rel, Target = target, Text = text, Type = type, Role = role, Alt = alt,
+                Name = name, Value = value, Title = title, Styles = styles, AriaLabel = ariaLabel, Disabled = disabled, TabIndex = tabIndex, Download = download
+            };
+        }
+
+        private static T Make<T>(string tag, Attributes a, HTMLElement[] children) where T : HTMLElement
+        {
+            var el = (T)document.createElement(tag);
+            a?.Apply(el);
+            if (children != null) foreach (var c in children) if (c != null) el.appendChild(c);
+            return el;
+        }
+
+        public static HTMLDivElement Div(Attributes a, params HTMLElement[] children) => Make<HTMLDivElement>("div", a, children);
+        public static HTMLDivElement Div(Attributes a, params IComponent[] children) => Make<HTMLDivElement>("div", a, Rendered(children));
+        public static HTMLSpanElement Span(Attributes a, params HTMLElement[] children) => Make<HTMLSpanElement>("span", a, children);
+        public static HTMLElement I(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("i", a, children);
+        public static HTMLParagraphElement P(Attributes a, params HTMLElement[] children) => Make<HTMLParagraphElement>("p", a, children);
+        public static HTMLAnchorElement A(Attributes a, params HTMLElement[] children) => Make<HTMLAnchorElement>("a", a, children);
+        public static HTMLBRElement Br(Attributes a) => Make<HTMLBRElement>("br", a, null);
+        public static HTMLButtonElement Button(Attributes a, params HTMLElement[] children) => Make<HTMLButtonElement>("button", a, children);
+        public static HTMLImageElement Image(Attributes a) => Make<HTMLImageElement>("img", a, null);
+        public static HTMLImageElement Img(Attributes a) => Make<HTMLImageElement>("img", a, null);
+        public static HTMLElement Ul(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("ul", a, children);
+        public static HTMLElement Li(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("li", a, children);
+        public static HTMLElement Strong(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("strong", a, children);
+        public static HTMLElement H1(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("h1", a, children);
+        public static HTMLElement H2(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("h2", a, children);
+        public static HTMLElement H3(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("h3", a, children);
+        public static HTMLElement Pre(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("pre", a, children);
+        public static HTMLElement Code(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("code", a, children);
+        public static HTMLIFrameElement IFrame(Attributes a) => Make<HTMLIFrameElement>("iframe", a, null);
+
+        private static HTMLElement[] Rendered(IComponent[] children)
+        {
+            var r = new HTMLElement[children?.Length ?? 0];
+            for (int i = 0; i < r.Length; i++) r[i] = children[i]?.Render();
+            return r;
+        }
+
+        public static void ClearChildren(HTMLElement element) => TssDom.ClearChildren(element);
+        public static void RemoveChildElements(HTMLElement element) => TssDom.ClearChildren(element);
+
+        public static void StopEvent(Event e)
+        {
+            if (e == null) return;
+            e.preventDefault();
+            e.stopPropagation();
+        }
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for the Tesserae UI library: the CSS class of an interface icon, e.g. "fi fi-rr-angle-left".
+using System.Collections.Generic;
+using System.Text;
+
+namespace Tesserae
+{
+    public static class UIconsExtensions
+    {
+        // Names whose glyph has another name in the font.
+        private static readonly Dictionary<string, string> Synonyms = new Dictionary<string, string>
+        {
+            ["accounts"] = "users-alt", ["add-symbol"] = "add", ["add-puzzle-1"] = "puzzle-alt", ["apply"] = "check",
+            ["arrow-alt"] = "arrow-small-right", ["back"] = "arrow-small-left", ["backward"] = "rewind",
+            ["battery-0"] = "battery-empty", ["bot"] = "robot", ["checked"] = "check", ["circle-info"] = "info",
+            ["clear"] = "cross-small", ["clock-circle"] = "clock", ["cloud-database"] = "database", ["code"] = "code-simple",
+            ["cog"] = "settings", ["collaborator"] = "user-add", ["color"] = "palette", ["comment-pencil"] = "comment-pen",
+            ["configure"] = "settings-sliders", ["connect-plug-3"] = "plug-connection", ["delete-red"] = "trash",
+            ["earth"] = "earth-americas", ["edit-pencil"] = "pencil", ["email-at"] = "at", ["face-meh"] = "meh",
+            ["face-smile"] = "smile", ["file-add"] = "add-document", ["chevron-down"] = "angle-small-down",
+            ["gear"] = "settings", ["global"] = "globe", ["login"] = "sign-in-alt", ["sign-in"] = "sign-in-alt",
+            ["long-arrow-right"] = "arrow-right", ["magnifier"] = "search", ["maximize"] = "expand", ["minimize"] = "compress",
+            ["merge"] = "code-merge", ["new-mail"] = "envelope-plus", ["open-in-new"] = "arrow-up-right-from-square",
+            ["paperclip"] = "clip", ["phone"] = "phone-call", ["plus-circle"] = "add", ["quote"] = "quote-right",
+            ["remove"] = "cross-small", ["send"] = "paper-plane", ["share-alt"] = "share", ["sync"] = "refresh",
+            ["tag"] = "tags", ["thumbs-up"] = "social-network", ["warning"] = "triangle-warning", ["xmark-small"] = "cross-small",
+            ["xmark"] = "cross-small", ["square-xmark"] = "square-x", ["square-check"] = "checkbox", ["settings-2"] = "settings",
+            ["settings-complete"] = "settings", ["settings-cog"] = "settings", ["speedometer"] = "dashboard", ["profile"] = "user",
+            ["user-friends"] = "users-alt", ["user-remove"] = "remove-user", ["zoom-minus"] = "zoom-out", ["zoom-plus"] = "zoom-in",
+            ["repeat"] = "refresh", ["text-font"] = "text", ["text-size-large"] = "text-size", ["playback-stop"] = "stop",
+        };
+
+        // Pascal or snake names become the font's kebab names ("AngleLeft" -> "angle-left"); a leading
+        // "fi"/"rr"/"br"/"sr" in the name picks the weight, as in "fi_br_refresh".
+        public static string ToClassName(this UIcons icon, UIconsWeight weight = UIconsWeight.Regular)
+        {
+            var name = icon.ToString();
+            var sb = new StringBuilder();
+            for (int i = 0; i < name.Length; i++)
+            {
+                var c = name[i];
+                var prev = i > 0 ? name[i - 1] : '_';
+                if (c == '_') { sb.Append('-'); continue; }
+                if ((char.IsUpper(c) && (char.IsLower(prev) || char.IsDigit(prev))) || (char.IsDigit(c) && char.IsLetter(prev))) sb.Append('-');
+                sb.Append(char.ToLowerInvariant(c));
+            }
+            var parts = new List<string>(sb.ToString().Trim('-').Split('-'));
+            if (parts.Count > 1 && parts[0] == "fi") parts.RemoveAt(0);
+            var prefix = weight switch { UIconsWeight.Bold => "br", UIconsWeight.Solid => "sr", _ => "rr" };
+            if (parts.Count > 1 && (parts[0] == "rr" || parts[0] == "br" || parts[0] == "sr"))
+            {
+                prefix = parts[0];
+                parts.RemoveAt(0);
+            }
+            var kebab = string.Join("-", parts);
+            if (Synonyms.TryGetValue(kebab, out var other)) kebab = other;
+            return $"fi fi-{prefix}-{kebab}";
+        }
+    }
+}

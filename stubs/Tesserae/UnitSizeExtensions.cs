@@ -1,0 +1,17 @@
+// Stand-in for the Tesserae UI library: 12.px(), 50.percent(), 100.vh(), 100.vw(), 1.fr().
+namespace Tesserae
+{
+    public static class UnitSizeExtensions
+    {
+        public static UnitSize px(this int size) => new UnitSize(size, UnitSize.Unit.Pixels);
+        public static UnitSize px(this double size) => new UnitSize(size, UnitSize.Unit.Pixels);
+        public static UnitSize percent(this int size) => new UnitSize(size, UnitSize.Unit.Percent);
+        public static UnitSize percent(this double size) => new UnitSize(size, UnitSize.Unit.Percent);
+        public static UnitSize vh(this int size) => new UnitSize(size, UnitSize.Unit.ViewportHeight);
+        public static UnitSize vh(this double size) => new UnitSize(size, UnitSize.Unit.ViewportHeight);
+        public static UnitSize vw(this int size) => new UnitSize(size, UnitSize.Unit.ViewportWidth);
+        public static UnitSize vw(this double size) => new UnitSize(size, UnitSize.Unit.ViewportWidth);
+        public static UnitSize fr(this int size) => new UnitSize(size, UnitSize.Unit.Fraction);
+        public static UnitSize fr(this double size) => new UnitSize(size, UnitSize.Unit.Fraction);
+    }
+}
