@@ -1,24 +1,12 @@
 using Mosaik.API;
-using Mosaik.Api;
 using Mosaik.App.Components;
 using Mosaik.Components;
-using Mosaik.Components.Apps;
-using Mosaik.Components.Dialogs;
-using Mosaik.Components.Forms;
-using Mosaik.Components.Onboarding;
-using Mosaik.Components.Settings;
-using Mosaik.Dev;
-using Mosaik.Dev.Settings;
-using Mosaik.Dev.Utilities;
-using Mosaik.Dev.Views;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.API;
-using Mosaik.FrontEnd.Apps;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Core;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.FrontEnd.Helpers;
-using Mosaik.FrontEnd.Model.New;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Mosaik.Settings;
@@ -32,7 +20,7 @@ using TNT;
 
 using H5;
 using H5.Core;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Tesserae;
 namespace Mosaik
 {

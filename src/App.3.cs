@@ -12,7 +12,7 @@ using Mosaik.Views;
 using Tesserae;
 using TNT;
 using UID;
-using static H5.Core;
+using H5.Core;
 using static Tesserae.UnitSizeExtensions;
 
 namespace Mosaik

@@ -19,7 +19,6 @@ using Tesserae;
 using TNT;
 using static H5.Core.dom;
 using static Mosaik.App.Sidebar;
-using static Mosaik.FrontEnd.UserStorageKeys;
 using static Tesserae.UI;
 using static Mosaik.FrontEnd.Components.Nav;
 

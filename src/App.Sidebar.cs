@@ -1,15 +1,13 @@
 using System;
 using System.Linq;
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Core;
 using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
-using Mosaik.FrontEnd.RouteSegments.HelpComponents;
 using Mosaik.Helpers;
 using Mosaik.Schema;
-using move.TNT;
 using TNT;
 using Tesserae;
 

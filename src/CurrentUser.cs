@@ -25,7 +25,7 @@ namespace Mosaik
         public static bool IsDesktopApp { get; private set; }
 
         /// <summary>The user's preferences as last read from or written to the server; null until loaded.</summary>
-        public static UserPreferences Preferences { get; set; }
+        public static UserPreferencesShared Preferences { get; set; }
 
         /// <summary>Raised by Logout; the sign-in view subscribes to clear the session.</summary>
         public static event EventHandler onLogout;

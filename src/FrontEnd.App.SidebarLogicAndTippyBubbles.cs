@@ -8,7 +8,6 @@ using Mosaik.API;
 using Mosaik.Schema;
 
 using static H5.Core.dom;
-using static Mosaik.JSON;
 
 using Tesserae;
 using TNT;

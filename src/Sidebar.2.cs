@@ -14,7 +14,6 @@ using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using UID;
-using Node = Mosaik.Schema.Node;
 using Action = System.Action;
 
 namespace Mosaik

@@ -6,7 +6,6 @@ using Mosaik.Schema;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Mosaik.Schema.JsonData;
 using Tesserae;
 using static H5.Core.dom;
 using static Tesserae.HTML.Html;
@@ -141,7 +140,7 @@ namespace Mosaik
             static void FixHeaderWidth()
             {
                 //fix Electron header drag region to accomodate the sidebar
-                if (Mosaik.FrontEnd.Desktop.ElectronBridge.OS == Mosaik.FrontEnd.Desktop.eOS.Windows)
+                if (Mosaik.FrontEnd.Desktop.ElectronBridge.OS == Mosaik.FrontEnd.Desktop.OS.Windows)
                 {
                     // The header can be null; its left margin is set to match the sidebar's
                     // rendered width.

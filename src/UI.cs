@@ -9,14 +9,12 @@ using static H5.Core.dom;
 using Mosaik.Components;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;
-using Mosaik.FrontEnd.CSharpHelpers;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Newtonsoft.Json.Linq;
 using PlotlyH5;
 using Tesserae;
 using UnitSize = Tesserae.UnitSize;
-using Node = Mosaik.Schema.Node;
 
 namespace Mosaik
 {

@@ -18,12 +18,14 @@ namespace Mosaik.API
         private static readonly Dictionary<(UID128, string), Task<string>> _labels = new Dictionary<(UID128, string), Task<string>>();
         private static readonly Dictionary<UID128, Task<string>> _types = new Dictionary<UID128, Task<string>>();
         private static readonly Dictionary<UID128, string> _customLabels = new Dictionary<UID128, string>();
+        private static readonly Dictionary<UID128, string> _knownLabels = new Dictionary<UID128, string>();
         private static readonly Dictionary<UID128, (string color, string icon)> _customColorAndIcon = new Dictionary<UID128, (string, string)>();
 
         /// <summary>The value of the field `labelField` of the node (its label), cached per node and field unless useCache is false.</summary>
         public static Task<string> GetNodeLabelAsync(UID128 uid, string labelField, bool useCache = true)
         {
             var key = (uid, labelField ?? "");
+            if (useCache && _knownLabels.TryGetValue(uid, out var known)) return Task.FromResult(known);
             if (useCache && _labels.TryGetValue(key, out var cached) && !cached.IsFaulted) return cached;
             var task = REQ.New("nodes", uid, "label").WithParameter("field", labelField ?? "").WithoutProgressBar().GetAsync();
             _labels[key] = task;
@@ -47,7 +49,8 @@ namespace Mosaik.API
             var missing = new List<UID128>();
             foreach (var uid in uids.Distinct())
             {
-                if (useCache && _labels.TryGetValue((uid, labelField ?? ""), out var t) && t.IsCompletedSuccessfully) result[uid] = t.Result;
+                if (useCache && _knownLabels.TryGetValue(uid, out var known)) result[uid] = known;
+                else if (useCache && _labels.TryGetValue((uid, labelField ?? ""), out var t) && t.IsCompletedSuccessfully) result[uid] = t.Result;
                 else missing.Add(uid);
             }
             if (missing.Count > 0)
@@ -66,10 +69,12 @@ namespace Mosaik.API
         {
             foreach (var key in _labels.Keys.Where(k => k.Item1 == uid).ToArray()) _labels.Remove(key);
             _customLabels.Remove(uid);
+            _knownLabels.Remove(uid);
             _customColorAndIcon.Remove(uid);
         }
 
-        public static void SetCachedLabel(UID128 uid, string label) => _labels[(uid, "")] = Task.FromResult(label);
+        /// <summary>A label worked out on the page (e.g. by a custom renderer); it answers GetNodeLabel for the node until cleared.</summary>
+        public static void SetCachedLabel(UID128 uid, string label) => _knownLabels[uid] = label;
         public static void SetCachedCustomLabel(UID128 uid, string label) => _customLabels[uid] = label;
         public static bool TryGetCustomCachedLabel(UID128 uid, out string label) => _customLabels.TryGetValue(uid, out label);
         public static void SetCachedCustomColorAndIcon(UID128 uid, string color, string icon) => _customColorAndIcon[uid] = (color, icon);

@@ -8,7 +8,7 @@ namespace Mosaik.API
     {
         /// <summary>Lets the server relay what the workspace collected meanwhile (progress comes as RelayProgress on the socket).</summary>
         public static Task Relay() => REQ.New("graph", "relay").WithoutProgressBar().PostAsync();
-        public static Task<string> GetRequestAccessUrl() => REQ.New("graph", "request-access-url").WithoutAutoLogin().WithoutBearerToken().GetAsync();
+        public static Task<string> GetRequestAccessUrl() => REQ.New("graph", "request-access-url").WithoutAutoLogin().WithoutBearerToken().GetAsync<string>();
         public static Task<bool> IsEncrypted() => REQ.New("graph", "encrypted").GetAsync<bool>();
         public sealed class LicenseInfo
         {

@@ -18,7 +18,10 @@ namespace Mosaik.API
             if (typeof(T) == typeof(string))
             {
                 // Plain text answers stay as they are; a JSON string literal is unquoted.
-                if (json is object && json.Length > 1 && json[0] == '"') return (T)(object)JsonConvert.DeserializeObject<string>(json, Settings);
+                if (json is object && json.Length > 1 && json[0] == '"' && json[json.Length - 1] == '"')
+                {
+                    try { return (T)(object)JsonConvert.DeserializeObject<string>(json, Settings); } catch (JsonException) { }
+                }
                 return (T)(object)json;
             }
             if (string.IsNullOrWhiteSpace(json)) return default;

@@ -22,16 +22,16 @@ namespace Mosaik.API
         }
 
         /// <summary>Answers the sign-in token (a JWT).</summary>
-        public static Task<string> DoLogin(LoginData data) => REQ.New("login", "create").WithoutAutoLogin().WithoutBearerToken().WithBody(data).PostAsync();
+        public static Task<string> DoLogin(LoginData data) => REQ.New("login", "create").WithoutAutoLogin().WithoutBearerToken().WithBody(data).PostAsync<string>();
 
         public static Task<EnabledSsoProviders> GetEnabledSsoProviders() => REQ.New("login", "providers").WithoutAutoLogin().WithoutBearerToken().GetAsync<EnabledSsoProviders>();
 
         public static Task RequestPasswordReset(string email) => REQ.New("login", "reset-password", "request").WithParameter("email", email).WithoutAutoLogin().WithoutBearerToken().PostAsync();
 
-        public static Task<string> ResetPassword(string token, string password) => REQ.New("login", "reset-password").WithParameter("token", token).WithBody(password).WithoutAutoLogin().WithoutBearerToken().PostAsync();
+        public static Task<string> ResetPassword(string token, string password) => REQ.New("login", "reset-password").WithParameter("token", token).WithBody(password).WithoutAutoLogin().WithoutBearerToken().PostAsync<string>();
 
-        public static Task<string> CheckInvitationToken(string token) => REQ.New("login", "invitation").WithParameter("token", token).WithoutAutoLogin().WithoutBearerToken().GetAsync();
+        public static Task<string> CheckInvitationToken(string token) => REQ.New("login", "invitation").WithParameter("token", token).WithoutAutoLogin().WithoutBearerToken().GetAsync<string>();
 
-        public static Task<string> AcceptInvitationAndSetPassword(string token, string password) => REQ.New("login", "invitation", "accept").WithParameter("token", token).WithBody(password).WithoutAutoLogin().WithoutBearerToken().PostAsync();
+        public static Task<string> AcceptInvitationAndSetPassword(string token, string password) => REQ.New("login", "invitation", "accept").WithParameter("token", token).WithBody(password).WithoutAutoLogin().WithoutBearerToken().PostAsync<string>();
     }
 }

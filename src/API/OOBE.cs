@@ -17,6 +17,6 @@ namespace Mosaik.API
         public static Task<string> CreateUserInviteRequest(string firstName, string lastName, string email)
             => REQ.New("oobe", "invite").WithBody(new { FirstName = firstName, LastName = lastName, Email = email }).PostAsync<string>();
 
-        public static Task<string> SendInviteRequest(string requestName) => REQ.New("oobe", "sign-up", "invite").WithParameter("name", requestName).WithoutAutoLogin().PostAsync();
+        public static Task<string> SendInviteRequest(string requestName) => REQ.New("oobe", "sign-up", "invite").WithParameter("name", requestName).WithoutAutoLogin().PostAsync<string>();
     }
 }

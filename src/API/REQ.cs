@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using H5;
+using Mosaik.API;
 using static H5.Core.dom;
 using Newtonsoft.Json;
 

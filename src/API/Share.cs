@@ -15,6 +15,6 @@ namespace Mosaik.API
         public static Task GrantAdmin(UID128 uid, UID128 user) => REQ.New("share", uid, "admins", user).PostAsync();
         public static Task RemoveAdmin(UID128 uid, UID128 user) => REQ.New("share", uid, "admins", user).DeleteAsync();
         /// <summary>Leaves a shared space; answers empty text when done, else why not (shown to the user).</summary>
-        public static Task<string> RemoveOwnAccess(UID128 uid) => REQ.New("share", uid, "access", "me").DeleteAsync();
+        public static Task<string> RemoveOwnAccess(UID128 uid) => REQ.New("share", uid, "access", "me").DeleteAsync<string>();
     }
 }

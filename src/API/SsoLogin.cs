@@ -9,7 +9,7 @@ namespace Mosaik.API
     {
         public static async Task StartAsync(string provider)
         {
-            var url = await REQ.New("login", provider, "start").WithParameter("returnTo", window.location.href).WithoutAutoLogin().WithoutBearerToken().GetAsync();
+            var url = await REQ.New("login", provider, "start").WithParameter("returnTo", window.location.href).WithoutAutoLogin().WithoutBearerToken().GetAsync<string>();
             if (!string.IsNullOrWhiteSpace(url)) window.location.href = url;
         }
     }

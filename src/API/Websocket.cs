@@ -25,6 +25,7 @@ namespace Mosaik.API
         private sealed class Subscription : IDisposable
         {
             public object Owner;
+            public HTMLElement OwnerElement;
             public bool OwnerSeenOnPage;
             public SocketMsgType Type;
             public UID128? About;
@@ -37,6 +38,9 @@ namespace Mosaik.API
         private static ClientWebSocket _socket;
         private static CancellationTokenSource _stop;
         private static bool _connecting;
+
+        // Signing out closes the socket; the next Connect opens it with the new user's token.
+        static Websocket() => CurrentUser.onLogout += (_, __) => Disconnect();
 
         public static bool IsClosed => _socket is null || _socket.State != WebSocketState.Open;
 
@@ -146,9 +150,8 @@ namespace Mosaik.API
 
         private static bool OwnerAlive(Subscription s)
         {
-            HTMLElement element = s.Owner switch
+            var element = s.OwnerElement ??= s.Owner switch
             {
-                null => null,
                 HTMLElement el => el,
                 IComponent c => c.Render(),
                 _ => null,

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using H5;
 using H5.Core;
 using static H5.Core.dom;
+using Document = H5.Core.dom.Document;
 using static TNT.T;
 using Tesserae;
 using UID;

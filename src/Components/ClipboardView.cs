@@ -1,5 +1,5 @@
 using Mosaik.API;
-using Mosaik.App.Sidebar;
+using static Mosaik.App.Sidebar;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
 using Mosaik.Schema;

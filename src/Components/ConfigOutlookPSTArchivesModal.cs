@@ -7,17 +7,14 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UID;
 
-using tss;
 using Mosaik.Schema;
 
 using TNT;
-using TNT.API;
 using Mosaik.API;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Views;
 using Mosaik.FrontEnd.Components;
 using Tesserae;
-using Tesserae.Visualizations;
 using Mosaik.FrontEnd.Views;
 
 namespace Mosaik.Components

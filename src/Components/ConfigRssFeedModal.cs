@@ -10,7 +10,6 @@ using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Schema;
-using Mosaik.Schema.Icons;
 using Mosaik.Views;
 using Newtonsoft.Json;
 using Tesserae;

@@ -4,7 +4,7 @@ namespace Mosaik.Components
     using System.Linq;
     using System.Threading.Tasks;
     using H5;
-    using H5.Core.dom;
+    using static H5.Core.dom;
     using Helpers.JS;
     using Schema;
     using Tesserae;

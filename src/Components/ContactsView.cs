@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Curiosity.Metadata.Models;
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.API;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;

@@ -1,12 +1,9 @@
 using Mosaik.FrontEnd;
 using H5;
-using H5.Core.dom;
-using H5.jquery;
+using static H5.Core.dom;
 using static TNT.T;
 using Mosaik.Schema;
 using Tesserae;
-using Curiosity.Library.Models;
-using Curiosity.Core.Models;
 using System;
 using Boolean = System.Boolean;
 

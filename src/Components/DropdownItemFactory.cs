@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Tesserae;
 using static Tesserae.UI;
 

@@ -1,5 +1,5 @@
 using System;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Tesserae;
 
 namespace Mosaik.Components

@@ -6,7 +6,6 @@ using H5;
 using H5.Core;
 using static H5.Core.dom;
 using Mosaik.Core;
-using Mosaik.Edm;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.FrontEnd.Helpers;
@@ -979,7 +978,7 @@ namespace Mosaik.Components
                     {
                         // A single placed neighbour: the node starts at a random point 30 units
                         // from it.
-                        double r = Math.Random() * 2 * Math.PI;
+                        double r = Random.Shared.NextDouble() * 2 * Math.PI;
                         node.x = (Math.Sin(r) * 30) + existingNodePositions[nodeIds.First()].x;
                         node.y = (Math.Cos(r) * 30) + existingNodePositions[nodeIds.First()].y;
                     }
@@ -987,7 +986,7 @@ namespace Mosaik.Components
                     {
                         // No placed neighbours: the node starts at a random point on a radius-30
                         // circle around the origin.
-                        double r = Math.Random() * 2 * Math.PI;
+                        double r = Random.Shared.NextDouble() * 2 * Math.PI;
                         node.x = (Math.Sin(r) * 30);
                         node.y = (Math.Cos(r) * 30);
                     }

@@ -6,7 +6,7 @@ using UID;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using static H5.Core.dom;
-using Mosaik.API.Aggregated;
+using static Mosaik.API.Aggregated;
 using Mosaik.Views;
 using System.Threading.Tasks;
 using static Mosaik.App;

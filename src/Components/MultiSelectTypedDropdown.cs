@@ -4,6 +4,7 @@ using static Tesserae.UI;
 
 namespace Mosaik.Components
 {
+    using Tesserae;
     /// <summary>
     /// A dropdown that lets the user select several typed items, kept in step with the base
     /// selection observable.

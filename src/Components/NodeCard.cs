@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
-using H5.Core.es5;
-using H5.Core.dom;
-using Mosaik.Frontend.Helpers;
+using static H5.Core.es5;
+using static H5.Core.dom;
 using Mosaik.FrontEnd.Components;
 using Mosaik.Helpers;
 using Mosaik.Schema;

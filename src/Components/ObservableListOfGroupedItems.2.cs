@@ -5,6 +5,7 @@ using Tesserae;
 // ReSharper disable once CheckNamespace
 namespace Mosaik.Components
 {
+    using Tesserae;
     /// <summary>
     /// Wrapper around an observable list of values that are organized by zero or more <see cref="GroupedValues{TItem}"/>s. The list can be updated
     /// at any time using the provided members. Note this implements IObservable such that anything listening for changes

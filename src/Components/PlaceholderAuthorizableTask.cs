@@ -1,6 +1,6 @@
 using System;
 using Tesserae;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.API;
 using Mosaik.Helpers;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Newtonsoft.Json;
 using PlotlyH5;
 using PlotlyH5.Types;

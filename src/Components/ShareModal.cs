@@ -1,12 +1,7 @@
-using Dwarf.Extensions;
-using Mosaik.ActivityFeed;
-using Mosaik.Attributes;
-using Mosaik.Channels;
 using Mosaik.Components.Nodes;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
 using Mosaik.Schema;
-using Mosaik.Shared.Templates;
 using System;
 using System.Collections.Generic;
 using System.Linq;

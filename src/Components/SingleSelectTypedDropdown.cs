@@ -5,6 +5,7 @@ using Tesserae;
 
 namespace Mosaik.Components
 {
+    using Tesserae;
     /// <summary>
     /// Wrapper around <see cref="SingleSelectTypedDropdown{TItem}"/> that exposes a nicer API. Reason for
     /// existence is type-inference on SingleSelectTypedDropdown{TItem} is all or nothing.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using H5;
 using Tesserae;
 using Mosaik.Schema;
-using Mosaik.FrontEnd.Services;
 
 namespace Mosaik.Components
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.Schema;
@@ -9,7 +9,6 @@ using Mosaik.Views;
 using Tesserae;
 using TNT;
 using UID;
-using static Mosaik.NetCoreCompatabilityEnumerableExtensions;  //use Append instead of Concat
 
 namespace Mosaik.Components
 {

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Tesserae;
 using TNT;
-using static Mosaik.NetCoreCompatabilityEnumerableExtensions;
 
 namespace Mosaik.Components
 {

@@ -42,7 +42,7 @@ namespace Mosaik.Components
             // The constructor does not wait for loading. The content and footer are attached to
             // the modal once LoadExistingAsync reaches SetContent, which may happen after Show has
             // been called.
-            TaskExtensions.FireAndForget(LoadExistingAsync());
+            Tesserae.TaskExtensions.FireAndForget(LoadExistingAsync());
         }
 
         async Task LoadExistingAsync()
@@ -80,7 +80,7 @@ namespace Mosaik.Components
                                     {
                                         H5.Core.dom.window.setTimeout((res) =>
                                         {
-                                            TaskExtensions.FireAndForget(Views.SpacesView.LoadDataAsync());
+                                            Tesserae.TaskExtensions.FireAndForget(Views.SpacesView.LoadDataAsync());
                                         }, 1000);
 
                                     }
@@ -391,7 +391,7 @@ namespace Mosaik.Components
                 }
             }
 
-            TaskExtensions.FireAndForget(LoadDefaultsAsync());
+            Tesserae.TaskExtensions.FireAndForget(LoadDefaultsAsync());
 
             return stack;
         }

@@ -13,7 +13,6 @@ using static H5.Core.dom;
 using static Mosaik.API.Query;
 using static Mosaik.UI;
 using Card = Mosaik.Card;
-using Type = Mosaik.Schema.Type;
 
 namespace Mosaik.Components
 {

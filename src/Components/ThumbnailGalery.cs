@@ -1,4 +1,4 @@
-using H5.Core.dom;
+using static H5.Core.dom;
 using Tesserae;
 using static Tesserae.UI;
 

@@ -1,5 +1,5 @@
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +7,7 @@ using Tesserae;
 
 namespace Mosaik.Components
 {
+    using Tesserae;
 	/// <summary>
 	/// Wraps <see cref="Tesserae.Dropdown"/> providing automagical two-way mappings between the values contained
 	/// in the grouped values allowing developers to treat the dropdown control as a simple select list that returns

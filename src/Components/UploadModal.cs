@@ -1,6 +1,5 @@
 using H5;
 using Mosaik.API;
-using Mosaik.Components.Workspaces;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using System;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using Tesserae;
 using static TNT.T;
 using static H5.Core.dom;
-using static Mosaik.Components.Workspaces.WorkspaceMainScreen;
 
 namespace Mosaik.Components
 {

@@ -1,5 +1,4 @@
 using H5;
-using Mosaik.Extensions;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;
 using Mosaik.Schema;

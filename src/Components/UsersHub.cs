@@ -9,6 +9,8 @@ using UID;
 
 namespace Mosaik.Components
 {
+    using UI = Tesserae.UI;
+
     /// <summary>
     /// Users page (#/users, #/admin/users): the workspace's users (GET users/list) and a box to invite new
     /// ones by e-mail (POST users/invite).
@@ -36,7 +38,7 @@ namespace Mosaik.Components
 
             var list = UI.Defer(_users, (IReadOnlyList<UserEntry> users) => RenderList(users).AsTask()).S();
 
-            _content = UI.HubStack(T.t("Users"), "#/users", "#/")
+            _content = Mosaik.UI.HubStack(T.t("Users"), "#/users", "#/")
                          .Section(UI.VStack().S().Children(
                              UI.HStack().WS().AlignItemsCenter().PB(16).Children(email, invite.ML(8)),
                              list));

@@ -6,7 +6,7 @@ using Mosaik.Schema;
 using Mosaik.API;
 using Mosaik.Components.Nodes;
 using Tesserae;
-using H5.Core.dom;
+using static H5.Core.dom;
 using UID;
 using TNT;
 

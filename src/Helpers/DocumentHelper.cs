@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Mosaik.Schema;
+using Document = Mosaik.Schema.Document;
 using UID;
 using static H5.Core.dom;
 

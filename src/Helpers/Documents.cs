@@ -1,5 +1,6 @@
 using System;
 using Mosaik.Schema;
+using Document = Mosaik.Schema.Document;
 using static H5.Core.dom;
 
 namespace Mosaik.Helpers

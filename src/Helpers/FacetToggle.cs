@@ -11,7 +11,6 @@ using Mosaik.FrontEnd.Components;
 using static Mosaik.API.Aggregated;
 using static Mosaik.Helpers.JS;
 using static Tesserae.UI;
-using static UID.UID128Extensions;
 using HTMLElement = H5.Core.dom.HTMLElement;
 using MouseEvent = H5.Core.dom.MouseEvent;
 using Mosaik.Schema;

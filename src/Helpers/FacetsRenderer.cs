@@ -1,4 +1,4 @@
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.API;
 using Mosaik.Components;
 using Mosaik.Core;

@@ -28,9 +28,9 @@ namespace Mosaik.Helpers
                 color = custom.GetColor(node);
                 icon = custom.GetIcon(node);
             }
-            return UI.HStack().Children(
-                UI.Icon(JS.FontAwesome.AppendStyle(icon)).Foreground(color),
-                UI.TextBlock(Get(node, style.LabelField)).Ellipsis().Class("tiny-node-label").PL(8));
+            return Tesserae.UI.HStack().Children(
+                Tesserae.UI.Icon(JS.FontAwesome.AppendStyle(icon)).Foreground(color),
+                Tesserae.UI.TextBlock(Get(node, style.LabelField)).Ellipsis().Class("tiny-node-label").PL(8));
         }
     }
 }

@@ -11,19 +11,13 @@ using Mosaik.API;
 using Mosaik.Components;
 using Mosaik.Components.Nodes;
 using Mosaik.Core;
-using Mosaik.Core.Inbox;
-using Mosaik.Core.Logging;
-using Mosaik.Core.Onboarding;
 using Mosaik.FrontEnd.Admin;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
 using Mosaik.Schema;
-using Mosaik.Models.Wrappers;
-using Mosaik.Schema.Calendar;
 using TNT;
 using Tesserae;
-using Node = Mosaik.Schema.Node;
 
 namespace Mosaik.Helpers
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Facets;
 using H5;
 using H5.Core;
 using Mosaik.Components;
@@ -18,11 +17,9 @@ using Tesserae;
 using TNT;
 using UID;
 using static H5.Core.dom;
-using static Mosaik.Schema.ImageRenderHelpers;
 
 namespace Mosaik.Helpers
 {
-    using Node = Mosaik.Schema.Node;
     using RegExp = H5.Core.es5.RegExp;
     using Date = H5.Core.es5.Date;
     using UI = Tesserae.UI;

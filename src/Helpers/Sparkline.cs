@@ -1,7 +1,7 @@
 using Mosaik.FrontEnd;
 using System;
 using Tesserae;
-using H5.Core.dom;
+using static H5.Core.dom;
 using H5.Core;
 
 namespace Mosaik.Helpers

@@ -1,3 +1,4 @@
+using System;
 using UID;
 
 namespace Mosaik.Schema
@@ -7,6 +8,8 @@ namespace Mosaik.Schema
     {
         public UID128 TaskUID { get; set; }
         public string TaskHash { get; set; }
+        public DateTimeOffset? LastStartTime { get; set; }
+        public DateTimeOffset? LastFinishTime { get; set; }
         public UID128 RootFolderUID { get; set; }
         public string DisplayName { get; set; }
         public string FullPath { get; set; }

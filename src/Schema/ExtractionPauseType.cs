@@ -6,12 +6,12 @@ namespace Mosaik.Schema
     [JsonConverter(typeof(StringEnumConverter))]
     public enum ExtractionPauseType
     {
-        AUTO_CALL_ACTIVE,
-        BATTERY_SAVING,
-        CHARGER_NOT_CONNECTED,
-        MANUAL_COMPLETELLY,
-        MANUAL_UNTIL_SCHEDULED_DATE,
-        SPECIAL_CASE,
         Unknown,
+        MANUAL_UNTIL_SCHEDULED_DATE,
+        MANUAL_COMPLETELLY,
+        CHARGER_NOT_CONNECTED,
+        BATTERY_SAVING,
+        AUTO_CALL_ACTIVE,
+        SPECIAL_CASE,
     }
 }

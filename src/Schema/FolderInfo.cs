@@ -1,3 +1,4 @@
+using System;
 using UID;
 
 namespace Mosaik.Schema
@@ -7,6 +8,8 @@ namespace Mosaik.Schema
     {
         public UID128 TaskUID { get; set; }
         public string TaskHash { get; set; }
+        public DateTimeOffset? LastStartTime { get; set; }
+        public DateTimeOffset? LastFinishTime { get; set; }
         public UID128 RootFolderUID { get; set; }
         public string DisplayName { get; set; }
         public string FullPath { get; set; }
@@ -14,5 +17,13 @@ namespace Mosaik.Schema
         public string Icon { get; set; }
         public string Source { get; set; }
         public FolderType Type { get; set; }
+        public int FilesCount { get; set; }
+        public int IndexableFilesCount { get; set; }
+        public double SizeMB { get; set; }
+        public UID128 OwnerUID { get; set; }
+        public bool IsPublic { get; set; }
+        /// <summary>The folder is indexed where it is, not copied.</summary>
+        public bool InPlace { get; set; }
+        public DateTimeOffset? LastRun { get; set; }
     }
 }

@@ -8,9 +8,9 @@ namespace Mosaik.Schema
     public enum IndexInMonthOrYear
     {
         First,
-        Fourth,
-        Last,
         Second,
         Third,
+        Fourth,
+        Last,
     }
 }

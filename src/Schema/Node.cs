@@ -11,11 +11,25 @@ namespace Mosaik.Schema
     /// A node of the graph as the server sends it: UID, Type and Timestamp, and every other field
     /// of the node's schema as a property of the same JSON object (e.g. "Name", "Email").
     /// </summary>
-    public class Node
+    public class Node : NodeOrEdge
     {
+        public Node() { }
+
+        /// <summary>A node made on the client, e.g. a stand-in for a well-known group.</summary>
+        public Node(UID128 uid, string type, string name, string description)
+        {
+            UID = uid;
+            Type = type;
+            this["Name"] = name;
+            this["Description"] = description;
+        }
+
         public UID128 UID { get; set; }
         public string Type { get; set; }
         public DateTime Timestamp { get; set; }
+
+        /// <summary>The node's edges, when the server sends them along.</summary>
+        public NodeEdge[] Edges { get; set; } = new NodeEdge[0];
 
         [JsonExtensionData]
         public IDictionary<string, JToken> Fields { get; set; } = new Dictionary<string, JToken>();
@@ -45,7 +59,7 @@ namespace Mosaik.Schema
             return token is object && token.Type != JTokenType.Null && token.Type != JTokenType.Undefined;
         }
 
-        public string GetString(string field)
+        public override string GetString(string field)
         {
             switch (field)
             {
@@ -64,6 +78,12 @@ namespace Mosaik.Schema
                 case JTokenType.Array: return token.ToString(Formatting.None);
                 default: return token.ToString();
             }
+        }
+
+        public UID128 GetUID128(string field)
+        {
+            var text = GetString(field);
+            return string.IsNullOrEmpty(text) ? default : new UID128(text);
         }
 
         public bool GetBool(string field)
@@ -94,7 +114,7 @@ namespace Mosaik.Schema
         }
 
         /// <summary>Reads a field as T without checking that it holds a T; a missing field gives default(T).</summary>
-        public T UnsafeGetAs<T>(string field)
+        public override T UnsafeGetAs<T>(string field)
         {
             UnsafeTryGetAs<T>(field, out var value);
             return value;

@@ -2,5 +2,6 @@ namespace Mosaik.Schema
 {
     public class NotificationList
     {
+        public NotificationDetails[] MostRecent { get; set; } = new NotificationDetails[0];
     }
 }

@@ -7,8 +7,8 @@ namespace Mosaik.Schema
     public enum RecurrencePatternType
     {
         Daily,
-        Monthly,
         Weekly,
+        Monthly,
         Yearly,
     }
 }

@@ -4,6 +4,10 @@ namespace Mosaik.Schema
     public class SchemaDefinition
     {
         public string Name { get; set; }
+        /// <summary>The field whose value identifies a node of this type (its key).</summary>
+        public string Key { get; set; }
+        /// <summary>A type the system uses for itself (its name starts with "_").</summary>
+        public bool IsInternal { get; set; }
         public FieldDefinition[] Fields { get; set; } = new FieldDefinition[0];
     }
 }

@@ -1,4 +1,6 @@
-namespace Mosaik.Schema
+using Mosaik.Schema;
+
+namespace Mosaik.Helpers
 {
     public class SearchHitsPage
     {

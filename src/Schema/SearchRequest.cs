@@ -87,6 +87,12 @@ namespace Mosaik.Schema
             return this;
         }
 
+        public SearchRequest WithExcludeQuery(object query)
+        {
+            ExcludeQuery = query;
+            return this;
+        }
+
         public SearchRequest WithTargetUIDs(IEnumerable<UID128> uids)
         {
             TargetUIDs = uids is null ? null : new ReadOnlyArray<UID128>(uids);

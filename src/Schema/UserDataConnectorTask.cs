@@ -8,6 +8,8 @@ namespace Mosaik.Schema
     {
         public UID128 TaskUID { get; set; }
         public string TaskHash { get; set; }
+        /// <summary>The root folder of what the connector imports.</summary>
+        public UID128 RootFolderUID { get; set; }
         /// <summary>The ScheduledTaskType name, e.g. "GmailTask".</summary>
         public string TaskTypeName { get; set; }
         public string DisplayName { get; set; }

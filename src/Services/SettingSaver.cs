@@ -25,7 +25,7 @@ namespace Mosaik.API
         {
             UpdateAsync(change).ContinueWith(t =>
             {
-                if (t.IsFaulted) UI.Toast().Error(TNT.T.t("Failed to save settings"));
+                if (t.IsFaulted) Tesserae.UI.Toast().Error(TNT.T.t("Failed to save settings"));
                 else onSaved?.Invoke();
             }).FireAndForget();
         }

@@ -7,7 +7,6 @@ using Tesserae;
 using Tesserae.HTML;
 using static Tesserae.UI;
 
-using static Mosaik.Core.ApiHelpers;
 using Mosaik.Core;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Core;
@@ -15,7 +14,7 @@ using Mosaik.API;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Newtonsoft.Json;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Components;
 using Mosaik.FrontEnd.Desktop;
 

@@ -1,7 +1,7 @@
 using Mosaik.API;
 using Mosaik.Components;
 using Mosaik.FrontEnd.API;
-using Mosaik.Helpers.REQ;
+using static Mosaik.Helpers.REQ;
 using Mosaik.Schema;
 using Mosaik.Views;
 using System;

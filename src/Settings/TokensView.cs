@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Tesserae;
-using H5.Core.dom;
+using static H5.Core.dom;
 
 namespace Mosaik.Settings
 {

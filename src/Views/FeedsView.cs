@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Components;
 using Mosaik.FrontEnd;
 using Mosaik.Helpers;

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using H5;
 using Mosaik.Components;
-using Mosaik.FrontEnd.Components.AsLabels;
+using static Mosaik.FrontEnd.Components.AsLabels;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
 using Mosaik.Schema;
@@ -15,7 +15,7 @@ using Tesserae;
 using UID;
 using static Tesserae.UI;
 using static TNT.T;
-using static Mosaik.API;
+using Mosaik.API;
 
 namespace Mosaik.Views
 {

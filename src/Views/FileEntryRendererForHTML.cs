@@ -31,7 +31,7 @@ namespace Mosaik.Views
         }
         async static Task ReplaceWithHTML(UID.UID128 uid, H5.Core.dom.HTMLDivElement container)
         {
-            var html = await Files.DownloadString(uid, -1, true);
+            var html = await API.Files.DownloadString(uid, -1, true);
             if (Tesserae.UI.Theme.IsDark)
                 html = ThemeHelper.MakeDark(html);
 

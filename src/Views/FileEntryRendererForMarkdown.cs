@@ -38,7 +38,7 @@ namespace Mosaik.Views
         async static Task ReplaceWithMarkdownContent(UID.UID128 uid, H5.Core.dom.HTMLDivElement container)
         {
             await ExternalLibraries.LoadMarkdownRenderer();
-            string markdownText = await Files.DownloadString(uid, -1, true);
+            string markdownText = await API.Files.DownloadString(uid, -1, true);
 
             UI.ClearChildren(container);
             container.appendChild(UI.Raw(Script.Write<string>("new markdownit().render({0})", markdownText), true));

@@ -1,6 +1,4 @@
-using DNA;
 using Mosaik.API;
-using Mosaik.Schema.Login;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,9 +12,7 @@ using H5;
 using static H5.Core.dom;
 using static H5.Core.es5;
 using TNT.Client;
-using static DNA.DotNetCompatabilityEnumerableExtensions;
 using Mosaik.Helpers;
-using View;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Schema;
 
@@ -368,7 +364,7 @@ namespace Mosaik.Views
                         Sidebar.Rebuild();
                     }
                     window.location.reload();
-                    return TaskExtensions.Completed;
+                    return Tesserae.TaskExtensions.Completed;
                 };
             }
 
@@ -1109,7 +1105,7 @@ namespace Mosaik.Views
                 {
                     Sidebar.Rebuild();
                     NavigateHome();
-                    return TaskExtensions.Completed;
+                    return Tesserae.TaskExtensions.Completed;
                 };
             }
 

@@ -1,6 +1,6 @@
 using Mosaik.API;
 using Mosaik.Components;
-using Mosaik.Helpers.REQ;
+using static Mosaik.Helpers.REQ;
 using Mosaik.Schema;
 using System;
 using System.Linq;

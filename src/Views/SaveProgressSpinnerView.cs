@@ -19,7 +19,7 @@ namespace Mosaik.Views
             if (_inProgress) return;
             _inProgress = true;
 
-            var pm = UI.ProgressModal().Title(T.t("Signing you in again...")).ProgressSpin();
+            var pm = Tesserae.UI.ProgressModal().Title(T.t("Signing you in again...")).ProgressSpin();
             pm.Show();
 
             LoginView.LoginIfNecessary(async () =>

@@ -2,7 +2,6 @@ using Mosaik.Components;
 using Mosaik.Components.Nodes;
 using Mosaik.Core;
 using Mosaik.FrontEnd.API;
-using Mosaik.FrontEnd.Cache;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
@@ -16,7 +15,6 @@ using Tesserae;
 using Tesserae.HTML;
 using static Mosaik.FrontEnd.Components.DataTaskStatus;
 using static TNT.T;
-using Toast = Tesserae.HTML.Toast;
 namespace Mosaik.Views
 {
     /// <summary>

@@ -11,12 +11,13 @@ using Mosaik.Helpers;
 using Mosaik.Helpers.JS;
 using Mosaik.Schema;
 using Tesserae;
-using BrowserWindow = H5.Core.dom.window;
+using static H5.Core.dom;
 using HTMLElement = H5.Core.dom.HTMLElement;
 using DragEvent = H5.Core.dom.DragEvent;
 using TNT;
 
 namespace Mosaik.Views;
+using Tesserae;
 
 public class SpacesView : IComponent
 {
@@ -522,7 +523,7 @@ public class SpacesView : IComponent
 
                         folderItem.OnClick(() => Router.Navigate(DefaultRoutes.Spaces.ForLocalFolderSpace(node.UID, node.UID)));
                         // Selection is matched on the UID appearing anywhere in the URL hash.
-                        sidebarPinnedRefreshSelectionItems.Add(() => folderItem.IsSelected = BrowserWindow.location.hash.Contains((string)node.UID));
+                        sidebarPinnedRefreshSelectionItems.Add(() => folderItem.IsSelected = window.location.hash.Contains((string)node.UID));
                         pinnedNav.Add(folderItem);
                     }
 
@@ -555,7 +556,7 @@ public class SpacesView : IComponent
                         ).FireAndForget();
 
 
-                        sidebarPinnedRefreshSelectionItems.Add(() => spaceItem.IsSelected = BrowserWindow.location.hash.Contains((string)node.UID));
+                        sidebarPinnedRefreshSelectionItems.Add(() => spaceItem.IsSelected = window.location.hash.Contains((string)node.UID));
                         pinnedNav.Add(spaceItem);
                     }
 
@@ -585,7 +586,7 @@ public class SpacesView : IComponent
                             )
                             .OnClick(() => Router.Navigate(DefaultRoutes.Node(node.UID)));
 
-                        sidebarPinnedRefreshSelectionItems.Add(() => contactItem.IsSelected = BrowserWindow.location.hash.Contains((string)node.UID));
+                        sidebarPinnedRefreshSelectionItems.Add(() => contactItem.IsSelected = window.location.hash.Contains((string)node.UID));
                         pinnedNav.Add(contactItem);
                     }
 
@@ -654,7 +655,7 @@ public class SpacesView : IComponent
                                 );
                             });
 
-                            sidebarPinnedRefreshSelectionItems.Add(() => nodeItem.IsSelected = BrowserWindow.location.hash.Contains((string)node.UID));
+                            sidebarPinnedRefreshSelectionItems.Add(() => nodeItem.IsSelected = window.location.hash.Contains((string)node.UID));
                             pinnedNav.Add(nodeItem);
                         }
                     }
@@ -1232,8 +1233,8 @@ public class SpacesView : IComponent
     /// </summary>
     private void DebounceRenderView(IReadOnlyDictionary<UID.UID128, ISpaceMetadata> spaceDict)
     {
-        BrowserWindow.clearTimeout(debounceSpacesChange);
-        debounceSpacesChange = BrowserWindow.setTimeout(_ => RenderView(spaceDict), 1000);
+        window.clearTimeout(debounceSpacesChange);
+        debounceSpacesChange = window.setTimeout(_ => RenderView(spaceDict), 1000);
     }
 
     private static async Task ShowEditSpaceModal(SavedSearchSpaceMetadata space)
@@ -1538,7 +1539,7 @@ public class SpacesView : IComponent
                             }
 
                             folderItem.OnClick(() => Router.Navigate(DefaultRoutes.Spaces.ForLocalFolderSpace(fsTask.RootFolderUID, fsTask.RootFolderUID)));
-                            sidebarRefreshSelectionItems.Add(() => folderItem.IsSelected = BrowserWindow.location.hash.Contains((string)fsTask.RootFolderUID));
+                            sidebarRefreshSelectionItems.Add(() => folderItem.IsSelected = window.location.hash.Contains((string)fsTask.RootFolderUID));
                             computerNav?.Add(folderItem);
                         }
 
@@ -1569,10 +1570,10 @@ public class SpacesView : IComponent
                                                 // When the current page is this archive, the same
                                                 // URL is navigated again so the search reloads with
                                                 // new data.
-                                                if (BrowserWindow.location.href.Contains((string)task.TaskUID))
+                                                if (window.location.href.Contains((string)task.TaskUID))
                                                 {
                                                     // while searching, allow to reload the search
-                                                    Router.Navigate(BrowserWindow.location.href, true);
+                                                    Router.Navigate(window.location.href, true);
                                                 }
                                             }),
                                         new SidebarButton(icon: UIcons.Settings, text: T.t("Manage"))
@@ -1587,7 +1588,7 @@ public class SpacesView : IComponent
                             var emailSid = Sources.GetSourceDisplay(task.Source);
                             var sidebarItem = ToSidebarItem("EMAIL_ARCHIVE_SPACE_" + (string)task.TaskUID, emailSid, DefaultRoutes.Spaces.ForEmailArchiveSpace(task.TaskUID, task.RootFolderUID, null), false, false, commands);
                             // Selection is decided by whether the hash contains this task's UID.
-                            sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = emailSpacesItems.Any(e => BrowserWindow.location.hash.Contains((string)task.TaskUID)));
+                            sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = emailSpacesItems.Any(e => window.location.hash.Contains((string)task.TaskUID)));
 
                             inboxNav?.Add(sidebarItem);
                         }
@@ -1644,10 +1645,10 @@ public class SpacesView : IComponent
                                                 API.DataSources.RunImmediately(task.TaskUID).FireAndForget();
 
                                                 UI.Toast().Success(T.t("Checking for new data in the background"));
-                                                if (BrowserWindow.location.href.Contains((string)task.TaskUID))
+                                                if (window.location.href.Contains((string)task.TaskUID))
                                                 {
                                                     // while searching, allow to reload the search
-                                                    Router.Navigate(BrowserWindow.location.href, true);
+                                                    Router.Navigate(window.location.href, true);
                                                 }
                                             }),
                                         new SidebarButton(icon: UIcons.Settings, text: T.t("Manage"))
@@ -1658,7 +1659,7 @@ public class SpacesView : IComponent
                                             })
                                     })
                             });
-                        sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = BrowserWindow.location.hash.StartsWith(url));
+                        sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = window.location.hash.StartsWith(url));
 
                         AddToRightPlace(task, taskType, sidebarItem, appsNav, rssNav, inboxNav, calendarNav, spacesNav);
                         break;
@@ -1690,7 +1691,7 @@ public class SpacesView : IComponent
                         var sidebarItem = string.IsNullOrWhiteSpace(fTask.Image)
                             ? SidebarItem("SAVED_SEARCH_" + (string)fTask.TaskUID, new ConstantObservable<string>(fTask.DisplayName), fTask.FaIcon, url, badge, commands, keepRawName: true)
                             : SidebarItemImage("SAVED_SEARCH_" + (string)fTask.TaskUID, new ConstantObservable<string>(fTask.DisplayName), fTask.Image, url, badge, commands, keepRawName: true);
-                        sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = BrowserWindow.location.hash.StartsWith(url));
+                        sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = window.location.hash.StartsWith(url));
 
                         // Years up to 2000 are treated as no real update date, and the tooltip
                         // shows the name alone.
@@ -1752,7 +1753,7 @@ public class SpacesView : IComponent
                         var sidebarItem = string.IsNullOrWhiteSpace(task.Image)
                             ? SidebarItem(id, new ConstantObservable<string>(task.DisplayName), task.FaIcon, url, badge, commands, keepRawName: true)
                             : SidebarItemImage(id, new ConstantObservable<string>(task.DisplayName), task.Image, url, badge, commands, keepRawName: true);
-                        sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = BrowserWindow.location.hash.StartsWith(url));
+                        sidebarRefreshSelectionItems.Add(() => sidebarItem.IsSelected = window.location.hash.StartsWith(url));
 
                         sidebarItem.Tooltip(task.DisplayName);
 
@@ -1912,7 +1913,7 @@ public class SpacesView : IComponent
                         {
                             // Email archiving on ctrl-drag applies only from the inbox or home
                             // pages in the desktop app.
-                            if (!BrowserWindow.location.href.Contains("#/inboxes") && !BrowserWindow.location.href.Contains("#/home"))
+                            if (!window.location.href.Contains("#/inboxes") && !window.location.href.Contains("#/home"))
                             {
                                 continue;
                             }
@@ -1927,7 +1928,7 @@ public class SpacesView : IComponent
 
                 // The highlight classes are removed 500 ms later so the drop feedback is visible
                 // briefly.
-                BrowserWindow.setTimeout(_ =>
+                window.setTimeout(_ =>
                 {
                     element.classList.remove("drag-is-over-space");
                     element.classList.remove("drag-is-over-space-dropped");

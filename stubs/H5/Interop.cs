@@ -20,6 +20,14 @@ namespace H5
         private static partial object GetAny(JSObject o, string key);
         [JSImport("globalThis.H5Interop.get")]
         private static partial JSObject GetObj(JSObject o, string key);
+        [JSImport("globalThis.H5Interop.writeO")] [return: JSMarshalAs<JSType.Any>]
+        private static partial object WriteData(string code, [JSMarshalAs<JSType.Array<JSType.Any>>] object[] args);
+        [JSImport("globalThis.H5Interop.getO")] [return: JSMarshalAs<JSType.Any>]
+        private static partial object GetData(JSObject o, string key);
+        [JSImport("globalThis.H5Interop.callO")] [return: JSMarshalAs<JSType.Any>]
+        private static partial object CallData(JSObject o, string key, [JSMarshalAs<JSType.Array<JSType.Any>>] object[] args);
+        [JSImport("globalThis.H5Interop.invokeO")] [return: JSMarshalAs<JSType.Any>]
+        private static partial object InvokeData(JSObject f, [JSMarshalAs<JSType.Any>] object self, [JSMarshalAs<JSType.Array<JSType.Any>>] object[] args);
         [JSImport("globalThis.H5Interop.set")]
         private static partial void SetAny(JSObject o, string key, [JSMarshalAs<JSType.Any>] object value);
         [JSImport("globalThis.H5Interop.del")]
@@ -50,6 +58,12 @@ namespace H5
         private static partial string Kinds(JSObject v);
         [JSImport("globalThis.H5Interop.getWrapper")] [return: JSMarshalAs<JSType.Any>]
         private static partial object GetWrapperJs(JSObject o);
+        [JSImport("globalThis.H5Interop.wrapperOrKinds")] [return: JSMarshalAs<JSType.Any>]
+        private static partial object WrapperOrKindsJs(JSObject o);
+        [JSImport("globalThis.H5Interop.getState")] [return: JSMarshalAs<JSType.Any>]
+        private static partial object GetStateJs(JSObject o);
+        [JSImport("globalThis.H5Interop.setState")]
+        private static partial void SetStateJs(JSObject o, [JSMarshalAs<JSType.Any>] object state);
         [JSImport("globalThis.H5Interop.setWrapper")]
         private static partial void SetWrapperJs(JSObject o, [JSMarshalAs<JSType.Any>] object w);
         [JSImport("globalThis.H5Interop.obj")]
@@ -66,23 +80,43 @@ namespace H5
 
         // ---- calls, with the result converted to T ----
         public static object Write(string code, object[] args, Type t)
-            => WantsObject(t) ? FromJs(WriteObj(code, ToJsArgs(args)), t) : FromJs(WriteAny(code, ToJsArgs(args)), t);
+            => WantsObject(t) ? FromJs(WriteObj(code, ToJsArgs(args)), t) : FromJs(WantsData(t) ? WriteData(code, ToJsArgs(args)) : WriteAny(code, ToJsArgs(args)), t);
         public static T Get<T>(JSObject o, string key) => (T)Get(o, key, typeof(T));
         public static object Get(JSObject o, string key, Type t)
-            => WantsObject(t) ? FromJs(GetObj(o, key), t) : FromJs(GetAny(o, key), t);
+            => WantsObject(t) ? FromJs(GetObj(o, key), t) : FromJs(WantsData(t) ? GetData(o, key) : GetAny(o, key), t);
         public static void Set(JSObject o, string key, object value) => SetAny(o, key, ToJs(value));
         public static T Call<T>(JSObject o, string key, params object[] args) => (T)Call(o, key, typeof(T), args);
         public static object Call(JSObject o, string key, Type t, object[] args)
-            => WantsObject(t) ? FromJs(CallObj(o, key, ToJsArgs(args)), t) : FromJs(CallAny(o, key, ToJsArgs(args)), t);
+            => WantsObject(t) ? FromJs(CallObj(o, key, ToJsArgs(args)), t) : FromJs(WantsData(t) ? CallData(o, key, ToJsArgs(args)) : CallAny(o, key, ToJsArgs(args)), t);
         public static void CallVoid(JSObject o, string key, params object[] args) => CallAny(o, key, ToJsArgs(args));
         public static object Invoke(JSObject f, object self, object[] args, Type t)
-            => WantsObject(t) ? FromJs(InvokeObj(f, ToJs(self), ToJsArgs(args)), t) : FromJs(InvokeAny(f, ToJs(self), ToJsArgs(args)), t);
+            => WantsObject(t) ? FromJs(InvokeObj(f, ToJs(self), ToJsArgs(args)), t) : FromJs(WantsData(t) ? InvokeData(f, ToJs(self), ToJsArgs(args)) : InvokeAny(f, ToJs(self), ToJsArgs(args)), t);
         public static JSObject New(string ctorPath, params object[] args) => ConstructJs(ctorPath, ToJsArgs(args));
         public static JSObject New(JSObject ctor, params object[] args) => ConstructJs(ctor, ToJsArgs(args));
         public static JSObject NewObject() => MakeObj(Array.Empty<string>(), Array.Empty<object>());
 
         private static bool WantsObject(Type t)
             => typeof(JSWrapper).IsAssignableFrom(t) || t == typeof(JSObject) || typeof(Delegate).IsAssignableFrom(t) && t != typeof(Delegate);
+
+        // A C# data class, read member by member from a plain JS object (or array-like with extra properties).
+        private static readonly Dictionary<Type, bool> _wantsData = new();
+        private static bool WantsData(Type t)
+        {
+            lock (_wantsData)
+            {
+                if (_wantsData.TryGetValue(t, out var r)) return r;
+                if (t.IsArray) return _wantsData[t] = WantsDataElement(t.GetElementType());
+                r = t.IsClass && !t.IsAbstract && t != typeof(string) && t != typeof(object)
+                    && !typeof(JSWrapper).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && !typeof(IEnumerable).IsAssignableFrom(t)
+                    && t.GetConstructor(Type.EmptyTypes) != null;
+                return _wantsData[t] = r;
+            }
+        }
+
+        private static bool WantsDataElement(Type e) => e.IsArray ? WantsDataElement(e.GetElementType()) : !e.IsArray && WantsDataNoLock(e);
+        private static bool WantsDataNoLock(Type t)
+            => t.IsClass && !t.IsAbstract && t != typeof(string) && t != typeof(object) && !typeof(JSWrapper).IsAssignableFrom(t)
+               && !typeof(Delegate).IsAssignableFrom(t) && !typeof(IEnumerable).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null;
 
         // ---- C# -> JS ----
         internal static object[] ToJsArgs(object[] args)
@@ -125,15 +159,24 @@ namespace H5
         {
             var names = new List<string>();
             var values = new List<object>();
+            // As the toolchain did, an [ObjectLiteral] carries only the members that were set, here: those not at their default.
+            var onlySet = t.GetCustomAttribute<ObjectLiteralAttribute>(true) != null;
             foreach (var m in DataMembers(t))
             {
-                var val = m is FieldInfo f ? f.GetValue(v) : ((PropertyInfo)m).GetValue(v);
-                if (val == null && t.GetCustomAttribute<ObjectLiteralAttribute>(true) is { } ol && ol.Mode == ObjectCreateMode.Plain) continue;
+                object val;
+                try { val = m is FieldInfo f ? f.GetValue(v) : ((PropertyInfo)m).GetValue(v); } catch { continue; }
+                var mt = m is FieldInfo f2 ? f2.FieldType : ((PropertyInfo)m).PropertyType;
+                if (onlySet && (val == null || mt.IsValueType && Nullable.GetUnderlyingType(mt) == null && val.Equals(Activator.CreateInstance(mt)))) continue;
                 names.Add(JsName(m));
                 values.Add(ToJs(val));
             }
+            if (Expandos.TryGetValue(v, out var extra))
+                foreach (var kv in extra) { names.Add(kv.Key); values.Add(ToJs(kv.Value)); }
             return MakeObj(names.ToArray(), values.ToArray());
         }
+
+        // JS properties added (Script.Set) to C# objects that have no such member.
+        internal static readonly ConditionalWeakTable<object, Dictionary<string, object>> Expandos = new();
 
         internal static IEnumerable<MemberInfo> DataMembers(Type t)
         {
@@ -157,8 +200,7 @@ namespace H5
             {
                 Emit.StringNameLowerCase or Emit.NameLowerCase => name.ToLowerInvariant(),
                 Emit.StringNameUpperCase or Emit.NameUpperCase => name.ToUpperInvariant(),
-                Emit.StringNamePreserveCase or Emit.NamePreserveCase => name,
-                _ => name.Length > 0 ? char.ToLowerInvariant(name[0]) + name.Substring(1) : name,
+                _ => name, // H5 keeps C# names as they are
             };
         }
 
@@ -173,9 +215,12 @@ namespace H5
             return f;
         }
 
+        private static readonly Dictionary<MethodInfo, ParameterInfo[]> _params = new();
+
         private static object CallDelegate(Delegate d, JSObject info)
         {
-            var ps = d.Method.GetParameters();
+            ParameterInfo[] ps;
+            lock (_params) if (!_params.TryGetValue(d.Method, out ps)) _params[d.Method] = ps = d.Method.GetParameters();
             // A closed static delegate's Method has one extra first parameter.
             var offset = d.Method.IsStatic && d.Target != null && ps.Length > 0 ? 1 : 0;
             var n = ps.Length - offset;
@@ -235,7 +280,7 @@ namespace H5
             var nt = Nullable.GetUnderlyingType(t);
             if (v == null) return t.IsValueType && nt == null ? Activator.CreateInstance(t) : null;
             if (nt != null) t = nt;
-            if (t.IsInstanceOfType(v) && !(v is JSObject && t == typeof(object)) && !(v is object[] && t == typeof(object))) return v;
+            if (t.IsInstanceOfType(v) && !(v is JSObject && t == typeof(object)) && !(v is object[] && (t == typeof(object) || t.IsArray))) return v;
 
             if (v is JSObject jo)
             {
@@ -249,7 +294,14 @@ namespace H5
                     for (int i = 0; i < len; i++) arr.SetValue(Get(jo, i.ToString(), et), i);
                     return arr;
                 }
+                if (t == typeof(bool)) return true; // a JS object is truthy
                 if (t == typeof(string)) return Call<string>(Global, "String", jo);
+                if (IsStringDictionary(t, out var dvt))
+                {
+                    var dict = (IDictionary)Activator.CreateInstance(t);
+                    foreach (var k in Keys(jo)) dict[k] = Get(jo, k, dvt);
+                    return dict;
+                }
                 if (t.IsPrimitive || t == typeof(decimal) || t.IsEnum) return FromJs(Call<object>(Global, "Number", jo), t);
                 if (t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null) return FromPlainObject(jo, t);
                 return jo;
@@ -298,6 +350,26 @@ namespace H5
             var op = t.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == t && m.GetParameters()[0].ParameterType.IsInstanceOfType(v));
             if (op != null) return op.Invoke(null, new[] { v });
             if (t == typeof(DateTime) && v is double ms) return DateTime.UnixEpoch.AddMilliseconds(ms);
+            if (v is IDictionary src && IsStringDictionary(t, out var vt))
+            {
+                var dict = (IDictionary)Activator.CreateInstance(t);
+                foreach (DictionaryEntry e in src) dict[e.Key?.ToString()] = FromJs(e.Value, vt);
+                return dict;
+            }
+            if (v is not IConvertible && t.IsClass && !t.IsAbstract && t != typeof(string) && t.GetConstructor(Type.EmptyTypes) != null)
+            {
+                // A C# object reinterpreted as another data class: members copied by name.
+                var o = Activator.CreateInstance(t);
+                var from = DataMembers(v.GetType()).ToDictionary(JsName, m => m);
+                foreach (var m in DataMembers(t))
+                {
+                    if (!from.TryGetValue(JsName(m), out var fm)) continue;
+                    var val = fm is FieldInfo ff ? ff.GetValue(v) : ((PropertyInfo)fm).GetValue(v);
+                    if (m is FieldInfo f) { if (!f.IsInitOnly) f.SetValue(o, FromJs(ToJs(val), f.FieldType)); }
+                    else if (m is PropertyInfo p && p.CanWrite) p.SetValue(o, FromJs(ToJs(val), p.PropertyType));
+                }
+                return o;
+            }
             try { return Convert.ChangeType(v, t, System.Globalization.CultureInfo.InvariantCulture); }
             catch { return v; }
         }
@@ -317,6 +389,16 @@ namespace H5
                 return c.Invoke(new object[] { arr });
             }
             return null;
+        }
+
+        private static bool IsStringDictionary(Type t, out Type valueType)
+        {
+            valueType = null;
+            if (!t.IsGenericType || t.IsAbstract || !typeof(IDictionary).IsAssignableFrom(t)) return false;
+            var a = t.GetGenericArguments();
+            if (a.Length != 2 || a[0] != typeof(string)) return false;
+            valueType = a[1];
+            return true;
         }
 
         internal static string JsNumberToString(double d)
@@ -365,6 +447,9 @@ namespace H5
         internal static object GetWrapper(JSObject o) => GetWrapperJs(o);
         internal static void SetWrapper(JSObject o, object w) => SetWrapperJs(o, w);
         internal static string KindsOf(JSObject o) => Kinds(o);
+        internal static object GetState(JSObject o) => GetStateJs(o);
+        internal static void SetState(JSObject o, object state) => SetStateJs(o, state);
+        internal static object WrapperOrKinds(JSObject o) => WrapperOrKindsJs(o);
         internal static bool IsArray(JSObject o) => IsArrayJs(o);
     }
 }

@@ -9,9 +9,25 @@ namespace H5
     public class JSWrapper
     {
         private JSObject _js;
-        private bool _strong;
-        private Dictionary<string, Delegate> _handlers;
-        private Dictionary<string, List<(Delegate d, JSObject fn)>> _listeners;
+        private ListenerState _state;
+
+        // The event handlers set from C# on one JS object, kept on that object so every wrapper of it sees them.
+        private sealed class ListenerState
+        {
+            public readonly Dictionary<string, Delegate> Handlers = new();
+            public readonly Dictionary<string, List<(Delegate d, JSObject fn)>> Listeners = new();
+        }
+
+        private ListenerState State
+        {
+            get
+            {
+                if (_state != null) return _state;
+                _state = Interop.GetState(_js) as ListenerState;
+                if (_state == null) { _state = new ListenerState(); Interop.SetState(_js, _state); }
+                return _state;
+            }
+        }
 
         /// <summary>The wrapped JS object.</summary>
         public JSObject JsObject => _js;
@@ -48,7 +64,7 @@ namespace H5
         public static object Wrap(JSObject js, Type t)
         {
             if (js == null) return null;
-            var cached = Interop.GetWrapper(js);
+            var cached = Interop.WrapperOrKinds(js);
             var existing = cached as JSWrapper ?? (cached is WeakReference<JSWrapper> wr && wr.TryGetTarget(out var w0) ? w0 : null);
             if (existing != null && t.IsInstanceOfType(existing)) return existing;
 
@@ -56,7 +72,7 @@ namespace H5
             lock (_byJsName)
             {
                 Scan();
-                foreach (var k in Interop.KindsOf(js).Split(','))
+                foreach (var k in (cached as string ?? Interop.KindsOf(js)).Split(','))
                     if (_byJsName.TryGetValue(k, out natural)) break;
             }
             Type make;
@@ -68,14 +84,6 @@ namespace H5
             w._js = js;
             if (existing == null) Interop.SetWrapper(js, new WeakReference<JSWrapper>(w));
             return w;
-        }
-
-        // Keeps this wrapper as the one for its JS object while it holds state (event handlers).
-        private void MakeStrong()
-        {
-            if (_strong) return;
-            _strong = true;
-            Interop.SetWrapper(_js, this);
         }
 
         // ---- member access for the wrappers ----
@@ -93,13 +101,12 @@ namespace H5
 
         // ---- events: `el.onclick = ...`, `+=`, `-=` map to add/removeEventListener ----
         protected T GetHandler<T>(string type) where T : Delegate
-            => _handlers != null && _handlers.TryGetValue(type, out var d) ? (T)d : null;
+            => State.Handlers.TryGetValue(type, out var d) ? d as T : null;
 
         protected void SetHandler(string type, Delegate value)
         {
-            MakeStrong();
-            _handlers ??= new();
-            var old = _handlers.TryGetValue(type, out var o) ? new List<Delegate>(o.GetInvocationList()) : new List<Delegate>();
+            var st = State;
+            var old = st.Handlers.TryGetValue(type, out var o) ? new List<Delegate>(o.GetInvocationList()) : new List<Delegate>();
             var added = new List<Delegate>();
             if (value != null)
                 foreach (var d in value.GetInvocationList())
@@ -109,15 +116,14 @@ namespace H5
                 }
             foreach (var d in old) RemoveListener(type, d, false);
             foreach (var d in added) AddListener(type, d, false);
-            if (value == null) _handlers.Remove(type); else _handlers[type] = value;
+            if (value == null) st.Handlers.Remove(type); else st.Handlers[type] = value;
         }
 
         internal void AddListener(string type, Delegate d, object options)
         {
             if (d == null) return;
-            MakeStrong();
-            _listeners ??= new();
-            if (!_listeners.TryGetValue(type, out var list)) _listeners[type] = list = new();
+            var st = State;
+            if (!st.Listeners.TryGetValue(type, out var list)) st.Listeners[type] = list = new();
             var fn = Interop.ToJsFunction(d);
             list.Add((d, fn));
             Interop.CallVoid(_js, "addEventListener", type, fn, options);
@@ -127,7 +133,7 @@ namespace H5
         {
             if (d == null) return;
             JSObject fn = null;
-            if (_listeners != null && _listeners.TryGetValue(type, out var list))
+            if (State.Listeners.TryGetValue(type, out var list))
             {
                 var i = list.FindIndex(x => x.d.Equals(d));
                 if (i >= 0) { fn = list[i].fn; list.RemoveAt(i); }
@@ -136,5 +142,11 @@ namespace H5
         }
 
         public override string ToString() => Interop.Call<string>(Interop.Global, "String", _js);
+
+        // Two wrappers of one JS object are equal (the runtime keeps one JSObject per JS object).
+        public override bool Equals(object obj) => obj is JSWrapper w && (ReferenceEquals(this, w) || _js != null && ReferenceEquals(_js, w._js));
+        public override int GetHashCode() => _js?.GetHashCode() ?? 0;
+        public static bool operator ==(JSWrapper a, JSWrapper b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(JSWrapper a, JSWrapper b) => !(a == b);
     }
 }

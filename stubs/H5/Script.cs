@@ -27,7 +27,7 @@ namespace H5
             {
                 FieldInfo f => Convert<T>(f.GetValue(o)),
                 PropertyInfo p => Convert<T>(p.GetValue(o)),
-                _ => default,
+                _ => Interop.Expandos.TryGetValue(o, out var x) && x.TryGetValue(name, out var v) ? Convert<T>(v) : default,
             };
         }
 
@@ -42,8 +42,9 @@ namespace H5
             }
             switch (FindMember(o.GetType(), name))
             {
-                case FieldInfo f: f.SetValue(o, Convert(value, f.FieldType)); break;
+                case FieldInfo f when !f.IsInitOnly: f.SetValue(o, Convert(value, f.FieldType)); break;
                 case PropertyInfo p when p.CanWrite: p.SetValue(o, Convert(value, p.PropertyType)); break;
+                default: Interop.Expandos.GetOrCreateValue(o)[name] = value; break;
             }
         }
 

@@ -55,6 +55,8 @@ namespace H5.Core
 
         public partial class URLSearchParams : JSWrapper
         {
+            public URLSearchParams(string init) : base(Interop.New("URLSearchParams", init)) { }
+            protected URLSearchParams() { }
             public string get(string name) => Call<string>("get", name);
             public bool has(string name) => Call<bool>("has", name);
             public void set(string name, string value) => Call("set", name, value);

@@ -21,27 +21,32 @@ namespace H5.Core
             public string this[int index] => Get<string>(index.ToString());
         }
 
-        public partial class NodeList : JSWrapper
+        public partial class NodeList : JSWrapper, System.Collections.Generic.IEnumerable<Node>
         {
             public double length => Get<double>("length");
             public Node item(double index) => Call<Node>("item", index);
             public Node this[int index] => Get<Node>(index.ToString());
             public System.Collections.Generic.IEnumerator<Node> GetEnumerator() { var n = (int)length; for (int i = 0; i < n; i++) yield return this[i]; }
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
-        public partial class NodeListOf<T> : NodeList where T : Node
+        public partial class NodeListOf<T> : JSWrapper, System.Collections.Generic.IEnumerable<T> where T : Node
         {
-            public new T this[int index] => Get<T>(index.ToString());
-            public new System.Collections.Generic.IEnumerator<T> GetEnumerator() { var n = (int)length; for (int i = 0; i < n; i++) yield return this[i]; }
+            public double length => Get<double>("length");
+            public T item(double index) => Call<T>("item", index);
+            public T this[int index] => Get<T>(index.ToString());
+            public System.Collections.Generic.IEnumerator<T> GetEnumerator() { var n = (int)length; for (int i = 0; i < n; i++) yield return this[i]; }
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
-        public partial class HTMLCollection : JSWrapper
+        public partial class HTMLCollection : JSWrapper, System.Collections.Generic.IEnumerable<Element>
         {
             public double length => Get<double>("length");
             public Element item(double index) => Call<Element>("item", index);
             public Element namedItem(string name) => Call<Element>("namedItem", name);
             public Element this[int index] => Get<Element>(index.ToString());
             public System.Collections.Generic.IEnumerator<Element> GetEnumerator() { var n = (int)length; for (int i = 0; i < n; i++) yield return this[i]; }
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         public partial class DOMStringMap : JSWrapper
@@ -51,6 +56,8 @@ namespace H5.Core
 
         public partial class ClientRect : JSWrapper
         {
+            protected ClientRect() { }
+            protected ClientRect(JSObject js) : base(js) { }
             public double width { get => Get<double>("width"); set => Set("width", value); }
             public double height { get => Get<double>("height"); set => Set("height", value); }
             public double top { get => Get<double>("top"); set => Set("top", value); }
@@ -61,6 +68,8 @@ namespace H5.Core
 
         public partial class DOMRect : ClientRect
         {
+            public DOMRect() : base(Interop.New("DOMRect")) { }
+            public DOMRect(double x, double y, double width, double height) : base(Interop.New("DOMRect", x, y, width, height)) { }
             public double x { get => Get<double>("x"); set => Set("x", value); }
             public double y { get => Get<double>("y"); set => Set("y", value); }
         }

@@ -31,6 +31,7 @@ namespace H5.Core
             public Range createRange() => Call<Range>("createRange");
             public Element getElementById(string elementId) => Call<Element>("getElementById", elementId);
             public Element querySelector(string selectors) => Call<Element>("querySelector", selectors);
+            public T querySelector<T>(string selectors) where T : Element => Call<T>("querySelector", selectors);
             public NodeListOf<Element> querySelectorAll(string selectors) => Call<NodeListOf<Element>>("querySelectorAll", selectors);
             public HTMLCollection getElementsByTagName(string name) => Call<HTMLCollection>("getElementsByTagName", name);
             public HTMLCollection getElementsByClassName(string classNames) => Call<HTMLCollection>("getElementsByClassName", classNames);

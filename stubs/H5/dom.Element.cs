@@ -37,6 +37,7 @@ namespace H5.Core
             public bool toggleAttribute(string name) => Call<bool>("toggleAttribute", name);
             public DOMRect getBoundingClientRect() => Call<DOMRect>("getBoundingClientRect");
             public Element querySelector(string selectors) => Call<Element>("querySelector", selectors);
+            public T querySelector<T>(string selectors) where T : Element => Call<T>("querySelector", selectors);
             public NodeListOf<Element> querySelectorAll(string selectors) => Call<NodeListOf<Element>>("querySelectorAll", selectors);
             public HTMLCollection getElementsByTagName(string name) => Call<HTMLCollection>("getElementsByTagName", name);
             public HTMLCollection getElementsByClassName(string classNames) => Call<HTMLCollection>("getElementsByClassName", classNames);

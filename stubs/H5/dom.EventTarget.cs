@@ -15,55 +15,100 @@ namespace H5.Core
             public void addEventListener(string type, Action listener) => AddListener(type, listener, false);
             public void addEventListener(string type, EventListener listener) => AddListener(type, listener?.Handler, false);
             public void addEventListener(string type, EventListener listener, bool useCapture) => AddListener(type, listener?.Handler, useCapture);
+            public void addEventListener<T>(string type, Action<T> listener) where T : Event => AddListener(type, listener, false);
+            public void removeEventListener<T>(string type, Action<T> listener) where T : Event => RemoveListener(type, listener, false);
             public void removeEventListener(string type, Action<Event> listener) => RemoveListener(type, listener, false);
             public void removeEventListener(string type, Action<Event> listener, bool useCapture) => RemoveListener(type, listener, useCapture);
             public void removeEventListener(string type, Action listener) => RemoveListener(type, listener, false);
             public void removeEventListener(string type, EventListener listener) => RemoveListener(type, listener?.Handler, false);
             public void removeEventListener(string type, EventListener listener, bool useCapture) => RemoveListener(type, listener?.Handler, useCapture);
             public bool dispatchEvent(Event evt) => Call<bool>("dispatchEvent", evt);
-            public Action<MouseEvent> onclick { get => GetHandler<Action<MouseEvent>>("click"); set => SetHandler("click", value); }
-            public Action<MouseEvent> ondblclick { get => GetHandler<Action<MouseEvent>>("dblclick"); set => SetHandler("dblclick", value); }
-            public Action<MouseEvent> oncontextmenu { get => GetHandler<Action<MouseEvent>>("contextmenu"); set => SetHandler("contextmenu", value); }
-            public Action<MouseEvent> onmousedown { get => GetHandler<Action<MouseEvent>>("mousedown"); set => SetHandler("mousedown", value); }
-            public Action<MouseEvent> onmouseup { get => GetHandler<Action<MouseEvent>>("mouseup"); set => SetHandler("mouseup", value); }
-            public Action<MouseEvent> onmousemove { get => GetHandler<Action<MouseEvent>>("mousemove"); set => SetHandler("mousemove", value); }
-            public Action<MouseEvent> onmouseenter { get => GetHandler<Action<MouseEvent>>("mouseenter"); set => SetHandler("mouseenter", value); }
-            public Action<MouseEvent> onmouseleave { get => GetHandler<Action<MouseEvent>>("mouseleave"); set => SetHandler("mouseleave", value); }
-            public Action<MouseEvent> onmouseover { get => GetHandler<Action<MouseEvent>>("mouseover"); set => SetHandler("mouseover", value); }
-            public Action<MouseEvent> onmouseout { get => GetHandler<Action<MouseEvent>>("mouseout"); set => SetHandler("mouseout", value); }
-            public Action<WheelEvent> onwheel { get => GetHandler<Action<WheelEvent>>("wheel"); set => SetHandler("wheel", value); }
-            public Action<KeyboardEvent> onkeydown { get => GetHandler<Action<KeyboardEvent>>("keydown"); set => SetHandler("keydown", value); }
-            public Action<KeyboardEvent> onkeyup { get => GetHandler<Action<KeyboardEvent>>("keyup"); set => SetHandler("keyup", value); }
-            public Action<KeyboardEvent> onkeypress { get => GetHandler<Action<KeyboardEvent>>("keypress"); set => SetHandler("keypress", value); }
-            public Action<FocusEvent> onfocus { get => GetHandler<Action<FocusEvent>>("focus"); set => SetHandler("focus", value); }
-            public Action<FocusEvent> onblur { get => GetHandler<Action<FocusEvent>>("blur"); set => SetHandler("blur", value); }
-            public Action<Event> oninput { get => GetHandler<Action<Event>>("input"); set => SetHandler("input", value); }
-            public Action<Event> onchange { get => GetHandler<Action<Event>>("change"); set => SetHandler("change", value); }
-            public Action<Event> onscroll { get => GetHandler<Action<Event>>("scroll"); set => SetHandler("scroll", value); }
-            public Action<Event> onresize { get => GetHandler<Action<Event>>("resize"); set => SetHandler("resize", value); }
-            public Action<Event> onload { get => GetHandler<Action<Event>>("load"); set => SetHandler("load", value); }
-            public Action<ErrorEvent> onerror { get => GetHandler<Action<ErrorEvent>>("error"); set => SetHandler("error", value); }
-            public Action<Event> onsubmit { get => GetHandler<Action<Event>>("submit"); set => SetHandler("submit", value); }
-            public Action<ClipboardEvent> onpaste { get => GetHandler<Action<ClipboardEvent>>("paste"); set => SetHandler("paste", value); }
-            public Action<ClipboardEvent> oncopy { get => GetHandler<Action<ClipboardEvent>>("copy"); set => SetHandler("copy", value); }
-            public Action<ClipboardEvent> oncut { get => GetHandler<Action<ClipboardEvent>>("cut"); set => SetHandler("cut", value); }
-            public Action<DragEvent> ondrag { get => GetHandler<Action<DragEvent>>("drag"); set => SetHandler("drag", value); }
-            public Action<DragEvent> ondragstart { get => GetHandler<Action<DragEvent>>("dragstart"); set => SetHandler("dragstart", value); }
-            public Action<DragEvent> ondragend { get => GetHandler<Action<DragEvent>>("dragend"); set => SetHandler("dragend", value); }
-            public Action<DragEvent> ondragenter { get => GetHandler<Action<DragEvent>>("dragenter"); set => SetHandler("dragenter", value); }
-            public Action<DragEvent> ondragleave { get => GetHandler<Action<DragEvent>>("dragleave"); set => SetHandler("dragleave", value); }
-            public Action<DragEvent> ondragover { get => GetHandler<Action<DragEvent>>("dragover"); set => SetHandler("dragover", value); }
-            public Action<DragEvent> ondrop { get => GetHandler<Action<DragEvent>>("drop"); set => SetHandler("drop", value); }
-            public Action<PointerEvent> onpointerdown { get => GetHandler<Action<PointerEvent>>("pointerdown"); set => SetHandler("pointerdown", value); }
-            public Action<PointerEvent> onpointerup { get => GetHandler<Action<PointerEvent>>("pointerup"); set => SetHandler("pointerup", value); }
-            public Action<PointerEvent> onpointermove { get => GetHandler<Action<PointerEvent>>("pointermove"); set => SetHandler("pointermove", value); }
-            public Action<TouchEvent> ontouchstart { get => GetHandler<Action<TouchEvent>>("touchstart"); set => SetHandler("touchstart", value); }
-            public Action<TouchEvent> ontouchend { get => GetHandler<Action<TouchEvent>>("touchend"); set => SetHandler("touchend", value); }
-            public Action<TouchEvent> ontouchmove { get => GetHandler<Action<TouchEvent>>("touchmove"); set => SetHandler("touchmove", value); }
-            public Action<BeforeUnloadEvent> onbeforeunload { get => GetHandler<Action<BeforeUnloadEvent>>("beforeunload"); set => SetHandler("beforeunload", value); }
-            public Action<Event> onhashchange { get => GetHandler<Action<Event>>("hashchange"); set => SetHandler("hashchange", value); }
-            public Action<Event> onpopstate { get => GetHandler<Action<Event>>("popstate"); set => SetHandler("popstate", value); }
-            public Action<Event> onselectstart { get => GetHandler<Action<Event>>("selectstart"); set => SetHandler("selectstart", value); }
+            public delegate void onclickFn(MouseEvent ev);
+            public onclickFn onclick { get => GetHandler<onclickFn>("click"); set => SetHandler("click", value); }
+            public delegate void ondblclickFn(MouseEvent ev);
+            public ondblclickFn ondblclick { get => GetHandler<ondblclickFn>("dblclick"); set => SetHandler("dblclick", value); }
+            public delegate void oncontextmenuFn(PointerEvent ev);
+            public oncontextmenuFn oncontextmenu { get => GetHandler<oncontextmenuFn>("contextmenu"); set => SetHandler("contextmenu", value); }
+            public delegate void onmousedownFn(MouseEvent ev);
+            public onmousedownFn onmousedown { get => GetHandler<onmousedownFn>("mousedown"); set => SetHandler("mousedown", value); }
+            public delegate void onmouseupFn(MouseEvent ev);
+            public onmouseupFn onmouseup { get => GetHandler<onmouseupFn>("mouseup"); set => SetHandler("mouseup", value); }
+            public delegate void onmousemoveFn(MouseEvent ev);
+            public onmousemoveFn onmousemove { get => GetHandler<onmousemoveFn>("mousemove"); set => SetHandler("mousemove", value); }
+            public delegate void onmouseenterFn(MouseEvent ev);
+            public onmouseenterFn onmouseenter { get => GetHandler<onmouseenterFn>("mouseenter"); set => SetHandler("mouseenter", value); }
+            public delegate void onmouseleaveFn(MouseEvent ev);
+            public onmouseleaveFn onmouseleave { get => GetHandler<onmouseleaveFn>("mouseleave"); set => SetHandler("mouseleave", value); }
+            public delegate void onmouseoverFn(MouseEvent ev);
+            public onmouseoverFn onmouseover { get => GetHandler<onmouseoverFn>("mouseover"); set => SetHandler("mouseover", value); }
+            public delegate void onmouseoutFn(MouseEvent ev);
+            public onmouseoutFn onmouseout { get => GetHandler<onmouseoutFn>("mouseout"); set => SetHandler("mouseout", value); }
+            public delegate void onwheelFn(WheelEvent ev);
+            public onwheelFn onwheel { get => GetHandler<onwheelFn>("wheel"); set => SetHandler("wheel", value); }
+            public delegate void onkeydownFn(KeyboardEvent ev);
+            public onkeydownFn onkeydown { get => GetHandler<onkeydownFn>("keydown"); set => SetHandler("keydown", value); }
+            public delegate void onkeyupFn(KeyboardEvent ev);
+            public onkeyupFn onkeyup { get => GetHandler<onkeyupFn>("keyup"); set => SetHandler("keyup", value); }
+            public delegate void onkeypressFn(KeyboardEvent ev);
+            public onkeypressFn onkeypress { get => GetHandler<onkeypressFn>("keypress"); set => SetHandler("keypress", value); }
+            public delegate void onfocusFn(FocusEvent ev);
+            public onfocusFn onfocus { get => GetHandler<onfocusFn>("focus"); set => SetHandler("focus", value); }
+            public delegate void onblurFn(FocusEvent ev);
+            public onblurFn onblur { get => GetHandler<onblurFn>("blur"); set => SetHandler("blur", value); }
+            public delegate void oninputFn(Event ev);
+            public oninputFn oninput { get => GetHandler<oninputFn>("input"); set => SetHandler("input", value); }
+            public delegate void onchangeFn(Event ev);
+            public onchangeFn onchange { get => GetHandler<onchangeFn>("change"); set => SetHandler("change", value); }
+            public delegate void onscrollFn(Event ev);
+            public onscrollFn onscroll { get => GetHandler<onscrollFn>("scroll"); set => SetHandler("scroll", value); }
+            public delegate void onresizeFn(Event ev);
+            public onresizeFn onresize { get => GetHandler<onresizeFn>("resize"); set => SetHandler("resize", value); }
+            public delegate void onloadFn(Event ev);
+            public onloadFn onload { get => GetHandler<onloadFn>("load"); set => SetHandler("load", value); }
+            public delegate void onerrorFn(ErrorEvent ev);
+            public onerrorFn onerror { get => GetHandler<onerrorFn>("error"); set => SetHandler("error", value); }
+            public delegate void onsubmitFn(Event ev);
+            public onsubmitFn onsubmit { get => GetHandler<onsubmitFn>("submit"); set => SetHandler("submit", value); }
+            public delegate void onpasteFn(ClipboardEvent ev);
+            public onpasteFn onpaste { get => GetHandler<onpasteFn>("paste"); set => SetHandler("paste", value); }
+            public delegate void oncopyFn(ClipboardEvent ev);
+            public oncopyFn oncopy { get => GetHandler<oncopyFn>("copy"); set => SetHandler("copy", value); }
+            public delegate void oncutFn(ClipboardEvent ev);
+            public oncutFn oncut { get => GetHandler<oncutFn>("cut"); set => SetHandler("cut", value); }
+            public delegate void ondragFn(DragEvent ev);
+            public ondragFn ondrag { get => GetHandler<ondragFn>("drag"); set => SetHandler("drag", value); }
+            public delegate void ondragstartFn(DragEvent ev);
+            public ondragstartFn ondragstart { get => GetHandler<ondragstartFn>("dragstart"); set => SetHandler("dragstart", value); }
+            public delegate void ondragendFn(DragEvent ev);
+            public ondragendFn ondragend { get => GetHandler<ondragendFn>("dragend"); set => SetHandler("dragend", value); }
+            public delegate void ondragenterFn(DragEvent ev);
+            public ondragenterFn ondragenter { get => GetHandler<ondragenterFn>("dragenter"); set => SetHandler("dragenter", value); }
+            public delegate void ondragleaveFn(DragEvent ev);
+            public ondragleaveFn ondragleave { get => GetHandler<ondragleaveFn>("dragleave"); set => SetHandler("dragleave", value); }
+            public delegate void ondragoverFn(DragEvent ev);
+            public ondragoverFn ondragover { get => GetHandler<ondragoverFn>("dragover"); set => SetHandler("dragover", value); }
+            public delegate void ondropFn(DragEvent ev);
+            public ondropFn ondrop { get => GetHandler<ondropFn>("drop"); set => SetHandler("drop", value); }
+            public delegate void onpointerdownFn(PointerEvent ev);
+            public onpointerdownFn onpointerdown { get => GetHandler<onpointerdownFn>("pointerdown"); set => SetHandler("pointerdown", value); }
+            public delegate void onpointerupFn(PointerEvent ev);
+            public onpointerupFn onpointerup { get => GetHandler<onpointerupFn>("pointerup"); set => SetHandler("pointerup", value); }
+            public delegate void onpointermoveFn(PointerEvent ev);
+            public onpointermoveFn onpointermove { get => GetHandler<onpointermoveFn>("pointermove"); set => SetHandler("pointermove", value); }
+            public delegate void ontouchstartFn(TouchEvent ev);
+            public ontouchstartFn ontouchstart { get => GetHandler<ontouchstartFn>("touchstart"); set => SetHandler("touchstart", value); }
+            public delegate void ontouchendFn(TouchEvent ev);
+            public ontouchendFn ontouchend { get => GetHandler<ontouchendFn>("touchend"); set => SetHandler("touchend", value); }
+            public delegate void ontouchmoveFn(TouchEvent ev);
+            public ontouchmoveFn ontouchmove { get => GetHandler<ontouchmoveFn>("touchmove"); set => SetHandler("touchmove", value); }
+            public delegate void onbeforeunloadFn(BeforeUnloadEvent ev);
+            public onbeforeunloadFn onbeforeunload { get => GetHandler<onbeforeunloadFn>("beforeunload"); set => SetHandler("beforeunload", value); }
+            public delegate void onhashchangeFn(Event ev);
+            public onhashchangeFn onhashchange { get => GetHandler<onhashchangeFn>("hashchange"); set => SetHandler("hashchange", value); }
+            public delegate void onpopstateFn(Event ev);
+            public onpopstateFn onpopstate { get => GetHandler<onpopstateFn>("popstate"); set => SetHandler("popstate", value); }
+            public delegate void onselectstartFn(Event ev);
+            public onselectstartFn onselectstart { get => GetHandler<onselectstartFn>("selectstart"); set => SetHandler("selectstart", value); }
         }
 
         public partial class EventListener

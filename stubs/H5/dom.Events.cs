@@ -11,6 +11,7 @@ namespace H5.Core
         public partial class Event : JSWrapper
         {
             public Event(string type) : base(Interop.New("Event", type)) { }
+            protected Event(JSObject js) : base(js) { }
             protected Event() { }
             public string type => Get<string>("type");
             public EventTarget target => Get<EventTarget>("target");
@@ -31,12 +32,16 @@ namespace H5.Core
 
         public partial class UIEvent : Event
         {
+            protected UIEvent() { }
+            protected UIEvent(JSObject js) : base(js) { }
             public double detail => Get<double>("detail");
             public Window view => Get<Window>("view");
         }
 
         public partial class MouseEvent : UIEvent
         {
+            public MouseEvent(string type) : base(Interop.New("MouseEvent", type)) { }
+            protected MouseEvent() { }
             public double button => Get<double>("button");
             public double buttons => Get<double>("buttons");
             public double clientX => Get<double>("clientX");
@@ -157,10 +162,12 @@ namespace H5.Core
             public void setDragImage(Element image, double x, double y) => Call("setDragImage", image, x, y);
         }
 
-        public partial class DataTransferItemList : JSWrapper
+        public partial class DataTransferItemList : JSWrapper, System.Collections.Generic.IEnumerable<DataTransferItem>
         {
             public double length => Get<double>("length");
             public DataTransferItem this[int index] => Get<DataTransferItem>(index.ToString());
+            public System.Collections.Generic.IEnumerator<DataTransferItem> GetEnumerator() { var n = (int)length; for (int i = 0; i < n; i++) yield return this[i]; }
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         public partial class DataTransferItem : JSWrapper

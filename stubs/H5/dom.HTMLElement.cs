@@ -172,6 +172,7 @@ namespace H5.Core
             public Window contentWindow => Get<Window>("contentWindow");
             public Document contentDocument => Get<Document>("contentDocument");
             public DOMTokenList sandbox => Get<DOMTokenList>("sandbox");
+            public bool allowFullscreen { get => Get<bool>("allowFullscreen"); set => Set("allowFullscreen", value); }
         }
 
         public partial class HTMLStyleElement : HTMLElement
@@ -260,7 +261,7 @@ namespace H5.Core
             public string type { get => Get<string>("type"); set => Set("type", value); }
         }
 
-        public partial class SVGElement : Element
+        public partial class SVGElement : HTMLElement
         {
         }
     }

@@ -49,6 +49,7 @@ namespace H5.Core
         public partial class DocumentFragment : Node
         {
             public Element querySelector(string selectors) => Call<Element>("querySelector", selectors);
+            public T querySelector<T>(string selectors) where T : Element => Call<T>("querySelector", selectors);
             public NodeListOf<Element> querySelectorAll(string selectors) => Call<NodeListOf<Element>>("querySelectorAll", selectors);
         }
     }

@@ -29,12 +29,12 @@ namespace H5.Core
             public Window top => Get<Window>("top");
             public Window self => Get<Window>("self");
             public Screen screen => Get<Screen>("screen");
-            public Console console => Get<Console>("console");
+            public JsConsole console => Get<JsConsole>("console");
             public string name { get => Get<string>("name"); set => Set("name", value); }
-            public double setTimeout(Action<object> handler) => dom.setTimeout(handler);
-            public double setTimeout(Action<object> handler, double timeout, params object[] arguments) => dom.setTimeout(handler, timeout, arguments);
+            public double setTimeout(Action<object[]> handler) => dom.setTimeout(handler);
+            public double setTimeout(Action<object[]> handler, double timeout, params object[] arguments) => dom.setTimeout(handler, timeout, arguments);
             public void clearTimeout(double handle) => dom.clearTimeout(handle);
-            public double setInterval(Action<object> handler, double timeout, params object[] arguments) => dom.setInterval(handler, timeout, arguments);
+            public double setInterval(Action<object[]> handler, double timeout, params object[] arguments) => dom.setInterval(handler, timeout, arguments);
             public void clearInterval(double handle) => dom.clearInterval(handle);
             public double requestAnimationFrame(Action<double> callback) => dom.requestAnimationFrame(callback);
             public void cancelAnimationFrame(double handle) => dom.cancelAnimationFrame(handle);
@@ -91,10 +91,17 @@ namespace H5.Core
             public void replaceState(object data, string title, string url) => Call("replaceState", data, title, url);
         }
 
-        public partial class Navigator : JSWrapper
+        public partial class NavigatorID : JSWrapper
         {
             public string userAgent => Get<string>("userAgent");
             public string platform => Get<string>("platform");
+            public string appVersion => Get<string>("appVersion");
+            public string appName => Get<string>("appName");
+            public string vendor => Get<string>("vendor");
+        }
+
+        public partial class Navigator : NavigatorID
+        {
             public string language => Get<string>("language");
             public string[] languages => Get<string[]>("languages");
             public bool onLine => Get<bool>("onLine");
@@ -117,7 +124,7 @@ namespace H5.Core
             public string key(double index) => Call<string>("key", index);
         }
 
-        public partial class Console : JSWrapper
+        public partial class JsConsole : JSWrapper
         {
             public void log(params object[] args) => Call("log", args);
             public void error(params object[] args) => Call("error", args);
@@ -130,8 +137,8 @@ namespace H5.Core
         {
             public bool matches => Get<bool>("matches");
             public string media => Get<string>("media");
-            public void addListener(Action<MediaQueryListEvent> listener) => Call("addListener", listener);
-            public void removeListener(Action<MediaQueryListEvent> listener) => Call("removeListener", listener);
+            public void addListener(Action<MediaQueryList> listener) => Call("addListener", listener);
+            public void removeListener(Action<MediaQueryList> listener) => Call("removeListener", listener);
         }
 
         public partial class MediaQueryListEvent : Event

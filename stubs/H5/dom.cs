@@ -8,21 +8,21 @@ namespace H5.Core
     {
         private static Window _window;
         private static Document _document;
-        private static Console _console;
+        private static JsConsole _console;
 
         public static Window window => _window ??= JSWrapper.Wrap<Window>(Interop.Global);
         public static Document document => _document ??= Interop.Get<Document>(Interop.Global, "document");
-        public static Console console => _console ??= Interop.Get<Console>(Interop.Global, "console");
+        public static JsConsole console => _console ??= Interop.Get<JsConsole>(Interop.Global, "console");
         public static Navigator navigator => window.navigator;
         public static Location location => window.location;
         public static Storage localStorage => window.localStorage;
         public static Storage sessionStorage => window.sessionStorage;
 
-        public static double setTimeout(Action<object> handler) => setTimeout(handler, 0);
-        public static double setTimeout(Action<object> handler, double timeout, params object[] arguments)
+        public static double setTimeout(Action<object[]> handler) => setTimeout(handler, 0);
+        public static double setTimeout(Action<object[]> handler, double timeout, params object[] arguments)
             => Interop.Call<double>(Interop.Global, "setTimeout", handler, timeout);
         public static void clearTimeout(double handle) => Interop.CallVoid(Interop.Global, "clearTimeout", handle);
-        public static double setInterval(Action<object> handler, double timeout, params object[] arguments)
+        public static double setInterval(Action<object[]> handler, double timeout, params object[] arguments)
             => Interop.Call<double>(Interop.Global, "setInterval", handler, timeout);
         public static void clearInterval(double handle) => Interop.CallVoid(Interop.Global, "clearInterval", handle);
         public static double requestAnimationFrame(Action<double> callback) => Interop.Call<double>(Interop.Global, "requestAnimationFrame", callback);

@@ -91,14 +91,60 @@ namespace Tesserae
             return this;
         }
 
-        public Button SetIcon(UIcons icon, string color = "", TextSize size = TextSize.Small, UIconsWeight weight = UIconsWeight.Regular)
+        public Button SetIcon(UIcons icon, string color = "", TextSize size = TextSize.Small, UIconsWeight weight = UIconsWeight.Regular, bool afterText = false)
         {
-            SetIcon(icon.ToClassName(weight), color);
+            SetIcon(icon.ToClassName(weight), color, afterText);
             _iconEl.style.fontSize = size.ToFontSize();
             return this;
         }
 
-        public Button SetIcon(UIcons icon, UIconsWeight weight) => SetIcon(icon, "", TextSize.Small, weight);
+        public Button SetIcon(UIcons icon, UIconsWeight iconWeight) => SetIcon(icon, "", TextSize.Small, iconWeight);
+        public Button SetIcon(Emoji emoji, string color = "") => SetIcon("ec " + emoji, color);
+
+        public TextSize Size
+        {
+            set => InnerElement.style.fontSize = value.ToFontSize();
+        }
+
+        public Button Color(string background, string textColor = null, string borderColor = null, string iconColor = null)
+        {
+            TssDom.Css(InnerElement, "background", background);
+            TssDom.Css(InnerElement, "color", textColor);
+            TssDom.Css(InnerElement, "border-color", borderColor);
+            if (_iconEl != null) TssDom.Css(_iconEl, "color", iconColor);
+            return this;
+        }
+
+        public Button LinkOnHover() { InnerElement.classList.add("tss-btn-link-on-hover"); return this; }
+
+        // Clicks the button when the key is pressed while the button is on the page.
+        public Button WithHotKey(string key)
+        {
+            Action<Event> handler = null;
+            handler = e =>
+            {
+                if (!TssDom.IsMounted(InnerElement)) return;
+                if (((KeyboardEvent)e).key == key && IsEnabled) { e.preventDefault(); InnerElement.click(); }
+            };
+            TssDom.WhenMounted(InnerElement, () =>
+            {
+                document.addEventListener("keydown", handler);
+                TssDom.WhenRemoved(InnerElement, () => document.removeEventListener("keydown", handler));
+            });
+            return this;
+        }
+
+        public bool IsSuccess
+        {
+            get => InnerElement.classList.contains("tss-btn-success");
+            set => SetVariant(value ? "tss-btn-success" : null);
+        }
+
+        public bool IsDanger
+        {
+            get => InnerElement.classList.contains("tss-btn-danger");
+            set => SetVariant(value ? "tss-btn-danger" : null);
+        }
 
         public Button RemoveIcon() => SetIcon((string)null);
 
@@ -140,9 +186,9 @@ namespace Tesserae
             return this;
         }
 
-        public Button OnClickSpinWhile(Func<Task> action, string text = null, Action<Button, Exception> onError = null)
+        public Button OnClickSpinWhile(Func<Task> action, string text = null, Action<Button, Exception> onError = null, string busyLabel = null)
         {
-            OnClick((s, e) => { _ = SpinWhile(action, text, onError); });
+            OnClick((s, e) => { _ = SpinWhile(action, busyLabel ?? text, onError); });
             return this;
         }
 

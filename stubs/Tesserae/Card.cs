@@ -18,6 +18,7 @@ namespace Tesserae
             return this;
         }
 
+        public Card HoverColor() { InnerElement.classList.add("tss-card-hover"); return this; }
         public Card NoPadding() { InnerElement.style.padding = "0"; return this; }
         public Card NoAnimation() { InnerElement.classList.add("tss-card-noanimation"); return this; }
         public Card Compact() { InnerElement.classList.add("tss-card-compact"); return this; }

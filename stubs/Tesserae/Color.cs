@@ -1,7 +1,7 @@
 // Stand-in for the Tesserae UI library: an RGBA colour parsed from CSS text, and CSS variable lookup.
 using System;
 using System.Globalization;
-using H5;
+using static H5.Core.dom;
 
 namespace Tesserae
 {
@@ -71,7 +71,7 @@ namespace Tesserae
         {
             var name = variable.Trim();
             if (name.StartsWith("var(") && name.EndsWith(")")) name = name.Substring(4, name.Length - 5).Split(',')[0].Trim();
-            return (Script.Write<string>("getComputedStyle(document.documentElement).getPropertyValue({0})", name) ?? "").Trim();
+            return (window.getComputedStyle(document.documentElement).getPropertyValue(name) ?? "").Trim();
         }
 
         public string ToHex() => Alpha >= 1 ? $"#{R:x2}{G:x2}{B:x2}" : $"#{R:x2}{G:x2}{B:x2}{ToByte(Alpha * 255):x2}";

@@ -17,15 +17,16 @@ namespace Tesserae
         protected event ComponentEventHandler<T, MouseEvent> onContextMenu;
         private bool _clickHooked, _contextMenuHooked;
 
-        public virtual T OnClick(ComponentEventHandler<T, MouseEvent> onClick, bool clearPrevious = true)
+        public virtual T OnClick(ComponentEventHandler<T, MouseEvent> onClick, bool clearPrevious = true, bool preventDefault = false)
         {
             if (clearPrevious) this.onClick = null;
             HookClick();
+            if (preventDefault) this.onClick += (s, e) => e?.preventDefault();
             this.onClick += onClick;
             return (T)this;
         }
 
-        public virtual T OnClick(Action action, bool clearPrevious = true) => OnClick((s, e) => action(), clearPrevious);
+        public virtual T OnClick(Action action, bool clearPrevious = true, bool preventDefault = false) => OnClick((s, e) => action(), clearPrevious, preventDefault);
 
         public T OnContextMenu(ComponentEventHandler<T, MouseEvent> onContextMenu, bool clearPrevious = true)
         {

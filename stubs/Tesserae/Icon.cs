@@ -19,6 +19,8 @@ namespace Tesserae
 
         public string IconClass => _iconClass;
 
+        public static string Transform(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) => icon.ToClassName(weight);
+
         public Icon SetIcon(string icon, string color = null)
         {
             if (!string.IsNullOrEmpty(_iconClass)) foreach (var c in _iconClass.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)) InnerElement.classList.remove(c);

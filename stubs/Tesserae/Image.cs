@@ -7,12 +7,13 @@ namespace Tesserae
     {
         private readonly HTMLImageElement _img;
 
-        public Image(string source)
+        public Image(string source, string fallback = null)
         {
             InnerElement = TssDom.Div("tss-image");
             _img = (HTMLImageElement)document.createElement("img");
             InnerElement.appendChild(_img);
             Source = source;
+            if (!string.IsNullOrEmpty(fallback)) TssDom.On(_img, "error", e => { if (_img.src != fallback && !_img.src.EndsWith(fallback.TrimStart('.'))) _img.src = fallback; });
         }
 
         public string Source
@@ -31,6 +32,7 @@ namespace Tesserae
 
         public Image SetSource(string source) { Source = source; return this; }
         public Image SetTitle(string title) { Title = title; return this; }
+        public Image Position(string objectPosition) { TssDom.Css(_img, "object-position", objectPosition); return this; }
         public Image Fit(string objectFit) { _img.style.objectFit = objectFit; return this; }
         public Image Contain() => Fit("contain");
         public Image Cover() => Fit("cover");

@@ -103,7 +103,6 @@ namespace Tesserae
             [Language.French_Belgium] = ("fr-BE", "French (Belgium)"),
             [Language.French_Benin] = ("fr-BJ", "French (Benin)"),
             [Language.French_Burkina_Faso] = ("fr-BF", "French (Burkina Faso)"),
-            [Language.French_C] = ("fr-CI", "French (Cote d'Ivoire)"),
             [Language.French_Cameroon] = ("fr-CM", "French (Cameroon)"),
             [Language.French_Canada] = ("fr-CA", "French (Canada)"),
             [Language.French_France] = ("fr-FR", "French (France)"),
@@ -160,7 +159,6 @@ namespace Tesserae
             [Language.Mongolian_Mongolia] = ("mn-MN", "Mongolian (Mongolia)"),
             [Language.Nepali_India] = ("ne-IN", "Nepali (India)"),
             [Language.Northern_Sotho_South_Africa] = ("nso-ZA", "Northern Sotho (South Africa)"),
-            [Language.Norwegian_Bokm] = ("nb", "Norwegian Bokmal"),
             [Language.Norwegian_Bokmal] = ("nb", "Norwegian Bokmal"),
             [Language.Pashto] = ("ps", "Pashto"),
             [Language.Persian_Iran] = ("fa-IR", "Persian (Iran)"),
@@ -248,6 +246,8 @@ namespace Tesserae
             [Language.Yoruba_Nigeria] = ("yo-NG", "Yoruba (Nigeria)"),
             [Language.Zulu] = ("zu", "Zulu"),
             [Language.en_US] = ("en-US", "English (United States)"),
+            [Language.French_Côte_Ivoire] = ("fr-CI", "French (Côte d'Ivoire)"),
+            [Language.Norwegian_Bokmål] = ("nb-NO", "Norwegian Bokmål"),
         };
 
         private static readonly Dictionary<string, Language> ByCode = BuildByCode();
@@ -282,7 +282,7 @@ namespace Tesserae
 
         // The flag emoji of the language's region; a language without a region gets its code ("DE")
         // when fallbackToCode is set, else a white flag.
-        public static string GetFlag(Language language, bool fallbackToCode = true)
+        public static string GetFlag(this Language language, bool fallbackToCode = true)
         {
             var code = EnumToCode(language);
             var region = code.Split('-').LastOrDefault(p => p.Length == 2 && p.All(char.IsUpper));

@@ -62,6 +62,12 @@ namespace Tesserae
         public HTMLElement Render() => _modal;
 
         public bool IsVisible => _isVisible;
+
+        public bool IsDark
+        {
+            get => _overlay.classList.contains("tss-modal-dark");
+            set => _overlay.classList.toggle("tss-modal-dark", value);
+        }
         public bool IsTopmost => _openModals.Count > 0 && _openModals[_openModals.Count - 1] == this;
 
         public bool CanLightDismiss { get => _lightDismiss; set => _lightDismiss = value; }

@@ -9,9 +9,12 @@ namespace Tesserae
         private readonly Dictionary<TKey, TValue> _dict = new Dictionary<TKey, TValue>();
         private event ObservableEvent.ValueChanged<IReadOnlyDictionary<TKey, TValue>> ValueChanged;
 
-        public ObservableDictionary() { }
+        private readonly bool _forceUpdateOnInsert;
 
-        public ObservableDictionary(IEnumerable<KeyValuePair<TKey, TValue>> values)
+        // With forceUpdateOnInsert, setting a key to the value it already has still tells the observers.
+        public ObservableDictionary(bool forceUpdateOnInsert = false) => _forceUpdateOnInsert = forceUpdateOnInsert;
+
+        public ObservableDictionary(IEnumerable<KeyValuePair<TKey, TValue>> values, bool forceUpdateOnInsert = false) : this(forceUpdateOnInsert)
         {
             foreach (var kv in values) _dict[kv.Key] = kv.Value;
         }
@@ -33,7 +36,12 @@ namespace Tesserae
         public TValue this[TKey key]
         {
             get => _dict[key];
-            set { _dict[key] = value; Changed(); }
+            set
+            {
+                if (!_forceUpdateOnInsert && _dict.TryGetValue(key, out var old) && EqualityComparer<TValue>.Default.Equals(old, value)) return;
+                _dict[key] = value;
+                Changed();
+            }
         }
 
         public ICollection<TKey> Keys => _dict.Keys;
@@ -55,6 +63,12 @@ namespace Tesserae
         }
 
         public bool Remove(KeyValuePair<TKey, TValue> item) => ((ICollection<KeyValuePair<TKey, TValue>>)_dict).Contains(item) && Remove(item.Key);
+
+        public void AddRange(IEnumerable<KeyValuePair<TKey, TValue>> values)
+        {
+            foreach (var kv in values) _dict[kv.Key] = kv.Value;
+            Changed();
+        }
 
         public void Clear()
         {

@@ -1,4 +1,5 @@
 // Stand-in for the Tesserae UI library: a list whose observers are told of every change.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -50,6 +51,13 @@ namespace Tesserae
         }
 
         public void RemoveAt(int index) { _list.RemoveAt(index); Changed(); }
+
+        public int RemoveAll(Predicate<T> match)
+        {
+            var removed = _list.RemoveAll(match);
+            if (removed > 0) Changed();
+            return removed;
+        }
 
         public void Clear()
         {

@@ -16,6 +16,7 @@ namespace Tesserae
         }
 
         public T Value => _value;
+        public T CurrentValue => _value;
 
         // Observers are called at once with the value, and again on each change.
         public void Observe(ObservableEvent.ValueChanged<T> valueGetter)

@@ -1,4 +1,5 @@
 // Stand-in for the Tesserae UI library: an observable value anyone holding it can set.
+using System;
 using System.Collections.Generic;
 
 namespace Tesserae
@@ -11,6 +12,13 @@ namespace Tesserae
         {
             get => base.Value;
             set => SetValue(value);
+        }
+
+        // Changes the value in place (e.g. a field of it) and tells the observers.
+        public void Update(Action<T> update)
+        {
+            update(Value);
+            RaiseOnValueChanged();
         }
     }
 }

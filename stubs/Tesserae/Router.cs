@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using H5;
+using static H5.Core.dom;
 
 namespace Tesserae
 {
@@ -48,7 +48,7 @@ namespace Tesserae
         {
             if (_initialized) return;
             _initialized = true;
-            Script.Write("window.addEventListener('hashchange', () => {0}())", (Action)OnHashChanged);
+            window.addEventListener("hashchange", (Action)OnHashChanged);
         }
 
         private static void OnHashChanged()
@@ -70,8 +70,7 @@ namespace Tesserae
                 return;
             }
 
-            if (replace || !pushOntoHistory) SetAddress(url, push: false);
-            else SetAddress(url, push: true);
+            SetAddress(url, push: !replace && pushOntoHistory && url != CurrentHash());
             Match(url);
         }
 
@@ -175,7 +174,7 @@ namespace Tesserae
 
         private static string Decode(string s)
         {
-            try { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
+            try { return Uri.UnescapeDataString(s); }
             catch { return s; }
         }
 
@@ -190,14 +189,14 @@ namespace Tesserae
 
         private static string CurrentHash()
         {
-            var hash = Script.Write<string>("window.location.hash") ?? "";
+            var hash = window.location.hash ?? "";
             return hash.Length == 0 ? "#/" : hash;
         }
 
         private static void SetAddress(string url, bool push)
         {
-            if (push) Script.Write("window.history.pushState(null, '', {0})", url);
-            else Script.Write("window.history.replaceState(window.history.state, '', {0})", url);
+            if (push) window.history.pushState(null, "", url);
+            else window.history.replaceState(null, "", url);
         }
     }
 }

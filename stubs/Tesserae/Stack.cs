@@ -49,6 +49,7 @@ namespace Tesserae
         }
 
         public virtual void Clear() => TssDom.ClearChildren(InnerElement);
+        public void ClearAndDispose() => Clear();
 
         public virtual void Remove(IComponent component)
         {
@@ -62,6 +63,8 @@ namespace Tesserae
             if (component == null) return;
             InnerElement.insertBefore(component.Render(), InnerElement.firstChild);
         }
+
+        public void InsertInBeginning(IComponent component) => Prepend(component);
 
         public void InsertBefore(IComponent component, IComponent before)
         {
@@ -91,6 +94,7 @@ namespace Tesserae
         }
 
         public Stack Children(IEnumerable<IComponent> children) => Children(children.ToArray());
+        public Stack Children(IComponent first, IEnumerable<IComponent> rest) { Add(first); return Children(rest); }
 
         public Stack Horizontal() { StackOrientation = Orientation.Horizontal; return this; }
         public Stack Vertical() { StackOrientation = Orientation.Vertical; return this; }

@@ -1,5 +1,5 @@
 // Stand-in for the Tesserae UI library: light/dark mode (class "tss-dark-mode" on <body>), the primary colour, colour variables.
-using H5;
+using static H5.Core.dom;
 
 namespace Tesserae
 {
@@ -16,20 +16,25 @@ namespace Tesserae
         public const UIcons Crawl = UIcons.Globe;
         public const UIcons Later = UIcons.TimePast;
 
-        public static bool IsDark => Script.Write<bool>("document.body.classList.contains('tss-dark-mode')");
+        public static bool IsDark => document.body.classList.contains("tss-dark-mode");
         public static bool IsLight => !IsDark;
 
-        public static void Dark() => Script.Write("document.body.classList.add('tss-dark-mode')");
-        public static void Light() => Script.Write("document.body.classList.remove('tss-dark-mode')");
+        public static void Dark() => document.body.classList.add("tss-dark-mode");
+        public static void Light() => document.body.classList.remove("tss-dark-mode");
 
         // Sets the primary colour for light mode and for dark mode (both the colour and its bare "r, g, b" form).
         public static void SetPrimary(Color light, Color dark)
         {
             var css = $":root {{ --tss-primary-background-color: {light.ToHex()}; --tss-primary-background-color-root: {light.ToRGBvar()}; }}\n"
                     + $".tss-dark-mode {{ --tss-primary-background-color: {dark.ToHex()}; --tss-primary-background-color-root: {dark.ToRGBvar()}; }}";
-            Script.Write(@"(() => { let s = document.getElementById('tss-primary-color');
-                if (!s) { s = document.createElement('style'); s.id = 'tss-primary-color'; document.head.appendChild(s); }
-                s.textContent = {0}; })()", css);
+            var style = document.getElementById("tss-primary-color");
+            if (style == null)
+            {
+                style = document.createElement("style");
+                style.id = "tss-primary-color";
+                document.head.appendChild(style);
+            }
+            style.textContent = css;
         }
     }
 }

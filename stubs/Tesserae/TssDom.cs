@@ -65,6 +65,12 @@ namespace Tesserae
             EnsureObserver();
         }
 
+        // Forgets pending mount callbacks of elements that were dropped without ever being shown.
+        public static void DropDetached()
+        {
+            _whenMounted.RemoveAll(p => p.el.parentElement == null && !IsMounted(p.el));
+        }
+
         private static void EnsureObserver()
         {
             if (_observing) return;

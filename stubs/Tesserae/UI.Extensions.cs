@@ -54,6 +54,7 @@ namespace Tesserae
         public static T Padding<T>(this T c, string padding) where T : IComponent => Css(c, "padding", padding);
         public static T Padding<T>(this T c, UnitSize u) where T : IComponent => Css(c, "padding", U(u));
         public static T PaddingTop<T>(this T c, double px) where T : IComponent => c.PT(px);
+        public static T PaddingTop<T>(this T c, UnitSize u) where T : IComponent => c.PT(u);
         public static T NoPadding<T>(this T c) where T : IComponent => Css(c, "padding", "0");
         public static T M<T>(this T c, double px = 0) where T : IComponent => Css(c, "margin", N(px));
         public static T ML<T>(this T c, double px) where T : IComponent => Css(c, "margin-left", N(px));
@@ -67,6 +68,7 @@ namespace Tesserae
         public static T Margin<T>(this T c, UnitSize u) where T : IComponent => Css(c, "margin", U(u));
         public static T Margin<T>(this T c, string margin) where T : IComponent => Css(c, "margin", margin);
         public static T MarginLeft<T>(this T c, UnitSize u) where T : IComponent => Css(c, "margin-left", U(u));
+        public static T NoDefaultMargin<T>(this T c) where T : IComponent => Css(c, "margin", "0");
         public static T NoMargin<T>(this T c) where T : IComponent => Css(c, "margin", "0");
 
         // Flex alignment of the children / of the item itself
@@ -186,6 +188,7 @@ namespace Tesserae
         public static T ScrollX<T>(this T c) where T : IComponent { Css(c, "overflow-x", "auto"); return Css(c, "overflow-y", "hidden"); }
         public static T Scroll<T>(this T c) where T : IComponent => Css(c, "overflow", "auto");
         public static T NoScrolling<T>(this T c) where T : IComponent => Css(c, "overflow", "hidden");
+        public static T Clip<T>(this T c) where T : IComponent => Css(c, "overflow", "hidden");
         public static T OverflowHidden<T>(this T c) where T : IComponent => Css(c, "overflow", "hidden");
         public static T InvisibleScroll<T>(this T c) where T : IComponent => c.Class("tss-invisible-scroll");
 
@@ -208,6 +211,18 @@ namespace Tesserae
             return c;
         }
 
+        public static T FadeThenCollapse<T>(this T c) where T : IComponent => c.FadeThenCollapseAnimated(true);
+
+        public static T FadeThenCollapseAnimated<T>(this T c, bool animated = true) where T : IComponent
+        {
+            var el = c.Render();
+            if (!animated) return c.Collapse();
+            el.style.transition = "opacity 0.3s";
+            el.style.opacity = "0";
+            window.setTimeout(_ => { c.Collapse(); el.style.opacity = ""; el.style.transition = ""; }, 300);
+            return c;
+        }
+
         public static T Fade<T>(this T c) where T : IComponent { c.Render().style.visibility = "hidden"; return c; }
         public static T LightFade<T>(this T c) where T : IComponent { c.Render().style.opacity = "0.5"; return c; }
         public static T Visible<T>(this T c) where T : IComponent { c.Render().style.visibility = ""; return c; }
@@ -217,7 +232,7 @@ namespace Tesserae
         public static T WhenMounted<T>(this T c, Action action) where T : IComponent { TssDom.WhenMounted(c.Render(), action); return c; }
         public static T WhenRemoved<T>(this T c, Action action) where T : IComponent { TssDom.WhenRemoved(c.Render(), action); return c; }
         public static bool IsMounted(this IComponent c) => TssDom.IsMounted(c.Render());
-        public static bool IsMounted(HTMLElement el) => TssDom.IsMounted(el);
+        public static bool IsMounted(this HTMLElement el) => TssDom.IsMounted(el);
         public static void WhenMounted(HTMLElement el, Action action) => TssDom.WhenMounted(el, action);
         public static void WhenRemoved(HTMLElement el, Action action) => TssDom.WhenRemoved(el, action);
 
@@ -234,16 +249,21 @@ namespace Tesserae
             return c;
         }
 
-        public static T Tooltip<T>(this T c, IComponent tooltip, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, int maxWidth = 350, bool arrow = false, bool interactive = false, string theme = null, bool hideOnClick = true) where T : IComponent
+        public static T Tooltip<T>(this T c, string text, TooltipPlacement placement) where T : IComponent => c.Tooltip(text, TooltipAnimation.None, placement);
+
+        public static T Tooltip<T>(this T c, IComponent tooltip, bool interactive = false, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, bool arrow = false, bool followCursor = false, int maxWidth = 350, bool hideOnClick = true, string theme = null, bool touch = true, int showDelay = 0, bool ignoreToast = false) where T : IComponent
         {
             if (tooltip == null) { Tippy.Detach(c.Render()); return c; }
-            Tippy.Attach(c.Render(), () => tooltip.Render(), placement, delayShow, maxWidth, theme, interactive);
+            Tippy.Attach(c.Render(), () => tooltip.Render(), placement, Math.Max(delayShow, showDelay), maxWidth, theme, interactive);
             return c;
         }
 
         public static T RemoveTooltip<T>(this T c) where T : IComponent { Tippy.Detach(c.Render()); return c; }
 
         // Misc
+        public static T Var<T>(this T c, out T variable) where T : IComponent { variable = c; return c; }
+        public static T CenterV<T>(this T c) where T : IComponent => Css(c, "align-self", "center");
+        public static T Style<T>(this T c, Action<CSSStyleDeclaration> style) where T : IComponent { style(c.Render().style); return c; }
         public static T Disabled<T>(this T c, bool value = true) where T : IComponent
         {
             var el = c.Render();
@@ -259,6 +279,8 @@ namespace Tesserae
         public static T NoBorder<T>(this T c) where T : IComponent => Css(c, "border", "none");
         public static T NoBackground<T>(this T c) where T : IComponent => Css(c, "background", "transparent");
         public static T NoHover<T>(this T c) where T : IComponent => c.Class("tss-no-hover");
+        public static T C<T>(this T c, string className) where T : IComponent => c.Class(className);
+        public static T Border<T>(this T c, string color, UnitSize width = null) where T : IComponent => Css(c, "border", (width?.ToString() ?? "1px") + " solid " + color);
         public static T Cursor<T>(this T c, string cursor) where T : IComponent => Css(c, "cursor", cursor);
     }
 }

@@ -26,7 +26,6 @@ namespace Tesserae
         }
 
         public static HTMLDivElement Div(Attributes a, params HTMLElement[] children) => Make<HTMLDivElement>("div", a, children);
-        public static HTMLDivElement Div(Attributes a, params IComponent[] children) => Make<HTMLDivElement>("div", a, Rendered(children));
         public static HTMLSpanElement Span(Attributes a, params HTMLElement[] children) => Make<HTMLSpanElement>("span", a, children);
         public static HTMLElement I(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("i", a, children);
         public static HTMLParagraphElement P(Attributes a, params HTMLElement[] children) => Make<HTMLParagraphElement>("p", a, children);

@@ -27,6 +27,14 @@ namespace Tesserae
             ["settings-complete"] = "settings", ["settings-cog"] = "settings", ["speedometer"] = "dashboard", ["profile"] = "user",
             ["user-friends"] = "users-alt", ["user-remove"] = "remove-user", ["zoom-minus"] = "zoom-out", ["zoom-plus"] = "zoom-in",
             ["repeat"] = "refresh", ["text-font"] = "text", ["text-size-large"] = "text-size", ["playback-stop"] = "stop",
+            ["arrow-turn-left"] = "undo-alt", ["arrows-small"] = "arrows", ["broadcast-2"] = "broadcast-tower", ["envelope-forward"] = "share",
+            ["family-duplicate"] = "duplicate", ["file-ppt"] = "file-powerpoint", ["filter-list-x"] = "filter-list", ["link-copy"] = "copy",
+            ["list-ol"] = "list", ["list-ul"] = "list", ["magic-wand-sparkles"] = "magic-wand", ["magic-wand-sparkles-cross"] = "magic-wand",
+            ["paper-plane-top-sheet"] = "paper-plane-top", ["resize-width"] = "arrows-h", ["screen-capture"] = "camera", ["sidebar-close"] = "sidebar-flip",
+            ["sidebar-left"] = "sidebar", ["sidebar-left-all"] = "sidebar", ["square-rounded"] = "square", ["square-close"] = "square-x",
+            ["ticket-simple"] = "ticket-alt", ["unlink"] = "link-slash", ["wrap-text"] = "text-width", ["xmark-small-light"] = "cross-small",
+            ["block-search"] = "search", ["subfolder-search"] = "search", ["user-add-head-2"] = "user-add", ["lock-minus-design"] = "lock-alt",
+            ["check-design-tick"] = "check-double", ["calendar-circle"] = "calendar-clock", ["frequency"] = "hourglass", ["keybinds"] = "keyboard-brightness",
         };
 
         // Pascal or snake names become the font's kebab names ("AngleLeft" -> "angle-left"); a leading
@@ -46,9 +54,9 @@ namespace Tesserae
             var parts = new List<string>(sb.ToString().Trim('-').Split('-'));
             if (parts.Count > 1 && parts[0] == "fi") parts.RemoveAt(0);
             var prefix = weight switch { UIconsWeight.Bold => "br", UIconsWeight.Solid => "sr", _ => "rr" };
-            if (parts.Count > 1 && (parts[0] == "rr" || parts[0] == "br" || parts[0] == "sr"))
+            if (parts.Count > 1 && (parts[0] == "rr" || parts[0] == "br" || parts[0] == "sr" || parts[0] == "fr"))
             {
-                prefix = parts[0];
+                prefix = parts[0] == "fr" ? "rr" : parts[0];
                 parts.RemoveAt(0);
             }
             var kebab = string.Join("-", parts);

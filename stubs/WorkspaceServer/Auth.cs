@@ -54,6 +54,16 @@ public static class Auth
         catch { return null; }
     }
 
+    static readonly ConcurrentDictionary<string, (string UserUID, DateTimeOffset Until)> FileTokens = new();
+
+    /// <summary>A short-lived token a plain link can carry (?token=) to download as the user.</summary>
+    public static string IssueFileToken(User u)
+    {
+        var t = Store.NewUID() + Store.NewUID();
+        FileTokens[t] = (u.UID, DateTimeOffset.UtcNow.AddMinutes(10));
+        return t;
+    }
+
     public static void SignOut(string session) => Sessions.TryRemove(session ?? "", out _);
 
     public static string TokenOf(HttpContext ctx)
@@ -67,9 +77,11 @@ public static class Auth
     public static User UserOf(HttpContext ctx, Store store)
     {
         if (ctx.Items.TryGetValue("user", out var cached)) return (User)cached;
-        var sid = SessionOf(TokenOf(ctx));
+        var token = TokenOf(ctx);
+        var sid = SessionOf(token);
         User u = null;
         if (sid != null && Sessions.TryGetValue(sid, out var uid)) lock (store.Gate) store.Users.TryGetValue(uid, out u);
+        else if (token != null && FileTokens.TryGetValue(token, out var ft) && ft.Until > DateTimeOffset.UtcNow) lock (store.Gate) store.Users.TryGetValue(ft.UserUID, out u);
         if (u is { Disabled: true }) u = null;
         ctx.Items["user"] = u;
         ctx.Items["session"] = sid;

@@ -64,6 +64,75 @@ public static partial class Endpoints
             lock (S.Gate) return Json(new JsonObject { ["UIDs"] = Strs(S.Walk(q)) });
         });
 
+        auth.MapGet("/nodes/{uid}/label", (string uid, string field) => S.Node(uid) is { } n ? Text(LabelOf(n, field)) : Results.NotFound());
+        auth.MapPost("/nodes/labels", async (HttpContext ctx, string field) =>
+        {
+            var o = new JsonObject();
+            foreach (var uid in (await Body(ctx) as JsonArray ?? new JsonArray()).Select(u => (string)u))
+                if (S.Node(uid) is { } n) o[uid] = LabelOf(n, field);
+            return Json(o);
+        });
+        auth.MapGet("/nodes/{uid}/type", (string uid) => S.Node(uid) is { } n ? Text((string)n["Type"]) : Results.NotFound());
+        auth.MapPost("/nodes/types", async (HttpContext ctx) =>
+        {
+            var o = new JsonObject();
+            foreach (var uid in (await Body(ctx) as JsonArray ?? new JsonArray()).Select(u => (string)u))
+                if (S.Node(uid) is { } n) o[uid] = (string)n["Type"];
+            return Json(o);
+        });
+        auth.MapGet("/nodes/{uid}/edges/count", (string uid) => Json(S.EdgesOf(uid).Count));
+
+        // How many neighbors the nodes have, by edge type and then node type.
+        auth.MapPost("/nodes/neighbors/summary", async (HttpContext ctx) =>
+        {
+            var summary = new JsonObject();
+            var uids = Uids(await Body(ctx));
+            lock (S.Gate)
+                foreach (var uid in uids)
+                    foreach (var e in S.EdgesOf(uid))
+                        if (S.Nodes.TryGetValue(e.To, out var to))
+                        {
+                            var byType = (summary[e.Type] ??= new JsonObject()).AsObject();
+                            byType[(string)to["Type"]] = ((int?)byType[(string)to["Type"]] ?? 0) + 1;
+                        }
+            return Json(new JsonObject { ["EdgeTypes"] = summary });
+        });
+        // The neighbors of UIDs (only of the filter's node and edge types when given), and every edge among them and the visible nodes.
+        auth.MapPost("/nodes/expand", async (HttpContext ctx) =>
+        {
+            var b = await Body(ctx);
+            var nodeTypes = Uids(b?["FilterNodeTypes"]);
+            var edgeTypes = Uids(b?["FilterEdgeTypes"]);
+            int skip = (int?)b?["Skip"] ?? 0, limit = (int?)b?["Limit"] ?? -1;
+            lock (S.Gate)
+            {
+                var start = Uids(b?["UIDs"]);
+                var found = start.SelectMany(u => S.Neighbors(u, nodeTypes, edgeTypes)).Select(n => (string)n["UID"]).Distinct().Skip(skip);
+                if (limit >= 0) found = found.Take(limit);
+                var nodes = start.Concat(found).Distinct().ToList();
+                var shown = nodes.Concat(Uids(b?["VisibleUIDs"])).ToHashSet();
+                var edges = S.Edges.Where(e => nodes.Contains(e.From) && shown.Contains(e.To) && (edgeTypes.Count == 0 || edgeTypes.Contains(e.Type)))
+                    .Select(e => (JsonNode)new JsonObject { ["UID"] = EdgeUID(e), ["From"] = e.From, ["To"] = e.To, ["EdgeName"] = e.Type }).ToArray();
+                return Json(new JsonObject { ["NodesUIDs"] = Strs(nodes), ["Edges"] = new JsonArray(edges) });
+            }
+        });
+        // Shortest path (breadth first) from From to To, at most MaxLevels edges long; empty when there is none.
+        auth.MapPost("/nodes/path", async (HttpContext ctx) =>
+        {
+            var b = await Body(ctx);
+            string from = Str(b, "From"), to = Str(b, "To");
+            int max = (int?)b?["MaxLevels"] ?? 6;
+            var previous = new Dictionary<string, string> { [from ?? ""] = null };
+            var frontier = new List<string> { from };
+            lock (S.Gate)
+                for (int level = 0; level < max && frontier.Count > 0 && !previous.ContainsKey(to ?? ""); level++)
+                    frontier = frontier.SelectMany(u => S.EdgesOf(u)).Where(e => previous.TryAdd(e.To, e.From)).Select(e => e.To).ToList();
+            if (to == null || !previous.ContainsKey(to)) return Json(new JsonArray());
+            var path = new List<string>();
+            for (var at = to; at != null; at = previous[at]) path.Insert(0, at);
+            return Json(Strs(path));
+        });
+
         auth.MapGet("/nodes/pinned", (HttpContext ctx) =>
         {
             lock (S.Gate) return Json(Arr(Me(ctx).Pins.Select(S.Node).Where(n => n != null)));
@@ -78,10 +147,33 @@ public static partial class Endpoints
         auth.MapDelete("/nodes/pinned/{uid}", (HttpContext ctx, string uid) => { lock (S.Gate) Me(ctx).Pins.Remove(uid); return Results.Ok(); });
         }
 
+    /// <summary>The first non-empty of the '|'-separated fields (a '.' reads inside an object field); the usual label otherwise.</summary>
+    static string LabelOf(JsonObject n, string fields)
+    {
+        lock (S.Gate)
+        {
+            foreach (var f in (fields ?? "").Split('|', StringSplitOptions.RemoveEmptyEntries))
+            {
+                JsonNode v = n;
+                foreach (var part in f.Split('.')) v = v is JsonObject o ? o[part] : null;
+                if (v is JsonValue jv && jv.ToString() is { Length: > 0 } text) return text;
+            }
+            return Store.Label(n);
+        }
+    }
+
+    /// <summary>A stable id for an edge (edges are stored by their ends and type).</summary>
+    static string EdgeUID(Edge e)
+    {
+        var h = System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes($"{e.From}>{e.Type}>{e.To}"));
+        const string chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+        return new string(h.Take(22).Select(x => chars[x % 62]).ToArray());
+    }
+
     /// <summary>Tells every open page that a node changed (EntityUpdate, about the node).</summary>
     static void NodeChanged(string uid, string kind)
     {
         var n = S.Node(uid);
-        Socket.Send("EntityUpdate", new JsonObject { ["UID"] = uid, ["Type"] = n == null ? null : (string)n["Type"], ["Kind"] = kind }, about: uid);
+        Socket.Send("EntityUpdate", new JsonObject { ["EType"] = "Node", ["UID"] = uid, ["Type"] = n == null ? null : (string)n["Type"], ["Change"] = kind }, about: uid);
     }
 }

@@ -8,7 +8,27 @@ public static partial class Endpoints
 {
     static void MapMisc(RouteGroupBuilder open, RouteGroupBuilder auth, RouteGroupBuilder admin)
     {
-        auth.MapGet("/ui/settings", () => { lock (S.Gate) return Json(S.Settings["UI"] ?? new JsonObject()); });
+        // The interface settings: what this server offers, the workspace's admin choices (settings.UI) and the user's own.
+        auth.MapGet("/ui/settings", (HttpContext ctx) =>
+        {
+            var me = Me(ctx);
+            lock (S.Gate)
+            {
+                var o = new JsonObject
+                {
+                    ["ServerVersion"] = "stand-in", ["DaysSinceInstall"] = (int)(DateTimeOffset.UtcNow - (DateTimeOffset.TryParse((string)S.Settings["InstalledAt"], out var at) ? at : DateTimeOffset.UtcNow)).TotalDays,
+                    ["UserGuideLink"] = "", ["UserContactUID"] = S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], me.Email, StringComparison.OrdinalIgnoreCase))?["UID"]?.ToString(),
+                    ["UserLanguage"] = (string)me.Preferences["Language"], ["Features"] = new JsonObject { ["FileContentExtraction"] = true },
+                    ["EnableCalendar"] = true, ["EnableComments"] = true, ["EnableContacts"] = true, ["EnableGraph"] = true, ["EnableNotes"] = true, ["EnableObsolete"] = true,
+                    ["EnableSharing"] = true, ["EnableTeams"] = true, ["EnableInbox"] = true, ["EnableApps"] = false, ["EnableClipboard"] = false, ["EnableGuestAccount"] = false,
+                    ["HasChatAI"] = true, ["HasSchemas"] = true, ["HasVectorSearch"] = false, ["HasMessages"] = S.OfType("_Message").Count > 0, ["HasTickets"] = S.OfType("_Ticket").Count > 0,
+                    ["SelectedAIAssistantTemplate"] = S.Assistants.TryGetValue((string)S.Settings["DefaultAssistant"] ?? "", out var a) ? AssistantOut(a) : S.Assistants.Values.Select(AssistantOut).FirstOrDefault(),
+                    ["RecentHomeViewPreferences"] = me.Preferences["desktop-recent-home-view"]?.DeepClone() ?? new JsonArray()
+                };
+                foreach (var (k, v) in S.Settings["UI"] as JsonObject ?? new JsonObject()) o[k] = v?.DeepClone();
+                return Json(o);
+            }
+        });
 
         // Schemas are read off the graph itself: each node type with the fields its nodes carry, and each edge type.
         auth.MapGet("/schemas/all", () =>
@@ -24,6 +44,106 @@ public static partial class Endpoints
                 var edges = S.Edges.Select(e => e.Type).Distinct().OrderBy(t => t).Select(t => (JsonNode)new JsonObject { ["Name"] = t, ["Fields"] = new JsonArray() });
                 return Json(new JsonObject { ["Nodes"] = new JsonArray(nodes.ToArray()), ["Edges"] = new JsonArray(edges.ToArray()), ["Styles"] = new JsonArray() });
             }
+        });
+
+        auth.MapGet("/graph/encrypted", () => Json(false));
+        // The notices of the outside packages this server uses: none beyond the .NET runtime.
+        auth.MapGet("/graph/licenses", () => Json(new JsonArray()));
+        // Admin options of the interface (a SettingsHolder).
+        auth.MapGet("/ui/options", () => { lock (S.Gate) return Json(new JsonObject { ["Settings"] = S.Settings["Options"]?.DeepClone() ?? new JsonArray() }); });
+        admin.MapPost("/ui/options", async (HttpContext ctx) =>
+        {
+            var b = await Body(ctx);
+            lock (S.Gate) S.Settings["Options"] = (b?["Settings"] ?? b?["Items"])?.DeepClone() ?? new JsonArray();
+            Socket.Send("ServerWide", "options");
+            return Results.Ok();
+        });
+        // Tips are shown once: the server remembers which ones each user has seen; none are queued here beyond that.
+        auth.MapGet("/ui/tips", () => Json(new JsonArray()));
+        auth.MapPost("/ui/tips/{tip}", (HttpContext ctx, string tip) => { lock (S.Gate) Me(ctx).Storage["tip-viewed:" + tip] = "true"; return Results.Ok(); });
+        auth.MapPost("/signals/{signal}", (string signal, int? count) => { Count("signal:" + signal, count ?? 1); return Results.Ok(); });
+        auth.MapPost("/signals/opened/{nodeType}", (string nodeType) => { Count("opened:" + nodeType, 1); return Results.Ok(); });
+
+        // The about view: this server's threads, and its legal pages (the product's own texts can't be had here).
+        admin.MapGet("/graph/dump-threads", () => Json(new JsonArray(System.Diagnostics.Process.GetCurrentProcess().Threads.Cast<System.Diagnostics.ProcessThread>()
+            .Select(t => (JsonNode)new JsonObject { ["ManagedThreadId"] = t.Id, ["Name"] = "", ["State"] = t.ThreadState.ToString(), ["StackFrames"] = new JsonArray() }).ToArray())));
+        auth.MapGet("/graph/{page}", (string page) => page is "eula" or "terms-of-service" or "privacy-policy"
+            ? Results.Text($"<h1>{System.Net.WebUtility.HtmlEncode(page)}</h1><p>This workspace runs on a stand-in server; it has no {System.Net.WebUtility.HtmlEncode(page.Replace('-', ' '))} text.</p>", "text/html")
+            : Results.NotFound());
+        // The graph lives in memory only: storing has nothing to write.
+        admin.MapPost("/graph/store", () => Results.Ok());
+        admin.MapPost("/graph/stopandstore", () => Results.Ok());
+
+        // Company facts come from the organizations in the graph (by domain).
+        auth.MapGet("/metadata/company/{domain}", (string domain) =>
+            S.OfType("_Organization").FirstOrDefault(o => string.Equals((string)o["Domain"], domain, StringComparison.OrdinalIgnoreCase)) is { } o
+                ? Json(new JsonObject { ["name"] = (string)o["Name"], ["domain"] = (string)o["Domain"], ["logo"] = $"metadata/company/{domain}/logo" })
+                : Results.NotFound());
+        open.MapGet("/metadata/company/{domain}/logo", () => Results.Bytes(Placeholder.Png, "image/png"));
+
+        // Folders are _Folder nodes; subfolders hang off HasSubfolder edges.
+        auth.MapGet("/folders/{uid}/subfolders", (string uid) => S.Node(uid) is { } f && (string)f["Type"] == "_Folder" ? Json(new JsonArray(Subfolders(uid).Select(x => (JsonNode)FolderOut(x, false)).ToArray())) : Results.NotFound());
+        auth.MapGet("/folders/{uid}/tree", (string uid) => S.Node(uid) is { } f && (string)f["Type"] == "_Folder" ? Json(new JsonObject { ["Folder"] = FolderOut(f, true) }) : Results.NotFound());
+        auth.MapGet("/folders/{uid}/path", (string uid, string root) =>
+        {
+            if (S.Node(uid) is not { } f || (string)f["Type"] != "_Folder") return Results.NotFound();
+            var path = new List<JsonObject> { f };
+            for (var at = f; at != null && (string)at["UID"] != root && path.Count < 64;)
+            {
+                at = S.Neighbors((string)at["UID"], new[] { "_Folder" }, new[] { "SubfolderOf" }).FirstOrDefault();
+                if (at != null) path.Insert(0, at);
+            }
+            return Json(new JsonArray(path.Select(x => (JsonNode)FolderOut(x, false)).ToArray()));
+        });
+
+        // Data connectors, scheduled tasks, outside sign-ins and model indexes need services that don't run here.
+        const string NoConnectors = "Connecting outside data sources is not available on this stand-in server.";
+        auth.MapGet("/datasources/can-connect-more", () => Json(false));
+        auth.MapPost("/datasources/connect/{type}", () => Results.BadRequest(NoConnectors));
+        auth.MapDelete("/datasources/connect/{type}", () => Results.NotFound());
+        auth.MapDelete("/datasources/tasks/{uid}", () => Results.NotFound());
+        auth.MapPost("/datasources/tasks/{uid}/run", () => Results.NotFound());
+        auth.MapPut("/datasources/tasks/{uid}/settings", () => Results.NotFound());
+        auth.MapPost("/datasources/tasks", () => Results.BadRequest(NoConnectors));
+        auth.MapPost("/datasources/pst/refresh", () => Results.Ok());
+        auth.MapGet("/datasources/types/{type}/settings", () => Json(new JsonObject { ["Settings"] = new JsonArray() }));
+        auth.MapPost("/datasources/types/{type}/validate", () => Json(NoConnectors));
+        auth.MapGet("/datasources/email-task/{uid}", () => Results.NotFound());
+        auth.MapPost("/datasources/rss", () => Results.BadRequest(NoConnectors));
+        auth.MapPut("/datasources/rss/{uid}", () => Results.NotFound());
+        auth.MapGet("/scheduling/tasks/{uid}/settings", () => Results.NotFound());
+        auth.MapGet("/scheduling/types/{type}/settings", () => Json(new JsonObject { ["Settings"] = new JsonArray() }));
+        auth.MapPost("/scheduling/tasks", () => Results.BadRequest(NoConnectors));
+        auth.MapPost("/scheduling/tasks/{uid}/run", () => Results.NotFound());
+        auth.MapGet("/scheduling/folders/defaults", () => Json(new JsonArray()));
+        auth.MapPost("/scheduling/folders", () => Results.BadRequest("Folders on a computer can only be synced by the desktop app."));
+        auth.MapPost("/scheduling/folders/remove", () => Results.Ok());
+        auth.MapPost("/scheduling/folders/sync", () => Results.Ok());
+        auth.MapGet("/oauth/url/{uid}", () => Results.BadRequest(NoConnectors));
+        auth.MapGet("/oauth/url/type/{type}", () => Results.BadRequest(NoConnectors));
+        auth.MapGet("/oauth/start/{service}", () => Results.BadRequest(NoConnectors));
+        auth.MapGet("/indexes/{type}", () => Json(new JsonArray()));
+        auth.MapGet("/indexes/similarity/{nodeType}", () => Json(new JsonArray()));
+        admin.MapPost("/indexes/extraction/pause", (int? minutes) => { lock (S.Gate) S.Settings["ExtractionPausedUntil"] = DateTimeOffset.UtcNow.AddMinutes(minutes ?? 60).ToString("o"); return Results.Ok(); });
+        admin.MapPost("/indexes/extraction/resume", () => { lock (S.Gate) S.Settings.Remove("ExtractionPausedUntil"); return Results.Ok(); });
+        auth.MapGet("/nlp/entities", () => Json(new JsonArray()));
+        auth.MapGet("/nlp/pipelines", () => Json(new JsonArray()));
+        auth.MapGet("/nlp/linking", () => Json(new JsonArray()));
+        // Abbreviations are _Abbreviation nodes.
+        auth.MapDelete("/nlp/abbreviations", (string description) =>
+        {
+            foreach (var a in S.OfType("_Abbreviation").Where(a => (string)a["Description"] == description).ToList()) S.DeleteNode((string)a["UID"]);
+            return Results.Ok();
+        });
+        auth.MapPost("/nlp/abbreviations/merge/{uid}", async (HttpContext ctx, string uid) =>
+        {
+            if (S.Node(uid) is not { } into || (string)into["Type"] != "_Abbreviation") return Results.NotFound();
+            foreach (var other in Uids(await Body(ctx)).Where(o => o != uid && (string)S.Node(o)?["Type"] == "_Abbreviation"))
+            {
+                foreach (var e in S.EdgesOf(other)) S.Link(uid, e.To, e.Type);
+                S.DeleteNode(other);
+            }
+            return Results.Ok();
         });
 
         auth.MapGet("/oobe/completed", () => { lock (S.Gate) return Json((bool?)S.Settings["OOBECompleted"] ?? false); });
@@ -51,6 +171,19 @@ public static partial class Endpoints
             }
         });
 
+        admin.MapPost("/oobe/invite", async (HttpContext ctx) =>
+        {
+            var b = await Body(ctx);
+            var email = Str(b, "Email");
+            if (string.IsNullOrWhiteSpace(email)) return Results.BadRequest("An email address is needed.");
+            lock (S.Gate)
+            {
+                if (S.FindUser(email) != null) return Results.Conflict("A user with this email exists.");
+                var list = (S.Settings["Invitations"] ??= new JsonObject()).AsObject();
+                list[email] = new JsonObject { ["FirstName"] = Str(b, "FirstName"), ["LastName"] = Str(b, "LastName"), ["Email"] = email };
+            }
+            return Text(email);
+        });
         admin.MapPost("/graph/app-name", (string name) =>
         {
             if (string.IsNullOrWhiteSpace(name)) return Results.BadRequest("The name can't be empty.");
@@ -69,6 +202,31 @@ public static partial class Endpoints
             S.Logo = new StoredFile { Name = file.FileName, ContentType = string.IsNullOrEmpty(file.ContentType) ? "image/svg+xml" : file.ContentType, Data = ms.ToArray() };
             return Results.Ok();
         });
+    }
+
+    static List<JsonObject> Subfolders(string uid) => S.Neighbors(uid, new[] { "_Folder" }, new[] { "HasSubfolder" }).OrderBy(Store.Label).ToList();
+
+    static JsonObject FolderOut(JsonObject f, bool deep)
+    {
+        var uid = (string)f["UID"];
+        var subs = Subfolders(uid);
+        var toRoot = new List<string>();
+        for (var at = S.Neighbors(uid, new[] { "_Folder" }, new[] { "SubfolderOf" }).FirstOrDefault(); at != null && toRoot.Count < 64; at = S.Neighbors((string)at["UID"], new[] { "_Folder" }, new[] { "SubfolderOf" }).FirstOrDefault())
+            toRoot.Add((string)at["UID"]);
+        return new JsonObject
+        {
+            ["UID"] = uid, ["DisplayName"] = (string)f["FolderName"] ?? (string)f["Name"], ["FolderType"] = null, ["HasSubfolders"] = subs.Count > 0,
+            ["ToRoot"] = Strs(toRoot), ["Subfolders"] = deep ? new JsonArray(subs.Select(x => (JsonNode)FolderOut(x, true)).ToArray()) : null
+        };
+    }
+
+    static void Count(string key, int by)
+    {
+        lock (S.Gate)
+        {
+            var counts = (S.Settings["Counters"] ??= new JsonObject()).AsObject();
+            counts[key] = ((int?)counts[key] ?? 0) + by;
+        }
     }
 
     static string FieldType(JsonNode v) => v switch

@@ -55,17 +55,91 @@ public static partial class Endpoints
         {
             var b = await Body(ctx);
             var me = Me(ctx);
-            string previous = Str(b, "Previous"), password = Str(b, "Password");
+            string previous = Str(b, "Previous") ?? Str(b, "CurrentPassword"), password = Str(b, "Password") ?? Str(b, "NewPassword");
             if (string.IsNullOrWhiteSpace(password) || password.Length < 8) return Results.BadRequest("The new password must have at least 8 characters.");
             if (!Store.CheckPassword(previous, me.PasswordHash)) return Results.BadRequest("The previous password does not match.");
             lock (S.Gate) me.PasswordHash = Store.HashPassword(password);
             return Results.Ok();
         });
-        auth.MapGet("/users", (HttpContext ctx) => { lock (S.Gate) return Json(Arr(S.Users.Values.Select(Profile))); });
+        auth.MapGet("/users/list", () => { lock (S.Gate) return Json(Arr(S.Users.Values.OrderBy(u => u.UserName).Select(Profile))); });
+        auth.MapGet("/users/profiles", (HttpContext ctx) =>
+        {
+            var me = Me(ctx);
+            return Json(new JsonArray(new JsonObject { ["UID"] = me.UID, ["ProfileName"] = me.UserName, ["FirstName"] = me.FirstName, ["LastName"] = me.LastName, ["Email"] = me.Email }));
+        });
+        auth.MapPost("/users/language", (HttpContext ctx, string language) => { lock (S.Gate) Me(ctx).Preferences["Language"] = language; return Results.Ok(); });
+        // Desktop apps sign in with a refresh token; none runs here, so the browser's session is the only one.
+        auth.MapGet("/users/desktop-refresh-token", () => Results.BadRequest("Desktop apps can't connect to this stand-in server."));
+        // Invitations: no mail goes out from here, so each invitation link is printed on the server's console.
+        admin.MapPost("/users/invite", async (HttpContext ctx) =>
+        {
+            var emails = Uids((await Body(ctx))?["Emails"]).Select(e => e.Trim()).Where(e => e.Contains('@')).ToList();
+            foreach (var email in emails)
+            {
+                if (S.FindUser(email) != null) continue;
+                var token = Store.NewUID() + Store.NewUID();
+                lock (S.Gate) ((S.Settings["InvitationTokens"] ??= new JsonObject()).AsObject())[token] = email;
+                Console.WriteLine($"Invitation for {email}: {ctx.Request.Scheme}://{ctx.Request.Host}/#/accept-invite/{token}");
+            }
+            return Results.Ok();
+        });
+        admin.MapPost("/users/user", async (HttpContext ctx) =>
+        {
+            var b = await Body(ctx);
+            var name = Str(b, "UserName") ?? Str(b, "Email");
+            if (string.IsNullOrWhiteSpace(name)) return Results.BadRequest("A user name is needed.");
+            if (S.FindUser(name) != null) return Results.Conflict("This user exists.");
+            var u = AddUser(name, Str(b, "FirstName"), Str(b, "LastName"), Str(b, "Email") ?? "", null, (b?["Roles"] as JsonArray)?.Any(r => (string)r == "Admin") == true);
+            return Json(u.UID);
+        });
+        admin.MapPut("/users/user/{uid}", async (HttpContext ctx, string uid) =>
+        {
+            var b = await Body(ctx);
+            lock (S.Gate)
+            {
+                if (!S.Users.TryGetValue(uid, out var u)) return Results.NotFound();
+                u.UserName = Str(b, "UserName") ?? u.UserName;
+                u.FirstName = Str(b, "FirstName") ?? u.FirstName;
+                u.LastName = Str(b, "LastName") ?? u.LastName;
+                u.Email = Str(b, "Email") ?? u.Email;
+                if (b?["Roles"] is JsonArray roles) u.IsAdmin = roles.Any(r => (string)r == "Admin");
+                var n = S.Nodes[u.UID];
+                n["UserName"] = u.UserName; n["FullName"] = $"{u.FirstName} {u.LastName}"; n["Email"] = u.Email;
+            }
+            return Results.Ok();
+        });
+        admin.MapDelete("/users/user/{uid}", (HttpContext ctx, string uid) =>
+        {
+            if (uid == Me(ctx).UID) return Results.BadRequest("You can't delete yourself.");
+            lock (S.Gate) if (!S.Users.Remove(uid)) return Results.NotFound();
+            S.DeleteNode(uid);
+            return Results.Ok();
+        });
+        admin.MapGet("/users/seats", () => Json(1000 - S.Users.Count));
+        auth.MapGet("/users/user/{uid}/photo", () => Text(""));
+        auth.MapPost("/users/user/{uid}/photo", () => Results.BadRequest("Photos can't be stored on this stand-in server."));
+        // Two-factor sign-in is not offered here.
+        auth.MapGet("/users/user/{uid}/2fa", () => Json(new JsonArray()));
+        auth.MapPost("/users/user/{uid}/2fa/{name}", () => Results.BadRequest("Two-factor sign-in is not offered on this stand-in server."));
+        auth.MapPost("/users/user/{uid}/2fa/{name}/confirm", () => Results.NotFound());
+        auth.MapGet("/users/user/{uid}/2fa/{name}/qrcode", () => Results.NotFound());
+        auth.MapDelete("/users/user/{uid}/2fa/{name}", () => Results.NotFound());
 
         // Photos: nobody has uploaded one, so each is the blank placeholder.
         open.MapGet("/users/user/no-photo", () => Results.Text(Placeholder.NoPhoto, "image/svg+xml"));
         open.MapGet("/users/user/{uid}/photo/public", () => Results.Text(Placeholder.NoPhoto, "image/svg+xml"));
+    }
+
+    internal static User AddUser(string userName, string first, string last, string email, string password, bool isAdmin)
+    {
+        var u = new User
+        {
+            UID = Store.NewUID(), UserName = userName, FirstName = first ?? "", LastName = last ?? "", Email = email ?? "", IsAdmin = isAdmin,
+            PasswordHash = Store.HashPassword(password ?? Store.NewUID())
+        };
+        lock (S.Gate) S.Users[u.UID] = u;
+        S.AddNode("_User", new JsonObject { ["UserName"] = u.UserName, ["FullName"] = $"{u.FirstName} {u.LastName}".Trim(), ["Email"] = u.Email }, u.UID);
+        return u;
     }
 
     static JsonObject Profile(User u) => new()

@@ -23,6 +23,9 @@ public static partial class Endpoints
         MapCalendar(auth);
         MapNotes(auth);
         MapChats(auth);
+        MapContacts(auth);
+        MapGroups(auth);
+        MapDesktop(auth);
         MapFiles(open, auth);
         MapMisc(open, auth, admin);
     }

@@ -88,6 +88,7 @@ Endpoints.MapAll(app.MapGroup("/api"), store);
 app.Map("/api/{**rest}", (HttpContext ctx) =>
 {
     Console.WriteLine($"Unhandled: {ctx.Request.Method} {ctx.Request.Path}{ctx.Request.QueryString}");
+    ctx.Response.Headers["X-Unhandled"] = "1";
     return Results.NotFound();
 });
 

@@ -33,6 +33,9 @@ public sealed class Store
     public readonly Dictionary<string, User> Users = new();
     public readonly Dictionary<string, StoredFile> Files = new();
     public readonly Dictionary<string, string> Blobs = new();
+    public readonly Dictionary<string, JsonObject> Spaces = new();
+    public readonly Dictionary<string, JsonObject> Chats = new();
+    public readonly Dictionary<string, JsonObject> Assistants = new();
     public JsonObject Settings = new();
     public StoredFile Logo;
 
@@ -69,6 +72,10 @@ public sealed class Store
                 Name = (string)f["Name"], ContentType = (string)f["ContentType"],
                 Data = f["Base64"] is { } b ? Convert.FromBase64String((string)b) : Encoding.UTF8.GetBytes((string)f["Text"] ?? "")
             };
+        foreach (var sp in seed["spaces"]?.AsArray() ?? new JsonArray())
+            s.Spaces[(string)sp["TaskUID"]] = sp.DeepClone().AsObject();
+        foreach (var c in seed["chats"]?.AsArray() ?? new JsonArray()) s.Chats[(string)c["UID"]] = c.DeepClone().AsObject();
+        foreach (var a in seed["assistants"]?.AsArray() ?? new JsonArray()) s.Assistants[(string)a["UID"]] = a.DeepClone().AsObject();
         s.Settings = seed["settings"]?.DeepClone().AsObject() ?? new JsonObject();
         return s;
     }
@@ -135,7 +142,12 @@ public sealed class Store
         }
     }
 
-    public void Unlink(string a, string b) { lock (Gate) Edges.RemoveAll(e => (e.From == a && e.To == b) || (e.From == b && e.To == a)); }
+    /// <summary>Removes the edges between a and b; with a type, only a→b of that type and b→a of the back type.</summary>
+    public void Unlink(string a, string b, string type = null, string back = null)
+    {
+        lock (Gate)
+            Edges.RemoveAll(e => (e.From == a && e.To == b && (type == null || e.Type == type)) || (e.From == b && e.To == a && (type == null || e.Type == back)));
+    }
 
     /// <summary>Edges leaving uid (both directions are stored as edges of their own), optionally only of some edge types.</summary>
     public List<Edge> EdgesOf(string uid, ICollection<string> edgeTypes = null)
@@ -173,11 +185,11 @@ public sealed class Store
     public List<JsonObject> OfType(string type) { lock (Gate) return Nodes.Values.Where(n => (string)n["Type"] == type).ToList(); }
 
     /// <summary>Plain matching: every word of the query is a substring of some string field of the node.</summary>
-    public static bool Matches(JsonObject node, string query)
+    public bool Matches(JsonObject node, string query)
     {
         if (string.IsNullOrWhiteSpace(query) || query.Trim() == "*") return true;
         var text = string.Join(" ", node.Where(kv => kv.Key != "UID" && kv.Value is JsonValue v && v.GetValueKind() == JsonValueKind.String)
-                                         .Select(kv => (string)kv.Value));
+                                         .Select(kv => (string)kv.Value)) + " " + TextOf((string)node["UID"]);
         return query.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                     .All(w => text.Contains(w.Trim('"', '*'), StringComparison.OrdinalIgnoreCase));
     }
@@ -188,6 +200,19 @@ public sealed class Store
             return Nodes.Values.Where(n => types == null || types.Count == 0 || types.Contains((string)n["Type"]))
                 .Where(n => Matches(n, query)).OrderByDescending(n => (string)n["Timestamp"]).ToList();
     }
+
+    /// <summary>The text content of a stored file: text (plain, markdown, code, mail) as it is, the strings drawn in a PDF; empty otherwise.</summary>
+    public string TextOf(string uid)
+    {
+        StoredFile f;
+        lock (Gate) if (uid == null || !Files.TryGetValue(uid, out f)) return "";
+        if (IsText(f.ContentType)) return Encoding.UTF8.GetString(f.Data);
+        if (f.ContentType == "application/pdf")
+            return string.Join("\n", System.Text.RegularExpressions.Regex.Matches(Encoding.Latin1.GetString(f.Data), @"\((.*?)\)\s*Tj").Select(m => m.Groups[1].Value));
+        return "";
+    }
+
+    public static bool IsText(string contentType) => contentType != null && (contentType.StartsWith("text/") || contentType.StartsWith("message/") || contentType is "application/json" or "application/xml");
 
     /// <summary>The text a node is shown by: the first of the usual label fields that is set.</summary>
     public static string Label(JsonObject n)

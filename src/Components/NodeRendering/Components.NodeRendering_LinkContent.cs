@@ -71,7 +71,7 @@ namespace Mosaik.Components.NodeRendering
 			return link;
 		}
 
-		public IEnumerable<(Type type, Func<INodeRendererItem> creator)> GetWrapperOptions()
+		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions()
 		{
 			foreach (var option in DefaultWrapperOptionsForItems.Get(this))
 				yield return option;

@@ -7,7 +7,7 @@ using Mosaik.API;
 using UID;
 using static Mosaik.Helpers;
 using static Mosaik.UI;
-using Mosaik.FrontEnd.Components.AsLabels;
+using static Mosaik.FrontEnd.Components.AsLabels;
 using MessagePack;
 using System.ComponentModel;
 
@@ -70,7 +70,7 @@ namespace Mosaik.Components.NodeRendering
 			return renderedItem;
 		}
 
-		public IEnumerable<(Type type, Func<INodeRendererItem> creator)> GetWrapperOptions()
+		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions()
 		{
 			foreach (var option in DefaultWrapperOptionsForItems.Get(this))
 				yield return option;

@@ -1,7 +1,6 @@
 using Mosaik.Components;
 using MessagePack;
 using Mosaik.Schema;
-using Pounds.Attachments;
 using Tesserae;
 using TNT;
 using System;

@@ -1,8 +1,7 @@
 using Mosaik.Components;
-using Mosaik.Components.GraphExplorerView;
+using static Mosaik.Components.GraphExplorerView;
 using MessagePack;
 using Mosaik.Schema;
-using Pounds.Attachments;
 using Tesserae;
 using TNT;
 using System;

@@ -1,7 +1,6 @@
 using Mosaik.API;
 using Mosaik.Components;
 using Mosaik.Components.Shared;
-using Mosaik.DomainFunctions.Edges;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using MessagePack;

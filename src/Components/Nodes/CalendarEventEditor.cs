@@ -3,7 +3,6 @@ using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components.Nodes;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.FrontEnd.Helpers;
-using Mosaik.FrontEnd.Nodes;
 using Mosaik.Schema;
 using System;
 using System.Collections.Generic;

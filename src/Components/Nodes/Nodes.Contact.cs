@@ -3,21 +3,17 @@ using Tesserae;
 using H5;
 using H5.Core;
 using static H5.Core.dom;
-using static Tesserae.TextBlockExtensions;
 using static Tesserae.UI;
 using static Tesserae.UIcons;
-using static Tesserae.ITextFormatingExtensions;
 using static Tesserae.IContainerExtensions;
 using static Tesserae.IComponentExtensions;
 using static Tesserae.UnitSizeExtensions;
 using UID;
-using static UID.Extensions;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Collections.Generic;
 using Mosaik.API;
-using Mosaik.Behaviors;
 using Mosaik.Components;
 using Mosaik.Components.NodeRendering;
 using Mosaik.Components.Nodes;
@@ -25,11 +21,9 @@ using Mosaik.Core;
 using Mosaik.Schema;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;
-using Mosaik.FrontEnd.Core.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.FrontEnd.Helpers;
 using TNT;
-using Node = Mosaik.Schema.Node;
 
 namespace Mosaik.Components.Nodes
 {

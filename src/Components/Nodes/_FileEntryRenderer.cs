@@ -17,7 +17,6 @@ using static Mosaik.FrontEnd.Desktop.ElectronBridge;
 namespace Mosaik.Components.Nodes
 {
     using UI = Tesserae.UI;
-    using Node = Mosaik.Schema.Node;
 
     public sealed class _FileEntryRenderer : INodeRenderer, INodeStyle, INodeCustomStyle
     {
@@ -721,7 +720,7 @@ namespace Mosaik.Components.Nodes
                     // either a live preview exists or the server reports a preview status other
                     // than NoLiveCopy. Otherwise CSV/TSV render as text, and everything else shows
                     // the download view.
-                    bool canRenderAsPdf = !CanRenderAsTextFile(fileInfo.ContentType) && (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewStatus.NoLiveCopy);
+                    bool canRenderAsPdf = !CanRenderAsTextFile(fileInfo.ContentType) && (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None);
                     return canRenderAsPdf
                             ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : (CanRenderAsTextFile(fileInfo.ContentType)
@@ -730,7 +729,7 @@ namespace Mosaik.Components.Nodes
                 case FilesType.Image:
                     // Images use the PDF viewer under the same preview condition and otherwise
                     // fall back to the plain image view.
-                    return (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewStatus.NoLiveCopy) 
+                    return (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None) 
                             ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : await Views.FileEntryRendererForImage.CreateFullContentAsync(fileInfo);
                 case FilesType.Json:

@@ -13,7 +13,7 @@ using Mosaik.FrontEnd.Components;
 using Element = H5.Core.dom.Element;
 using Mosaik.FrontEnd.Desktop;
 using static Mosaik.FrontEnd.Components.FolderPathsSelector;
-using Mosaik.Helpers.REQ;
+using static Mosaik.Helpers.REQ;
 using Mosaik.FrontEnd;
 
 namespace Mosaik.Components.Nodes
@@ -50,7 +50,7 @@ namespace Mosaik.Components.Nodes
                 return new FolderRenderDetails(uid, displayName, folderType, FolderRenderInfoType.EmojiAsUnicode, null, null, emojiAsUnicode);
             }
 
-            public static FolderRenderDetails FromFolder(Folder folder)
+            public static FolderRenderDetails FromFolder(Schema.Folder folder)
             {
                 return new FolderRenderDetails(folder.UID, folder.DisplayName, folder.FolderType, FolderRenderInfoType.Image, null, null, null);
             }
@@ -94,7 +94,7 @@ namespace Mosaik.Components.Nodes
                 }
                 else if (node.TryGetSource(out string tp) && tp == "Computer")
                 {
-                    return () => Files.TryOpenLocalFolder(node.UID);
+                    return () => API.Files.TryOpenLocalFolder(node.UID);
                 }
                 else if (node.GetString("Url") is string url && !string.IsNullOrEmpty(url))
                 {
@@ -116,7 +116,7 @@ namespace Mosaik.Components.Nodes
 
         public async Task<IComponent> ViewAsync(Node node, Parameters parameters)
         {
-            var tree = await Folder.GetFolderPath(node.UID);
+            var tree = await API.Folder.GetFolderPath(node.UID);
             return Mosaik.Views.SpaceView.OpenLocalFolderSpace(tree.First().UID, node.UID);
 
         }
@@ -147,7 +147,7 @@ namespace Mosaik.Components.Nodes
                 // Both Defers below observe this one value, so breadcrumbs and navigator always
                 // show the same path.
                 var folderPath = new SettableObservable<ReadOnlyArray<FolderRenderDetails>>(null);
-                var pathReversed = (await Folder.GetFolderPath(initialFolderUID, toRootFolderUID)); //Initial folder path
+                var pathReversed = (await API.Folder.GetFolderPath(initialFolderUID, toRootFolderUID)); //Initial folder path
                 // Path runs from the root towards the initial folder; Last() below relies on the
                 // initial folder being the final entry.
                 folderPath.Value = pathReversed.Select(FolderRenderDetails.FromFolder).ToArray();
@@ -195,7 +195,7 @@ namespace Mosaik.Components.Nodes
                 ReadOnlyArray<FolderRenderDetails> currentlySelectedFolderPath;
                 if (!UID.UID128.IsNull(initialFolderUID) && !UID.UID128.IsNull(initialRootFolderUID))
                 {
-                    var pathReversed = (await Folder.GetFolderPath(initialFolderUID, initialRootFolderUID)); //Initial folder path
+                    var pathReversed = (await API.Folder.GetFolderPath(initialFolderUID, initialRootFolderUID)); //Initial folder path
                     currentlySelectedFolderPath = pathReversed.Select(FolderRenderDetails.FromFolder).ToArray();
                 }
                 else

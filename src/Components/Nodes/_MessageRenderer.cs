@@ -1,7 +1,6 @@
 using Mosaik.API;
-using Mosaik.FrontEnd.Components.AsLabels;
+using static Mosaik.FrontEnd.Components.AsLabels;
 using Mosaik.FrontEnd.Helpers;
-using Mosaik.FrontEnd.Models;
 using Mosaik.FrontEnd.Views;
 using Mosaik.Schema;
 using System;

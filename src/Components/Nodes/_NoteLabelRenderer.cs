@@ -8,8 +8,6 @@ using TNT;
 using UID;
 using Mosaik.Schema;
 using Mosaik.Helpers;
-using tss = tss.Index;
-using static tss.Index;
 
 namespace Mosaik.Components.Nodes
 {

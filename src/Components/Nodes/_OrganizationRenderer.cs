@@ -8,25 +8,17 @@ using System.Web;
 using Tesserae;
 using Tesserae.HTML;
 using static Tesserae.UI;
-using static Mosaik.API;
-using static Mosaik.Client;
+using Mosaik.API;
 using Mosaik.Schema;
 using TNT;
 using System.Dynamic;
-using Mosaik.Parsers;
 using Newtonsoft.Json;
 using Curiosity.Metadata.Models;
 using Mosaik.Components.NodeRendering;
-using static Mosaik.Resources;
 using H5;
 using Mosaik.Helpers;
-using static Plotly.H5.Plotly;
-using Plotly.H5;
-using DotNetWrapper.MsDate;
 using Mosaik.FrontEnd.API;
 using UID;
-using Tesserae.UserInterface;
-using Tesserae.Navigation;
 
 namespace Mosaik.Components.Nodes
 {

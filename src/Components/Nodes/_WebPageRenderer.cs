@@ -7,7 +7,6 @@ using Mosaik.Components.Nodes;
 using Tesserae;
 using TNT;
 using static Tesserae.UI;
-using Node = Mosaik.Schema.Node;
 
 namespace Mosaik.Components.Nodes
 {

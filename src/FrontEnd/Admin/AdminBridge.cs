@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Mosaik.API.Scheduling;
+using static Mosaik.API.Scheduling;
 using Mosaik.Schema;
 using Tesserae;
 using UID;

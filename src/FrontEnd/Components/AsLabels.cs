@@ -1,4 +1,3 @@
-using H5.Newtonsoft.Json;
 using Tesserae;
 using System;
 using System.Collections.Generic;

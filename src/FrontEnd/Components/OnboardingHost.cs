@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Components;
 using Mosaik.Core;
 using Mosaik.FrontEnd.Desktop;

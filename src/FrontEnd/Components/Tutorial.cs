@@ -11,7 +11,6 @@ using H5.Core;
 using UID;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Core;
-using Mosaik.FrontEnd.Core.Controllers;
 using Mosaik.FrontEnd.Components;
 using Mosaik.Helpers;
 using static TNT.T;

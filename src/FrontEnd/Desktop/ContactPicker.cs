@@ -4,19 +4,15 @@ using static Tesserae.UI;
 using System;
 using System.Linq;
 using H5;
-using Mosaik.Restful;
 using System.Text.RegularExpressions;
 using static TNT.T;
 using Mosaik.Schema;
 using Mosaik.Helpers;
 using Mosaik.Components.Nodes;
 using Mosaik.FrontEnd.Components;
-using DG = Mosaik.Components.DocumentGallery;
 using System.Threading.Tasks;
 using Dom = H5.Core.dom;
 using Es = H5.Core.es5;
-using Const = Mosaik.Constants;
-using Mosaik.Components.Modals;
 
 namespace Mosaik.FrontEnd.Desktop
 {

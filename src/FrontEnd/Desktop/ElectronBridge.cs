@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Tesserae;
 using static Mosaik.App;
 using static H5.Core.dom;
+using Document = H5.Core.dom.Document;
 
 namespace Mosaik.FrontEnd.Desktop
 {

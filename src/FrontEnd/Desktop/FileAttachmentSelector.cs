@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using H5;
-using Mosaik.Api;
 using Mosaik.Components;
 using Mosaik.Helpers;
 using Mosaik.Schema;

@@ -1,10 +1,6 @@
 using H5.Core;
-using H5.Core.dom;
-using Mosaik.FrontEnd.AppWindow.Views;
+using static H5.Core.dom;
 using Mosaik.FrontEnd.Components;
-using Mosaik.FrontEnd.Icons;
-using Mosaik.FrontEnd.Loading;
-using Mosaik.FrontEnd.Storage;
 using Mosaik.FrontEnd.Views;
 using Mosaik.Helpers.JS;
 using Mosaik.Schema;

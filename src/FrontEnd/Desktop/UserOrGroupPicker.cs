@@ -12,8 +12,8 @@ using Mosaik.Components.Nodes;
 using Mosaik.FrontEnd.Components;
 using Mosaik.Helpers;
 using Tesserae;
-using H5.Core.dom;
-using H5.Core.es5;
+using static H5.Core.dom;
+using static H5.Core.es5;
 using Mosaik.Schema;
 using static Mosaik.UI;
 

@@ -6,25 +6,20 @@ using Tesserae;
 using Mosaik.Components;
 using Mosaik.Components.Nodes;
 using static Tesserae.UI;
-using static Tesserae.ITextFormatingExtensions;
-using static Mosaik.Helpers.ControlHelpers;
 using static Mosaik.Schema.NodeExtensions;
 using static Mosaik.Helpers.Labels;
 using static Mosaik.UI;
 using H5;
-using Mosaik.FrontEnd.Components.AsLabels;
+using static Mosaik.FrontEnd.Components.AsLabels;
 using static Tesserae.IContainerExtensions;
 using static Tesserae.UnitSizeExtensions;
 using Mosaik.API;
 using Mosaik.Schema;
 using Mosaik.Helpers;
-using H5.Core.dom;
-using H5.Core.es5;
+using static H5.Core.dom;
+using static H5.Core.es5;
 using UID;
 using TNT;
-using Mosaik.Components.Nodes.Inspector;
-using Tesserae.Components;
-using Node = Mosaik.Schema.Node;
 
 namespace Mosaik.FrontEnd.Desktop
 {

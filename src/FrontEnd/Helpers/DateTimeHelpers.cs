@@ -1,6 +1,6 @@
 using System;
 using H5;
-using H5.Core.es5;
+using static H5.Core.es5;
 using Mosaik.Schema;
 using Tesserae;
 using TNT;

@@ -1,5 +1,5 @@
 using H5;
-using H5.Core.es5;
+using static H5.Core.es5;
 
 namespace Mosaik.FrontEnd.Helpers
 {
@@ -25,7 +25,7 @@ namespace Mosaik.FrontEnd.Helpers
             /// <summary>
             /// Index 0 of the match object holds the full matched text.
             /// </summary>
-            public string MatchedText => this["0"].As<string>();
+            [Name("0")] public string MatchedText { get; set; }
             public object groups { get; set; }
             public int index { get; set; }
             public string input { get; set; }

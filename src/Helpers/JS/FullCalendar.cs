@@ -1,5 +1,5 @@
 using H5.Core;
-using H5.Core.dom;
+using static H5.Core.dom;
 using System;
 using System.Linq;
 using Tesserae;

@@ -1,12 +1,11 @@
 using System;
 using H5;
-using H5.Core.es5;
+using static H5.Core.es5;
 using UID;
-using H5.Core.dom;
+using static H5.Core.dom;
 using TNT;
 using Tesserae;
 using Mosaik.Components;
-using Node = Mosaik.Schema.Node;
 using static Tesserae.UI;
 using static Mosaik.UI;
 using Date = H5.Core.es5.Date;

@@ -5,62 +5,35 @@ using static H5.Core.dom;
 
 namespace Tesserae
 {
-    public sealed class Defer : IDefer
+    public sealed class DeferredComponent : DeferBase
     {
         private readonly Func<Task<IComponent>> _generator;
         private readonly IComponent _loadMessage;
-        private readonly HTMLElement _container;
-        private int _debounceMs;
-        private double _debounceTimer = -1;
         private bool _waitForMount = true;
-        private bool _rendered, _hasContent;
+        private bool _hasContent;
         private int _version;
 
-        public Defer(Func<Task<IComponent>> generator, IComponent loadMessage = null)
+        public DeferredComponent(Func<Task<IComponent>> generator, IComponent loadMessage = null)
         {
             _generator = generator;
             _loadMessage = loadMessage;
-            _container = document.createElement("div");
-            _container.className = "tss-defer";
         }
 
-        public HTMLElement Render()
-        {
-            if (!_rendered)
-            {
-                _rendered = true;
-                if (_waitForMount) TssDom.WhenMounted(_container, Load);
-                else Load();
-            }
-            return _container;
-        }
-
-        public IDefer Debounce(int milliseconds)
-        {
-            _debounceMs = milliseconds;
-            return this;
-        }
-
-        public IDefer DoNotWaitForComponentMountingBeforeRendering()
+        public override IDefer DoNotWaitForComponentMountingBeforeRendering()
         {
             _waitForMount = false;
             return this;
         }
 
-        // Runs the task again (after the debounce delay, if one is set); before the first render it only waits.
-        public void Refresh()
+        // By default the task first runs once the component is on the page.
+        protected override void FirstRender()
         {
-            if (!_rendered) return;
-            if (_debounceMs <= 0)
-            {
-                Load();
-                return;
-            }
-            if (_debounceTimer >= 0) window.clearTimeout(_debounceTimer);
-            _debounceTimer = window.setTimeout(_ => { _debounceTimer = -1; Load(); }, _debounceMs);
+            Show(_loadMessage?.Render() ?? LoadingPlaceholder());
+            if (_waitForMount) TssDom.WhenMounted(Container, Build);
+            else Build();
         }
 
-        private void Load() => LoadAsync().FireAndForget();
+        protected override void Build() => LoadAsync().FireAndForget();
 
         // Only the latest run sets the content; the previous content stays until it is ready.
         private async Task LoadAsync()
@@ -90,12 +63,6 @@ namespace Tesserae
             var el = document.createElement("div");
             el.className = "tss-defer-loading";
             return el;
-        }
-
-        private void Show(HTMLElement content)
-        {
-            TssDom.ClearChildren(_container);
-            if (content != null) _container.appendChild(content);
         }
     }
 }

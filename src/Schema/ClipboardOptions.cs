@@ -1,0 +1,8 @@
+namespace Mosaik.Schema
+{
+    /// <summary>Whether the desktop app keeps a history of the clipboard.</summary>
+    public class ClipboardOptions
+    {
+        public bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mosaik.Schema
+{
+    public enum MigrationState
+    {
+        Idle,
+        Migrating,
+        Done
+    }
+}

@@ -1,0 +1,11 @@
+namespace Mosaik.Schema
+{
+    /// <summary>Things a user did that are counted for them.</summary>
+    public enum Signals
+    {
+        ChatAI_NewChat,
+        NSpaceStarted,
+        Q_PAGE_OPENED_INBOX,
+        SEE_CALENDARS
+    }
+}

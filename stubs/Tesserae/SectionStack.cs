@@ -1,0 +1,45 @@
+// Stand-in for the Tesserae UI library: a vertical page of sections under an optional title.
+using static H5.Core.dom;
+
+namespace Tesserae
+{
+    public class SectionStack : ComponentBase<SectionStack, HTMLElement>
+    {
+        private readonly HTMLElement _title;
+        private readonly HTMLElement _sections;
+
+        public SectionStack()
+        {
+            InnerElement = TssDom.Div("tss-sectionstack");
+            _title = TssDom.Div("tss-sectionstack-title");
+            _sections = TssDom.Div("tss-sectionstack-sections");
+            InnerElement.appendChild(_title);
+            InnerElement.appendChild(_sections);
+        }
+
+        public SectionStack Title(IComponent title) { TssDom.SetChildren(_title, title?.Render()); return this; }
+
+        public void AddAnimated(IComponent content, bool grow = false, bool customPadding = false) => Add(content, grow, customPadding);
+
+        public void Add(IComponent content, bool grow = false, bool customPadding = false)
+        {
+            if (content == null) return;
+            var section = TssDom.Div("tss-sectionstack-section");
+            if (grow) section.style.flexGrow = "1";
+            if (customPadding) section.style.padding = "0";
+            section.appendChild(content.Render());
+            _sections.appendChild(section);
+        }
+
+        public void Clear() => TssDom.ClearChildren(_sections);
+    }
+
+    public static class SectionStackExtensions
+    {
+        public static SectionStack Section(this SectionStack stack, IComponent content, bool grow = false, bool customPadding = false)
+        {
+            stack.Add(content, grow, customPadding);
+            return stack;
+        }
+    }
+}
