@@ -1,5 +1,4 @@
 using Mosaik.API;
-using Mosaik.App.Components;
 using Mosaik.Components;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.API;

@@ -20,7 +20,6 @@ using TNT;
 using static H5.Core.dom;
 using static Mosaik.App.Sidebar;
 using static Tesserae.UI;
-using static Mosaik.FrontEnd.Components.Nav;
 
 namespace Mosaik
 {

@@ -18,7 +18,7 @@ using UnitSize = Tesserae.UnitSize;
 
 namespace Mosaik
 {
-    public static class UI
+    public static partial class UI
     {
         /// <summary>
         /// Shows the given modal, but make it look like it is showing over the content area.

@@ -14,7 +14,7 @@ namespace Mosaik.API
         }
 
         private static REQ WithAssistant(REQ req, UID128? assistantUID)
-            => assistantUID.HasValue && !UID128.IsNull(assistantUID.Value) ? req.WithParameter("assistant", assistantUID.Value) : req;
+            => !UID128.IsNull(assistantUID) ? req.WithParameter("assistant", assistantUID) : req;
 
         public static Task<ChatMetadata> NewChat(UID128? assistantUID = null) => WithAssistant(REQ.New("chatai", "chats"), assistantUID).PostAsync<ChatMetadata>();
 

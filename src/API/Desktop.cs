@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using UID;
@@ -111,7 +110,7 @@ namespace Mosaik.API
 
         // e-mail
         public static Task OpenNewEmailTo(UID128? account = null, UID128 accountTask = default)
-            => D("email", "new").WithParameter("to", account.HasValue ? account.Value.ToString() : "").WithParameter("task", accountTask).PostAsync();
+            => D("email", "new").WithParameter("to", account?.ToString() ?? "").WithParameter("task", accountTask).PostAsync();
         public static Task OpenNewEmailTo(UID128 receiver) => OpenNewEmailTo(null, receiver);
         public static Task OpenReplyOrForwardEmail(EmailAction action, UID128 emailUID, string extraParameters = null)
             => D("email", emailUID, action.ToString()).WithParameter("extra", extraParameters ?? "").PostAsync();

@@ -10,7 +10,7 @@ namespace Mosaik.API
         public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Include,
-            DateParseHandling = DateParseHandling.DateTimeOffset,
+            Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() },
         };
 
         public static T Parse<T>(string json)

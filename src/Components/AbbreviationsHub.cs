@@ -11,6 +11,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TNT;
+using Tesserae;
+using UID;
+using static H5.Core.dom;
 
 namespace Mosaik.Components;
 

@@ -15,7 +15,6 @@ using Mosaik.FrontEnd.Desktop;
 using Mosaik.Views;
 using Mosaik.FrontEnd.Components;
 using Tesserae;
-using Mosaik.FrontEnd.Views;
 
 namespace Mosaik.Components
 {

@@ -4,6 +4,8 @@ namespace Mosaik.Components
     using System.Linq;
     using System.Threading.Tasks;
     using H5;
+    using H5.Core;
+    using static H5.Core.es5;
     using static H5.Core.dom;
     using Helpers.JS;
     using Schema;

@@ -1,4 +1,5 @@
 using PlotlyH5;
+using Types = PlotlyH5.Types;
 using static PlotlyH5.Config;
 using static PlotlyH5.Font;
 using static PlotlyH5.Layout;

@@ -3,7 +3,6 @@ using Mosaik.Components;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
-using Mosaik.FrontEnd.Views;
 using Mosaik.Helpers;
 using Mosaik.Helpers.JS;
 using Mosaik.Schema;

@@ -11,6 +11,7 @@ using TNT;
 
 namespace Mosaik.Components
 {
+    using UID = global::UID.UID128;
     public static class ShareModal
     {
         /// <summary>

@@ -12,7 +12,7 @@ using UID;
 using static Mosaik.Schema.FolderType;
 using static TNT.T;
 using static Tesserae.UI;
-using static Mosaik.Helpers.JS;
+using Mosaik.Helpers.JS;
 using Mosaik.Views;
 using Tesserae;
 

@@ -12,7 +12,6 @@ using UID;
 using static H5.Core.dom;
 using static Mosaik.API.Query;
 using static Mosaik.UI;
-using Card = Mosaik.Card;
 
 namespace Mosaik.Components
 {

@@ -9,7 +9,7 @@ using Mosaik.Components;
 using Mosaik.FrontEnd.Components;
 
 using static Mosaik.API.Aggregated;
-using static Mosaik.Helpers.JS;
+using Mosaik.Helpers.JS;
 using static Tesserae.UI;
 using HTMLElement = H5.Core.dom.HTMLElement;
 using MouseEvent = H5.Core.dom.MouseEvent;

@@ -1,3 +1,9 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Tesserae;
+using static TNT.T;
+
 namespace Mosaik.Helpers
 {
     public sealed class NotificationsView

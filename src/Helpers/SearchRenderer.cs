@@ -17,6 +17,8 @@ using Tesserae;
 using TNT;
 using UID;
 using static H5.Core.dom;
+using static Mosaik.Helpers.Facets;
+using static Mosaik.Schema.ImageRenderHelpers;
 
 namespace Mosaik.Helpers
 {

@@ -5,7 +5,7 @@ namespace Mosaik.Schema
     /// <summary>A person invited to a calendar event; ContactUID is empty for an address with no contact node.</summary>
     public class CalendarEventAttendee
     {
-        public UID128? ContactUID { get; set; }
+        public UID128 ContactUID { get; set; }
         public string Email { get; set; }
         public string Name { get; set; }
         public AttendeeType? Type { get; set; }

@@ -7,6 +7,8 @@ namespace Mosaik.Schema
     {
         public string DisplayName { get; set; }
         public string Address { get; set; }
+        /// <summary>A link found in the location (e.g. a meeting link).</summary>
+        public string Url { get; set; }
 
         /// <summary>The lines that describe the location: its name, then its address if it has one.</summary>
         public static IEnumerable<string> EventLocationToString(EventLocation location)

@@ -1,5 +1,10 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
 namespace Mosaik.Schema
 {
+    /// <summary>How a search area shows facets.</summary>
+    [JsonConverter(typeof(StringEnumConverter))]
     public enum FacetDisplayOptions
     {
         Collapsible,

@@ -30,14 +30,17 @@ namespace Mosaik.Schema
 
         /// <summary>The node's edges, when the server sends them along.</summary>
         public NodeEdge[] Edges { get; set; } = new NodeEdge[0];
+        public bool ShouldSerializeEdges() => Edges?.Length > 0;
 
+        /// <summary>Every other field, by name: JSON values (JToken) as read, or plain values set by code.</summary>
         [JsonExtensionData]
-        public IDictionary<string, JToken> Fields { get; set; } = new Dictionary<string, JToken>();
+        public IDictionary<string, object> Fields { get; set; } = new Dictionary<string, object>();
 
+        /// <summary>A field as plain values: text, numbers, booleans, object[] for lists and Dictionary&lt;string, object&gt; for objects.</summary>
         [JsonIgnore]
         public object this[string field]
         {
-            get => TryGetToken(field, out var token) ? token : null;
+            get => TryGetToken(field, out var token) ? ToPlain(token) : null;
             set => Fields[field] = value is null ? JValue.CreateNull() : JToken.FromObject(value);
         }
 
@@ -52,11 +55,31 @@ namespace Mosaik.Schema
             return Fields != null && Fields.ContainsKey(field);
         }
 
+        private static object ToPlain(JToken token)
+        {
+            switch (token)
+            {
+                case JObject obj:
+                    var dict = new Dictionary<string, object>();
+                    foreach (var p in obj.Properties()) dict[p.Name] = ToPlain(p.Value);
+                    return dict;
+                case JArray arr:
+                    var list = new object[arr.Count];
+                    for (int i = 0; i < arr.Count; i++) list[i] = ToPlain(arr[i]);
+                    return list;
+                case JValue v:
+                    return v.Value;
+                default:
+                    return null;
+            }
+        }
+
         private bool TryGetToken(string field, out JToken token)
         {
             token = null;
-            if (Fields is null || !Fields.TryGetValue(field, out token)) return false;
-            return token is object && token.Type != JTokenType.Null && token.Type != JTokenType.Undefined;
+            if (Fields is null || !Fields.TryGetValue(field, out var value) || value is null) return false;
+            token = value as JToken ?? JToken.FromObject(value);
+            return token.Type != JTokenType.Null && token.Type != JTokenType.Undefined;
         }
 
         public override string GetString(string field)

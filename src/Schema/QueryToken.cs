@@ -1,3 +1,4 @@
+using Tesserae;
 using UID;
 
 namespace Mosaik.Schema
@@ -13,6 +14,6 @@ namespace Mosaik.Schema
         public UID128 ParsedAsUID { get; set; }
         public string ParsedAsNodeType { get; set; }
         /// <summary>Spelling alternatives the server offers ("did you mean").</summary>
-        public QueryToken[] Alternatives { get; set; }
+        public ReadOnlyArray<QueryToken> Alternatives { get; set; }
     }
 }

@@ -9,6 +9,7 @@ namespace Mosaik.Schema
         public string Url { get; set; }
         public string DisplayName { get; set; }
         public string Icon { get; set; }
-        public SyncFrequency SyncFrequency { get; set; } = SyncFrequency.Hourly;
+        /// <summary>Null for a feed with no stored frequency.</summary>
+        public SyncFrequency? SyncFrequency { get; set; }
     }
 }

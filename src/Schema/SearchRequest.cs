@@ -236,12 +236,19 @@ namespace Mosaik.Schema
         public override int GetHashCode() => JsonConvert.SerializeObject(this).GetHashCode();
 
         /// <summary>
-        /// The query part of a search address, starting with '?': "query" holds the text and
-        /// "request" the whole request as JSON, both URI-encoded. FromParameters reads it back.
+        /// The query part of a search address, starting with '?': "query" holds the text and, when
+        /// the request holds more than its text, "request" the whole request as JSON, both
+        /// URI-encoded. FromParameters reads it back.
         /// </summary>
         public string ToURIQuery()
-            => "?query=" + Uri.EscapeDataString(Query?.Value ?? "")
-             + "&request=" + Uri.EscapeDataString(JsonConvert.SerializeObject(this, Formatting.None));
+        {
+            var text = Query?.Value ?? "";
+            var uri = "?query=" + Uri.EscapeDataString(text);
+            // A request that is only its text needs nothing more.
+            if (Equals(new SearchRequest(text))) return uri;
+            var json = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            return uri + "&request=" + Uri.EscapeDataString(json);
+        }
 
         public static SearchRequest FromParameters(Parameters state)
         {

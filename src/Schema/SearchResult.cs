@@ -1,3 +1,4 @@
+using Tesserae;
 using UID;
 
 namespace Mosaik.Schema
@@ -8,7 +9,7 @@ namespace Mosaik.Schema
     /// </summary>
     public class SearchResult
     {
-        public SearchHit[] Results { get; set; } = new SearchHit[0];
+        public ReadOnlyArray<SearchHit> Results { get; set; } = new ReadOnlyArray<SearchHit>();
         public string Count { get; set; } = "0";
         /// <summary>Matches hidden by the free plan.</summary>
         public string ProCount { get; set; } = "0";
@@ -17,7 +18,7 @@ namespace Mosaik.Schema
         /// <summary>A regular expression that matches the query terms in result text.</summary>
         public string Highlight { get; set; }
         /// <summary>The id of the server's cached result set, handed back for later pages.</summary>
-        public UID128? QueryCache { get; set; }
+        public UID128 QueryCache { get; set; }
         public UID128 SearchQueryUID { get; set; }
         public bool Incomplete { get; set; }
         public bool StillIndexing { get; set; }

@@ -1,6 +1,10 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
 namespace Mosaik.Schema
 {
     /// <summary>Things a user did that are counted for them.</summary>
+    [JsonConverter(typeof(StringEnumConverter))]
     public enum Signals
     {
         ChatAI_NewChat,

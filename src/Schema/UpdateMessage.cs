@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using UID;
 
 namespace Mosaik.Schema
@@ -9,6 +11,7 @@ namespace Mosaik.Schema
         public string Type { get; set; }
         public UID128 UID { get; set; }
 
+        [JsonConverter(typeof(StringEnumConverter))]
         public enum EntityType
         {
             Node,

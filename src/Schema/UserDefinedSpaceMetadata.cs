@@ -14,5 +14,9 @@ namespace Mosaik.Schema
         public string Image { get; set; }
         public bool IsSharedSpace { get; set; }
         public UserAccess Access { get; set; }
+
+        /// <summary>The space as a command lists it: its name.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string Format => DisplayName;
     }
 }

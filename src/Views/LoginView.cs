@@ -11,7 +11,6 @@ using static Mosaik.App;
 using H5;
 using static H5.Core.dom;
 using static H5.Core.es5;
-using TNT.Client;
 using Mosaik.Helpers;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Schema;

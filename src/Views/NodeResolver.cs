@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Tesserae;
-using static Mosaik.DefaultRoutes.Marketing;
 
 namespace Mosaik.Views
 {

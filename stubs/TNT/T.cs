@@ -6,8 +6,10 @@ namespace TNT
 {
     public static class T
     {
-        public static string t(string text) => text;
+        public static string t(this string text) => text;
         public static string t(string text, params object[] args) => args is null || args.Length == 0 ? text : string.Format(text, args);
+        public static string tFormat(this string text, params object[] args) => t(text, args);
+        public static string tf(this string text, params object[] args) => t(text, args);
     }
 
     public static class Terms { }
@@ -23,4 +25,4 @@ namespace TNT
     }
 }
 
-namespace TNT.Client { }
+

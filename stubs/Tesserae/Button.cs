@@ -99,7 +99,7 @@ namespace Tesserae
         }
 
         public Button SetIcon(UIcons icon, UIconsWeight iconWeight) => SetIcon(icon, "", TextSize.Small, iconWeight);
-        public Button SetIcon(Emoji emoji, string color = "") => SetIcon("ec " + emoji, color);
+        public Button SetIcon(Emoji emoji, bool afterText = false) => SetIcon("ec " + emoji, "", afterText);
 
         public TextSize Size
         {
@@ -132,6 +132,12 @@ namespace Tesserae
                 TssDom.WhenRemoved(InnerElement, () => document.removeEventListener("keydown", handler));
             });
             return this;
+        }
+
+        public bool IsLink
+        {
+            get => InnerElement.classList.contains("tss-btn-link");
+            set => SetVariant(value ? "tss-btn-link" : null);
         }
 
         public bool IsSuccess

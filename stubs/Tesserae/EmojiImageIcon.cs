@@ -5,14 +5,14 @@ namespace Tesserae
 {
     public sealed class EmojiImageIcon : ISidebarIcon
     {
-        private readonly string _emoji;
-        public EmojiImageIcon(string emojiAsUnicode) { _emoji = emojiAsUnicode; }
+        private readonly HTMLElement _el;
 
-        public HTMLElement Render()
+        public EmojiImageIcon(string emojiAsUnicode)
         {
-            var s = TssDom.Span("tss-sidebar-icon tss-sidebar-emoji-icon");
-            s.textContent = _emoji ?? "";
-            return s;
+            _el = TssDom.Span("tss-sidebar-icon tss-sidebar-emoji-icon");
+            _el.textContent = emojiAsUnicode ?? "";
         }
+
+        public HTMLElement Render() => _el;
     }
 }

@@ -3,15 +3,14 @@ using static H5.Core.dom;
 
 namespace Tesserae
 {
-    public interface ISidebarIcon
+    public interface ISidebarIcon : IComponent
     {
-        HTMLElement Render();
     }
 
     internal sealed class FontSidebarIcon : ISidebarIcon
     {
-        private readonly string _cls;
-        public FontSidebarIcon(string cls) { _cls = cls; }
-        public HTMLElement Render() => TssDom.El("i", "tss-sidebar-icon " + (_cls ?? ""));
+        private readonly HTMLElement _el;
+        public FontSidebarIcon(string cls) { _el = TssDom.El("i", "tss-sidebar-icon " + (cls ?? "")); }
+        public HTMLElement Render() => _el;
     }
 }

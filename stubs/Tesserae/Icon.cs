@@ -19,6 +19,12 @@ namespace Tesserae
 
         public string IconClass => _iconClass;
 
+        // Older icon names the code still uses, mapped to the interface icons.
+        public const UIcons CogOld = UIcons.Cog;
+        public const UIcons ArrowRight = UIcons.ArrowRight;
+        public const UIcons TrashAlt = UIcons.Trash;
+        public const UIcons IdCard = UIcons.NameBadgeSolid;
+
         public static string Transform(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) => icon.ToClassName(weight);
 
         public Icon SetIcon(string icon, string color = null)
@@ -31,6 +37,7 @@ namespace Tesserae
         }
 
         public Icon SetIcon(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) => SetIcon(icon.ToClassName(weight));
+        public Icon SetIcon(Emoji emoji, TextSize size = TextSize.Small) { SetIcon("ec " + emoji); return this.SetTextSize(size); }
 
         public string Color
         {

@@ -56,7 +56,10 @@ namespace Tesserae
             SetHeader(header);
         }
 
-        public Modal(string title) : this(string.IsNullOrEmpty(title) ? null : new TextBlock(title).SemiBold().MediumPlus()) { }
+        public Modal(string title, bool showCloseButton = true) : this(string.IsNullOrEmpty(title) ? null : new TextBlock(title).SemiBold().MediumPlus())
+        {
+            ShowCloseIcon = showCloseButton;
+        }
 
         public HTMLElement StylingContainer => _modal;
         public HTMLElement Render() => _modal;

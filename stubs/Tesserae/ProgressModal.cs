@@ -1,4 +1,5 @@
 // Stand-in for the Tesserae UI library: a modal showing a title, a message and a progress bar or spinner.
+using System;
 using static H5.Core.dom;
 
 namespace Tesserae
@@ -54,6 +55,17 @@ namespace Tesserae
         {
             _progress.Collapse();
             _spinner.Show();
+            return this;
+        }
+
+        public IComponent ShowEmbedded() => _modal.ShowEmbedded();
+
+        public ProgressModal WithCancel(Action<Button> onCancel, Func<Button, Button> transformCancel = null)
+        {
+            var b = new Button("Cancel");
+            if (transformCancel != null) b = transformCancel(b);
+            b.OnClick(() => onCancel(b));
+            _footer.Content(b);
             return this;
         }
 

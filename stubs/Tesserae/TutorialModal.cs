@@ -53,6 +53,7 @@ namespace Tesserae
             return this;
         }
 
+        public TutorialModal ContentPadding(string padding) { _content.style.padding = padding; return this; }
         public TutorialModal SetContent(IComponent content) { TssDom.SetChildren(_content, content?.Render()); return this; }
         public TutorialModal SetFooterCommands(params IComponent[] commands) { _modal.SetFooterCommands(commands); return this; }
         public TutorialModal LightDismiss() { _modal.LightDismiss(); return this; }

@@ -55,6 +55,9 @@ namespace Tesserae
         public static T Padding<T>(this T c, UnitSize u) where T : IComponent => Css(c, "padding", U(u));
         public static T PaddingTop<T>(this T c, double px) where T : IComponent => c.PT(px);
         public static T PaddingTop<T>(this T c, UnitSize u) where T : IComponent => c.PT(u);
+        public static T PaddingBottom<T>(this T c, UnitSize u) where T : IComponent => c.PB(u);
+        public static T PaddingLeft<T>(this T c, UnitSize u) where T : IComponent => c.PL(u);
+        public static T PaddingRight<T>(this T c, UnitSize u) where T : IComponent => c.PR(u);
         public static T NoPadding<T>(this T c) where T : IComponent => Css(c, "padding", "0");
         public static T M<T>(this T c, double px = 0) where T : IComponent => Css(c, "margin", N(px));
         public static T ML<T>(this T c, double px) where T : IComponent => Css(c, "margin-left", N(px));
@@ -132,6 +135,10 @@ namespace Tesserae
         public static T TextCenter<T>(this T c) where T : IComponent => Css(c, "text-align", "center");
         public static T TextLeft<T>(this T c) where T : IComponent => Css(c, "text-align", "left");
         public static T TextRight<T>(this T c) where T : IComponent => Css(c, "text-align", "right");
+        public static T Left<T>(this T c) where T : IComponent => Css(c, "text-align", "left");
+        public static T Right<T>(this T c) where T : IComponent => Css(c, "text-align", "right");
+        public static T LetterSpacing<T>(this T c, double px) where T : IComponent => Css(c, "letter-spacing", N(px));
+        public static T FS<T>(this T c, double px) where T : IComponent => Css(c, "font-size", N(px));
         public static T TextJustify<T>(this T c) where T : IComponent => Css(c, "text-align", "justify");
 
         public static T Foreground<T>(this T c, string color) where T : IComponent => Css(c, "color", color);
@@ -178,6 +185,9 @@ namespace Tesserae
         // Non-extension forms, for callers that write Id<T>(component, id) / Class<T>(component, name) with `using static Tesserae.UI`.
         public static T Id<T>(T c, string id, bool _ = false) where T : IComponent => c.Id(id);
         public static T Class<T>(T c, string className, bool _ = false) where T : IComponent => c.Class(className);
+        public static T Danger<T>(T c, bool _ = false) where T : IComponent => c.Danger();
+        public static T PL<T>(T c, UnitSize u, bool _ = false) where T : IComponent => c.PL(u);
+        public static T Var<T>(T c, out T variable, bool _ = false) where T : IComponent { variable = c; return c; }
 
         public static T SetStyle<T>(this T c, Action<CSSStyleDeclaration> style) where T : IComponent { style(c.Render().style); return c; }
         public static T TabIndex<T>(this T c, int index) where T : IComponent { c.Render().tabIndex = index; return c; }
@@ -231,10 +241,11 @@ namespace Tesserae
         // Mounting
         public static T WhenMounted<T>(this T c, Action action) where T : IComponent { TssDom.WhenMounted(c.Render(), action); return c; }
         public static T WhenRemoved<T>(this T c, Action action) where T : IComponent { TssDom.WhenRemoved(c.Render(), action); return c; }
+        public static bool IsUnmountedOrRemoving(this IComponent c) => !TssDom.IsMounted(c.Render());
         public static bool IsMounted(this IComponent c) => TssDom.IsMounted(c.Render());
         public static bool IsMounted(this HTMLElement el) => TssDom.IsMounted(el);
-        public static void WhenMounted(HTMLElement el, Action action) => TssDom.WhenMounted(el, action);
-        public static void WhenRemoved(HTMLElement el, Action action) => TssDom.WhenRemoved(el, action);
+        public static void WhenMounted(this HTMLElement el, Action action) => TssDom.WhenMounted(el, action);
+        public static void WhenRemoved(this HTMLElement el, Action action) => TssDom.WhenRemoved(el, action);
 
         // Grid placement
         public static T GridColumn<T>(this T c, int start, int end) where T : IComponent => Css(c, "grid-column", start + "/" + end);

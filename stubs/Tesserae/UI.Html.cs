@@ -33,16 +33,7 @@ namespace Tesserae
         public static HTMLBRElement Br(Attributes a) => Make<HTMLBRElement>("br", a, null);
         public static HTMLButtonElement Button(Attributes a, params HTMLElement[] children) => Make<HTMLButtonElement>("button", a, children);
         public static HTMLImageElement Image(Attributes a) => Make<HTMLImageElement>("img", a, null);
-        public static HTMLImageElement Img(Attributes a) => Make<HTMLImageElement>("img", a, null);
-        public static HTMLElement Ul(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("ul", a, children);
-        public static HTMLElement Li(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("li", a, children);
-        public static HTMLElement Strong(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("strong", a, children);
-        public static HTMLElement H1(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("h1", a, children);
-        public static HTMLElement H2(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("h2", a, children);
-        public static HTMLElement H3(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("h3", a, children);
-        public static HTMLElement Pre(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("pre", a, children);
-        public static HTMLElement Code(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("code", a, children);
-        public static HTMLIFrameElement IFrame(Attributes a) => Make<HTMLIFrameElement>("iframe", a, null);
+        public static HTMLIFrameElement IFrame(Attributes a = null) => Make<HTMLIFrameElement>("iframe", a, null);
 
         private static HTMLElement[] Rendered(IComponent[] children)
         {
@@ -54,7 +45,7 @@ namespace Tesserae
         public static void ClearChildren(HTMLElement element) => TssDom.ClearChildren(element);
         public static void RemoveChildElements(HTMLElement element) => TssDom.ClearChildren(element);
 
-        public static void StopEvent(Event e)
+        public static void StopEvent(this Event e)
         {
             if (e == null) return;
             e.preventDefault();

@@ -16,7 +16,7 @@ namespace Tesserae
 
         public static HTMLDivElement DIV(params HTMLElement[] children) => Div(_(), children);
         public static HTMLSpanElement SPAN(params HTMLElement[] children) => Span(_(), children);
-        public static void SetStyle(HTMLElement element, Action<CSSStyleDeclaration> style) => style(element.style);
+        public static void SetStyle(this HTMLElement element, Action<CSSStyleDeclaration> style) => style(element.style);
 
         public static Raw Empty() => new Raw();
         public static Raw Raw(HTMLElement element = null) => new Raw(element);
@@ -45,7 +45,7 @@ namespace Tesserae
         public static Icon Icon(Emoji emoji, TextSize size = TextSize.Small) => new Icon("ec " + emoji, null, size);
     
         public static Sidebar Sidebar(bool sortable = false) => new Sidebar(sortable);
-        public static Modal Modal(string title) => new Modal(title);
+        public static Modal Modal(string title, bool showCloseButton = true) { var m = new Modal(title); m.ShowCloseIcon = showCloseButton; return m; }
         public static Modal Modal(IComponent header = null) => new Modal(header);
         public static Dialog Dialog(IComponent content = null, IComponent title = null, bool canBeClosed = false, bool destructive = false) => new Dialog(content, title, canBeClosed, destructive);
         public static Dialog Dialog(string title, bool destructive = false) => new Dialog(title, destructive);
@@ -96,5 +96,10 @@ namespace Tesserae
             public static NumberPicker NumberPicker(int value = 0) => new NumberPicker(value);
         public static Raw Spacer() => new Raw().Grow();
         public static Raw HR() => new Raw(document.createElement("hr")).WS();
+            public static ActionButton ActionButton(IComponent display, string actionIcon, string actionColor = null) => new ActionButton(display, actionIcon, actionColor);
+        public static ActionButton ActionButton(string text, string actionIcon, string actionColor = null) => new ActionButton(text, actionIcon, actionColor);
+            public static EditableLabel EditableLabel(string text = "") => new EditableLabel(text);
+        public static Panel Panel(IComponent title = null) => new Panel(title);
+        public static GridPicker GridPicker(string[] columnNames, string[] rowNames, int slots, int[][] initialState, Action<Button, int, int> formatState, UnitSize[] columns = null, UnitSize rowHeight = null) => new GridPicker(columnNames, rowNames, slots, initialState, formatState, columns, rowHeight);
     }
 }

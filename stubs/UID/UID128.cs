@@ -6,12 +6,12 @@ using Newtonsoft.Json;
 namespace UID
 {
     [JsonConverter(typeof(UIDJsonConverter))]
-    public readonly struct UID128 : IEquatable<UID128>, IComparable<UID128>
+    public sealed class UID128 : IEquatable<UID128>, IComparable<UID128>
     {
         internal const string Alphabet = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
         public const int Length = 22;
 
-        public static readonly UID128 Empty = default;
+        public static readonly UID128 Empty = new UID128(null);
 
         private readonly string _value;
 
@@ -28,8 +28,7 @@ namespace UID
             return new UID128(new string(chars));
         }
 
-        public static bool IsNull(UID128 uid) => uid._value is null;
-        public static bool IsNull(UID128? uid) => !uid.HasValue || uid.Value._value is null;
+        public static bool IsNull(UID128 uid) => uid is null || uid._value is null;
 
         public static bool LooksValid(string value)
         {
@@ -47,15 +46,16 @@ namespace UID
         }
 
         public override string ToString() => _value ?? "";
-        public bool Equals(UID128 other) => string.Equals(_value, other._value, StringComparison.Ordinal);
+        public bool Equals(UID128 other) => string.Equals(_value, other?._value, StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is UID128 other && Equals(other);
         public override int GetHashCode() => _value is null ? 0 : _value.GetHashCode();
-        public int CompareTo(UID128 other) => string.CompareOrdinal(_value, other._value);
+        public int CompareTo(UID128 other) => string.CompareOrdinal(_value, other?._value);
 
-        public static bool operator ==(UID128 a, UID128 b) => a.Equals(b);
-        public static bool operator !=(UID128 a, UID128 b) => !a.Equals(b);
-        public static explicit operator UID128(string value) => new UID128(value);
-        public static implicit operator string(UID128 uid) => uid.ToString();
+        // A null reference and an id with no value are the same null id.
+        public static bool operator ==(UID128 a, UID128 b) => string.Equals(a?._value, b?._value, StringComparison.Ordinal);
+        public static bool operator !=(UID128 a, UID128 b) => !(a == b);
+        public static explicit operator UID128(string value) => value is null ? null : new UID128(value);
+        public static implicit operator string(UID128 uid) => uid?._value;
     }
 
     public readonly struct UID64 : IEquatable<UID64>
@@ -70,12 +70,9 @@ namespace UID
 
     internal sealed class UIDJsonConverter : JsonConverter
     {
-        public override bool CanConvert(Type objectType) => objectType == typeof(UID128) || objectType == typeof(UID128?);
+        public override bool CanConvert(Type objectType) => objectType == typeof(UID128);
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-        {
-            if (reader.TokenType == JsonToken.Null) return objectType == typeof(UID128?) ? null : UID128.Empty;
-            return new UID128(reader.Value?.ToString());
-        }
+            => reader.TokenType == JsonToken.Null ? null : new UID128(reader.Value?.ToString());
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             var uid = (UID128)value;

@@ -108,8 +108,39 @@ public static partial class Endpoints
     static List<JsonObject> Attendees(JsonObject e) => (e["Attendees"] as JsonArray)?.OfType<JsonObject>().ToList() ?? new();
     static DateTimeOffset Time(JsonObject e, string field) => DateTimeOffset.TryParse(e[field]?.ToString(), out var t) ? t : DateTimeOffset.MinValue;
 
+    /// <summary>The events overlapping the window; a recurring event gives one copy per occurrence in it (same UID, shifted times).</summary>
     static List<JsonObject> Events(DateTimeOffset? start, DateTimeOffset? end) =>
-        S.OfType("_CalendarEvent").Where(e => (end == null || Time(e, "StartUtc") < end) && (start == null || Time(e, "EndUtc") > start)).OrderBy(e => Time(e, "StartUtc")).ToList();
+        S.OfType("_CalendarEvent").SelectMany(e => Occurrences(e, end ?? DateTimeOffset.MaxValue))
+         .Where(e => (end == null || Time(e, "StartUtc") < end) && (start == null || Time(e, "EndUtc") > start)).OrderBy(e => Time(e, "StartUtc")).ToList();
+
+    static IEnumerable<JsonObject> Occurrences(JsonObject e, DateTimeOffset until)
+    {
+        yield return e;
+        if (e["Recurrence"] is not JsonObject r || until == DateTimeOffset.MaxValue) yield break;
+        DateTimeOffset first = Time(e, "StartUtc"), last = (string)r["EndType"] == "DateUntill" && DateTimeOffset.TryParse(r["End"]?.ToString(), out var u) ? u : until;
+        var length = Time(e, "EndUtc") - first;
+        int every = Math.Max(1, (int?)r["RepeatInterval"] ?? 1), max = (string)r["EndType"] == "NumberOfOccurrences" ? (int?)r["EndOccurrencesCount"] ?? 1 : int.MaxValue;
+        var days = (r["WeekDays"] as JsonArray)?.Select((d, i) => (bool?)d == true ? i : -1).Where(i => i >= 0).ToHashSet() ?? new HashSet<int>();
+        int count = 1;
+        for (var day = first.AddDays(1); day < until && day <= last && count < max; day = day.AddDays(1))
+        {
+            var daysSince = (int)(day - first).TotalDays;
+            bool hit = (string)r["PatternType"] switch
+            {
+                "Daily" => daysSince % every == 0,
+                "Weekly" => daysSince / 7 % every == 0 && (days.Count == 0 ? day.DayOfWeek == first.DayOfWeek : days.Contains((int)day.DayOfWeek)),
+                "Monthly" => day.Day == first.Day && ((day.Year - first.Year) * 12 + day.Month - first.Month) % every == 0,
+                "Yearly" => day.Day == first.Day && day.Month == first.Month && (day.Year - first.Year) % every == 0,
+                _ => false
+            };
+            if (!hit) continue;
+            count++;
+            var copy = e.DeepClone().AsObject();
+            copy["StartUtc"] = day.ToString("o");
+            copy["EndUtc"] = day.Add(length).ToString("o");
+            yield return copy;
+        }
+    }
 
     static JsonObject EventOut(JsonObject e)
     {

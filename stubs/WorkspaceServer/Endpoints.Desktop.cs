@@ -59,15 +59,21 @@ public static partial class Endpoints
         auth.MapPost("/desktop/email/drafts", async (HttpContext ctx) =>
         {
             var b = await Body(ctx) as JsonObject ?? new JsonObject();
-            var uid = Str(b, "UID") is { Length: 22 } given && Drafts().ContainsKey(given) ? given : Store.NewUID();
-            b["UID"] = uid;
+            var uid = Str(b, "DraftMessageUID") is { Length: 22 } given && Drafts().ContainsKey(given) ? given : Store.NewUID();
+            b["DraftMessageUID"] = uid;
             b["Owner"] = Me(ctx).UID;
             lock (S.Gate) Drafts()[uid] = b.DeepClone();
             return Json(uid);
         });
         auth.MapGet("/desktop/email/drafts/{uid}", (HttpContext ctx, string uid) =>
         {
-            lock (S.Gate) return Drafts()[uid] is JsonObject d && (string)d["Owner"] == Me(ctx).UID ? Json(d.DeepClone()) : Results.NotFound();
+            lock (S.Gate)
+            {
+                if (Drafts()[uid] is not JsonObject d || (string)d["Owner"] != Me(ctx).UID) return Results.NotFound();
+                var o = d.DeepClone().AsObject();
+                o.Remove("Owner");
+                return Json(o);
+            }
         });
         auth.MapDelete("/desktop/email/drafts/{uid}", (HttpContext ctx, string uid) => { lock (S.Gate) return Drafts().Remove(uid) ? Results.Ok() : Results.NotFound(); });
         auth.MapPost("/desktop/email/drafts/{uid}/{action}", () => Results.BadRequest(NoDesktop));

@@ -10,7 +10,8 @@ public static partial class Endpoints
     {
         // Media elements and links can't send the bearer header, so content addresses are open here (the user is in the path).
         open.MapGet("/files/file/{uid}", (string uid) => FileResult(uid, false));
-        open.MapGet("/files/file/aspdf/{uid}", (string uid) => IsPdf(uid) ? FileResult(uid, false) : Results.NotFound());
+        // The stored rendering of a file: a PDF is its own, an email's is its HTML body.
+        open.MapGet("/files/file/aspdf/{uid}", (string uid) => IsPdf(uid) ? FileResult(uid, false) : IsEmail(uid) ? Results.Text(ParseEmail(uid).Body, "text/html") : Results.NotFound());
         open.MapGet("/files/file/live-pdf-preview/{uid}", (string uid) => IsPdf(uid) ? FileResult(uid, false) : Results.NotFound());
         open.MapGet("/files/file/{uid}/download/{user}", (string uid, string user) => S.Users.ContainsKey(user) ? FileResult(uid, true) : Results.Unauthorized());
         // Page previews and thumbnails: an image is its own preview; other files have no page images here.
@@ -60,8 +61,8 @@ public static partial class Endpoints
             S.Files.TryGetValue(uid, out var f) ? Json(new JsonObject { ["Pages"] = f.ContentType == "application/pdf" ? CountPdfPages(f.Data) : 1, ["HasPDFRender"] = f.ContentType == "application/pdf" }) : Results.NotFound());
         auth.MapGet("/files/file/{uid}/preview-type", (string uid) =>
             S.Files.TryGetValue(uid, out var f) ? Json(f.ContentType == "application/pdf" ? "PDF" : f.ContentType.StartsWith("message/") ? "HTML" : "None") : Results.NotFound());
-        // No converter to PDF runs here: only PDFs have a PDF rendering.
-        auth.MapPost("/files/file/{uid}/live-pdf-preview", (string uid) => Json(IsPdf(uid)));
+        // No converter to PDF runs here, so no live preview is ever started: files show as they are.
+        auth.MapPost("/files/file/{uid}/live-pdf-preview", (string uid) => S.Files.ContainsKey(uid) ? Json(false) : Results.NotFound());
         auth.MapDelete("/files/file/{uid}/live-pdf-preview", () => Results.Ok());
         auth.MapGet("/files/file/{uid}/transcript", () => Results.NotFound("No transcript: nothing transcribes audio here."));
         // The files live on the server, not on the user's computer: a browser opens them by downloading.
@@ -84,8 +85,9 @@ public static partial class Endpoints
             var subject = Thread(ParseEmail(uid).Headers.GetValueOrDefault("Subject"));
             lock (S.Gate) return Json(Strs(S.Files.Keys.Where(k => IsEmail(k) && Thread(ParseEmail(k).Headers.GetValueOrDefault("Subject")) == subject)));
         });
-        auth.MapGet("/blob/{uid}", (string uid) => BlobResult(uid));
-        auth.MapGet("/blob/get/{uid}", (string uid) => BlobResult(uid));
+        // Blobs are also image sources in rendered pages, which carry no token.
+        open.MapGet("/blob/{uid}", (string uid) => BlobResult(uid));
+        open.MapGet("/blob/get/{uid}", (string uid) => BlobResult(uid));
         auth.MapGet("/nodes/{uid}/document/{field}", (string uid, string field) =>
             S.Node(uid) is { } n ? Json(DocumentOf(field == "Content" || n[field] == null ? IndexedText(uid) : HtmlToText(n[field].ToString()))) : Results.NotFound());
     }

@@ -7,7 +7,7 @@ public static partial class Endpoints
 {
     static void MapGraph(RouteGroupBuilder open, RouteGroupBuilder auth)
     {
-        auth.MapGet("/nodes/{uid}", (string uid) => S.Node(uid) is { } n ? Json(Out(n)) : Results.NotFound());
+        auth.MapGet("/nodes/{uid}", (HttpContext ctx, string uid) => S.Node(uid) is { } n && Mine(n, Me(ctx)) ? Json(Out(n)) : Results.NotFound());
         // Sets the given fields; UID, Type and Timestamp stay the server's.
         auth.MapPut("/nodes/{uid}", async (HttpContext ctx, string uid) =>
         {
@@ -161,6 +161,14 @@ public static partial class Endpoints
             return Store.Label(n);
         }
     }
+
+    /// <summary>Notes and past searches belong to their user; everything else is the workspace's.</summary>
+    static bool Mine(JsonObject n, User me) => (string)n["Type"] switch
+    {
+        "_Note" => (string)n["Owner"] == me.UID,
+        "_SearchQuery" => (string)n["User"] == me.UID,
+        _ => true
+    };
 
     /// <summary>A stable id for an edge (edges are stored by their ends and type).</summary>
     static string EdgeUID(Edge e)

@@ -55,7 +55,7 @@ public static partial class Endpoints
         auth.MapGet("/tokens", (HttpContext ctx) =>
         {
             lock (S.Gate) return Json(new JsonArray(Tokens().Where(t => (string)t.Value["Owner"] == Me(ctx).UID)
-                .Select(t => (JsonNode)new JsonObject { ["UID"] = t.Key, ["Purpose"] = (string)t.Value["Purpose"], ["Kind"] = (string)t.Value["Kind"], ["Created"] = (string)t.Value["Created"] }).ToArray()));
+                .Select(t => (JsonNode)new JsonObject { ["UID"] = t.Key, ["Purpose"] = (string)t.Value["Purpose"], ["CreatedBy"] = Me(ctx).UserName, ["ValidUntilUtc"] = null }).ToArray()));
         });
         auth.MapDelete("/tokens/{uid}", (HttpContext ctx, string uid) =>
         {

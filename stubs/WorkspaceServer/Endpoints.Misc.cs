@@ -26,6 +26,10 @@ public static partial class Endpoints
                     ["RecentHomeViewPreferences"] = me.Preferences["desktop-recent-home-view"]?.DeepClone() ?? new JsonArray()
                 };
                 foreach (var (k, v) in S.Settings["UI"] as JsonObject ?? new JsonObject()) o[k] = v?.DeepClone();
+                // Admin options named like a setting switch it (e.g. EnableComments = false).
+                foreach (var opt in (S.Settings["Options"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                    if ((string)opt["Name"] is { } name && o.ContainsKey(name))
+                        o[name] = bool.TryParse((string)opt["Value"], out var on) ? on : (JsonNode)(string)opt["Value"];
                 return Json(o);
             }
         });
@@ -200,6 +204,7 @@ public static partial class Endpoints
             using var ms = new MemoryStream();
             await file.CopyToAsync(ms);
             S.Logo = new StoredFile { Name = file.FileName, ContentType = string.IsNullOrEmpty(file.ContentType) ? "image/svg+xml" : file.ContentType, Data = ms.ToArray() };
+            Socket.Send("ServerWide", "logo");
             return Results.Ok();
         });
     }

@@ -161,7 +161,7 @@ public static partial class Endpoints
         {
             // Past searches are found only when asked for by type, and only the user's own.
             IEnumerable<JsonObject> pool = S.Nodes.Values.Where(n => !me.Hidden.Contains((string)n["UID"]))
-                .Where(n => (string)n["Type"] != "_SearchQuery" ? true : types.Contains("_SearchQuery") && (string)n["User"] == me.UID);
+                .Where(n => Mine(n, me) && ((string)n["Type"] != "_SearchQuery" || types.Contains("_SearchQuery")));
             if (!string.IsNullOrEmpty(space)) pool = SpaceContent(space).Select(S.Node).Where(n => n != null);
             if (req["TargetQuery"] is JsonObject tq) target = target.Count > 0 ? target.Intersect(S.Walk(tq)).ToList() : S.Walk(tq).DefaultIfEmpty("-").ToList();
             if (req["ExcludeQuery"] is JsonObject xq) exclude.UnionWith(S.Walk(xq));

@@ -13,7 +13,7 @@ public static partial class Endpoints
             Json(SpacesMetadata(Me(ctx), sp => (sp["Content"] as JsonArray)?.Any(c => (string)c == uid) == true)));
 
         auth.MapGet("/spaces/space/{uid}", (HttpContext ctx, string uid) => Visible(ctx, uid, "UserDefined") is { } sp ? Json(SpaceOut(sp, Me(ctx))) : Results.NotFound());
-        auth.MapPost("/spaces/space", async (HttpContext ctx) => Json(CreateSpace(Me(ctx), await Body(ctx), "UserDefined")));
+        auth.MapPost("/spaces/space", async (HttpContext ctx) => { var b = await Body(ctx); return Json(CreateSpace(Me(ctx), b, "UserDefined")); });
         auth.MapPut("/spaces/space/{uid}", async (HttpContext ctx, string uid) => UpdateSpace(ctx, uid, "UserDefined", await Body(ctx)));
         auth.MapDelete("/spaces/space/{uid}", (HttpContext ctx, string uid, bool? withUploadedFiles) =>
         {
@@ -62,7 +62,7 @@ public static partial class Endpoints
         });
 
         auth.MapGet("/spaces/saved-search/{uid}", (HttpContext ctx, string uid) => Visible(ctx, uid, "SavedSearch") is { } sp ? Json(SpaceOut(sp, Me(ctx))) : Results.NotFound());
-        auth.MapPost("/spaces/saved-search", async (HttpContext ctx) => Json(CreateSpace(Me(ctx), await Body(ctx), "SavedSearch")));
+        auth.MapPost("/spaces/saved-search", async (HttpContext ctx) => { var b = await Body(ctx); return Json(CreateSpace(Me(ctx), b, "SavedSearch")); });
         auth.MapPut("/spaces/saved-search/{uid}", async (HttpContext ctx, string uid) => UpdateSpace(ctx, uid, "SavedSearch", await Body(ctx)));
         auth.MapPost("/spaces/saved-search/{uid}/read", (HttpContext ctx, string uid) =>
         {

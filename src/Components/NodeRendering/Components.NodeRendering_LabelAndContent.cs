@@ -5,7 +5,6 @@ using static Tesserae.UI;
 using Mosaik.Schema;
 using Mosaik.API;
 using static Mosaik.UI;
-using System.ComponentModel;
 using MessagePack;
 
 namespace Mosaik.Components.NodeRendering

@@ -5,11 +5,10 @@ using static Tesserae.UI;
 using Mosaik.Schema;
 using Mosaik.API;
 using UID;
-using static Mosaik.Helpers;
+using Mosaik.Helpers;
 using static Mosaik.UI;
 using static Mosaik.FrontEnd.Components.AsLabels;
 using MessagePack;
-using System.ComponentModel;
 
 namespace Mosaik.Components.NodeRendering
 {

@@ -6,7 +6,6 @@ using Mosaik.Schema;
 using Mosaik.API;
 using static Mosaik.UI;
 using MessagePack;
-using System.ComponentModel;
 
 namespace Mosaik.Components.NodeRendering
 {

@@ -1,5 +1,4 @@
 using Mosaik.Components;
-using Mosaik.Components.Shared;
 using Mosaik.Schema;
 using MessagePack;
 using System;

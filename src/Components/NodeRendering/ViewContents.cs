@@ -1,6 +1,5 @@
 using Mosaik.API;
 using Mosaik.Components;
-using Mosaik.Components.Shared;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using MessagePack;

@@ -7,7 +7,6 @@ using static Mosaik.UI;
 using Mosaik.FrontEnd;
 using Mosaik.Helpers;
 using Mosaik.Schema;
-using Mosaik.Services;
 using UID;
 
 namespace Mosaik.Components.Nodes

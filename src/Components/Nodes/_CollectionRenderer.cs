@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mosaik.Helpers;
 using Mosaik.FrontEnd;
-using Mosaik.Services;
 using Mosaik.Schema;
 using Tesserae;
 using static TNT.T;

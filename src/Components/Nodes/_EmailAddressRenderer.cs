@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Tesserae;
 using static Mosaik.UI;
 using Mosaik.Helpers;
-using Mosaik.Services;
 using Mosaik.FrontEnd;
 using Mosaik.Schema;
 using static TNT.T;

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using Mosaik.FrontEnd.Components;
 using Element = H5.Core.dom.Element;
 using Mosaik.FrontEnd.Desktop;
-using static Mosaik.FrontEnd.Components.FolderPathsSelector;
 using static Mosaik.Helpers.REQ;
 using Mosaik.FrontEnd;
 

@@ -1,7 +1,6 @@
 using Mosaik.API;
 using static Mosaik.FrontEnd.Components.AsLabels;
 using Mosaik.FrontEnd.Helpers;
-using Mosaik.FrontEnd.Views;
 using Mosaik.Schema;
 using System;
 using System.Linq;

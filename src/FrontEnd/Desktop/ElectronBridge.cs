@@ -16,7 +16,7 @@ namespace Mosaik.FrontEnd.Desktop
 {
 	public enum OS { Windows, MacOS, Linux }
 
-    public static class ElectronBridge
+    public static partial class ElectronBridge
     {
         public static OS OS
 		{

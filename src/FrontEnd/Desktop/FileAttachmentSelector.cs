@@ -9,7 +9,7 @@ using TNT;
 using Tesserae;
 using Modal = Tesserae.Modal;
 using static Tesserae.UI;
-using static Tesserae.HTML;
+using Tesserae.HTML;
 
 namespace Mosaik.FrontEnd.Desktop
 {

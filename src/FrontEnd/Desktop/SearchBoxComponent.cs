@@ -96,7 +96,7 @@ public partial class SearchBoxComponent : IComponent
 	private List<CalendarEventImported> _futureEvents = new ();
 	private List<Node> _pinned = new ();
 
-	private Helpers.SearchRenderer _parentSearchRenderer;
+	private Mosaik.Helpers.SearchRenderer _parentSearchRenderer;
 	private Func<int, string> _formater;
 	private Action<KeyboardEvent> _hijackKeyDown = null;
 	private Action<KeyboardEvent> _hijackKeyUp = null;
@@ -227,11 +227,6 @@ public partial class SearchBoxComponent : IComponent
 					_saveBtn?.Collapse();
 					_textBox.Text = "";
 					_textBox.SetPlaceholder(_defaultPlaceholder);
-					if (_parentSearchRenderer != null)
-					{
-						_parentSearchRenderer.CachedRenders.RemoveAll(a => a.Node.UID == IDHelper.SearchClipboard);
-					}
-
 					_searchAsYouType = false;
 					_showCommands = false;
 					_showKnownFilters = false;
@@ -262,11 +257,6 @@ public partial class SearchBoxComponent : IComponent
 
 				if (!_isAppCommandBar)
 				{
-					if (_parentSearchRenderer != null)
-					{
-						_parentSearchRenderer.CachedRenders.RemoveAll(a => a.Node.UID == IDHelper.SearchClipboard);
-					}
-
 					_resultsContainer.Collapse();
 					_autocompleteIsVisible = false;
 
@@ -371,7 +361,7 @@ public partial class SearchBoxComponent : IComponent
 			_textBox.Medium();
 			Websocket.Connect(App.ServerURL, 1000);
 			Websocket.Subscribe(_searchBoxContainer, SocketMsgType.SearchSuggestionQueryResult,
-				(data) => { _ = HandleSearchSuggestionQueryResult(data); });
+				(data) => { HandleSearchSuggestionQueryResult(data).FireAndForget(); });
 		}
 		else
 		{
@@ -437,9 +427,9 @@ public partial class SearchBoxComponent : IComponent
 			{
 				// When any entry is not a clipboard item, clipboard entries are dropped so they
 				// show only when nothing else matched.
-				if (snapshot.Count(a => a.Node.Schema != _onlyClipboard) > 0)
+				if (snapshot.Count(a => a.Node?.Type != "_ClipboardEntry") > 0)
 				{
-					snapshot = snapshot.Where(a => a.Node.Schema != _onlyClipboard).ToArray();
+					snapshot = snapshot.Where(a => a.Node?.Type != "_ClipboardEntry").ToArray();
 				}
 
 				// If a search response is still arriving when new entries land, that request is
@@ -454,130 +444,32 @@ public partial class SearchBoxComponent : IComponent
 						snapshot[0].Method = AutocompleteMethod.JustText;
 					}
 				}
-				else if (snapshot[0].Node.UID == IDHelper.SearchAutocompleteEmptyEntry)
-				{
-					snapshot[0].Tag = "autocomplete-search-for";
-				}
 
 				if (_textBox.Text.ToLowerInvariant().EndsWith("pinned"))
 				{
 					_sortMode = SortModeEnum.FAVORITES;
-					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				if (_textBox.Text.ToLowerInvariant().EndsWith("recent"))
 				{
 					_sortMode = SortModeEnum.RECENT_BASIC;
-					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				if (_activeFilters?.FirstOrDefault(a => a.Text == "pinned") != null)
 				{
 					_sortMode = SortModeEnum.PROBABILITY;
-					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				if (_activeFilters?.FirstOrDefault(a => a.Text == "recent") != null)
 				{
 					_sortMode = SortModeEnum.PROBABILITY;
-					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				void AddEntry(AutocompleteItem item)
 				{
-					if (item.CustomEntry != null)
-					{
-						item.CustomEntry.FillLine();
-						_resultsContainer.Add(item.CustomEntry.R);
-						return;
-					}
-
-					var result = new ResultSmallComponent(item.Node.UID, item.Node.Schema, App.Graph)
-					{
-						State =
-						{
-							Query = (!_isAppCommandBar).Opt(item.Tag)._(item.NamingNodeInUsersLanguage),
-							QueryTag = (!_isAppCommandBar).Opt(item.TagText),
-							Extra = item.FormatNonConflictingTags(),
-							IsSelected = item.IsSelected,
-							UseFilterWithIDConstraint = item.Tag == SearchTags.MOCK_QUERY_TEXT,
-							ForceConstraintOnName = item.IsSmallPreview,
-							Searching = false,
-							AfterRenderedAfterSearching = item.Loaded,
-							WithoutIcon = item.WithoutIcon,
-
-							OnHideTooltip = () =>
-							{
-								_focusOnBlur = false;
-								// Both branches compute a pixel height. With items it is 76 plus
-								// the scroll height. Without items the scroll height is capped: 30
-								// plus the lesser of the scroll height and 75% of the body height.
-								// For example, scroll height 900 on a 1000px body gives min(930,
-								// 780) = 780.
-								UpdateCommandBarHeightAndPosition(
-									(int) (_hasAutocompleteItems
-										? 76 + _resultsContainer.Render().scrollHeight
-										: Math.Min(
-											30 + _resultsContainer.Render().scrollHeight,
-											30 + (document.body.clientHeight * 0.75))),
-									Do.Nothing);
-
-								// _focusOnBlur stays false for 50 ms so that a blur caused by the
-								// resize does not close the autocomplete; after that, blur closes
-								// it again.
-								window.setTimeout((_) => { _focusOnBlur = true; }, 50);
-							},
-						}
-					};
-
-					result.OnPrioritized(() =>
-					{
-						item.IsSelected = true;
-
-						foreach (var entry in _autocompleteEntries)
-						{
-							if (entry != item)
-							{
-								entry.IsSelected = false;
-							}
-						}
-
-						foreach (var entry in _orderedAutocompleteEntries)
-						{
-							if (entry != item)
-							{
-								entry.IsSelected = false;
-							}
-						}
-
-						// Not needed if we closed the popup window
-						if (!_isAppCommandBar)
-						{
-							_focusOnBlur = false;
-							UpdateCommandBarHeightAndPosition(
-								(int) (_hasAutocompleteItems
-									? 76 + _resultsContainer.Render().scrollHeight
-									: Math.Min(
-										30 + _resultsContainer.Render().scrollHeight,
-										30 + (document.body.clientHeight * 0.75))),
-								() => { });
-
-							window.setTimeout((_) => { _focusOnBlur = true; }, 50);
-						}
-					});
-
-					result.OnClick(() =>
-					{
-						if (item.Tooltip != null)
-						{
-							return;
-						}
-
-						Try(() => { _undoCommandsList = null; });
-						InterpretCommand(item);
-					});
-
-					_resultsContainer.Add(result);
+					// Each entry is its own rendered row (built by RenderResult): it selects itself
+					// on hover and acts on click.
+					AddAutocompleteRow(item);
 				}
 
 				// The first entry is added on its own before the loop so it always sits at the
@@ -614,7 +506,7 @@ public partial class SearchBoxComponent : IComponent
 
 			if (!_isAppCommandBar)
 			{
-				UpdateCommandBarHeightAndPosition(63 + (_hasAutocompleteItems ? 10 : 4) + _resultsContainer.Render().clientHeight - 5, () =>
+				UpdateCommandBarHeightAndPosition((int) (63 + (_hasAutocompleteItems ? 10 : 4) + _resultsContainer.Render().clientHeight - 5), () =>
 				{
 					// The results container is re-attached to the body when its seventh ancestor
 					// is the body or its sixth ancestor is missing, meaning it is no longer nested
@@ -634,11 +526,6 @@ public partial class SearchBoxComponent : IComponent
 			if (_undoCommandsList != null && snapshot.Length > 0 && snapshot[0].UndoText != null)
 			{
 				var _wasInCommandsMode = _showCommands;
-				if (_parentSearchRenderer != null)
-				{
-					_parentSearchRenderer.CachedRenders.RemoveAll(a => a.Node.UID == IDHelper.SearchClipboard);
-				}
-
 				var text = T.t("Undo");
 				var component = (Button) Button("")
 					.Clip()
@@ -646,13 +533,6 @@ public partial class SearchBoxComponent : IComponent
 					{
 						// Undo only undoes the set filter.
 						_undoCommandsList();
-						// Undo drops at most three cached renders from the end and always keeps at
-						// least one entry in the cache.
-						for (var i = 0; i < 3 && _parentSearchRenderer.CachedRenders.Count > 1; i++)
-						{
-							_parentSearchRenderer.CachedRenders.RemoveAt(_parentSearchRenderer.CachedRenders.Count - 1);
-						}
-
 						RetakeCurrentSim();
 						// The commands-mode flag is restored from the value captured when this
 						// button was built, not from its value at click time.
@@ -732,6 +612,7 @@ public partial class SearchBoxComponent : IComponent
 
 		combinedObservable.ObserveFutureChanges((snapshot) =>
 		{
+			RenderActiveFilters();
 		});
 
 		_container = VStack()
@@ -773,7 +654,7 @@ public partial class SearchBoxComponent : IComponent
 
 			e.stopPropagation();
 
-			var key = (Code) (int) e.keyCode;
+			var key = KeyOf(e);
 			switch (key)
 			{
 				case Code.ArrowUp:
@@ -786,6 +667,22 @@ public partial class SearchBoxComponent : IComponent
 						if (ElectronBridge.IsRunningOnElectron()) ElectronBridge.HideCursor();
 						break;
 					}
+				case Code.Enter:
+					{
+						HandleEnter(e);
+						break;
+					}
+				case Code.Escape:
+					{
+						HandleEscape(e);
+						break;
+					}
+				case Code.Tab:
+					{
+						// Tab acts on the list (on key up) instead of leaving the box.
+						e.preventDefault();
+						break;
+					}
 				case Code.Backspace:
 				case Code.Delete:
 					{
@@ -794,11 +691,6 @@ public partial class SearchBoxComponent : IComponent
 						if (_textBox.Text.Length == 0)
 						{
 							e.preventDefault();
-							if (!_isAppCommandBar && _parentSearchRenderer != null)
-							{
-								_parentSearchRenderer.CachedRenders.Clear();
-							}
-
 							_clearBtnFunc?.Invoke(_textBox.Text);
 
 							var resetText = _isAppCommandBar ? "" : _defaultPlaceholder;
@@ -834,7 +726,7 @@ public partial class SearchBoxComponent : IComponent
 
 			_resultsContainerParent.style.zIndex = Layers.AboveCurrent();
 
-			var key = (Code) (int) e.keyCode;
+			var key = KeyOf(e);
 			switch (key)
 			{
 				case Code.ArrowUp:
@@ -891,6 +783,11 @@ public partial class SearchBoxComponent : IComponent
 
 						break;
 					}
+
+				case Code.Enter:
+				case Code.Escape:
+					// Handled on key down.
+					break;
 
 				case Code.Tab:
 					{
@@ -974,7 +871,10 @@ public partial class SearchBoxComponent : IComponent
 
 		#endregion
 
-		DomObserver.WhenMounted(_container.Render(), () => { });
+		DomObserver.WhenMounted(_container.Render(), () =>
+		{
+			if (_isAppCommandBar || _isAppCommandBarOnModal) HookOnTextBox();
+		});
 
 		if (initialSearchRequest != null)
 		{
@@ -1085,7 +985,7 @@ public partial class SearchBoxComponent : IComponent
 
 		// Esc means "close" only when there is no text, no filter and no template; otherwise it
 		// clears.
-		_escapeMessage.textContent =
+		if (_escapeMessage != null) _escapeMessage.textContent =
 			string.IsNullOrEmpty(_textBox.Text) && _activeFilters.Count == 0 && _activeSearchTemplate.Value == null
 				? T.t("to close")
 				: T.t("to clear");

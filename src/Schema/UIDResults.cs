@@ -1,6 +1,8 @@
-// Stand-in for the UID library: a list of ids as a query answers it.
-namespace UID
+using UID;
+
+namespace Mosaik.Schema
 {
+    /// <summary>The ids of the nodes a graph query found.</summary>
     public sealed class UIDResults
     {
         public UID128[] UIDs { get; set; } = new UID128[0];

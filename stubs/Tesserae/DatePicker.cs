@@ -1,4 +1,4 @@
-// Stand-in for the Tesserae UI library: date and date-time inputs.
+// Stand-in for the Tesserae UI library: a date input (also the base of DateTimePicker).
 using System;
 using System.Globalization;
 using static H5.Core.dom;
@@ -33,6 +33,8 @@ namespace Tesserae
             set => InnerElement.value = value.ToString(_format, CultureInfo.InvariantCulture);
         }
 
+        public DateTime DateTime { get => Date; set => Date = value; }
+
         public DateTime? SelectedDate => string.IsNullOrEmpty(InnerElement.value) ? null : Date;
 
         public bool IsEnabled { get => !InnerElement.disabled; set => InnerElement.disabled = !value; }
@@ -41,12 +43,5 @@ namespace Tesserae
         public DatePicker OnChange(ComponentEventHandler<DatePicker, Event> handler) { _onChange += handler; return this; }
         public DatePicker SetMin(DateTime min) { InnerElement.min = min.ToString(_format, CultureInfo.InvariantCulture); return this; }
         public DatePicker SetMax(DateTime max) { InnerElement.max = max.ToString(_format, CultureInfo.InvariantCulture); return this; }
-    }
-
-    public class DateTimePicker : DatePicker
-    {
-        public DateTimePicker(DateTime? dateTime = null) : base("datetime-local", "yyyy-MM-ddTHH:mm", dateTime) { }
-
-        public DateTime DateTime { get => Date; set => Date = value; }
     }
 }

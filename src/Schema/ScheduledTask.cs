@@ -1,6 +1,0 @@
-namespace Mosaik.Schema
-{
-    public class ScheduledTask
-    {
-    }
-}
