@@ -3,7 +3,6 @@ using H5.Core;
 using Mosaik.Schema;
 using Tesserae;
 using static H5.Core.dom;
-using static H5.Core.es5;
 
 namespace Mosaik.FrontEnd.Desktop
 {

@@ -14,7 +14,6 @@ using Tesserae;
 using TNT;
 using UID;
 using static H5.Core.dom;
-using static H5.Core.es5;
 using Code = Mosaik.FrontEnd.Components.Keys.Code;
 
 namespace Mosaik.FrontEnd.Desktop;
@@ -557,7 +556,7 @@ public partial class SearchBoxComponent
 
 		if (results != null && results.Results != null)
 		{
-			RegExp highlight = string.IsNullOrWhiteSpace(results.Highlight) ? null : new RegExp(results.Highlight, "gmi");
+			es5.RegExp highlight = string.IsNullOrWhiteSpace(results.Highlight) ? null : new es5.RegExp(results.Highlight, "gmi");
 			foreach (var hit in results.Results)
 			{
 				if (hit?.Node == null) continue;
@@ -769,7 +768,7 @@ public partial class SearchBoxComponent
 		var askedFor = result.Request?.Query?.Value;
 		if (askedFor != null && askedFor != (_textBox.Text ?? "")) return Task.CompletedTask;
 
-		RegExp highlight = string.IsNullOrWhiteSpace(result.Highlight) ? null : new RegExp(result.Highlight, "gmi");
+		es5.RegExp highlight = string.IsNullOrWhiteSpace(result.Highlight) ? null : new es5.RegExp(result.Highlight, "gmi");
 		foreach (var hit in result.Results)
 		{
 			if (hit?.Node == null || _autocompleteEntries.Any(a => a.Node != null && a.Node.UID == hit.Node.UID)) continue;
