@@ -1,7 +1,6 @@
 using Mosaik.API;
 using Mosaik.Components;
 using Mosaik.FrontEnd;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Core;
 using Mosaik.FrontEnd.Desktop;

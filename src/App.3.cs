@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mosaik.Components;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Core;
 using Mosaik.FrontEnd.Desktop;

@@ -3,7 +3,6 @@ using System.Linq;
 using H5;
 using static H5.Core.dom;
 using Mosaik.Core;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;

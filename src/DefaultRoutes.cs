@@ -33,6 +33,7 @@ namespace Mosaik
         /// </summary>
         public const string Home = "#/";
         public const string Home2 = "#/home";
+        public const string Root = Home;
         public const string Empty = "#/empty";
 
         /// <summary>
@@ -89,11 +90,16 @@ namespace Mosaik
             /// readers must parse it without regard to case.
             /// </summary>
             public static string OpenChat(UID128 chatUID, bool pending, UID128 messageUID) => $"{Base}?chatUID={chatUID}&pending={pending}&messageUID={messageUID}";
+            /// <summary>Opens a chat, optionally at one of its messages; scrollIntoView=false is passed on only when set.</summary>
+            public static string OpenChat(UID128 chatUID, UID128 messageUID = null, bool scrollIntoView = true)
+                => $"{Base}?chatUID={chatUID}" + (UID128.IsNull(messageUID) ? "" : $"&messageUID={messageUID}") + (scrollIntoView ? "" : "&scrollIntoView=false");
         }
 
         public static class Spaces
         {
             public const string Base = "#/spaces";
+            public const string Root = Base;
+            public const string AppsConnect = ConnectApps;
             public const string Apps = "#/spaces/apps";
             public const string Feeds = "#/spaces/feeds";
             public const string ConnectApps = "#/spaces/connect-apps";

@@ -1,6 +1,5 @@
 using H5;
 using Mosaik.API;
-using Mosaik.FrontEnd.API;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using System;

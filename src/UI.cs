@@ -535,7 +535,7 @@ namespace Mosaik
         /// <returns></returns>
         public static Card ClickableCard(string text, UIcons icon)
         {
-            var content = Tesserae.UI.Stack(Stack.Orientation.Vertical).JustifyContent(ItemJustify.SpaceBetween).H(90.px()).W(180.px())
+            var content = Tesserae.UI.Stack(Tesserae.Stack.Orientation.Vertical).JustifyContent(ItemJustify.SpaceBetween).H(90.px()).W(180.px())
                 .Children(
                     Tesserae.UI.TextBlock(text).Primary().Medium(),
                     Tesserae.UI.Icon(icon, UIconsWeight.Regular, TextSize.XXXLarge, "var(--tss-primary-background-color)")
@@ -1190,7 +1190,7 @@ namespace Mosaik
         /// <returns></returns>
         public static BackgroundArea CenteredWithBackground(IComponent content)
         {
-            return Tesserae.UI.BackgroundArea(Tesserae.UI.Stack(Stack.Orientation.Vertical).Children(content).P(32)).S<BackgroundArea>();
+            return Tesserae.UI.BackgroundArea(Tesserae.UI.Stack(Tesserae.Stack.Orientation.Vertical).Children(content).P(32)).S<BackgroundArea>();
         }
 
 

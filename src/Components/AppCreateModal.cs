@@ -8,7 +8,6 @@ using static TNT.T;
 using Mosaik.FrontEnd.Core;
 using Mosaik.Schema;
 using Mosaik.Components.Data;
-using Mosaik.FrontEnd.API;
 
 namespace Mosaik.Components
 {

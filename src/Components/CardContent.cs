@@ -13,7 +13,7 @@ namespace Mosaik.Components
     {
         internal IComponent LastRendered { get; set; }
 
-        public CardContent(Header header, IComponent body)
+        public CardContent(Header header, IComponent body = null)
         {
             // Null header or body is replaced by an empty raw component, so renderers never
             // receive null.

@@ -13,7 +13,6 @@ using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Components.Data;
 using Mosaik.Schema;
-using static Tesserae.UI;
 using Mosaik.Helpers;
 using static Mosaik.UI;
 using static Mosaik.FrontEnd.Components.AsLabels;

@@ -3,7 +3,6 @@ using static H5.Core.dom;
 using static H5.Core.es5;
 using Mosaik.Components.Nodes;
 using Mosaik.FrontEnd;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;

@@ -6,7 +6,6 @@ using Mosaik.Schema;
 using Tesserae;
 using static TNT.T;
 using static Mosaik.UI;
-using static Tesserae.UI;
 
 namespace Mosaik.Components
 {

@@ -2,7 +2,6 @@ using System;
 using Tesserae;
 using static H5.Core.dom;
 using Mosaik.FrontEnd;
-using Mosaik.FrontEnd.API;
 using Mosaik.Helpers;
 using TNT;
 using static Tesserae.UI;

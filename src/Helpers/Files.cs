@@ -2,7 +2,6 @@ using H5;
 using Mosaik.API;
 using Mosaik.Components;
 using Mosaik.Components.Nodes;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Schema;
 using System;
@@ -124,7 +123,7 @@ namespace Mosaik.Helpers
                             // show preview if none is open yet
                             if (NodePreview.TryGetOpenFor(node.UID, out _) == false)
                             {
-                                var nodePreview = NodePreview.For(node);
+                                NodePreview.For(node);
                                 return;
                             }
                             break;

@@ -58,5 +58,21 @@ namespace Mosaik.Helpers
             return false;
         }
 
+        /// <summary>The first element that matches the predicate; false and default when none does.</summary>
+        public static bool TryGetFirst<T>(this IEnumerable<T> source, Func<T, bool> predicate, out T firstElement)
+        {
+            foreach (var element in source)
+            {
+                if (predicate(element))
+                {
+                    firstElement = element;
+                    return true;
+                }
+            }
+
+            firstElement = default;
+            return false;
+        }
+
     }
 }

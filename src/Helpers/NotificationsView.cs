@@ -1,3 +1,4 @@
+using TNT;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -22,6 +22,9 @@ namespace Mosaik.Schema
         public string ColorId { get; set; }
         public EventShowAs ShowAs { get; set; }
         public RecurrencePattern Recurrence { get; set; }
+        /// <summary>Whether the event repeats (has a recurrence pattern).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsRecurrent => Recurrence != null;
         public CalendarEventAttendee[] Attendees { get; set; } = new CalendarEventAttendee[0];
         public EventLocation[] Locations { get; set; }
         public string Description { get; set; }

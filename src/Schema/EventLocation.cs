@@ -9,6 +9,9 @@ namespace Mosaik.Schema
         public string Address { get; set; }
         /// <summary>A link found in the location (e.g. a meeting link).</summary>
         public string Url { get; set; }
+        /// <summary>Coordinates of the place; 0 when not known.</summary>
+        public float LatitudeDegrees { get; set; }
+        public float LongitudeDegrees { get; set; }
 
         /// <summary>The lines that describe the location: its name, then its address if it has one.</summary>
         public static IEnumerable<string> EventLocationToString(EventLocation location)

@@ -6,7 +6,7 @@ namespace Mosaik.Schema
         public bool IsAvailable { get; set; }
         public bool IsFinished { get; set; }
         public bool IsManualCheck { get; set; }
-        public double Progress { get; set; }
+        public float Progress { get; set; }
         public string Version { get; set; }
     }
 }

@@ -10,7 +10,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Mosaik.API;
-using HttpResponseMessage = Mosaik.FrontEnd.API.HttpResponseMessage;
 using Mosaik.FrontEnd;
 using System.Collections.Generic;
 using static Mosaik.FrontEnd.Desktop.ElectronBridge;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Tesserae;
+using TNT;
 using static H5.Core.dom;
 
 namespace Mosaik.Settings

@@ -12,7 +12,6 @@ using UID;
 using static Mosaik.UI;
 using static Mosaik.Views.SpaceView;
 using static Tesserae.SectionStackExtensions;
-using static Tesserae.UI;
 
 namespace Mosaik.Views
 {
@@ -24,14 +23,14 @@ namespace Mosaik.Views
         {
             // The header links to "#/spaces/feeds" with "#/" as its back route; the icon opens the
             // feed configuration modal.
-            _content = Section(HubStack(
+            _content = SectionStackExtensions.Section(HubStack(
                 T.t("Feeds"), 
                 "#/spaces/feeds", 
                 "#/", 
                 null, 
                 new IComponent[] { SpaceCommandIcon(UIcons.Rss, null,  T.t("Manage Feeds"), () => new ConfigRssFeedModal().Show() ) }
             ),
-                Defer(
+                Tesserae.UI.Defer(
                     SpacesView.Spaces,
                     spaces =>
                     {

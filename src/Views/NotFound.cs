@@ -9,8 +9,8 @@ namespace Mosaik.Views {
 		public static void View() {
 			// Hashes already under "#/node/" are never rewritten here, so an unknown node shows
 			// this screen instead of redirecting again.
-			if (!string.IsNullOrEmpty(Core.dom.window.location.hash) && !Core.dom.window.location.hash.Contains("#/node/")) {
-				var split = Core.dom.window.location.hash.Split(new[] { '?' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (!string.IsNullOrEmpty(H5.Core.dom.window.location.hash) && !H5.Core.dom.window.location.hash.Contains("#/node/")) {
+				var split = H5.Core.dom.window.location.hash.Split(new[] { '?' }, 2, StringSplitOptions.RemoveEmptyEntries);
 				var hashParts = split[0].Split(new Char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 				// Only a link of exactly three segments redirects: "#/x/y/ID?a=1" goes to
 				// "#/node/ID?a=1", keeping the query after the first '?'.

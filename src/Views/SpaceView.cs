@@ -1,7 +1,6 @@
 using Mosaik.Components;
 using Mosaik.Components.Nodes;
 using Mosaik.Core;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;

@@ -78,8 +78,9 @@ namespace Tesserae
 
         public Button SetText(string text) { Text = text; return this; }
 
-        public Button SetIcon(string icon, string color = "", bool afterText = false)
+        public Button SetIcon(string icon, string color = "", bool afterText = false, bool hideTextIfIcon = false)
         {
+            if (hideTextIfIcon && !string.IsNullOrWhiteSpace(icon)) _textSpan.style.display = "none";
             _iconEl?.remove();
             _iconEl = null;
             if (string.IsNullOrWhiteSpace(icon)) return this;

@@ -49,6 +49,9 @@ namespace Tesserae
         public void OkCancel(Action onOk = null, Action onCancel = null, Func<Button, Button> transformOk = null, Func<Button, Button> transformCancel = null)
             => Show(Make("Cancel", false, transformCancel, onCancel), Make("Ok", true, transformOk, onOk));
 
+        public void OkCancel(Action ok, Action cancel, Func<Button, Button> convertOkBtn, Func<Button, Button> convertCancelBtn, bool focusOk = false)
+            => OkCancel(ok, cancel, convertOkBtn, convertCancelBtn);
+
         public void YesNo(Action onYes = null, Action onNo = null, Func<Button, Button> transformYes = null, Func<Button, Button> transformNo = null)
             => Show(Make("No", false, transformNo, onNo), Make("Yes", true, transformYes, onYes));
 

@@ -22,8 +22,19 @@ namespace Tesserae
         public HorizontalSplitView Top(IComponent content) { TssDom.SetChildren(_top, content?.Render()); return this; }
         public HorizontalSplitView Bottom(IComponent content) { TssDom.SetChildren(_bottom, content?.Render()); return this; }
         public HorizontalSplitView SplitInMiddle() { _top.style.flex = "1 1 0"; _bottom.style.flex = "1 1 0"; return this; }
-        public HorizontalSplitView TopIsSmaller(UnitSize size) { _top.style.flex = "0 0 auto"; _top.style.height = size.ToString(); _bottom.style.flex = "1 1 0"; return this; }
-        public HorizontalSplitView BottomIsSmaller(UnitSize size) { _bottom.style.flex = "0 0 auto"; _bottom.style.height = size.ToString(); _top.style.flex = "1 1 0"; return this; }
+        public HorizontalSplitView TopIsSmaller(UnitSize size, UnitSize maxSize = null)
+        {
+            _top.style.flex = "0 0 auto"; _top.style.height = size.ToString(); _top.style.maxHeight = maxSize?.ToString() ?? "";
+            _bottom.style.flex = "1 1 0";
+            return this;
+        }
+
+        public HorizontalSplitView BottomIsSmaller(UnitSize size, UnitSize maxSize = null)
+        {
+            _bottom.style.flex = "0 0 auto"; _bottom.style.height = size.ToString(); _bottom.style.maxHeight = maxSize?.ToString() ?? "";
+            _top.style.flex = "1 1 0";
+            return this;
+        }
         public HorizontalSplitView NotResizable() => this;
     }
 }

@@ -127,6 +127,27 @@ namespace Tesserae
             return this;
         }
 
+        // The box can be moved by dragging its header.
+        public Modal Draggable()
+        {
+            _header.style.cursor = "move";
+            TssDom.On(_header, "mousedown", down =>
+            {
+                if (((Node)down.target) != _header && ((Node)down.target) != _headerTitle && !_headerTitle.contains((Node)down.target)) return;
+                var r = _modal.getBoundingClientRect();
+                var md = (MouseEvent)down;
+                double dx = md.clientX - r.left, dy = md.clientY - r.top;
+                _overlay.classList.add("tss-modal-positioned");
+                _modal.style.position = "absolute";
+                Action<Event> move = null, up = null;
+                move = e => { var me = (MouseEvent)e; _modal.style.left = TssDom.Px(me.clientX - dx); _modal.style.top = TssDom.Px(me.clientY - dy); };
+                up = e => { document.removeEventListener("mousemove", move); document.removeEventListener("mouseup", up); };
+                document.addEventListener("mousemove", move);
+                document.addEventListener("mouseup", up);
+            });
+            return this;
+        }
+
         public Modal LightDismiss() { _lightDismiss = true; return this; }
         public Modal NoLightDismiss() { _lightDismiss = false; return this; }
         public Modal Dark() { _overlay.classList.add("tss-modal-dark"); return this; }

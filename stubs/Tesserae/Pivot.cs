@@ -79,6 +79,7 @@ namespace Tesserae
 
     public static class PivotExtensions
     {
-        public static Pivot Pivot(this Pivot pivot, string id, Func<IComponent> title, Func<IComponent> content, bool cached = false) => pivot.AddTab(id, title, content, cached);
+        // showCount: the stand-in's titles show no item counts, so showCount: false (as called) is what it does.
+        public static Pivot Pivot(this Pivot pivot, string id, Func<IComponent> title, Func<IComponent> content, bool cached = false, bool showCount = false) => pivot.AddTab(id, title, content, cached);
     }
 }

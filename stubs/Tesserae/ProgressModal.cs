@@ -32,6 +32,7 @@ namespace Tesserae
 
         public ProgressModal Title(string title) { _title.Text = title; return this; }
         public ProgressModal Message(string message) { _message.Text = message; return this; }
+        public ProgressModal Title(IComponent title) { _title.Text = ""; _title.Render().appendChild(title.Render()); return this; }
         public ProgressModal Message(IComponent message) { _footer.Content(message); return this; }
         public ProgressModal Footer(IComponent footer) { _footer.Content(footer); return this; }
 

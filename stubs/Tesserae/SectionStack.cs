@@ -21,12 +21,18 @@ namespace Tesserae
 
         public void AddAnimated(IComponent content, bool grow = false, bool customPadding = false) => Add(content, grow, customPadding);
 
-        public void Add(IComponent content, bool grow = false, bool customPadding = false)
+        public void Add(IComponent content, bool grow = false, bool customPadding = false, bool snap = false, string gap = null)
         {
             if (content == null) return;
             var section = TssDom.Div("tss-sectionstack-section");
             if (grow) section.style.flexGrow = "1";
             if (customPadding) section.style.padding = "0";
+            if (snap)
+            {
+                TssDom.Css(InnerElement, "scroll-snap-type", "y mandatory");
+                TssDom.Css(section, "scroll-snap-align", "start");
+            }
+            if (gap != null) TssDom.Css(_sections, "gap", gap);
             section.appendChild(content.Render());
             _sections.appendChild(section);
         }
@@ -36,9 +42,10 @@ namespace Tesserae
 
     public static class SectionStackExtensions
     {
-        public static SectionStack Section(this SectionStack stack, IComponent content, bool grow = false, bool customPadding = false)
+        // nav: the stand-in draws no section navigation, so only nav: false (as called) is honoured.
+        public static SectionStack Section(this SectionStack stack, IComponent content, bool grow = false, bool customPadding = false, bool snap = false, bool nav = false, string gap = null)
         {
-            stack.Add(content, grow, customPadding);
+            stack.Add(content, grow, customPadding, snap, gap);
             return stack;
         }
     }

@@ -22,6 +22,11 @@ namespace Tesserae
 
         public SidebarCommand(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) : this(icon.ToClassName(weight)) { }
 
+        public SidebarCommand(ISidebarIcon icon) : this((string)null)
+        {
+            if (icon != null) _button.appendChild(icon.Render());
+        }
+
         public HTMLElement Render() => _button;
 
         public SidebarCommand OnClick(Action action) { _onClick += (s, e) => action(); return this; }

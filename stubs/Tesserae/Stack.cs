@@ -42,10 +42,10 @@ namespace Tesserae
             set => InnerElement.style.flexWrap = value ? "wrap" : "nowrap";
         }
 
-        public virtual void Add(IComponent component)
+        public virtual Stack Add(IComponent component)
         {
-            if (component == null) return;
-            InnerElement.appendChild(component.Render());
+            if (component != null) InnerElement.appendChild(component.Render());
+            return this;
         }
 
         public virtual void Clear() => TssDom.ClearChildren(InnerElement);
@@ -64,7 +64,10 @@ namespace Tesserae
             InnerElement.insertBefore(component.Render(), InnerElement.firstChild);
         }
 
-        public void InsertInBeginning(IComponent component) => Prepend(component);
+        public void InsertInBeginning(params IComponent[] components)
+        {
+            for (int i = components.Length - 1; i >= 0; i--) Prepend(components[i]);
+        }
 
         public void InsertBefore(IComponent component, IComponent before)
         {

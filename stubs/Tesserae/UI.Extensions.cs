@@ -132,11 +132,13 @@ namespace Tesserae
         public static T SetTextWeight<T>(this T c, TextWeight weight) where T : IComponent => Css(c, "font-weight", weight.ToFontWeight());
 
         public static T SetTextAlign<T>(this T c, TextAlign align) where T : IComponent => Css(c, "text-align", align.ToString().ToLowerInvariant());
+        public static T TextAlign<T>(this T c, TextAlign align) where T : IComponent => c.SetTextAlign(align);
         public static T TextCenter<T>(this T c) where T : IComponent => Css(c, "text-align", "center");
         public static T TextLeft<T>(this T c) where T : IComponent => Css(c, "text-align", "left");
         public static T TextRight<T>(this T c) where T : IComponent => Css(c, "text-align", "right");
         public static T Left<T>(this T c) where T : IComponent => Css(c, "text-align", "left");
         public static T Right<T>(this T c) where T : IComponent => Css(c, "text-align", "right");
+        public static T NoSelect<T>(this T c) where T : IComponent => Css(c, "user-select", "none");
         public static T LetterSpacing<T>(this T c, double px) where T : IComponent => Css(c, "letter-spacing", N(px));
         public static T FS<T>(this T c, double px) where T : IComponent => Css(c, "font-size", N(px));
         public static T TextJustify<T>(this T c) where T : IComponent => Css(c, "text-align", "justify");
@@ -262,7 +264,7 @@ namespace Tesserae
 
         public static T Tooltip<T>(this T c, string text, TooltipPlacement placement) where T : IComponent => c.Tooltip(text, TooltipAnimation.None, placement);
 
-        public static T Tooltip<T>(this T c, IComponent tooltip, bool interactive = false, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, bool arrow = false, bool followCursor = false, int maxWidth = 350, bool hideOnClick = true, string theme = null, bool touch = true, int showDelay = 0, bool ignoreToast = false) where T : IComponent
+        public static T Tooltip<T>(this T c, IComponent tooltip, bool interactive = false, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, bool arrow = false, bool followCursor = false, int maxWidth = 350, bool hideOnClick = true, string theme = null, bool touch = true, int showDelay = 0, bool ignoreToast = false, int hideDelay = 0) where T : IComponent
         {
             if (tooltip == null) { Tippy.Detach(c.Render()); return c; }
             Tippy.Attach(c.Render(), () => tooltip.Render(), placement, Math.Max(delayShow, showDelay), maxWidth, theme, interactive);

@@ -18,7 +18,7 @@ namespace Tesserae
         public static HTMLSpanElement SPAN(params HTMLElement[] children) => Span(_(), children);
         public static void SetStyle(this HTMLElement element, Action<CSSStyleDeclaration> style) => style(element.style);
 
-        public static Raw Empty() => new Raw();
+        public static IComponent Empty() => new Raw();
         public static Raw Raw(HTMLElement element = null) => new Raw(element);
         public static Raw Raw(IComponent component) => new Raw(component?.Render());
         public static Raw Raw(string html, bool treatAsHtml)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Tesserae;
-using static Tesserae.UI;
 using Mosaik.Schema;
 using Mosaik.API;
 using static Mosaik.UI;

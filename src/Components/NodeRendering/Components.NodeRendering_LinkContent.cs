@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Tesserae;
-using static Tesserae.UI;
 using Mosaik.Schema;
 using Mosaik.API;
 using static Mosaik.UI;

@@ -1,5 +1,4 @@
 using Mosaik.FrontEnd;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Components.Nodes;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.FrontEnd.Helpers;

@@ -1,3 +1,4 @@
+using TNT;
 using System.Linq;
 using Tesserae;
 using Mosaik.Components.NodeRendering;
@@ -87,7 +88,7 @@ namespace Mosaik.Components.Nodes
 
         IComponent RenderRelated(Node node)
         {
-            return UI.SearchArea(multiSelect: true)
+            return UI.SearchArea().Renderer(r => r.WithSelection())
                 .OnSearch(s => s.SetRelatedFacet("_Abbreviation", node.UID))
                 .WithFacets()
                 .S();
@@ -141,8 +142,8 @@ namespace Mosaik.Components.Nodes
         {
             var empty = NodeRendererDefinition.GetEmpty();
 
-            empty.ContentView = new TabsContent(
-                new TabContent(ContentTabName, "AD", new PlainTextContent("... the abbreviation information will show here ...", useParser: false)));
+            empty.ContentView = new TabsContent(new[] {
+                new TabContent(ContentTabName, "AD", new PlainTextContent("... the abbreviation information will show here ...", isSeparator: false)) });
 
             return empty;
         }

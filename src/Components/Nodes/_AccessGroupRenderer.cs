@@ -1,3 +1,4 @@
+using TNT;
 using static H5.Core.dom;
 using Mosaik.Components.NodeRendering;
 using Mosaik.Helpers;
@@ -50,7 +51,7 @@ namespace Mosaik.Components.Nodes
         public static IComponent GetGroupProfilePic(UID128 uid, UnitSize width, UnitSize height)
         {
             var holder = UI.Raw().W(width).H(height);
-            holder.Content(UI.Icon(JS.FontAwesome.AppendStyle(Icon), Color));
+            holder.Content(UI.Icon(Helpers.JS.FontAwesome.AppendStyle(Icon), Color));
 
             Task.Run(async () =>
             {
@@ -132,8 +133,8 @@ namespace Mosaik.Components.Nodes
         {
             var empty = NodeRendererDefinition.GetEmpty();
 
-            empty.ContentView = new TabsContent(
-                new TabContent(ContentTabName, "users", new PlainTextContent("... the team info will show here ...", useParser: false)));
+            empty.ContentView = new TabsContent(new[] {
+                new TabContent(ContentTabName, "users", new PlainTextContent("... the team info will show here ...", isSeparator: false)) });
 
             return empty;
         }

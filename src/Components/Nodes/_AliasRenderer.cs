@@ -1,3 +1,4 @@
+using TNT;
 using Tesserae;
 using Mosaik.Components.NodeRendering;
 using Mosaik.Schema;

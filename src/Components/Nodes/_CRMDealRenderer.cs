@@ -60,7 +60,7 @@ namespace Mosaik.Components.Nodes
 
             // When the related search finds nothing, the whole related column collapses, including
             // its separator, so the properties take the full width.
-            var relatedSearchArea = Mosaik.UI.SearchArea(allowPreview: true)
+            var relatedSearchArea = Mosaik.UI.SearchArea()
                 .NoFacets()
                 .NoSearchBox()
                 .Renderer(r => r
@@ -129,7 +129,7 @@ namespace Mosaik.Components.Nodes
                     case "function":
                         // Objects are written as indented JSON. Null also reports as "object" and
                         // becomes the text "null".
-                        value = JSON.stringify(properties[key], (k, v) => v, 2);
+                        value = JSON.stringify((object)properties[key], (k, v) => v, 2);
                         break;
                     default:
                         value = "";

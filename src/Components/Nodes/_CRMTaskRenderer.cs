@@ -61,7 +61,7 @@ namespace Mosaik.Components.Nodes
 
             // No results collapses the related column, header included, letting the properties and
             // body column fill the row.
-            var relatedSearchArea = Mosaik.UI.SearchArea(allowPreview: true)
+            var relatedSearchArea = Mosaik.UI.SearchArea()
                 .NoFacets()
                 .NoSearchBox()
                 .Renderer(r => r
@@ -98,7 +98,7 @@ namespace Mosaik.Components.Nodes
                 return UI.Empty();
 
             // The body is rendered as HTML with line breaks preserved.
-            var content = UI.TextBlock(body, breakHTML: true, breakLines: true).WS().BreakSpaces().H(100);
+            var content = UI.TextBlock(body, treatAsHTML: true).WS().BreakSpaces().H(100);
 
             return content;
         }
@@ -148,7 +148,7 @@ namespace Mosaik.Components.Nodes
                     case "function":
                         // Indented JSON for structured values; a null value reports "object" and
                         // prints as "null".
-                        value = JSON.stringify(properties[key], (k, v) => v, 2);
+                        value = JSON.stringify((object)properties[key], (k, v) => v, 2);
                         break;
                     default:
                         value = "";

@@ -16,6 +16,7 @@ using static Mosaik.FrontEnd.Desktop.ElectronBridge;
 
 namespace Mosaik.Components.Nodes
 {
+    using NeighborsLinks = Mosaik.Components.NodeRendering.NeighborsLinks;
     using UI = Tesserae.UI;
 
     public sealed class _FileEntryRenderer : INodeRenderer, INodeStyle, INodeCustomStyle
@@ -132,7 +133,7 @@ namespace Mosaik.Components.Nodes
         {
             // A draft is identified only by the metadata string "True". It opens in the desktop
             // draft editor and no card is returned.
-            var isDraft = node.HasOwnProperty("Metadata") && node["Metadata"].HasOwnProperty("IsDraft") && node["Metadata"]["IsDraft"].As<string>() == "True";
+            var isDraft = node.HasOwnProperty("Metadata") && node["Metadata"].HasOwnProperty("IsDraft") && node["Metadata"].As<System.Collections.Generic.IDictionary<string, object>>()["IsDraft"].As<string>() == "True";
             if (isDraft)
             {
                 await API.Desktop.OpenEmailDraft(node.UID);
@@ -610,7 +611,7 @@ namespace Mosaik.Components.Nodes
             {
                 foreach (var c in tabs)
                 {
-                    if (e.TargetPivot == c.ID)
+                    if (e == c.ID)
                     {
                         // A tab's content is built the first time it is selected and kept
                         // afterwards.
@@ -707,7 +708,7 @@ namespace Mosaik.Components.Nodes
                 case FilesType.Audio:
                     return await Views.FileEntryRendererForAudio.CreateFullContentAsync(fileInfo);
                 case FilesType.PDF:
-                    return await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: true, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf);
+                    return await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isPDF: true, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf);
                 case FilesType.Email:
                     return await IfIndexed(fileInfo, Views.FileEntryRendererForEmail.CreateFullContentAsync(node, unreadStatus, state));
                 case FilesType.Calendar:
@@ -722,7 +723,7 @@ namespace Mosaik.Components.Nodes
                     // the download view.
                     bool canRenderAsPdf = !CanRenderAsTextFile(fileInfo.ContentType) && (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None);
                     return canRenderAsPdf
-                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
+                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isPDF: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : (CanRenderAsTextFile(fileInfo.ContentType)
                                 ? await Views.FileEntryRendererForText.CreateFullContentAsync(fileInfo)
                                 : CreateIndexingView(fileInfo));
@@ -730,7 +731,7 @@ namespace Mosaik.Components.Nodes
                     // Images use the PDF viewer under the same preview condition and otherwise
                     // fall back to the plain image view.
                     return (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None) 
-                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
+                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isPDF: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : await Views.FileEntryRendererForImage.CreateFullContentAsync(fileInfo);
                 case FilesType.Json:
                     return await Views.FileEntryRendererForCode.CreateFullContentAsync(fileInfo);
@@ -1132,7 +1133,7 @@ namespace Mosaik.Components.Nodes
         {
             var definition = NodeRendererDefinition.GetEmpty();
             definition.ContentView = 
-                new TabsContent(new TabContent(ContentTabName, "file", new PlainTextContent("... the file content will show here ...")));
+                new TabsContent(new[] { new TabContent(ContentTabName, "file", new PlainTextContent("... the file content will show here ...", false)) });
             
             // The parent-folder link appears only in the desktop app.
             if (App.IsDesktopApp)

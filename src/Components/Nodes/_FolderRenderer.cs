@@ -76,7 +76,7 @@ namespace Mosaik.Components.Nodes
 
 
         public CardContent CompactView(Node node) => CardContent(
-            Header(this, node, getActionICan: GetOpenFolderActionIfAny(node))
+            Header(this, node, onClick: GetOpenFolderActionIfAny(node))
         );
 
 

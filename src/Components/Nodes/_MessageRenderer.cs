@@ -25,9 +25,9 @@ namespace Mosaik.Components.Nodes
         #region INodeRenderer
         public CardContent CompactView(Node node)
             => UI.CardContent(
-                header: UI.Header(style: this,
+                header: UI.Header(renderer: this,
                                   node: node,
-                                  title: CreateCompactTitle(node)),
+                                  customTitle: CreateCompactTitle(node)),
                 body: CreateBody(node, compactView: true))
                      .UseMessageStyle();
 
@@ -40,9 +40,9 @@ namespace Mosaik.Components.Nodes
             }
 
             return UI.CardContent(
-                    header: UI.Header(style: new _MessageRenderer(),
+                    header: UI.Header(renderer: new _MessageRenderer(),
                                       node: node,
-                                      title: CreateBody(node, compactView: true).Class("rendered-search-result-message")),
+                                      customTitle: CreateBody(node, compactView: true).Class("rendered-search-result-message")),
                     body: null
                 ).UseMessageStyle();
         }
@@ -57,9 +57,9 @@ namespace Mosaik.Components.Nodes
                 return null;
             }
             return UI.CardContent(
-                header: UI.Header(style: this,
+                header: UI.Header(renderer: this,
                                   node: node,
-                                  title: CreateTitle(node)),
+                                  customTitle: CreateTitle(node)),
                 body: CreateBody(node, compactView: false))
                      .PreviewWidth(80.vw())
                      .PreviewHeight(80.vh());
@@ -155,7 +155,7 @@ namespace Mosaik.Components.Nodes
 
                 // This search will search for all messages that are connected
                 // via Reply relationships
-                var area = UI.SearchArea(autoOpenIfCached: true)
+                var area = UI.SearchArea()
                              .OnSearch((Schema.SearchRequest sr) => sr.WithTargetQuery(Query.StartAt(uid)
                                                                                             .Out(GeneratedSchema._Message.Name, GeneratedSchema._Message.__HasReply)
                                                                                             .TakeAll())

@@ -11,13 +11,13 @@ using static Tesserae.UI;
 using Mosaik.API;
 using Mosaik.Schema;
 using TNT;
+using static TNT.T;
 using System.Dynamic;
 using Newtonsoft.Json;
 using Curiosity.Metadata.Models;
 using Mosaik.Components.NodeRendering;
 using H5;
 using Mosaik.Helpers;
-using Mosaik.FrontEnd.API;
 using UID;
 
 namespace Mosaik.Components.Nodes
@@ -34,7 +34,7 @@ namespace Mosaik.Components.Nodes
 		public string Icon => "building";
 
 		public CardContent CompactView(Node node) =>
-			CardContent(Header(this, node, CreateTitle(node), null),
+			UI.CardContent(UI.Header(this, node, CreateTitle(node), null),
 				null);
 
 		public static async Task<string> GetCompanyNameAsync(Node node)
@@ -140,7 +140,7 @@ namespace Mosaik.Components.Nodes
 		{
 			NodeRendererDefinition customRenderer = GetCustomRenderer();
 
-			return CardContent(Header(this, node, CreateTitle(node), null),
+			return UI.CardContent(UI.Header(this, node, CreateTitle(node), null),
 				CreateView(node, customRenderer)).PreviewHeight(80.vh()).PreviewWidth(80.vw());
 		}
 
@@ -163,7 +163,7 @@ namespace Mosaik.Components.Nodes
 				  .ToArray()
 				: Array.Empty<IComponent>();
 
-			var container = HubStack(t("People"), returnTo, "#/", new IComponent[] { CreateTitle(node, 32).PL(10) }, titleCommands).S();
+			var container = UI.HubStack(t("People"), returnTo, "#/", new IComponent[] { CreateTitle(node, 32).PL(10) }, titleCommands).S();
 
 			return container.Section(CreateView(node, customRenderer));
 		}
@@ -172,14 +172,14 @@ namespace Mosaik.Components.Nodes
 		{
 			var pivots = Pivot()
 				.S()
-				.Pivot("info", PivotTitle("Overview"), () => CreateOverview(node))
-				.Pivot("emails", PivotTitle("Emails"), () => CreateEmails(node))
-				.Pivot("files", PivotTitle("Files"), () => CreateFiles(node));
+				.Pivot("info", UI.PivotTitle("Overview"), () => CreateOverview(node))
+				.Pivot("emails", UI.PivotTitle("Emails"), () => CreateEmails(node))
+				.Pivot("files", UI.PivotTitle("Files"), () => CreateFiles(node));
 			
             if (App.InterfaceSettings.HasTickets)
-				pivots.Pivot("tickets", PivotTitle("Tickets"), () => CreateTickets(node));
+				pivots.Pivot("tickets", UI.PivotTitle("Tickets"), () => CreateTickets(node));
 			
-            pivots.Pivot("events", PivotTitle("Events"), () => CreateEvents(node));
+            pivots.Pivot("events", UI.PivotTitle("Events"), () => CreateEvents(node));
 			
 			// GetCustomRenderer passes through Validate, which only returns a definition whose
 			// ContentView is TabsContent or else the default with one tab, so this cast is not
@@ -190,13 +190,13 @@ namespace Mosaik.Components.Nodes
 			// title, so two custom tabs with the same title share one key.
 			foreach (var tabContent in tabContents.Tabs.Skip(1))
 			{
-				pivots.Pivot(tabContent.Title, PivotTitle(tabContent.Title), () => tabContent.Content.Render(node, RenderingLocationOption.UIBrowse), false);
+				pivots.Pivot(tabContent.Title, UI.PivotTitle(tabContent.Title), () => tabContent.Content.Render(node, RenderingLocationOption.UIBrowse), false);
 			}
 
 			var relatedLabel = UI.Label(t("Related"));
 			
             var related =
-				SearchArea()
+				UI.SearchArea()
 				.NoFacets()
                 .NoSearchBox()
 				.Renderer(r => r.WithPosition(SearchAreaPosition.Right)
@@ -223,7 +223,7 @@ namespace Mosaik.Components.Nodes
 		{
 			// Four unions: files in the organization, their attachments, files linked to any
 			// employee, and attachments of employees' emails.
-			return SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
+			return UI.SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
 			{
 				sr.WithTargetQuery(
 					Query.StartAt(node.UID)                                                                 // Node query
@@ -242,7 +242,7 @@ namespace Mosaik.Components.Nodes
 
 		private IComponent CreateEmails(Node node)
 		{
-			return SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
+			return UI.SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
 			{
 				// Emails reuse the same direct and employee paths, without the attachment hops.
 				sr.WithTargetQuery(
@@ -259,7 +259,7 @@ namespace Mosaik.Components.Nodes
 
 		private IComponent CreateTickets(Node node)
 		{
-			return SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
+			return UI.SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
 			{
 				// Tickets are reached only through employees, never from the organization itself.
 				sr.WithTargetQuery(
@@ -341,7 +341,7 @@ namespace Mosaik.Components.Nodes
 					var isEmpty = IsEmpty(company);
 					var stack = VStack().S().Children(
 						If(!isEmpty, HorizontalSeparator(t("People"))),
-						Neighbors(() => Query.StartAt(node.UID).Out("_Contact", "_OrganizationOf").TakeAll().GetUIDsAsync(),
+						UI.Neighbors(() => Query.StartAt(node.UID).Out("_Contact", "_OrganizationOf").TakeAll().GetUIDsAsync(),
 									new[] { "_Contact" },
 									true,
 									FacetDisplayOptions.Collapsible,
@@ -426,7 +426,7 @@ namespace Mosaik.Components.Nodes
 
 			defaultDefinition.ContentView = new TabsContent(new[]
 				{
-					new TabContent(ContentTabName, "address-card", new PlainTextContent("... the organization information will show here ..."))
+					new TabContent(ContentTabName, "address-card", new PlainTextContent("... the organization information will show here ...", false))
 				}
 			);
 			// These fields are offered as suggestions when the tabs are edited.
@@ -503,7 +503,7 @@ namespace Mosaik.Components.Nodes
 				return HStack().WS().Children(TextBlock(t("No location information to display")));
 			}
 			// The map is centered on the address at zoom level 12.
-			return EmbeddedMap(address, 12).WS().H(10).Grow(1);
+			return UI.EmbeddedMap(address, 12).WS().H(10).Grow(1);
 		}
 	}
 }

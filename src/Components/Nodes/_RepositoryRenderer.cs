@@ -1,3 +1,4 @@
+using Mosaik.Helpers.JS;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -25,10 +26,10 @@ namespace Mosaik.Components.Nodes
     public string Icon => "book";
     
     public CardContent CompactView(Node node) =>
-      UI.CardContent(UI.Header(this, node, title:CreateTitle(node)), null)
+      UI.CardContent(UI.Header(this, node, customTitle: CreateTitle(node)), null)
     ;
     
-    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children<Stack>(
+    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children(
       Tesserae.UI.Icon(FontAwesome.AppendStyle(Icon), Color).PR<Icon>(8),
       TextBlock(node.GetString("Owner")).SemiBold().Primary().PR<TextBlock>(8),
       Tesserae.UI.Icon(UIcons.AngleSmallRight, UIconsWeight.Regular, TextSize.Small, "var(--tss-secondary-foreground-color)").PR<Icon>(8),
@@ -37,7 +38,7 @@ namespace Mosaik.Components.Nodes
       
     public async Task<CardContent> PreviewAsync(Node node, Parameters state)
     {
-      var card = UI.Header(this, node, title: CreateTitle(node));
+      var card = UI.Header(this, node, customTitle: CreateTitle(node));
       var content = CreateView(node);
       return UI.CardContent(card, content);
     }

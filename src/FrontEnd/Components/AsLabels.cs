@@ -12,6 +12,7 @@ using static H5.Core.dom;
 
 namespace Mosaik.FrontEnd.Components
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
     public class AsLabels : IDefer, IComponent
     {
         private readonly IDefer _deferredRender;

@@ -7,7 +7,6 @@ using static H5.Core.dom;
 using Mosaik.Components;
 using Mosaik.Core;
 using Mosaik.Core.Shared;
-using Mosaik.FrontEnd.API;
 using Mosaik.Schema;
 using Newtonsoft.Json;
 using Tesserae;
@@ -77,7 +76,7 @@ public class DataTaskStatus : IComponent
     {
         if (taskUIDs == null) throw new ArgumentNullException(nameof(taskUIDs));
 
-        _container = UI.Defer(async () =>
+        _container = UI.Defer(() =>
         {
             var progressBar = UI.ProgressIndicator()
                                 .H(height)

@@ -1,5 +1,4 @@
 using Mosaik.Components;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Desktop;
 using Mosaik.Helpers;
 using Mosaik.Schema;
@@ -12,6 +11,7 @@ using static Tesserae.UI;
 
 namespace Mosaik.FrontEnd.Components
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
 	public static class FolderSelector
 	{
 		public static readonly UID.UID128 RootFolder = new UID.UID128("RootFoLder111111111111");

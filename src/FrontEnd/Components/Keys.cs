@@ -241,7 +241,7 @@ namespace Mosaik.FrontEnd.Components
                 _key.classList.add("key-hover");
                 _key.onclick += e =>
                 {
-                    StopEvent(e);
+                    Tesserae.UI.StopEvent(e);
                     click();
                 };
             }
@@ -297,7 +297,7 @@ namespace Mosaik.FrontEnd.Components
                 bool wasDown = false;
                 // Rescheduling happens only while the element is mounted, so the loop ends on the
                 // first tick after removal.
-                if (IsMounted(_key))
+                if (Tesserae.UI.IsMounted(_key))
                 {
                     foreach (var key in _key.children)
                     {
@@ -799,6 +799,10 @@ namespace Mosaik.FrontEnd.Components
             /// Ctrl/command key.
             /// </summary>
             Command = 110,
+            /// <summary>
+            /// Meta key: the command key on macOS.
+            /// </summary>
+            Meta = Command,
             /// <summary>
             /// Alt key or option key.
             /// </summary>

@@ -15,6 +15,7 @@ using static TNT.T;
 
 namespace Mosaik.FrontEnd.Components
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
   /// <summary>
 	/// Displays a welcome onboarding overlay containing sections of content.
 	/// </summary>

@@ -8,6 +8,7 @@ using static TNT.T;
 
 namespace Mosaik.FrontEnd.Components
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
     /// <summary>
     /// Keeps one sidebar indicator in step with the extractor status. All state is static, so there
     /// is only one indicator per app and UpdateOnSidebar must run before any change can show.

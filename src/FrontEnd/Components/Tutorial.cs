@@ -18,6 +18,7 @@ using Mosaik.FrontEnd.Desktop;
 
 namespace Mosaik.FrontEnd.Components
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
   public static class Tutorial
   {
     #region Lifecycle Management

@@ -12,6 +12,7 @@ using Tesserae;
 
 namespace Mosaik.FrontEnd.Components
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
     public class UpgradeToPro
     {
         SidebarButton _container;

@@ -16,6 +16,7 @@ using UID;
 
 namespace Mosaik.FrontEnd.Desktop
 {
+    using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
     public class EmailComposerView : IComponent
     {
         private readonly SquireEditor _editor;

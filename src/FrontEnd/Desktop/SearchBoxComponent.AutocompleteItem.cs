@@ -16,14 +16,9 @@ namespace Mosaik.FrontEnd.Desktop
         {
             private readonly SearchBoxComponent _owner;
             private readonly IComponent _content;
-            private readonly IComponent _shortcutLabel;
 
             public string GroupKey { get; }
             public Node Node { get; private set; }
-            public float Score { get; }
-            public bool Pinned { get; }
-            public bool HasOnEnter { get; }
-            public bool HasOnTab { get; }
             public Action OnEnter { get; }
             public Action OnTab { get; }
             public AutocompleteMethod Method { get; set; } = AutocompleteMethod.JustText;
@@ -36,13 +31,8 @@ namespace Mosaik.FrontEnd.Desktop
                 GroupKey = groupKey;
                 _content = content;
                 Node = node;
-                Score = score;
-                Pinned = pinned;
-                HasOnEnter = hasOnEnter;
-                HasOnTab = hasOnTab;
                 OnEnter = onEnter;
                 OnTab = onTab;
-                _shortcutLabel = shortcutLabel;
 
                 // Mousedown must not take the focus from the text box (its blur closes the list).
                 var element = content.Render();

@@ -116,12 +116,6 @@ public partial class SearchBoxComponent
 		return this;
 	}
 
-	public SearchBoxComponent NotUnderlined()
-	{
-		_searchBoxContainer.Class("search-box-not-underlined");
-		return this;
-	}
-
 	public SearchBoxComponent Focus()
 	{
 		HookOnTextBox();
@@ -220,6 +214,7 @@ public partial class SearchBoxComponent
 	{
 		_lastUsed = this;
 		window.clearTimeout(_timeoutSearchAsYouType);
+		StopAutocomplete();
 		var sr = BuildRequest(_textBox.Text, false);
 		modifyRequest?.Invoke(sr);
 		_latestSearchRequest = sr;
@@ -343,9 +338,7 @@ public partial class SearchBoxComponent
 
 	private void ResetAndSearchEverything()
 	{
-		window.clearTimeout(_timeoutAutocomplete);
-		_autocompleteCTS?.Cancel();
-		_autocompleteMarker = new object();
+		StopAutocomplete();
 		_lastAutocomplete = "";
 		_textBox.Text = "";
 		_activeFilters.Clear();
@@ -499,6 +492,20 @@ public partial class SearchBoxComponent
 		return DoAutocompleteAsync(text);
 	}
 
+	/// <summary>Drops the list search in flight, so a late answer does not open the list again.</summary>
+	private void StopAutocomplete()
+	{
+		window.clearTimeout(_timeoutAutocomplete);
+		_autocompleteCTS?.Cancel();
+		_autocompleteMarker = new object();
+	}
+
+	private bool TextBoxHasFocus()
+	{
+		var active = document.activeElement;
+		return active != null && _textBox.Render().contains(active);
+	}
+
 	private void TriggerAutocomplete(string text)
 	{
 		window.clearTimeout(_timeoutAutocomplete);
@@ -543,8 +550,11 @@ public partial class SearchBoxComponent
 		}
 
 		if (_autocompleteMarker != marker) return;
+		// The box lost the focus meanwhile (its blur closed the list): the answer is not shown.
+		if (!_isAppCommandBar && !_isAppCommandBarOnModal && !TextBoxHasFocus()) return;
 
 		window.clearTimeout(_timeoutClearResultsContainer);
+		_resultsContainer.Show();
 		_lastAutocomplete = text;
 		_orderedAutocompleteEntries.Clear();
 		_autocompleteEntries.Clear();
@@ -729,6 +739,7 @@ public partial class SearchBoxComponent
 		}
 		else
 		{
+			StopAutocomplete();
 			CloseAutocomplete();
 			_onWillClose?.Invoke();
 			OpenNodeOnRightPlace(node);
@@ -827,18 +838,6 @@ public partial class SearchBoxComponent
 	}
 
 	private static bool IsMounted(HTMLElement element) => element != null && element.IsMounted();
-
-	private static void Try(Action action)
-	{
-		try
-		{
-			action();
-		}
-		catch (Exception e)
-		{
-			console.error(e.ToString());
-		}
-	}
 
 	private static string txx(string text) => T.t(text ?? "");
 

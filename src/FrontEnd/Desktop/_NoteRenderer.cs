@@ -5,7 +5,6 @@ using System;
 using Tesserae;
 using Mosaik.Components;
 using Mosaik.Components.Nodes;
-using static Tesserae.UI;
 using static Mosaik.Schema.NodeExtensions;
 using static Mosaik.Helpers.Labels;
 using static Mosaik.UI;

@@ -1,5 +1,4 @@
 using System;
-using Mosaik.FrontEnd.API;
 using Mosaik.FrontEnd.Core;
 using Mosaik.FrontEnd.Desktop;
 using Tesserae;

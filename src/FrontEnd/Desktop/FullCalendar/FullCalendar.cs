@@ -6,7 +6,6 @@ using static H5.Core.dom;
 using TNT;
 using Tesserae;
 using Mosaik.Components;
-using static Tesserae.UI;
 using static Mosaik.UI;
 using Date = H5.Core.es5.Date;
 using MouseEvent = H5.Core.dom.Literals.Types.MouseEvent;

@@ -1,0 +1,68 @@
+// Stand-in for the Tesserae UI library: more members the code calls (icons with a background,
+// item menus, list-plus-items children, progress on sidebar buttons, dismissible tooltips).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using static H5.Core.dom;
+
+namespace Tesserae
+{
+    public static partial class UI
+    {
+        /// <summary>An icon on a round coloured background.</summary>
+        public static Icon Icon(string icon, string backgroundColor, string color = null, TextSize size = TextSize.Small)
+        {
+            var i = new Icon(icon, color, size);
+            var el = i.Render();
+            if (!string.IsNullOrEmpty(backgroundColor))
+            {
+                TssDom.Css(el, "background-color", backgroundColor);
+                TssDom.Css(el, "border-radius", "50%");
+                TssDom.Css(el, "padding", "4px");
+            }
+            return i;
+        }
+
+        /// <summary>A pop-up menu of sidebar items, shown next to the element that has the focus (the one just clicked).</summary>
+        public static SidebarItemsMenu Menu(params ISidebarItem[] items) => new SidebarItemsMenu(items);
+    }
+
+    public sealed class SidebarItemsMenu
+    {
+        private readonly ISidebarItem[] _items;
+        public SidebarItemsMenu(ISidebarItem[] items) => _items = items ?? Array.Empty<ISidebarItem>();
+
+        public void Show()
+        {
+            if (_items.Length == 0) return;
+            var anchor = document.activeElement as HTMLElement ?? document.body;
+            SidebarMenu.Show(anchor, _items);
+        }
+    }
+
+    public static class MoreExtensionsB1
+    {
+        /// <summary>Adds the listed children and then the further ones.</summary>
+        public static Stack Children(this Stack stack, IEnumerable<IComponent> children, params IComponent[] more)
+            => stack.Children(children.Concat(more ?? Array.Empty<IComponent>()));
+
+        /// <summary>Shows the download progress (0..1) as a fill behind the button.</summary>
+        public static SidebarButton Progress(this SidebarButton button, float progress)
+        {
+            var fill = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "linear-gradient(to right, rgba(var(--tss-primary-background-color-root),0.2), rgba(var(--tss-primary-background-color-root),0.2) {0:0.0}%, transparent 0)", 100f * progress);
+            button.Render().style.background = fill;
+            return button;
+        }
+
+        /// <summary>The items the command's menu shows on click.</summary>
+        public static SidebarCommand Menus(this SidebarCommand command, params ISidebarItem[] items) => command.OnClickMenu(() => items);
+
+        /// <summary>A tooltip that a click on the component closes (when dismissible).</summary>
+        public static T Tooltip<T>(this T component, IComponent tooltip, bool dismissible) where T : IComponent
+            => component.Tooltip(tooltip, interactive: false, hideOnClick: dismissible);
+
+        public static Validator OnValidation(this Validator validator, Action<bool> onValidation)
+            => validator.OnValidation(state => onValidation(state != ValidationState.Invalid));
+    }
+}
