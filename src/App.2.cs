@@ -64,7 +64,7 @@ namespace Mosaik
                 LocalStorage.Saved.Json["UserName"] = firstName.Text.Trim();
                 md.Hide();
 				// Replace keeps the name prompt out of the browser history.
-				Tesserae.Router.Navigate("#/home", historyAction: HistoryAction.Replace);
+				Tesserae.Router.Navigate("#/home", replace: true);
             });
 
 
@@ -434,14 +434,14 @@ namespace Mosaik
                 }
             }
             // Renderers found after this point go through the same registration.
-            Mosaik.Components.NodeRenderer.OnAutoDiscoveredRenderer = RegisterNodeRenderer;
+            Mosaik.NodeRenderer.OnAutoDiscoveredRenderer = RegisterNodeRenderer;
             // The router is refreshed so the current route is drawn again with the newly
             // registered renderers.
             Tesserae.Router.Refresh();
         }
         private static void RegisterNodeRenderer(Func<Mosaik.Components.INodeRenderer> componentConstructor)
         {
-            Mosaik.Components.NodeRenderer.Register(componentConstructor);
+            Mosaik.NodeRenderer.Register(componentConstructor);
         }
         public static void ShowDefaultAsCard(IComponent content, string title = null)
         {

@@ -236,9 +236,7 @@ namespace Mosaik
                         // selecting a team.
                         ShowDefault(
                             new TeamsHub(
-                                createTeam: false,
-                                teamuid: state.TryGetValue("teamuid", out var t) && !string.IsNullOrEmpty(t) ? new UID128(t) : null,
-                                overrideAccess: true
+                                selectedTeamUID: state.TryGetValue("teamuid", out var t) && !string.IsNullOrEmpty(t) ? new UID128(t) : null
                             ),
                             T.t("Teams")
                         );
@@ -247,7 +245,7 @@ namespace Mosaik
                 // The path form is turned into the query form that the "#/teams" route reads.
                 Router.Register(
                     "#/team/:uid",
-                    state => Router.Navigate(DefaultRoutes.WithQueryParams("#/teams", new() { ["teamuid"] = state["uid"] }))
+                    state => Router.Navigate(DefaultRoutes.WithQueryParams("#/teams", new Dictionary<string, string>() { ["teamuid"] = state["uid"] }))
                 );
 
                 Router.Register(
@@ -314,7 +312,7 @@ namespace Mosaik
                         // malformed value counts as false.
                         new AppsPreferences(
                             mode: AppsPreferences.Mode.ConnectApps,
-                            trigger: state.TryGetValue("trigger", out var trigger) ? trigger : null,
+                            triggerConnect: state.TryGetValue("trigger", out var trigger) ? trigger : null,
                             limitReached: state.TryGetValue("limit-reached", out var limitReachedSTr) && bool.TryParse(limitReachedSTr, out var limitReached) && limitReached
                         ).Show();
 
@@ -338,7 +336,7 @@ namespace Mosaik
                         // Same flow as connect-apps, but the preferences open in configure mode.
                         new AppsPreferences(
                             mode: AppsPreferences.Mode.ConfigureApps,
-                            trigger: state.TryGetValue("trigger", out var trigger) ? trigger : null,
+                            triggerConnect: state.TryGetValue("trigger", out var trigger) ? trigger : null,
                             limitReached: state.TryGetValue("limit-reached", out var limitReachedSTr) && bool.TryParse(limitReachedSTr, out var limitReached) && limitReached
                         ).Show();
 
@@ -354,8 +352,8 @@ namespace Mosaik
 
                         // "uid" is required. "folder" is optional and defaults to null.
                         ShowDefault(SpaceView.OpenApp(
-                            uid: (UID128)state["uid"],
-                            folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                            appUID: (UID128)state["uid"],
+                            folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("App"));
                     }
                 );
@@ -365,9 +363,9 @@ namespace Mosaik
                     state =>
                     {
                         ShowDefault(SpaceView.OpenSpace(
-                            uid: (UID128)state["uid"],
-                            rootFolder: state.TryGetValue("rootFolder", out var rootFolder) ? (UID128)rootFolder : null,
-                            folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                            spaceUID: (UID128)state["uid"],
+                            rootFolderUID: state.TryGetValue("rootFolder", out var rootFolder) ? (UID128)rootFolder : null,
+                            folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("Space"));
                     }
                 );
@@ -393,7 +391,7 @@ namespace Mosaik
                     "#/spaces/saved-search",
                     state =>
                     {
-                        ShowDefault(SpaceView.OpenSavedSearchSpace(uid: (UID128)state["uid"]), T.t("Space"));
+                        ShowDefault(SpaceView.OpenSavedSearchSpace(spaceUID: (UID128)state["uid"]), T.t("Space"));
                     }
                 );
 
@@ -401,8 +399,8 @@ namespace Mosaik
                     "#/spaces/folder",
                     state =>
                     {
-                        ShowDefault(SpaceView.OpenLocalFolderSpace(uid: (UID128)state["uid"],
-                            folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                        ShowDefault(SpaceView.OpenLocalFolderSpace(localFolderUID: (UID128)state["uid"],
+                            folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("Space"));
                     }
                 );
@@ -414,9 +412,9 @@ namespace Mosaik
                         // Both "uid" and "root" are required. Only "folder" is optional.
                         ShowDefault(
                             SpaceView.OpenEmailArchiveSpace(
-                                uid: (UID128)state["uid"], 
-                                root: (UID128)state["root"], 
-                                folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                                taskNodeUID: (UID128)state["uid"], 
+                                localFolderUID: (UID128)state["root"], 
+                                folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("Outlook Archive"));
                     }
                 );
@@ -539,7 +537,7 @@ namespace Mosaik
                         .OkCancel(
                             ok: () =>
                             {
-                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxBusinessTask).FireAndForget();
+                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxBusinessTask, null, true).FireAndForget();
                             },
                             cancel: null,
                             convertOkBtn: b => b.Primary().SetText("Try Dropbox Business"),
@@ -557,7 +555,7 @@ namespace Mosaik
                         .OkCancel(
                             ok: () =>
                             {
-                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxPersonalTask).FireAndForget();
+                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxPersonalTask, null, true).FireAndForget();
                             },
                             cancel: null,
                             convertOkBtn: b => b.Primary().SetText("Try Dropbox Personal"),
@@ -647,7 +645,7 @@ namespace Mosaik
                 ).OkCancel(
                     ok: () =>
                     {
-                        UserDataConnectorTaskHelper.TriggerRedirectToToOAuth(taskType, requireOfflineAccess: true, enableHold: false).FireAndForget();
+                        UserDataConnectorTaskHelper.TriggerRedirectToToOAuth(taskType, null, true, false).FireAndForget();
                     },
                     cancel: null, // do nothing
                     convertOkBtn: b => b.Primary().SetText("Authorize again"),

@@ -1,6 +1,4 @@
-using Mosaik.Helpers;
-using Tesserae;
-using TNT;
+using static H5.Core.dom;
 
 namespace Mosaik
 {
@@ -9,22 +7,15 @@ namespace Mosaik
         /// <summary>Whether the server last said there are unseen workspace notifications.</summary>
         private static bool _hasGlobalNotification;
 
+        /// <summary>What the page area holds before the first page is shown: an empty placeholder.</summary>
+        private static HTMLElement CreatePageContent() => Tesserae.UI.Div(Tesserae.UI._("app-content app-content-placeholder"));
+
         /// <summary>Keeps the server's notification status; when it turns on, the notifications are fetched at once.</summary>
         private static void SetStatusAndMaybeSend(NotificationStatus status)
         {
             var turnedOn = status.Status && !_hasGlobalNotification;
             _hasGlobalNotification = status.Status;
             if (turnedOn) NotificationChecker?.CheckImmediately();
-        }
-
-        /// <summary>After the front end was updated, tells the user once per version.</summary>
-        private static void CheckHasShownWhatsNew()
-        {
-            const string key = "whats-new-shown-for";
-            var shownFor = UserStorage.Get(key);
-            if (shownFor == FrontEndHash) return;
-            if (shownFor != null) Tesserae.UI.Toast().Information(T.t("The app was updated to a new version."));
-            UserStorage.Set(key, FrontEndHash);
         }
     }
 }

@@ -967,7 +967,7 @@ namespace Mosaik
 					{
 						// The plan type is attached only if the request completes before the
 						// result is read. The chat opens at once without waiting for it.
-						_ = API.Desktop.GetCurrentPlan().ContinueWith( p =>
+						API.Desktop.GetCurrentPlan().ContinueWith( p =>
 						{
 							if ( p.IsCompleted )
 							{

@@ -632,7 +632,7 @@ namespace Mosaik
                         return ElectronBridge.HandleBeforeNavigate(url);
                     });
 
-                    if (ElectronBridge.OS == OS.MacOS) {
+                    if (ElectronBridge.OS == Mosaik.FrontEnd.Desktop.OS.MacOS) {
                         Websocket.SubscribeForever(SocketMsgType.FullDiskAccessEventMessage, json => {
                             ShowMacOSFullDiskAccessTutorial(json);
                         });

@@ -924,7 +924,7 @@ namespace Mosaik
                 // a 320 px margin from the right edge.
                 if (px + 320 > window.innerWidth)
                 {
-                    px = window.innerWidth - 320;
+                    px = (int)window.innerWidth - 320;
                 }
                 menu.ShowAt(px, py, 300);
                 UI.StopEvent(sourceEvent);
@@ -950,7 +950,7 @@ namespace Mosaik
 
             if(_activeSearchRenderer != null)
             {
-                if (_activeSearchRenderer.TryHandleMove(moveDirection, isModal: _activeRenderedHitFromModal != null))
+                if (_activeSearchRenderer.TryHandleMove(moveDirection, hasModalOpen: _activeRenderedHitFromModal != null))
                 {
                     return true;
                 }

@@ -14,9 +14,9 @@ namespace Mosaik
         public static string AuthToken { get; private set; }
         public static UID128 UID { get; private set; }
         public static string UserName { get; private set; }
-        public static string FirstName { get; private set; }
-        public static string LastName { get; private set; }
-        public static string Email { get; private set; }
+        public static string FirstName { get; set; }
+        public static string LastName { get; set; }
+        public static string Email { get; set; }
         public static bool IsAdmin { get; private set; }
         public static HashSet<UserRole> Roles { get; private set; } = new HashSet<UserRole>();
         public static HashSet<UID128> AccessGroups { get; private set; } = new HashSet<UID128>();

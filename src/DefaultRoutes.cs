@@ -26,7 +26,7 @@ namespace Mosaik
         }
     }
 
-    public static class DefaultRoutes
+    public static partial class DefaultRoutes
     {
         /// <summary>
         /// Home and Home2 both lead to the home view, so route matching should accept either.

@@ -171,7 +171,7 @@ namespace Mosaik
                 void onDrag(Event e)
                 {
                     e.preventDefault();
-                    var x = e.As<MouseEvent>().movementX;
+                    var x = (int)e.As<MouseEvent>().movementX;
                     // Strips the trailing "px"; an empty or too-short style width counts as 0, for
                     // example "260px" becomes 260.
                     var parsedWidth = Current.Render().style.width.Length < 2 ? 0 : Current.Render().style.width.Remove(Current.Render().style.width.Length - 2).As<int>();
@@ -198,7 +198,7 @@ namespace Mosaik
                 render.onmousedown += e =>
                 {
                     e.preventDefault();
-                    width = Current.Render().offsetWidth;
+                    width = (int)Current.Render().offsetWidth;
                     document.onmouseup = onDragStop;
                     document.onmousemove = onDrag;
                 };

@@ -130,6 +130,7 @@ namespace Mosaik
         public static global::Tesserae.Raw Raw(global::H5.Core.dom.HTMLElement @element = null) => global::Tesserae.UI.Raw(@element);
         public static global::Tesserae.Raw Raw(global::Tesserae.IComponent @component) => global::Tesserae.UI.Raw(@component);
         public static global::Tesserae.Raw Raw(global::System.String @html, global::System.Boolean @treatAsHtml) => global::Tesserae.UI.Raw(@html, @treatAsHtml);
+        public static global::Tesserae.Raw Raw(global::System.String @html) => global::Tesserae.UI.Raw(@html);
         public static void RemoveChildElements(global::H5.Core.dom.HTMLElement @element) => global::Tesserae.UI.RemoveChildElements(@element);
         public static T RemoveClass<T>(T @c, global::System.String @className) where T : global::Tesserae.IComponent => global::Tesserae.UI.RemoveClass<T>(@c, @className);
         public static T S<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.S<T>(@c);
@@ -156,6 +157,8 @@ namespace Mosaik
         public static global::Tesserae.TextArea TextArea(global::System.String @text = @"") => global::Tesserae.UI.TextArea(@text);
         public static global::Tesserae.TextBlock TextBlock(global::System.String @text = @"", global::System.Boolean @treatAsHTML = false, global::System.Boolean @selectable = false, global::Tesserae.TextSize @textSize = (global::Tesserae.TextSize)4, global::Tesserae.TextWeight @textWeight = (global::Tesserae.TextWeight)0, global::System.String @title = null) => global::Tesserae.UI.TextBlock(@text, @treatAsHTML, @selectable, @textSize, @textWeight, @title);
         public static global::Tesserae.TextBox TextBox(global::System.String @text = @"") => global::Tesserae.UI.TextBox(@text);
+        public static global::Tesserae.TextBreadcrumb TextBreadcrumb(global::System.String @text) => global::Tesserae.UI.TextBreadcrumb(@text);
+        public static global::Tesserae.TextBreadcrumbs TextBreadcrumbs() => global::Tesserae.UI.TextBreadcrumbs();
         public static T TextLeft<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.TextLeft<T>(@c);
         public static T Tiny<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.Tiny<T>(@c);
         public static global::Tesserae.Toast Toast() => global::Tesserae.UI.Toast();

@@ -168,7 +168,7 @@ namespace Mosaik
         /// <returns></returns>
         public static IComponent TextAndIcon(string text, UIcons icon, string labelColor = null, string iconColor = null)
         {
-            return Tesserae.UI.HStack().Children(Tesserae.UI.Icon(icon, iconColor: iconColor).PR(8), Tesserae.UI.TextBlock(text).Foreground(labelColor ?? "")).NoWrap();
+            return Tesserae.UI.HStack().Children(Tesserae.UI.Icon(icon, color: iconColor).PR(8), Tesserae.UI.TextBlock(text).Foreground(labelColor ?? "")).NoWrap();
         }
 
         /// <summary>
@@ -571,9 +571,12 @@ namespace Mosaik
             return () => Tesserae.UI.Button(text).NoBackground().Regular().SetIcon(icon);
         }
 
-        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true)
+        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false)
         {
-            return new SearchArea(triggerSearchOnFirstRender);
+            var area = new SearchArea(triggerSearchOnFirstRender);
+            // Tooltips opened from the search box close once the focus leaves it.
+            if (autoHideTooltipsOnFocusOut) area.SearchBox(sb => sb.Render().addEventListener("focusout", _ => Tippy.HideAll()));
+            return area;
         }
 
         public static Button SearchBoxButton(UIcons icon)
@@ -1276,7 +1279,7 @@ namespace Mosaik
                 // the check guards against that.
                 if (iframe.contentDocument?.body != null && iframe.contentDocument.body.scrollHeight > lastHeight)
                 {
-                    lastHeight = iframe.contentDocument.body.scrollHeight;
+                    lastHeight = (int)iframe.contentDocument.body.scrollHeight;
                     iframe.style.height = lastHeight + "px";
                 }
             }

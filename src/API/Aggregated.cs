@@ -55,7 +55,7 @@ namespace Mosaik.API
             }
             if (missing.Count > 0)
             {
-                var fetched = await REQ.New("nodes", "labels").WithParameter("field", labelField ?? "").WithBody(missing.ToArray()).WithoutProgressBar().PostAsync<Dictionary<UID128, string>>() ?? new Dictionary<UID128, string>();
+                var fetched = await REQ.New("nodes", "labels").WithParameter("field", labelField ?? "").WithBody(missing.ToArray()).WithoutProgressBar().PostAsync<Dictionary<string, string>>() is { } byText ? ByUID(byText) : new Dictionary<UID128, string>();
                 foreach (var kv in fetched)
                 {
                     result[kv.Key] = kv.Value;
@@ -103,12 +103,15 @@ namespace Mosaik.API
             });
         }
 
+        // Ids are the keys of the JSON objects the server answers.
+        private static Dictionary<UID128, string> ByUID(Dictionary<string, string> byText) => byText.ToDictionary(kv => new UID128(kv.Key), kv => kv.Value);
+
         /// <summary>The type of each node.</summary>
         public static async Task<Dictionary<UID128, string>> GetNodesTypesAsync(IEnumerable<UID128> uids)
         {
             var list = uids?.Distinct().ToArray() ?? new UID128[0];
             if (list.Length == 0) return new Dictionary<UID128, string>();
-            var types = await REQ.New("nodes", "types").WithBody(list).WithoutProgressBar().PostAsync<Dictionary<UID128, string>>() ?? new Dictionary<UID128, string>();
+            var types = await REQ.New("nodes", "types").WithBody(list).WithoutProgressBar().PostAsync<Dictionary<string, string>>() is { } byText ? ByUID(byText) : new Dictionary<UID128, string>();
             foreach (var kv in types) _types[kv.Key] = Task.FromResult(kv.Value);
             return types;
         }

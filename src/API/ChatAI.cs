@@ -13,29 +13,29 @@ namespace Mosaik.API
             public ChatAIModelRunnerState State { get; set; }
         }
 
-        private static REQ WithAssistant(REQ req, UID128? assistantUID)
+        private static REQ WithAssistant(REQ req, UID128 assistantUID)
             => !UID128.IsNull(assistantUID) ? req.WithParameter("assistant", assistantUID) : req;
 
-        public static Task<ChatMetadata> NewChat(UID128? assistantUID = null) => WithAssistant(REQ.New("chatai", "chats"), assistantUID).PostAsync<ChatMetadata>();
+        public static Task<ChatMetadata> NewChat(UID128 assistantUID = null) => WithAssistant(REQ.New("chatai", "chats"), assistantUID).PostAsync<ChatMetadata>();
 
         /// <summary>A chat about the node(s).</summary>
-        public static Task<ChatMetadata> NewChatWithNode(UID128? assistantUID = null, UID128 nodeUID = default) => NewChatWithNodes(assistantUID, new[] { nodeUID });
-        public static Task<ChatMetadata> NewChatWithNodes(UID128? assistantUID, UID128[] nodeUIDs) => WithAssistant(REQ.New("chatai", "chats", "with-nodes"), assistantUID).WithBody(nodeUIDs).PostAsync<ChatMetadata>();
+        public static Task<ChatMetadata> NewChatWithNode(UID128 assistantUID = null, UID128 nodeUID = default) => NewChatWithNodes(assistantUID, new[] { nodeUID });
+        public static Task<ChatMetadata> NewChatWithNodes(UID128 assistantUID, UID128[] nodeUIDs) => WithAssistant(REQ.New("chatai", "chats", "with-nodes"), assistantUID).WithBody(nodeUIDs).PostAsync<ChatMetadata>();
 
         /// <summary>A chat that runs the prompt on the node(s).</summary>
-        public static Task<ChatMetadata> RunPromptOnNode(UID128? assistantUID, UID128 nodeUID, string prompt) => RunPromptOnNodes(assistantUID, new[] { nodeUID }, prompt);
-        public static Task<ChatMetadata> RunPromptOnNodes(UID128? assistantUID, UID128[] nodeUIDs, string prompt)
+        public static Task<ChatMetadata> RunPromptOnNode(UID128 assistantUID, UID128 nodeUID, string prompt) => RunPromptOnNodes(assistantUID, new[] { nodeUID }, prompt);
+        public static Task<ChatMetadata> RunPromptOnNodes(UID128 assistantUID, UID128[] nodeUIDs, string prompt)
             => WithAssistant(REQ.New("chatai", "chats", "prompt-on-nodes"), assistantUID).WithBody(new { Nodes = nodeUIDs, Prompt = prompt }).PostAsync<ChatMetadata>();
 
         /// <summary>A chat that summarizes the node(s), titled title.</summary>
-        public static Task<ChatMetadata> SummarizeNode(UID128? assistantUID, UID128 nodeUID, string title) => SummarizeNodes(assistantUID, new[] { nodeUID }, title);
-        public static Task<ChatMetadata> SummarizeNodes(UID128? assistantUID, UID128[] nodeUIDs, string title)
+        public static Task<ChatMetadata> SummarizeNode(UID128 assistantUID, UID128 nodeUID, string title) => SummarizeNodes(assistantUID, new[] { nodeUID }, title);
+        public static Task<ChatMetadata> SummarizeNodes(UID128 assistantUID, UID128[] nodeUIDs, string title)
             => WithAssistant(REQ.New("chatai", "chats", "summarize"), assistantUID).WithBody(new { Nodes = nodeUIDs, Title = title }).PostAsync<ChatMetadata>();
 
         public static async Task<ChatMetadata[]> ListChats(int count, int skip) => await REQ.New("chatai", "chats").WithParameter("count", count).WithParameter("skip", skip).GetAsync<ChatMetadata[]>() ?? new ChatMetadata[0];
         public static Task DeleteChat(UID128 chatUID) => REQ.New("chatai", "chats", chatUID).DeleteAsync();
         public static Task CancelChat(UID128 chatUID) => REQ.New("chatai", "chats", chatUID, "cancel").WithoutProgressBar().PostAsync();
-        public static Task ChangeChatAssistant(UID128 chatUID, UID128? assistantUID) => WithAssistant(REQ.New("chatai", "chats", chatUID, "assistant"), assistantUID).PostAsync();
+        public static Task ChangeChatAssistant(UID128 chatUID, UID128 assistantUID) => WithAssistant(REQ.New("chatai", "chats", chatUID, "assistant"), assistantUID).PostAsync();
 
         public static async Task<ChatAI_Message[]> ListMessages(UID128 chatUID) => await REQ.New("chatai", "chats", chatUID, "messages").GetAsync<ChatAI_Message[]>() ?? new ChatAI_Message[0];
 

@@ -10,6 +10,7 @@ namespace Mosaik.API
     {
         public sealed class MessageContext
         {
+            public Node Message { get; set; }
             public Node[] PreviousMessages { get; set; } = new Node[0];
             public Node[] NextMessages { get; set; } = new Node[0];
         }

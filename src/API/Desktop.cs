@@ -26,19 +26,16 @@ namespace Mosaik.API
             public string ErrorMessage { get; set; }
         }
 
-        public sealed class MoveEmailTargets
+        public sealed class MoveEmailTarget
         {
-            /// <summary>Folder id → folder name.</summary>
-            public Dictionary<UID128, string> TargetMap { get; set; } = new Dictionary<UID128, string>();
+            public UID128 UID { get; set; }
+            public string DisplayName { get; set; }
         }
 
-        public sealed class PreviousEmail
+        public sealed class MoveEmailTargets
         {
-            public string Subject { get; set; }
-            public string HTMLBody { get; set; }
-            public string TextBody { get; set; }
-            public string From { get; set; }
-            public System.DateTimeOffset Sent { get; set; }
+            /// <summary>Folder id (text) → the folder.</summary>
+            public Dictionary<string, MoveEmailTarget> TargetMap { get; set; } = new Dictionary<string, MoveEmailTarget>();
         }
 
         /// <summary>Whether the app runs as the desktop app (set at start).</summary>
@@ -109,7 +106,7 @@ namespace Mosaik.API
         public static async Task<Dictionary<string, string>> GetOutlookDesktopStores() => await D("outlook", "stores").GetAsync<Dictionary<string, string>>() ?? new Dictionary<string, string>();
 
         // e-mail
-        public static Task OpenNewEmailTo(UID128? account = null, UID128 accountTask = default)
+        public static Task OpenNewEmailTo(UID128 account = null, UID128 accountTask = default)
             => D("email", "new").WithParameter("to", account?.ToString() ?? "").WithParameter("task", accountTask).PostAsync();
         public static Task OpenNewEmailTo(UID128 receiver) => OpenNewEmailTo(null, receiver);
         public static Task OpenReplyOrForwardEmail(EmailAction action, UID128 emailUID, string extraParameters = null)
@@ -122,7 +119,8 @@ namespace Mosaik.API
         public static Task DeleteDraft(UID128 draftUID, UID128 accountTask) => D("email", "drafts", draftUID).WithParameter("task", accountTask).DeleteAsync();
         public static Task SendEmail(UID128 draftUID) => D("email", "drafts", draftUID, "send").PostAsync();
         public static Task CloseEmailWindow() => D("email", "window", "close").PostAsync();
-        public static Task<PreviousEmail> GetPreviousEmail(UID128 emailUID) => D("email", emailUID, "previous").GetAsync<PreviousEmail>();
+        /// <summary>The e-mail being replied to or forwarded, as a draft's fields.</summary>
+        public static Task<DraftEmail> GetPreviousEmail(UID128 emailUID) => D("email", emailUID, "previous").GetAsync<DraftEmail>();
         public static Task<MoveEmailTargets> PossibleMoveEmailTargets(UID128 emailUID) => D("email", emailUID, "move-targets").GetAsync<MoveEmailTargets>();
         public static Task MoveEmail(UID128 emailUID, UID128 folderUID) => D("email", emailUID, "move", folderUID).PostAsync();
         public static Task ArchiveEmail(UID128 emailUID) => D("email", emailUID, "archive").PostAsync();

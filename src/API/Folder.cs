@@ -10,6 +10,8 @@ namespace Mosaik.API
         public sealed class FolderTree
         {
             public Schema.Folder Folder { get; set; }
+            /// <summary>The ids from the root down to the folder that is open.</summary>
+            public UID128[] Path { get; set; } = new UID128[0];
         }
 
         /// <summary>The folder with its subfolders, all the way down.</summary>

@@ -8,10 +8,10 @@ namespace Mosaik.API
     public static class Notes
     {
         /// <summary>Creates an empty note (linked to relatedToUID when given) and answers its id.</summary>
-        public static Task<UID128> NewAsync(UID128? relatedToUID = null)
+        public static Task<UID128> NewAsync(UID128 relatedToUID = null)
         {
             var req = REQ.New("notes");
-            if (relatedToUID.HasValue && !UID128.IsNull(relatedToUID.Value)) req.WithParameter("relatedTo", relatedToUID.Value);
+            if (!UID128.IsNull(relatedToUID)) req.WithParameter("relatedTo", relatedToUID);
             return req.PostAsync<UID128>();
         }
 

@@ -21,6 +21,7 @@ namespace Mosaik.API
             public string[] NodeTypes { get; set; }
             public string[] EdgeTypes { get; set; }
             public int? Count { get; set; }
+            public System.DateTime? AddedSince { get; set; }
             public Query Other { get; set; }
         }
 
@@ -33,9 +34,12 @@ namespace Mosaik.API
 
         private Query Add(Step s) { Steps.Add(s); return this; }
 
-        public Query Out(string nodeType = null, string edgeType = null)
-            => Add(new Step { Op = "Out", NodeTypes = nodeType is null ? null : new[] { nodeType }, EdgeTypes = edgeType is null ? null : new[] { edgeType } });
-        public Query Out(string[] nodeTypes, string[] edgeTypes) => Add(new Step { Op = "Out", NodeTypes = nodeTypes, EdgeTypes = edgeTypes });
+        public Query Out(string targetLabel = null, string edgeType = null)
+            => Add(new Step { Op = "Out", NodeTypes = targetLabel is null ? null : new[] { targetLabel }, EdgeTypes = edgeType is null ? null : new[] { edgeType } });
+        public Query Out(string[] targetLabels, string[] edgeTypes, System.DateTime? addedSince = null) => Add(new Step { Op = "Out", NodeTypes = targetLabels, EdgeTypes = edgeTypes, AddedSince = addedSince });
+        /// <summary>Like Out, over edges added since the given time only.</summary>
+        public Query OutWhere(string targetNodeType = null, string[] edgeType = null, System.DateTime? addedSince = null)
+            => Add(new Step { Op = "Out", NodeTypes = targetNodeType is null ? null : new[] { targetNodeType }, EdgeTypes = edgeType, AddedSince = addedSince });
         public Query Take(int count) => Add(new Step { Op = "Take", Count = count });
         public Query TakeAll() => Add(new Step { Op = "TakeAll" });
         public Query Union(Query other) => Add(new Step { Op = "Union", Other = other });

@@ -13,6 +13,7 @@ namespace Mosaik.API
 
         public sealed class ScheduledTask
         {
+            public UID128 UID { get; set; }
             public string TaskType { get; set; }
             public string Name { get; set; }
             public string Schedule { get; set; }

@@ -28,7 +28,7 @@ namespace Mosaik.API
             public HTMLElement OwnerElement;
             public bool OwnerSeenOnPage;
             public SocketMsgType Type;
-            public UID128? About;
+            public UID128 About;
             public Action<string> OnMessage;
             public bool Disposed;
             public void Dispose() { Disposed = true; _subscriptions.Remove(this); }
@@ -48,7 +48,7 @@ namespace Mosaik.API
         public static IDisposable Subscribe(object owner, SocketMsgType type, UID128 about, Action<string> onMessage) => Add(owner, type, about, onMessage);
         public static IDisposable SubscribeForever(SocketMsgType type, Action<string> onMessage) => Add(null, type, null, onMessage);
 
-        private static IDisposable Add(object owner, SocketMsgType type, UID128? about, Action<string> onMessage)
+        private static IDisposable Add(object owner, SocketMsgType type, UID128 about, Action<string> onMessage)
         {
             var s = new Subscription { Owner = owner, Type = type, About = about, OnMessage = onMessage };
             _subscriptions.Add(s);
@@ -142,7 +142,7 @@ namespace Mosaik.API
             {
                 if (s.Disposed) continue;
                 if (!OwnerAlive(s)) { s.Dispose(); continue; }
-                if (s.About.HasValue && !string.Equals(s.About.Value.ToString(), uid, StringComparison.Ordinal)) continue;
+                if (s.About is object && !string.Equals(s.About.ToString(), uid, StringComparison.Ordinal)) continue;
                 try { s.OnMessage(data); }
                 catch (Exception e) { console.log("Websocket subscriber failed", e.ToString()); }
             }

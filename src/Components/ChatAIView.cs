@@ -10,6 +10,7 @@ using Tesserae;
 using UID;
 using Mosaik.API;
 using Mosaik.Schema;
+using Mosaik.Helpers;
 
 #pragma warning disable CA1416
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using H5;
 using H5.Core;
+using static H5.Core.dom;
 using Mosaik.API;
 using Mosaik.Core;
 using Mosaik.FrontEnd;

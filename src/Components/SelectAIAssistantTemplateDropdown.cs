@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mosaik.API;
 using Mosaik.Schema;
+using Mosaik.Helpers;
 using Tesserae;
 using UID;
 using static System.Linq.Enumerable;

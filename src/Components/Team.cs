@@ -429,7 +429,7 @@ namespace Mosaik.Components
                     var (TeamHeaderArea, TabsArea) = CreateView(gn);
 
                     return UI
-                        .Stack(Stack.Orientation.Vertical)
+                        .Stack(Tesserae.Stack.Orientation.Vertical)
                         .S<Stack>()
                         .P(16)
                         .Children(
@@ -950,7 +950,7 @@ namespace Mosaik.Components
                                         .Content(UI.TextBlock($"The user '{searchHit.Node.GetString(Schema.Property._User.FullName)}' will lose access too all content shared within the team."))
                                         .OkCancelAsync();
 
-                                        if (yes == Dialog.Response.Ok)
+                                        if (yes == Tesserae.Dialog.Response.Ok)
                                         {
                                             await UserManagement.RemoveUserFromGroupAsync(gn.UID, searchHit.Node.UID);
 
@@ -988,7 +988,7 @@ namespace Mosaik.Components
                                                     .Content(UI.TextBlock($"The user '{searchHit.Node.GetString(Schema.Property._User.FullName)}' will still be a member of this team."))
                                                     .OkCancelAsync();
 
-                                                if (yes == Dialog.Response.Ok)
+                                                if (yes == Tesserae.Dialog.Response.Ok)
                                                 {
                                                     await UserManagement.DemoteAdmin(gn.UID, searchHit.Node.UID);
 
@@ -1019,7 +1019,7 @@ namespace Mosaik.Components
                                                 .Content(UI.TextBlock($"The user '{searchHit.Node.GetString(Schema.Property._User.FullName)}' will be able to manage this team."))
                                                 .OkCancelAsync();
 
-                                            if (yes == Dialog.Response.Ok)
+                                            if (yes == Tesserae.Dialog.Response.Ok)
                                             {
                                                 await UserManagement.PromoteToAdmin(gn.UID, searchHit.Node.UID);
 

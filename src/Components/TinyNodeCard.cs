@@ -70,7 +70,7 @@ namespace Mosaik.Components
 			_mainComponent = UI.Defer(async () =>
 			{
 				var nodeStyle = NodeRenderer.GetStyle(nodeType);
-				var node = await Nodes.GetAsync(nodeUID);
+				var node = await API.Nodes.GetAsync(nodeUID);
 
 				return new TinyNodeCard(node, nodeStyle, onClick, href, doNotWrapInLink);
 			});

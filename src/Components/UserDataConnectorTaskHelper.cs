@@ -521,7 +521,7 @@ namespace Mosaik.Components
                         UI.TextBlock(T.t("Don't forget check all boxes when you're asked:")).SemiBold().Wrap().MT(16),
                         UI.Image("./assets/img/animated/gmail-checkbox.gif").WS().H(741).Contain()
                         )).OkCancelAsync(b => ReplaceWithGoogleSignin(b));
-                    if (okClicked == Dialog.Response.Ok)
+                    if (okClicked == Tesserae.Dialog.Response.Ok)
                     {
                         await API.OAuth.StartGmail();
                     }
@@ -532,7 +532,7 @@ namespace Mosaik.Components
                         UI.TextBlock(T.t("Don't forget check all boxes when you're asked:")).SemiBold().Wrap().MT(16).MB(32),
                         UI.Image("./assets/img/animated/google-calendar-checkbox.gif").WS().H(476).Contain().MB(32)
                     )).OkCancelAsync(b => ReplaceWithGoogleSignin(b));
-                    if (okClicked == Dialog.Response.Ok)
+                    if (okClicked == Tesserae.Dialog.Response.Ok)
                     {
                         await API.OAuth.StartGoogleCalendar();
                     }
@@ -543,7 +543,7 @@ namespace Mosaik.Components
                         UI.TextBlock(T.t("Don't forget check all boxes when you're asked:")).SemiBold().Wrap().MT(16).MB(32),
                         UI.Image("./assets/img/animated/google-drive-checkbox.gif").WS().H(467).Contain().MB(32)
                     )).OkCancelAsync(b => ReplaceWithGoogleSignin(b));
-                    if (okClicked == Dialog.Response.Ok)
+                    if (okClicked == Tesserae.Dialog.Response.Ok)
                     {
                         await API.OAuth.StartGoogleDrive();
                     }

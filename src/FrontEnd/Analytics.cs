@@ -42,6 +42,11 @@ namespace Mosaik.FrontEnd
             if (_active) console.debug("[analytics] register " + _user);
         }
 
+        internal static void TrackNodeType(string nodeType)
+        {
+            if (_active) console.debug("[analytics] node type in use: " + nodeType);
+        }
+
         public static void Track(EventType eventType, object data = null)
         {
             if (!_active) return;

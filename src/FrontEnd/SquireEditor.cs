@@ -116,7 +116,7 @@ blockquote{border-left: 2px solid blue; margin: 0; padding: 0 10px;}
                 // Clicks and selections inside the iframe do not bubble to the host document, so
                 // these hooks go on the inner document.
                 ElectronBridge.CaptureLinkClicks(_iframe.contentWindow.document);
-                Components.ChatAIView.HookSelectionHandler(_iframe.contentWindow.document, noteStyle, _iframe);
+                Mosaik.Components.ChatAIView.HookSelectionHandler(_iframe.contentWindow.document, noteStyle, _iframe);
 
                 // This honours a Focus() call made before the editor existed.
                 if (_focusOnCreate)

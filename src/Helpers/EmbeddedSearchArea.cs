@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Mosaik.Schema;
+using Tesserae;
 
 namespace Mosaik.Helpers
 {
@@ -129,7 +130,7 @@ namespace Mosaik.Helpers
             }
         }
 
-        internal static Dictionary<SortModeEnum, Action> GetDefaultRankingModifiers(Mosaik.FrontEnd.Desktop.SearchBoxComponent searchBox, SearchRenderer search) {
+        internal static Dictionary<SortModeEnum, Action> GetDefaultRankingModifiers(Mosaik.FrontEnd.Desktop.SearchBoxComponent searchBox, SearchRenderer search = null) {
             Dictionary<SortModeEnum, Action> rankingModifiers = new Dictionary<SortModeEnum, Action>();
             // Sort query ranking is offered only when the renderer supports it; the other three
             // sort modes are always present.

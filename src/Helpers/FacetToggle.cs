@@ -30,7 +30,7 @@ namespace Mosaik.Helpers {
 			IsChecked = InitialValue;
 		}
 		
-		public FacetToggle(IComponent label, int count, bool initialValue, Action<bool> onChange, Action<FacetToggle> onExcept) {
+		public FacetToggle(IComponent label, int count, bool initialValue, Action<bool> onChange, Action<FacetToggle> onExcept = null) {
 			_overrideText = label;
 			Count = count;
 			_onChange = onChange;

@@ -85,13 +85,26 @@ namespace Mosaik.Helpers
             return Table.Where(e => e.mime == mime).Select(e => e.ext).ToArray();
         }
 
+        /// <summary>The extension of a file name, lower case and without the dot ("report.PDF" gives "pdf"); empty when it has none.</summary>
+        public static string GetExtension(this string fileName)
+        {
+            if (string.IsNullOrWhiteSpace(fileName)) return "";
+            var name = fileName.Substring(Math.Max(fileName.LastIndexOf('/'), fileName.LastIndexOf('\\')) + 1);
+            var dot = name.LastIndexOf('.');
+            return dot < 0 ? "" : name.Substring(dot + 1).ToLowerInvariant();
+        }
+
+        /// <summary>Whether the file name has an extension of a known kind of file.</summary>
+        public static bool IsSupportedExtension(this string fileName)
+        {
+            var ext = fileName.GetExtension();
+            return ext.Length > 0 && Table.Any(e => e.ext == ext);
+        }
+
         /// <summary>The kind of file from its name's extension; None when unknown.</summary>
         public static FilesType GetFileType(string fileName)
         {
-            if (string.IsNullOrWhiteSpace(fileName)) return FilesType.None;
-            var dot = fileName.LastIndexOf('.');
-            if (dot < 0 || dot == fileName.Length - 1) return FilesType.None;
-            var ext = fileName.Substring(dot + 1).ToLowerInvariant();
+            var ext = fileName.GetExtension();
             foreach (var e in Table) if (e.ext == ext) return e.type;
             return FilesType.None;
         }

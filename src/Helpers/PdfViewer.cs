@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using H5;
 using static H5.Core.dom;
+using Tesserae;
 
 namespace Mosaik.Helpers
 {
@@ -11,7 +12,7 @@ namespace Mosaik.Helpers
         [Enum(Emit.StringName)]
         public enum FindOptions
         {
-            First, Next, Previous
+            First, Next, Previous, Again
         }
 
         [External]

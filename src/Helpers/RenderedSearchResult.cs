@@ -1289,7 +1289,7 @@ namespace Mosaik.Helpers
                         }
 
                         new EmailComposerView(emailAccountUID, null,
-                            calendarEvent.Attendees.Select(a => a.ContactUID).ToArray(), null, null, null, calendarEvent, Schema.EmailAction.Forward)
+                            calendarEvent.Attendees.Select(a => a.ContactUID).ToArray(), null, null, null, calendarEvent, Schema.EmailAction.Forward, false, null)
                          .ShowAsModal();
                     }).FireAndForget();
                 })

@@ -121,6 +121,10 @@ namespace Mosaik.Helpers
             return _searchResultsRenderer.AlreadyRenderedFirstPage ? _searchResultsRenderer.RenderNextPageAsync() : _searchResultsRenderer.RenderFirstPageAsync();
         }
 
+        /// <summary>The same picture and message whether or not something was typed.</summary>
+        public static IComponent CreateNoResults(SearchRequest sr, string noResultsIconURL, string message)
+            => CreateNoResults(sr, noResultsIconURL, message, noResultsIconURL, message);
+
         public static IComponent CreateNoResults(SearchRequest sr, string emptySearchImage = null,
                                      string emptyMessage = "", string noResultsImage = null, string noResultsMessage = null)
         {
@@ -1608,7 +1612,7 @@ namespace Mosaik.Helpers
 
         private static HTMLElement HighlightToHTML(string value, bool small)
         {
-            return UI.Span(UI._(small ? "tss-fontsize-small" : ""), UI.Raw(value, false));
+            return UI.Span(UI._(small ? "tss-fontsize-small" : ""), UI.Raw(value, false).Render());
         }
         private static void RaiseOnFacets(SearchRequest sr, int count, SearchStats stats)
         {
@@ -1692,7 +1696,7 @@ namespace Mosaik.Helpers
         /// Masking happens only once the element is mounted and measured taller than the limit, so
         /// short content gets no fade. A zero or negative limit turns this off.
         /// </summary>
-        internal static void CreateGradientOverlay(HTMLElement container, int maxHeightPx)
+        internal static void CreateGradientOverlay(HTMLElement container, int maxHeightPx = 100)
         {
             if (maxHeightPx > 0)
             {
@@ -2668,7 +2672,7 @@ namespace Mosaik.Helpers
         /// Returns the menu priority (0 means hidden), the label, the icon classes and the mode
         /// itself.
         /// </summary>
-        public static (int, string, string, SortModeEnum) GetTextAndIconFor(SortModeEnum modifier)
+        public static (int, string, string Icon, SortModeEnum) GetTextAndIconFor(SortModeEnum modifier)
         {
             return modifier switch
             {

@@ -205,7 +205,8 @@ namespace Mosaik.Helpers
 
         public void ShowNoResults(int proCount)
         {
-            var noResultsMessage = UI.SetStyle(_noResultsMessage(proCount).Render(), s => s.userSelect = "none");
+            var noResultsMessage = _noResultsMessage(proCount).Render();
+            UI.SetStyle(noResultsMessage, s => s.userSelect = "none");
             UI.ClearChildren(_noResultsDiv);
             _noResultsDiv.appendChild(noResultsMessage);
             _pageDiv.classList.remove("has-results");
@@ -333,7 +334,8 @@ namespace Mosaik.Helpers
             // Each watcher requests at most one page. The next page installs a new watcher on its
             // own last result.
             var haveInitiatedDataRequestForCurrentView = false;
-            var eventListener = new EventListener(ev =>
+            EventListener eventListener = null;
+            eventListener = new EventListener(ev =>
             {
                 clearTimeout(timerID);
                 timerID = setTimeout(_ => InitiateRequestForDataIfTargetIsStillVisible(), 250);

@@ -13,5 +13,17 @@ namespace Mosaik.Schema
         public string HTML { get; set; }
         public string Source { get; set; }
         public string ExternalLink { get; set; }
+
+        /// <summary>The message as a _Message node holds it (Author, Text, HTML, Source, Url); null for no node.</summary>
+        public static ChatMessageData FromNode(Node node) => node is null ? null : new ChatMessageData
+        {
+            UID = node.UID,
+            SenderUID = node.GetUID128(_Message.Author),
+            Timestamp = node.Timestamp,
+            Text = node.GetString("Text"),
+            HTML = node.GetString("HTML"),
+            Source = node.GetString("Source"),
+            ExternalLink = node.GetString(_Message.Url),
+        };
     }
 }

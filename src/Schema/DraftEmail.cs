@@ -19,6 +19,10 @@ namespace Mosaik.Schema
         public string[] TO { get; set; }
         public string[] CC { get; set; }
         public string[] BCC { get; set; }
+        /// <summary>The contact nodes picked as recipients (To, CC, BCC), when the draft was saved from the composer.</summary>
+        public UID128[] ToUIDs { get; set; }
+        public UID128[] CcUIDs { get; set; }
+        public UID128[] BccUIDs { get; set; }
         public string Subject { get; set; }
         public string HTMLBody { get; set; }
         public string TextBody { get; set; }

@@ -15,5 +15,14 @@ namespace Mosaik.Schema
             SimilarTo = uids;
             return this;
         }
+
+        /// <summary>Ranks by likeness to the nodes a graph query gives (sent as the query itself).</summary>
+        public object SimilarToQuery { get; set; }
+
+        public SimilarityRanking WithSimilarTo(Mosaik.API.Query query)
+        {
+            SimilarToQuery = query;
+            return this;
+        }
     }
 }

@@ -267,7 +267,7 @@ namespace Mosaik.Views
                     Hotkeys.Bind("Control+f, Control+s", new Hotkeys.Option { scope = "pdf" },
                         (e, hh) =>
                         {
-                            StopEvent(e);
+                            e.StopEvent();
                             searchBox.Focus();
                         });
 
@@ -380,7 +380,7 @@ namespace Mosaik.Views
                 a.onclick = e =>
                 {
                     // StopEvent keeps the "#" href from navigating, so only JumpTo moves the view.
-                    StopEvent(e);
+                    e.StopEvent();
 
                     item.JumpTo();
                 };

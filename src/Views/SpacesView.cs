@@ -1714,7 +1714,7 @@ public class SpacesView : IComponent
                             {
                                 sidebarItem.OnOpenIconClick((icon, ev) =>
                                 {
-                                    EmojiSelector.ShowAsTooltip(icon, selected =>
+                                    EmojiSelector.ShowAsTooltip(icon.Render(), selected =>
                                     {
                                         Task.Run(async () =>
                                         {
@@ -1763,7 +1763,7 @@ public class SpacesView : IComponent
                             {
                                 sidebarItem.OnOpenIconClick((icon, ev) =>
                                 {
-                                    EmojiSelector.ShowAsTooltip(icon, selected =>
+                                    EmojiSelector.ShowAsTooltip(icon.Render(), selected =>
                                     {
                                         Task.Run(async () =>
                                         {

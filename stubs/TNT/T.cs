@@ -8,6 +8,8 @@ namespace TNT
     {
         public static string t(this string text) => text;
         public static string t(string text, params object[] args) => args is null || args.Length == 0 ? text : string.Format(text, args);
+        /// <summary>An interpolated text: its format is the text to translate, then the values are put in.</summary>
+        public static string t(System.FormattableString text) => string.Format(text.Format, text.GetArguments());
         public static string tFormat(this string text, params object[] args) => t(text, args);
         public static string tf(this string text, params object[] args) => t(text, args);
     }

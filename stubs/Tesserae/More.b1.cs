@@ -23,6 +23,9 @@ namespace Tesserae
             return i;
         }
 
+        /// <summary>Raw HTML markup (e.g. a language flag) as a component.</summary>
+        public static Raw Raw(string html) => Raw(html, true);
+
         /// <summary>A pop-up menu of sidebar items, shown next to the element that has the focus (the one just clicked).</summary>
         public static SidebarItemsMenu Menu(params ISidebarItem[] items) => new SidebarItemsMenu(items);
     }
@@ -55,6 +58,9 @@ namespace Tesserae
             return button;
         }
 
+        /// <summary>Puts the content items in the order of the given identifiers.</summary>
+        public static Sidebar LoadSorting(this Sidebar sidebar, string[] order) => sidebar.LoadSorting(order == null ? null : string.Join(",", order));
+
         /// <summary>The items the command's menu shows on click.</summary>
         public static SidebarCommand Menus(this SidebarCommand command, params ISidebarItem[] items) => command.OnClickMenu(() => items);
 
@@ -62,7 +68,47 @@ namespace Tesserae
         public static T Tooltip<T>(this T component, IComponent tooltip, bool dismissible) where T : IComponent
             => component.Tooltip(tooltip, interactive: false, hideOnClick: dismissible);
 
+        /// <summary>OK/Cancel buttons, each button passed through its chain function before it is shown.</summary>
+        public static void OkCancel(this Dialog dialog, Action onOk = null, Action onCancel = null, Func<Button, Button> onOkChain = null, Func<Button, Button> onCancelChain = null)
+            => dialog.OkCancel(onOk, onCancel, transformOk: onOkChain, transformCancel: onCancelChain);
+
         public static Validator OnValidation(this Validator validator, Action<bool> onValidation)
             => validator.OnValidation(state => onValidation(state != ValidationState.Invalid));
+    }
+
+    public static partial class Tippy
+    {
+        /// <summary>Shows content next to the target; a click outside hides it only when hideOnClickOutside says so.</summary>
+        public static void ShowFor(IComponent target, IComponent content, out Action hide, TooltipAnimation animation, TooltipPlacement placement, int delayShow, int delayHide, int maxWidth, bool arrow, string theme, bool allowHTML, Action onHidden, Func<bool> hideOnClickOutside)
+        {
+            var targetEl = target.Render();
+            var popup = TssDom.Div("tss-tippy" + (string.IsNullOrEmpty(theme) ? "" : " tss-tippy-" + theme));
+            popup.style.maxWidth = maxWidth > 0 ? TssDom.Px(maxWidth) : "";
+            popup.appendChild(content.Render());
+            document.body.appendChild(popup);
+            Position(targetEl, popup, placement);
+
+            bool hidden = false;
+            Action doHide = null;
+            Action<Event> outside = null;
+            doHide = () =>
+            {
+                if (hidden) return;
+                hidden = true;
+                _open.Remove(doHide);
+                document.removeEventListener("mousedown", outside);
+                popup.remove();
+                onHidden?.Invoke();
+            };
+            outside = e =>
+            {
+                var t = e.target as H5.Core.dom.Node;
+                if (t != null && (popup.contains(t) || targetEl.contains(t))) return;
+                if (hideOnClickOutside == null || hideOnClickOutside()) doHide();
+            };
+            window.setTimeout(_ => { if (!hidden) document.addEventListener("mousedown", outside); }, 1);
+            _open.Add(doHide);
+            hide = doHide;
+        }
     }
 }

@@ -17,7 +17,9 @@ public static partial class Endpoints
         }));
         auth.MapPost("/desktop/plan/checkout", () => Results.BadRequest("Billing is not available on this stand-in server; the workspace stays on the free plan."));
         auth.MapGet("/desktop/referral-url", () => Json(""));
-        auth.MapGet("/desktop/changelog", () => Json(new JsonObject()));
+        // This server has no release history: every changelog is empty.
+        auth.MapGet("/desktop/changelog", () => Json(new JsonObject { ["Version"] = "stand-in", ["Present"] = new JsonArray() }));
+        auth.MapGet("/changelog/{version}", (string version) => Json(new JsonObject { ["Version"] = version, ["Present"] = new JsonArray() }));
         auth.MapGet("/desktop/update", () => Json(new JsonObject()));
         auth.MapPost("/desktop/update/check", () => Results.Ok());
         auth.MapPost("/desktop/update/now", () => Results.BadRequest(NoDesktop));

@@ -235,7 +235,7 @@ public class AIAssistantSettings : IComponent
     /// then filled with defaults, and user edits are applied last, so they override both. Values
     /// that already exist are kept across model switches.
     /// </summary>
-    private static async Task SetSettings(AIModel model, SettingsHolder ls, Action<SettingsHolder>[] userSettings)
+    private static async Task SetSettings(AIModel model, SettingsHolder ls, List<Action<SettingsHolder>> userSettings)
     {
         switch (model)
         {
@@ -319,7 +319,7 @@ public class AIAssistantSettings : IComponent
             // Empties the shared queue in place, since the array is readonly and cannot be
             // reassigned; queued edits are therefore applied to exactly one save and never
             // replayed on the next one.
-            Script.Write("{0}.length = 0", userSettings);
+            userSettings.Clear();
         }
     }
 
@@ -331,7 +331,7 @@ public class AIAssistantSettings : IComponent
     /// SettingsHolder. They build up until the next SetSettings call applies and clears them, so
     /// edits made between two saves are merged in order and the later edit to the same key wins.
     /// </summary>
-    private readonly Action<SettingsHolder>[] userSettings = [];
+    private readonly List<Action<SettingsHolder>> userSettings = [];
     private readonly SingleSemaphoreSlim _once = new SingleSemaphoreSlim();
 
     public AIAssistantSettings(Parameters state)
@@ -931,7 +931,7 @@ public class AIAssistantSettings : IComponent
                         var urlValue = tb.Text?.TrimEnd('/');
                         // The value is copied into a local before queueing, so the action saves
                         // the text as it was at the time of this edit.
-                        userSettings.Push(sh => sh.Get("ServerUrl").Value = urlValue);
+                        userSettings.Add(sh => sh.Get("ServerUrl").Value = urlValue);
                         DebounceSaveSettings();
                     }
                 );
@@ -940,7 +940,7 @@ public class AIAssistantSettings : IComponent
                     (tb, e) =>
                     {
                         var authValue = tb.Text;
-                        userSettings.Push(sh => sh.Get("AuthToken").Value = authValue);
+                        userSettings.Add(sh => sh.Get("AuthToken").Value = authValue);
                         DebounceSaveSettings();
                     }
                 );
@@ -971,7 +971,7 @@ public class AIAssistantSettings : IComponent
                     .OnChange((cb, e) =>
                     {
                         var isChecked = cb.IsChecked.ToString();
-                        userSettings.Push(sh => sh.Get("UseGPU").Value = isChecked);
+                        userSettings.Add(sh => sh.Get("UseGPU").Value = isChecked);
                         DebounceSaveSettings();
                     });
 
@@ -980,7 +980,7 @@ public class AIAssistantSettings : IComponent
                     .OnChange((cb, e) =>
                     {
                         var contextSizeValue = cb.Value.ToString();
-                        userSettings.Push(sh => sh.Get("ContextSize").Value = contextSizeValue);
+                        userSettings.Add(sh => sh.Get("ContextSize").Value = contextSizeValue);
                         DebounceSaveSettings();
                     });
 
@@ -994,7 +994,7 @@ public class AIAssistantSettings : IComponent
                     .OnChange((n, e) =>
                     {
                         var gpuLayers = n.Value.ToString();
-                        userSettings.Push(sh => sh.Get("GpuLayers").Value = gpuLayers);
+                        userSettings.Add(sh => sh.Get("GpuLayers").Value = gpuLayers);
                         DebounceSaveSettings();
                     });
 
@@ -1007,7 +1007,7 @@ public class AIAssistantSettings : IComponent
                     .OnChange((n, e) =>
                     {
                         var timeoutValue = n.Value.ToString();
-                        userSettings.Push(sh => sh.Get("TimeoutMinutes").Value = timeoutValue);
+                        userSettings.Add(sh => sh.Get("TimeoutMinutes").Value = timeoutValue);
                         DebounceSaveSettings();
                     });
 

@@ -11,6 +11,7 @@ using UID;
 using Tesserae.HTML;
 using H5;
 using Newtonsoft.Json;
+using Mosaik.API.Queries;
 
 namespace Mosaik.Components.NodeRendering
 {

@@ -5,6 +5,7 @@ using Mosaik.Components.Nodes;
 using Mosaik.Core;
 using Mosaik.FrontEnd;
 using Mosaik.FrontEnd.Helpers;
+using Mosaik.Helpers;
 using Mosaik.Schema;
 using System;
 using System.Collections.Generic;
@@ -61,7 +62,7 @@ namespace Mosaik.Components.Nodes
                 // edits across re-renders.
                 if (!_initialized)
                 {
-                    _timezones = await Calendar.ListTimeZones();
+                    _timezones = (await Calendar.ListTimeZones()).ToDictionary(tz => tz.IANATimeZoneIdentifier);
                     _initialized = true;
 
                     DateTime selectedDateTime;

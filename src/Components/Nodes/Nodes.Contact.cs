@@ -516,7 +516,7 @@ namespace Mosaik.Components.Nodes
                 .Renderer(r => r.WithSelection())
                 .OnSearch(sr => sr
                     .WithTargetQuery(
-                        Query.StartAt(node.UID).Out(["_Ticket", "_TicketComment"])
+                        Query.StartAt(node.UID).Out(["_Ticket", "_TicketComment"], null)
                     ));
 
             return results.S();
@@ -528,7 +528,7 @@ namespace Mosaik.Components.Nodes
                 .Renderer(r => r.WithoutRanking().WithSelection())
                 .OnSearch(sr => sr
                     .WithTargetQuery(
-                        Query.StartAt(node.UID).Out(["_Message"]).TakeAll()
+                        Query.StartAt(node.UID).Out(["_Message"], null).TakeAll()
                     )
                     .WithSortMode(SortModeEnum.Descending));
 

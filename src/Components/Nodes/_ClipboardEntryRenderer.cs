@@ -86,12 +86,12 @@ namespace Mosaik.Components.Nodes
                         // new tab.
                         var sanitized = await DOMPurify.Sanitize((string)htmlBlobText);
 
-                        frame.Content(Mosaik.UI.IFrameFromHTML(sanitized, scrollable: false, enableScrollCapture: false, setupLinksToTargetBlank: true, onMouseEnter: (me) =>
+                        frame.Content(Mosaik.UI.IFrameFromHTML(sanitized, monitorClicks: true, onClick: (me) =>
                         {
                             RenderedSearchResult.ActiveElement.OnEnter();
                             Tesserae.UI.StopEvent(me);
                         },
-                        onTab: (pe) =>
+                        onContextClick: (pe) =>
                         {
                             RenderedSearchResult.ActiveElement.OnTab(ContextMenuSource.Mouse, pe);
                             Tesserae.UI.StopEvent(pe);

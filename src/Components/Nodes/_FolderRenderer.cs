@@ -528,7 +528,7 @@ namespace Mosaik.Components.Nodes
                 card.OnEnter = () =>
                 {
                     //Notify the parent that the user has selected a folder
-                    _ = onFolderSelected(GetFolderRenderInfo(hit.Node));
+                    onFolderSelected(GetFolderRenderInfo(hit.Node)).FireAndForget();
                 };
                 return new ReplacedResult(card);
             });
@@ -589,7 +589,7 @@ namespace Mosaik.Components.Nodes
                 }
             };
 
-            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).icon, "", false);
+            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).Icon, "", false);
             var defaultRankings = EmbeddedSearchArea.GetDefaultRankingModifiers(searchBox);
             fileSearchRenderer.WithRanking(rankingModifiers, defaultRankings);
 
@@ -643,7 +643,7 @@ namespace Mosaik.Components.Nodes
                 card.OnEnter = () =>
                 {
                     //Notify the parent that the user has selected a folder
-                    _ = onFolderSelected(GetFolderRenderInfo(hit.Node));
+                    onFolderSelected(GetFolderRenderInfo(hit.Node)).FireAndForget();
                 };
                 return new ReplacedResult(card);
             });
@@ -681,7 +681,7 @@ namespace Mosaik.Components.Nodes
             };
 
 
-            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).icon, "", false);
+            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).Icon, "", false);
             var defaultRankings = EmbeddedSearchArea.GetDefaultRankingModifiers(searchBox);
             fileSearchRenderer.WithRanking(rankingModifiers, defaultRankings);
 

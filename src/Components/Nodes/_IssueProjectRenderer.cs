@@ -13,6 +13,7 @@ namespace Mosaik.Components.Nodes
     /// </summary>
     internal sealed class _IssueProjectRenderer : INodeRenderer, INodeStyle
     {
+        public const string NodeTypeStatic = "_IssueProject";
         public string NodeType => "_IssueProject";
 
         public string DisplayName => T.t("Issue Project");

@@ -18,6 +18,7 @@ namespace Mosaik.Components.Nodes
 {
     internal sealed class _MessageChannelRenderer : INodeRenderer, INodeStyle, INodeCustomStyle
     {
+        public const string NodeTypeStatic = "_MessageChannel";
         public string NodeType => "_MessageChannel";
 
         public string DisplayName => t("Channel");

@@ -87,7 +87,7 @@ namespace Mosaik.Components.Nodes
                 });
             }
 
-            var messageContent = UI.DIV(UI.Raw(html));
+            var messageContent = UI.DIV(UI.Raw(html, true).Render());
 
             // Go through the links and if they are links to node edits, update them to call the preview.
             // This overrides the default functionality of the onpopstate event to update the page.
@@ -185,7 +185,7 @@ namespace Mosaik.Components.Nodes
 
             Aggregated.GetNodeNeighbors(node.UID, GeneratedSchema._Contact.Name, GeneratedSchema._Message.__HasAuthor, (authorContacts) =>
             {
-                foreach (var label in authorContacts.Select(a => _ContactRenderer.CreateTitle(a, 24.px())))
+                foreach (var label in authorContacts.Select(a => _ContactRenderer.CreateTitle(a, 24.px(), null, false)))
                 {
                     title.Add(label);
                 }
@@ -242,7 +242,7 @@ namespace Mosaik.Components.Nodes
         {
             var senderIcon = UI.Button("")
                                         .ReplaceContent(_ContactRenderer.CreateBubble(message.SenderUID))
-                                        .OnClick((s, e) => NodePreview.For(message.UID), clicked: true);
+                                        .OnClick((s, e) => NodePreview.For(message.UID), clearPrevious: true);
 
             var content = CreateBody(message);
 
@@ -274,7 +274,7 @@ namespace Mosaik.Components.Nodes
                 });
             }
 
-            var messageContent = UI.DIV(UI.Raw(message.HTML));
+            var messageContent = UI.DIV(UI.Raw(message.HTML, true).Render());
 
             foreach (H5.Core.dom.HTMLAnchorElement link in messageContent.querySelectorAll<H5.Core.dom.HTMLAnchorElement>("a"))
             {
@@ -317,17 +317,17 @@ namespace Mosaik.Components.Nodes
                 // Show the next ones...
                 foreach(var message in context.NextMessages.Reverse())
                 {
-                    messages.Add(MessageComponent(message));
+                    messages.Add(MessageComponent(ChatMessageData.FromNode(message)));
                 }
 
                 // Show the main one
-                var messageContent = MessageComponent(context.Message, highlighted: true).WS().Render();
+                var messageContent = MessageComponent(ChatMessageData.FromNode(context.Message), highlighted: true).WS().Render();
                 messages.Add(UI.Raw(messageContent));
 
                 // Show the previous ones
                 foreach (var message in context.PreviousMessages)
                 {
-                    messages.Add(MessageComponent(message));
+                    messages.Add(MessageComponent(ChatMessageData.FromNode(message)));
                 }
 
                 // Scroll the message into view
@@ -360,7 +360,7 @@ namespace Mosaik.Components.Nodes
                                        .MinWidth(50.px())
                                        .SetIcon("fal fa-comment-alt-dots")
                                        .SetText(replies + "")
-                                       .OnClick((s, e) => ShowRepliesPreview(uid), clicked: true)
+                                       .OnClick((s, e) => ShowRepliesPreview(uid), clearPrevious: true)
                                    : UI.Empty();
             });
         #endregion

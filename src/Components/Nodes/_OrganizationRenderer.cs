@@ -158,7 +158,7 @@ namespace Mosaik.Components.Nodes
 			// are dropped.
 			var titleCommands = node.UnsafeTryGetAs<string[]>("ExternalLinks", out var links) ?
 				links
-				  .Select(l => _ContactRenderer.GetExternalLink(l, hide: false))
+				  .Select(l => _ContactRenderer.GetExternalLink(l))
 				  .Where(c => c != null)
 				  .ToArray()
 				: Array.Empty<IComponent>();
@@ -297,7 +297,7 @@ namespace Mosaik.Components.Nodes
 				var src = tuple.split.FirstOrDefault();
 				var key = tuple.split.Skip(1).FirstOrDefault();
 				// The value is shown as JSON indented by two spaces.
-				var json = H5.Core.es5.JSON.stringify(dict[tuple.k], (k, v) => v, 2);
+				var json = H5.Core.es5.JSON.stringify(dict.As<IDictionary<string, object>>()[tuple.k], (k, v) => v, 2);
 
 				// A separator is added only when the source changes, which relies on the ordering
 				// above.
@@ -306,7 +306,7 @@ namespace Mosaik.Components.Nodes
 					var dd = Sources.GetSourceDisplay(src);
 
 					stack.Add(HorizontalSeparator(HStack().Children(
-										dd.IconOrImageCompoinent(onBackground: false, colorNonIcons: true).W(24).H(24).AlignCenter(),
+										dd.IconOrImageCompoinent().W(24).H(24).AlignCenter(),
 										TextBlock(dd.DisplayName).PL(8)
 									)).Left());
 					currentSrc = src;

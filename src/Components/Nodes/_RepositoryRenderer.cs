@@ -15,6 +15,7 @@ namespace Mosaik.Components.Nodes
 {
   internal sealed class _RepositoryRenderer : INodeRenderer
   {
+    public const string NodeTypeStatic = "_Repository";
     public string NodeType => "_Repository";
     
     public string DisplayName => T.t("Repository");
@@ -61,7 +62,7 @@ namespace Mosaik.Components.Nodes
           var query = API.Query.StartAt(node.UID).Out("_Issue", "_RepositoryOf").TakeAll();
           var res = await query.GetUIDsAsync();
           return res;
-        }, limitToOntologyKeys: new string[] { "_Issue" }).S<Neighbors>(),
+        }, targetNodeTypes: new string[] { "_Issue" }).S<Neighbors>(),
         true
       );
       piv.Pivot(
@@ -74,7 +75,7 @@ namespace Mosaik.Components.Nodes
             TakeAll();
           var res = await query.GetUIDsAsync();
           return res;
-        }, limitToOntologyKeys: new string[] { "_IssueUser" }).S<Neighbors>(),
+        }, targetNodeTypes: new string[] { "_IssueUser" }).S<Neighbors>(),
         true
       );
       return piv.S<Pivot>();

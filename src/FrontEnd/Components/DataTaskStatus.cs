@@ -76,7 +76,7 @@ public class DataTaskStatus : IComponent
     {
         if (taskUIDs == null) throw new ArgumentNullException(nameof(taskUIDs));
 
-        _container = UI.Defer(() =>
+        _container = UI.Defer(async () =>
         {
             var progressBar = UI.ProgressIndicator()
                                 .H(height)
@@ -310,7 +310,7 @@ public class DataTaskStatus : IComponent
                             }
                         }, 5000);
 
-                        return checkmark.AsTask();
+                        return checkmark;
                     }
                 }
             }
@@ -327,7 +327,7 @@ public class DataTaskStatus : IComponent
                       progressBar
                   ),
                 label
-            ).AsTask();
+            );
         }).WS();
 
         // Each location keeps one weak reference per task, so a second widget at the same location
@@ -342,7 +342,7 @@ public class DataTaskStatus : IComponent
         }
     }
 
-    internal static void RegisterTaskStatusEventHandler(IComponent component, UID128 taskUID, Func<StatusEventHandler> onUpdate)
+    internal static void RegisterTaskStatusEventHandler(IComponent component, UID128 taskUID, Func<StatusEventHandler> onUpdate = null)
     {
         Mosaik.API.Websocket.Subscribe(component, SocketMsgType.RefreshTaskStatus, taskUID,
             (msg) =>
@@ -661,7 +661,7 @@ public class DataTaskStatus : IComponent
                                        .Class("btn-get-started")
                                        .OnClickSpinWhile(async () =>
                                        {
-                                           await task.ShowConnectAsync();
+                                           await UserDataConnectorTaskHelper.ShowConnectAsync(task);
 
                                            md.Hide();
                                        });

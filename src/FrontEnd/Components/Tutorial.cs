@@ -29,7 +29,9 @@ namespace Mosaik.FrontEnd.Components
     /// tool doesn't manage mounting behavior, it is here because this part is like a stateful component,
     /// but without render behavior
     /// </summary>
-    public static void RegisterTip(Schema.UserTips forTip, IComponent host, TutorialItem tipItem, bool onlyDesktop = false)
+    /// <param name="once">When false, finishing the tip does not mark it as viewed, so it can show again.</param>
+    /// <param name="acknowledgable">When false, the tip counts as viewed as soon as it shows, without waiting for the user to acknowledge it.</param>
+    public static void RegisterTip(Schema.UserTips forTip, IComponent host, TutorialItem tipItem, bool onlyDesktop = false, bool once = true, bool acknowledgable = true)
     {
       if (SearchBoxComponent.IsAppCommandBar) return;
 
@@ -45,14 +47,16 @@ namespace Mosaik.FrontEnd.Components
       // Keeps every component registered on this DOM element as a JS array stored on the element
       // itself, appending on repeat registrations instead of replacing.
       if (Script.IsUndefined(el["TUTORIAL_HOST"]))
-        el["TUTORIAL_HOST"] = Script.Write("[{0}]", host);
+        el["TUTORIAL_HOST"] = Script.Write<object>("[{0}]", host);
       else
-        el["TUTORIAL_HOST"] = Script.Write("[...{0}, {1}]", el["TUTORIAL_HOST"], host);
+        el["TUTORIAL_HOST"] = Script.Write<object>("[...{0}, {1}]", el["TUTORIAL_HOST"], host);
 
       // A later registration for the same tip replaces the earlier item and host. The host is held
       // weakly so the registry does not keep unmounted components alive.
       _tutorialItems[forTip] = tipItem;
       _tutorialItemsHosts[forTip] = new WeakRef<IComponent>(host);
+      if (once) _repeatableTips.Remove(forTip); else _repeatableTips.Add(forTip);
+      if (acknowledgable) _viewedOnShowTips.Remove(forTip); else _viewedOnShowTips.Add(forTip);
 
       try
       {
@@ -310,6 +314,8 @@ namespace Mosaik.FrontEnd.Components
     private static OrderedSet<Schema.UserTips> _userTipsQueue = new OrderedSet<Schema.UserTips>();
     private static Dictionary<Schema.UserTips, TutorialItem> _tutorialItems = new Dictionary<Schema.UserTips, TutorialItem>();
     private static Dictionary<Schema.UserTips, WeakRef<IComponent>> _tutorialItemsHosts = new Dictionary<Schema.UserTips, WeakRef<IComponent>>();
+    private static HashSet<Schema.UserTips> _repeatableTips = new HashSet<Schema.UserTips>();
+    private static HashSet<Schema.UserTips> _viewedOnShowTips = new HashSet<Schema.UserTips>();
     private static bool _currentlyShowing = false;
     private static double _debounceShowTips = 0;
     private static bool _readingTips = false;
@@ -329,7 +335,7 @@ namespace Mosaik.FrontEnd.Components
         // index is the captured parameter, so incrementing it moves this closure's position. The
         // next tip gets its own ShowNext frame and its own closures.
         index++;
-        if (!triggeredDebug)
+        if (!triggeredDebug && !_repeatableTips.Contains(tip) && !_viewedOnShowTips.Contains(tip))
           API.UI.MarkUserTipAsViewed(tip).FireAndForget();
 
         if (index >= tutorialItemsToShow.Count)
@@ -369,6 +375,10 @@ namespace Mosaik.FrontEnd.Components
       {
         // no shown tip, don't lock everything down
         _currentlyShowing = false;
+      }
+      else if (!triggeredDebug && _viewedOnShowTips.Contains(tip) && !_repeatableTips.Contains(tip))
+      {
+        API.UI.MarkUserTipAsViewed(tip).FireAndForget();
       }
     }
 

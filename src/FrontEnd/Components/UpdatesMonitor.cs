@@ -174,7 +174,7 @@ namespace Mosaik.FrontEnd.Components
 			{
 				// Only a manual check that found nothing confirms the current version, and the
 				// manual flag is then cleared on the backend.
-				UI.Toast().Success("You're already on the latest version ✨");
+				Tesserae.UI.Toast().Success("You're already on the latest version ✨");
 				UpdatesMonitor.HasUpdates = false;
 				if (UpdatesMonitor.HasUpdates != hasUpdates)
 				{
@@ -195,7 +195,7 @@ namespace Mosaik.FrontEnd.Components
 					version = UpdatesMonitor._readyToInstallInfo?.Version ?? "n/a"
 				});
 				Mosaik.API.Desktop.UpdateNow().FireAndForget();
-				UI.Toast().Success(T.t("Preparing to update..."));
+				Tesserae.UI.Toast().Success(T.t("Preparing to update..."));
 				UpdatesMonitor.HasUpdates = false;
 				App.Sidebar.Rebuild(true);
 			}

@@ -550,8 +550,15 @@ public partial class SearchBoxComponent
 		}
 
 		if (_autocompleteMarker != marker) return;
-		// The box lost the focus meanwhile (its blur closed the list): the answer is not shown.
-		if (!_isAppCommandBar && !_isAppCommandBarOnModal && !TextBoxHasFocus()) return;
+		// The box lost the focus meanwhile (its blur closed the list): the answer is not shown,
+		// unless a button of the box took it, which gives it back to the text.
+		if (!_isAppCommandBar && !_isAppCommandBarOnModal && !TextBoxHasFocus())
+		{
+			var active = document.activeElement;
+			if (active == null || !_searchBoxContainer.Render().contains(active)) return;
+			_textBox.Focus();
+			if (_autocompleteMarker != marker) return;
+		}
 
 		window.clearTimeout(_timeoutClearResultsContainer);
 		_resultsContainer.Show();
