@@ -156,6 +156,7 @@ namespace Mosaik
         public static T TabIndex<T>(T @c, global::System.Int32 @index) where T : global::Tesserae.IComponent => global::Tesserae.UI.TabIndex<T>(@c, @index);
         public static global::Tesserae.TextArea TextArea(global::System.String @text = @"") => global::Tesserae.UI.TextArea(@text);
         public static global::Tesserae.TextBlock TextBlock(global::System.String @text = @"", global::System.Boolean @treatAsHTML = false, global::System.Boolean @selectable = false, global::Tesserae.TextSize @textSize = (global::Tesserae.TextSize)4, global::Tesserae.TextWeight @textWeight = (global::Tesserae.TextWeight)0, global::System.String @title = null) => global::Tesserae.UI.TextBlock(@text, @treatAsHTML, @selectable, @textSize, @textWeight, @title);
+        public static global::Tesserae.TextBlock TextBlock(global::System.String @text, global::System.Boolean @bindInnerHtml) => global::Tesserae.UI.TextBlock(@text, @bindInnerHtml);
         public static global::Tesserae.TextBox TextBox(global::System.String @text = @"") => global::Tesserae.UI.TextBox(@text);
         public static global::Tesserae.TextBreadcrumb TextBreadcrumb(global::System.String @text) => global::Tesserae.UI.TextBreadcrumb(@text);
         public static global::Tesserae.TextBreadcrumbs TextBreadcrumbs() => global::Tesserae.UI.TextBreadcrumbs();

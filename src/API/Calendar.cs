@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Mosaik.Helpers;
 using Mosaik.Schema;
+using Tesserae;
 using UID;
 
 namespace Mosaik.API
@@ -15,7 +16,7 @@ namespace Mosaik.API
         /// <summary>The first day of the week the calendar's source uses (a DayOfWeek name), or empty.</summary>
         public static Task<string> GetFirstDayOfWeek(UID128 calendarUID) => REQ.New("calendar", "calendars", calendarUID, "first-day-of-week").GetAsync<string>();
 
-        public static async Task<UID128[]> ListCalendarTaskUIDs() => await REQ.New("calendar", "tasks").GetAsync<UID128[]>() ?? new UID128[0];
+        public static async Task<ReadOnlyArray<UID128>> ListCalendarTaskUIDs() => new ReadOnlyArray<UID128>(await REQ.New("calendar", "tasks").GetAsync<UID128[]>() ?? new UID128[0]);
         public static Task ForceSync() => REQ.New("calendar", "sync").PostAsync();
 
         public static async Task<CalendarEventImported[]> ListCalendarEvents(UID128 calendarUID, DateTimeOffset start, DateTimeOffset end)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Mosaik.Helpers;
 using Mosaik.Schema;
@@ -60,6 +61,19 @@ namespace Mosaik.API
             parts.CopyTo(all, 1);
             return REQ.New(all);
         }
+
+        // desktop onboarding: creating and confirming the user's account
+        /// <summary>The sign-in page of Google / Microsoft for the desktop app with this token (the page opens it).</summary>
+        public static Task<string> StartGoogleOAuth(string desktopToken) => D("account", "oauth", "google").WithParameter("desktopToken", desktopToken ?? "").GetAsync<string>();
+        public static Task<string> StartMicrosoftOAuth(string desktopToken) => D("account", "oauth", "microsoft").WithParameter("desktopToken", desktopToken ?? "").GetAsync<string>();
+        /// <summary>The university the e-mail address belongs to; empty when none.</summary>
+        public static Task<string> GetUniversityNameFromEmail(CreateAccountRequest request) => D("account", "university").WithBody(request).WithoutProgressBar().PostAsync<string>();
+        /// <summary>Creates the account and sends a confirmation code by e-mail; false when it can't be made.</summary>
+        public static Task<bool> CreateAccountAsync(CreateAccountRequest request, CancellationToken cancellationToken = default)
+            => D("account").WithBody(request).WithCancellationToken(cancellationToken).PostAsync<bool>();
+        /// <summary>Confirms the account with the code; answers empty text when accepted, else why not.</summary>
+        public static Task<string> ConfirmAccountAsync(ConfirmAccountRequest request, CancellationToken cancellationToken = default)
+            => D("account", "confirm").WithBody(request).WithCancellationToken(cancellationToken).PostAsync<string>();
 
         // plans
         public static Task<CurrentPlan> GetCurrentPlan() => D("plan").GetAsync<CurrentPlan>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Tesserae;
+using TNT;
 
 namespace Mosaik.Components
 {

@@ -57,6 +57,23 @@ namespace Mosaik.Components
                   !list.Contains(type);
         }
 
+        /// <summary>
+        /// The apps list as the preferences pages ask for it: only the apps that can still be added
+        /// (onlyAvailableToCreate) or only the connected ones (onlyQuickAccess); limitTypeTo starts the
+        /// connection of that type; the hide flags drop the upcoming, folder and archive sections.
+        /// </summary>
+        public static Task<IComponent> CreateAppsList(UID128 selectedDataSourceUID, bool onlyAvailableToCreate = false, bool hideUpgradeMessageForAdmins = false,
+            bool onlyConnectable = false, ScheduledTaskType? limitTypeTo = null, SearchBox searchBox = null, bool sortOnlyInstalled = false,
+            bool skipPrivacyPanel = false, bool embedded = false, bool hideSections = false, bool onlyQuickAccess = false,
+            bool hideUnconfiguratedApps = false, bool hideInstallSections = false)
+        {
+            var showSections = !hideSections && !hideInstallSections;
+            return CreateAppsList(selectedDataSourceUID, showPrivacyMessage: !skipPrivacyPanel,
+                showUpcoming: showSections && !onlyQuickAccess, showFolder: showSections, showEmailArchive: showSections,
+                triggerConnect: limitTypeTo, searchBox: searchBox,
+                showAlreadyConnected: !onlyAvailableToCreate, showAvailable: !onlyQuickAccess);
+        }
+
         public static async Task<IComponent> CreateAppsList(UID128 selectedDataSourceUID, bool showPrivacyMessage,
             bool showUpcoming = true, bool showFolder = true, bool showEmailArchive = true,
             ScheduledTaskType? triggerConnect = null, SearchBox searchBox = null, bool showConnectedHeader = false,

@@ -50,7 +50,7 @@ namespace Mosaik.Components
 
             var eventSources = new[]
             {
-                new FullCalendar.FullCalendarEventSource
+                new FrontEnd.Desktop.FullCalendar.FullCalendarEventSource
                 {
                     UID = contactOrOrganizationUID,
                     id = contactOrOrganizationUID.ToString(),
@@ -74,7 +74,7 @@ namespace Mosaik.Components
 
                                     // The raw server event is kept in extendedProps so a click can
                                     // hand the full record to the event modal.
-                                    onSuccess(events.Select(e => new FullCalendar.FullCalendarEvent
+                                    onSuccess(events.Select(e => new FrontEnd.Desktop.FullCalendar.FullCalendarEvent
                                     {
                                         title = e.Name,
                                         id = e.UID,

@@ -911,7 +911,7 @@ namespace Mosaik.Components
             _timeoutShow = window.setTimeout(o => _grid.Show(), 150);
         }
 
-        public static IComponent CreateConnectAppsMessage(IComponent connectButton, IComponent hideButton, string message, string[] sourceSamples)
+        public static IComponent CreateConnectAppsMessage(IComponent connectButton, IComponent hideButton, string message, params string[] sourceSamples)
         {
             var sourcesImage = BuildSourcesImage(sourceSamples);
 

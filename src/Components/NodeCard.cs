@@ -5,6 +5,7 @@ using static H5.Core.dom;
 using Mosaik.FrontEnd.Components;
 using Mosaik.Helpers;
 using Mosaik.Schema;
+using Tesserae;
 using TNT;
 using static System.String;
 using static Tesserae.UI;

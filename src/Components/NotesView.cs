@@ -85,7 +85,7 @@ namespace Mosaik.Components
                 T.t("Organize your notes using spaces"),
                 UI.Class(UI.Button(T.t("Create a note")), "onboarding-action").MinWidth(180.px()).Primary().OnClickSpinWhile(async () =>
                 {
-                    await Desktop._NoteRenderer.NewNote();
+                    await FrontEnd.Desktop._NoteRenderer.NewNote();
                 }),
                 UIcons.Comment,
                 UIcons.Comment,

@@ -21,7 +21,7 @@ namespace Mosaik.Components
 		public PeopleView()
 		{
 			var btnSelectSources = UI.Class(UI.Button("")
-				.SetIcon(IconNames.Filter)
+				.SetIcon(UIcons.Filter)
 				, "space-command-icon-only")
 				.NoMinSize();
 

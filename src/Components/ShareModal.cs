@@ -107,12 +107,13 @@ namespace Mosaik.Components
                                     var isAdmin = adminsSet.Contains(memberNode.UID);
 
                                     UserOrGroupPicker.SelectedItem item;
+                                    IComponent avatar;
                                     switch (memberNode.Type)
                                     {
                                         case _UserRenderer.UserNodeTypeStatic:
                                             // Users get no extra avatar button, so this empty
                                             // component fills the avatar slot in the row layout.
-                                            IComponent avatar = UI.Empty();
+                                            avatar = UI.Empty();
                                             var photo = UI.Image(_UserRenderer.GetUserPhotoUrl(memberNode.UID));
                                             var label = Labels.Get(memberNode, _UserRenderer.LabelFieldStatic);
                                             var email = memberNode.GetString("Email");

@@ -61,7 +61,7 @@ namespace Mosaik.Components
                         .Where(s => s is FolderInfo)
                         .OfType<FolderInfo>()
                         .Where(s => s.Type != Desktop
-                        && s.Type != Documents
+                        && s.Type != FolderType.Documents
                         && s.Type != Downloads)
                         .OrderBy(f => f.FullPath)
                         .Select(folderInfo =>
@@ -404,7 +404,7 @@ namespace Mosaik.Components
         {
             switch (type)
             {
-                case Documents:
+                case FolderType.Documents:
                     return "Documents";
                 case Downloads:
                     return "Downloads";
@@ -414,7 +414,7 @@ namespace Mosaik.Components
                     return "Local Drive";
                 case NetworkDrive:
                     return "Network Drive";
-                case External:
+                case FolderType.External:
                     return "Removable Drive";
                 default:
                     return "Private Folder";

@@ -14,7 +14,7 @@ using static H5.Core.dom;
 
 namespace Mosaik.Components
 {
-    public sealed class UserDataConnectorTaskComponent : ISearchableTask, IComponent
+    public sealed partial class UserDataConnectorTaskComponent : ISearchableTask, IComponent
     {
         public readonly UserDataConnectorTask Task;
 

@@ -29,7 +29,7 @@ namespace Mosaik.Components
         /// This method helps determine the difference
         /// </summary>
         /// <param name="type">task type to inspect</param>
-        public static bool IsSimpleConnect(ScheduledTaskType type)
+        public static bool IsSimpleConnect(this ScheduledTaskType type)
         {
             switch(type)
             {
@@ -487,6 +487,9 @@ namespace Mosaik.Components
                     break;
             }
         }
+
+        /// <summary>Starts sign-in for a new connection of the given type (no task yet).</summary>
+        public static Task TriggerRedirectToToOAuth(ScheduledTaskType taskType) => TriggerRedirectToToOAuth(taskType, null, true, false);
 
         /// <summary>
         /// Starts sign-in for a connector. The source-limit check runs only when isReconnect is

@@ -11,5 +11,6 @@ namespace Mosaik.Schema
         public string PromptChat { get; set; }
         public string PromptQA { get; set; }
         public AIAssistantTemperature Temperature { get; set; } = AIAssistantTemperature.Normal;
+        public bool HasKnowledgeSources { get; set; }
     }
 }

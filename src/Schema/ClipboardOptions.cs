@@ -4,5 +4,6 @@ namespace Mosaik.Schema
     public class ClipboardOptions
     {
         public bool Enabled { get; set; }
+        public ClipboardRetention Retention { get; set; }
     }
 }

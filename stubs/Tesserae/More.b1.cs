@@ -45,9 +45,13 @@ namespace Tesserae
 
     public static class MoreExtensionsB1
     {
-        /// <summary>Adds the listed children and then the further ones.</summary>
+        /// <summary>Replaces the children with the listed ones followed by the further ones.</summary>
         public static Stack Children(this Stack stack, IEnumerable<IComponent> children, params IComponent[] more)
-            => stack.Children(children.Concat(more ?? Array.Empty<IComponent>()));
+        {
+            var all = children.Concat(more ?? Array.Empty<IComponent>()).ToArray();
+            stack.Clear();
+            return stack.Children(all);
+        }
 
         /// <summary>Shows the download progress (0..1) as a fill behind the button.</summary>
         public static SidebarButton Progress(this SidebarButton button, float progress)
@@ -71,6 +75,9 @@ namespace Tesserae
         /// <summary>OK/Cancel buttons, each button passed through its chain function before it is shown.</summary>
         public static void OkCancel(this Dialog dialog, Action onOk = null, Action onCancel = null, Func<Button, Button> onOkChain = null, Func<Button, Button> onCancelChain = null)
             => dialog.OkCancel(onOk, onCancel, transformOk: onOkChain, transformCancel: onCancelChain);
+
+        /// <summary>An error toast with the text of the given component (line breaks kept).</summary>
+        public static void Error(this Toast toast, IComponent message) => toast.Error(message?.Render()?.textContent ?? "");
 
         public static Validator OnValidation(this Validator validator, Action<bool> onValidation)
             => validator.OnValidation(state => onValidation(state != ValidationState.Invalid));

@@ -7,6 +7,23 @@ using static H5.Core.dom;
 
 namespace Tesserae
 {
+    public static partial class UI
+    {
+        /// <summary>A text block whose text is set as HTML when bindInnerHtml is true.</summary>
+        public static TextBlock TextBlock(string text, bool bindInnerHtml) => new TextBlock(text, treatAsHTML: bindInnerHtml);
+
+        /// <summary>An icon in the given colour.</summary>
+        public static Icon Icon(UIcons icon, string c) => Icon(icon, foregroundColor: c);
+
+        /// <summary>A span with the attributes and the given text.</summary>
+        public static HTMLSpanElement Span(Attributes a, string text)
+        {
+            var span = Span(a);
+            span.textContent = text;
+            return span;
+        }
+    }
+
     public static class MoreExtensionsB2
     {
         extension(UIcons icon)
@@ -65,10 +82,50 @@ namespace Tesserae
             return view;
         }
 
+        /// <summary>OK and Cancel buttons; the modifiers restyle them.</summary>
+        public static void OkCancel(this Dialog dialog, Action onOk, Func<Button, Button> okModifier = null, Func<Button, Button> cancelModifier = null)
+            => dialog.OkCancel(onOk, null, okModifier, cancelModifier);
+
+        public static TutorialModal OnHide(this TutorialModal modal, Action<TutorialModal> onHide) => modal.OnHide(() => onHide(modal));
+
+        /// <summary>A tab whose header and content are made when first shown.</summary>
+        public static Pivot Pivot(this Pivot pivot, string id, Func<IComponent> header, Func<IComponent> content) => pivot.Pivot(id, title: header, content: content);
+
+        /// <summary>Key releases on the text block (when it or a child has the focus).</summary>
+        public static TextBlock OnKeyUp(this TextBlock textBlock, ComponentEventHandler<TextBlock, KeyboardEvent> handler)
+        {
+            textBlock.Render().addEventListener("keyup", e => handler(textBlock, (KeyboardEvent)e));
+            return textBlock;
+        }
+
+        /// <summary>Reads a CSS length ("120px", "50%", "10vh", "20vw", "1fr", "auto"); a bare number is pixels.</summary>
+        public static UnitSize ToUnitSize(this string css)
+        {
+            var t = (css ?? "").Trim().ToLowerInvariant();
+            if (t.Length == 0 || t == "auto") return UnitSize.Auto();
+            (string suffix, UnitSize.Unit unit)[] units =
+            {
+                ("px", UnitSize.Unit.Pixels), ("%", UnitSize.Unit.Percent), ("vh", UnitSize.Unit.ViewportHeight),
+                ("vw", UnitSize.Unit.ViewportWidth), ("fr", UnitSize.Unit.Fraction),
+            };
+            foreach (var (suffix, unit) in units)
+                if (t.EndsWith(suffix) && double.TryParse(t.Substring(0, t.Length - suffix.Length), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var n))
+                    return new UnitSize(n, unit);
+            return double.TryParse(t, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var px) ? new UnitSize(px, UnitSize.Unit.Pixels) : UnitSize.Auto();
+        }
+
+        /// <summary>Runs the action on the component and hands the component on.</summary>
+        public static T O<T>(this T c, Action<T> action) where T : IComponent { action(c); return c; }
+
         public static ProgressIndicator Progress(this ProgressIndicator indicator, double percent) => indicator.Progress((float)percent);
 
         /// <summary>The right pane takes the width of its content.</summary>
         public static SplitView RightIsSmaller(this SplitView view) => view.RightIsSmaller(UnitSize.Auto());
+
+        public static T MarginTop<T>(this T c, UnitSize u) where T : IComponent => c.MT(u);
+
+        /// <summary>A light colour picked from the text, the same for the same text.</summary>
+        public static string LighterFor(this string key) => Colors.LighterFor(key);
 
         /// <summary>No padding.</summary>
         public static T P<T>(this T c) where T : IComponent => c.P(0);

@@ -50,6 +50,9 @@ public static partial class Endpoints
             }
         });
 
+        // Custom code endpoints are code the workspace's admins write on the server; none are defined here.
+        auth.MapPost("/endpoints/{**path}", (string path) => Results.NotFound($"No endpoint named {path} is defined on this stand-in server."));
+
         auth.MapGet("/graph/encrypted", () => Json(false));
         // The notices of the outside packages this server uses: none beyond the .NET runtime.
         auth.MapGet("/graph/licenses", () => Json(new JsonArray()));

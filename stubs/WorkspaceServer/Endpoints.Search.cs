@@ -81,6 +81,7 @@ public static partial class Endpoints
              : NewestFirst.Contains(sort) || words.Length == 0 ? hits.OrderByDescending(h => (string)h.Node["Timestamp"]).ToList()
              : hits.OrderByDescending(h => h.Score).ThenByDescending(h => (string)h.Node["Timestamp"]).ToList();
         var cacheId = Store.NewUID();
+        if (CachedQueries.Count > 1000) CachedQueries.Clear();
         CachedQueries[cacheId] = req.DeepClone();
         string queryNode = null;
         if (words.Length > 0 && (string)req["TokenMode"] != "Typing")
