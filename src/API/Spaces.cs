@@ -10,9 +10,14 @@ namespace Mosaik.API
     /// <summary>Spaces: user-defined collections of nodes and saved searches.</summary>
     public static class Spaces
     {
+        public sealed class ParentSpaces
+        {
+            public UserDefinedSpaceMetadata[] SpacesMetadata { get; set; } = new UserDefinedSpaceMetadata[0];
+        }
+
         public static Task<SpacesMetadata> GetSpacesMetadata() => REQ.New("spaces", "metadata").WithoutProgressBar().GetAsync<SpacesMetadata>();
         /// <summary>The spaces that hold the node.</summary>
-        public static Task<SpacesMetadata> GetParentSpaces(UID128 nodeUID) => REQ.New("spaces", "parents", nodeUID).GetAsync<SpacesMetadata>();
+        public static async Task<ParentSpaces> GetParentSpaces(UID128 nodeUID) => await REQ.New("spaces", "parents", nodeUID).GetAsync<ParentSpaces>() ?? new ParentSpaces();
 
         public static Task<UserDefinedSpaceMetadata> Get(UID128 spaceUID) => REQ.New("spaces", "space", spaceUID).GetAsync<UserDefinedSpaceMetadata>();
         public static Task<UID128> CreateSpace(UserDefinedSpaceMetadata space) => REQ.New("spaces", "space").WithBody(space).PostAsync<UID128>();

@@ -61,16 +61,14 @@ namespace Mosaik.Components
                     }
                 });
             Tutorial.RegisterTip(UserTips.TRYT_NEW_EMAIL_1, btnNewEmail, TutorialItem.Tooltip(t("Quickly write new emails"),
-                t($"Compose emails quickly and efficiently with a click or the shortcut {(ElectronBridge.OS == OS.MacOS ? "⌘" : "Ctrl")} + N."), actions: null),
-                unique: true);
+                t($"Compose emails quickly and efficiently with a click or the shortcut {(ElectronBridge.OS == OS.MacOS ? "⌘" : "Ctrl")} + N.")));
 
 
             // The lambda reads defered when the sync fires, after it is assigned below, so the
             // forward reference is resolved by then.
             var btnSync = CreateSyncShortcut(refreshAction: () => defered.Refresh());
             Tutorial.RegisterTip(UserTips.TRYT_EMAIL_INBOX_SYNC_1, btnSync, TutorialItem.Tooltip(t("Check for new emails"),
-                t("Keep your email inbox current and organized with a single click. Sync your emails instantly, ensuring you never miss an important message.")),
-                unique: true);
+                t("Keep your email inbox current and organized with a single click. Sync your emails instantly, ensuring you never miss an important message.")));
 
             defered = Tesserae.UI.Defer(() => CreateAsync(btnNewEmail, btnSync));
 
@@ -113,7 +111,7 @@ namespace Mosaik.Components
         {
             // Settings are reloaded before reading the inbox lists, so a newly connected account
             // shows up without a restart.
-            await App.RefreshUISettings(uiSettings: true, appSettings: true);
+            await App.RefreshUISettings();
 
             // With no inboxes both header buttons are hidden and the empty-state page is shown
             // instead of a search.
@@ -143,15 +141,14 @@ namespace Mosaik.Components
 
                 Tutorial.RegisterTip(UserTips.TRYT_EMAIL_INBOX_ATTACHMENTS_SEARCH_1, btnOnlyAttachments,
                     TutorialItem.Tooltip(t("Attachment-Only Search"),
-                    t("Refine your search by focusing on email attachments. Click here to search exclusively within attachments for more accurate results.")),
-                    unique: true);
+                    t("Refine your search by focusing on email attachments. Click here to search exclusively within attachments for more accurate results.")));
 
 
                 // The inbox folder IDs are joined with '|' into one path segment, e.g. two inboxes
                 // give "a|b".
                 var folders = string.Join("|", InterfaceSettings.EmailInboxes.Values.Select(u => u.ToString()));
                 // Will search also attachments
-                return UI.SearchArea(hideHistory: true)
+                return UI.SearchArea()
                     .Renderer(r => r.WithEndpoint($"folders/{folders}/is-recursive/{false}/content/{true}")
                     .WithSelection().WithoutRanking()
                     .WithFacetsFilter(f => f.Key switch
@@ -192,7 +189,7 @@ namespace Mosaik.Components
                     t("Search emails and attachments in one place"),
                     t("Organize all your emails accounts"),
                     t("Connect also your calendars for the best experience"),
-                    UI.ConnectApps(forCalendars: false), UIcons.CHECK, UIcons.CHECK, UIcons.CHECK, UIcons.CHECK,
+                    UI.ConnectApps(), UIcons.CHECK, UIcons.CHECK, UIcons.CHECK, UIcons.CHECK,
                     "var(--tss-success-background-color)", "var(--tss-success-background-color)", "var(--tss-success-background-color)", "var(--tss-success-background-color)"));
         }
 

@@ -125,7 +125,7 @@ namespace Mosaik.Components
         {
             Node = node,
             Highlights = System.Array.Empty<TextAndUID>()
-        }, maxContentHeight: maxContentHeight);
+        }, null, maxContentHeight: maxContentHeight);
 
         /// <summary>
         /// With no search box the request goes straight to the renderer. Otherwise a first render

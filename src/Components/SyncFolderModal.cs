@@ -67,8 +67,7 @@ namespace Mosaik.Components
                         .Select(folderInfo =>
                             {
                                 var progress = new DataTaskStatus(folderInfo.TaskUID, DataTaskStatus.DataTaskStatusUILocation.Embedded,
-                                    iconSize: 8,
-                                    animateSize: true);
+                                    height: 8);
 
                                 progress.OnUpdate(status =>
                                 {

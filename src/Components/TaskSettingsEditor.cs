@@ -24,7 +24,7 @@ namespace Mosaik.Components
             {
                 // First Step is load UI.Admin
                 await AdminBridge.LoadAdminPackage();
-                return AdminBridge.CreateSettingsHolderEditor(Validator, settings);
+                return AdminBridge.CreateSettingsHolderEditor(Validator, settings, null, null, null);
             }).WS();
         }
 

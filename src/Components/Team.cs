@@ -239,7 +239,7 @@ namespace Mosaik.Components
                 UI.HStack()
                     .WS()
                     .AlignItemsCenter()
-                    .JustifyContent(ItemJustify.Space)
+                    .JustifyContent(ItemJustify.Between)
                     .S<Stack>()
                     .Children(
                         customArea,

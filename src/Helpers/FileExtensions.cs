@@ -101,6 +101,17 @@ namespace Mosaik.Helpers
             return ext.Length > 0 && Table.Any(e => e.ext == ext);
         }
 
+        /// <summary>The known extensions, grouped by the kind of file they are.</summary>
+        public static IEnumerable<IGrouping<FilesType, string>> ExtensionsByKind() => Table.GroupBy(e => e.type, e => e.ext);
+
+        /// <summary>The MIME type from a file name's extension; null when unknown.</summary>
+        public static string GetMimeType(this string fileName)
+        {
+            var ext = fileName.GetExtension();
+            foreach (var e in Table) if (e.ext == ext) return e.mime;
+            return null;
+        }
+
         /// <summary>The kind of file from its name's extension; None when unknown.</summary>
         public static FilesType GetFileType(string fileName)
         {
@@ -148,7 +159,7 @@ namespace Mosaik.Helpers
             }
         }
 
-        public static string GetFileIcon(string fileName) => GetFileIcon(GetFileType(fileName));
+        public static string GetFileIcon(this string fileName) => GetFileIcon(GetFileType(fileName));
 
         public static string GetFileIconColor(FilesType type)
         {
@@ -174,7 +185,7 @@ namespace Mosaik.Helpers
         }
 
         /// <summary>The colour for a file name; the given default when the extension is unknown.</summary>
-        public static string GetFileIconColor(string fileName, string defaultColor = null)
+        public static string GetFileIconColor(this string fileName, string defaultColor = null)
         {
             var type = GetFileType(fileName);
             return type == FilesType.None && defaultColor != null ? defaultColor : GetFileIconColor(type);

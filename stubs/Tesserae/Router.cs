@@ -58,11 +58,13 @@ namespace Tesserae
             Match(hash);
         }
 
-        public static void Navigate(string path, bool reload = false, bool replace = false, bool pushOntoHistory = true)
+        // A silent navigation does not ask the will-navigate handlers first.
+        public static void Navigate(string path, bool reload = false, bool replace = false, bool pushOntoHistory = true, bool silent = false)
         {
             var url = HashOf(path);
-            foreach (var handler in _willNavigate.ToArray())
-                if (!handler(path)) return;
+            if (!silent)
+                foreach (var handler in _willNavigate.ToArray())
+                    if (!handler(path)) return;
 
             if (url == CurrentHash() && url == _currentUrl)
             {

@@ -6,7 +6,7 @@ using static H5.Core.dom;
 
 namespace Tesserae
 {
-    public class Sidebar : IComponent
+    public partial class Sidebar : IComponent
     {
         private readonly HTMLElement _container;
         private readonly HTMLElement _header;

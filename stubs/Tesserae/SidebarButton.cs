@@ -5,7 +5,7 @@ using static H5.Core.dom;
 
 namespace Tesserae
 {
-    public class SidebarButton : ISidebarItem
+    public partial class SidebarButton : ISidebarItem
     {
         private readonly HTMLElement _container;
         private readonly HTMLElement _iconHolder;

@@ -139,9 +139,9 @@ namespace Mosaik.Components.NodeRendering
                 )
                 .Select((fc, i) => new CommandDefinition(
                     name: fc.Name,
-                    to: $"l+{i}",
+                    shortCode: $"l+{i}",
                     icon: UIcons.ShareSquare,
-                    onClick: () => ElectronBridge.OpenNewWindow(node.GetString(fc.FieldName), true)
+                    action: () => ElectronBridge.OpenNewWindow(node.GetString(fc.FieldName), true)
                     ))
                 .ToArray();
         }

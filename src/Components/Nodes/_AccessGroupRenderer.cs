@@ -19,7 +19,10 @@ namespace Mosaik.Components.Nodes
 
         const string ContentTabName = "Team";
 
-        public string NodeType => "_AccessGroup";
+        public const string Type = "_AccessGroup";
+        public const string AccessGroupNodeTypeStatic = Type;
+
+        public string NodeType => Type;
         public string DisplayName => ContentTabName.t();
         public string LabelField => "Name";
         /// <summary>

@@ -16,7 +16,10 @@ namespace Mosaik.Components.Nodes
         /// </summary>
         public static string LabelFieldStatic = "FullName|UserName|Email";
 
-        public string NodeType => "_User";
+        public const string Type = "_User";
+        public const string UserNodeTypeStatic = Type;
+
+        public string NodeType => Type;
 
         public string DisplayName => T.t("User");
 
