@@ -231,11 +231,10 @@ namespace Mosaik
                 Settings.SignIn.ShowSignUp = Script.Write<bool>("MSKSIGNUP");
             }
 
-            // When a request needs sign-in, the stored token is cleared and the page reloads.
-            // Startup then runs again from a clean state.
+            // When a request needs sign-in, the user signs in again and the page reloads.
+            // Startup then runs again with the new token.
             REQ.TriggerLogin = () => LoginView.LoginIfNecessary(() => {
                 console.log("Reload from App TriggerLogin");
-                LoginView.ClearToken();
                 window.location.reload();
                 return Tesserae.TaskExtensions.Completed;
             }, true).FireAndForget();

@@ -89,8 +89,14 @@ namespace Mosaik.Helpers
         public async Task<T> PutAsync<T>() => Json.Parse<T>(await SendAsync(HttpMethod.Put));
         public async Task<T> DeleteAsync<T>() => Json.Parse<T>(await SendAsync(HttpMethod.Delete));
 
+        private static Task _restoreStoredSignIn;
+
         private async Task<string> SendAsync(HttpMethod method)
         {
+            // A page load starts with no signed-in user: the token stored by the last sign-in
+            // signs the user in again before the first request that carries it.
+            if (_bearer && string.IsNullOrEmpty(CurrentUser.AuthToken) && !string.IsNullOrEmpty(LocalStorage.Get("token")))
+                await (_restoreStoredSignIn ??= Mosaik.Views.LoginView.AcceptTokenAsync(LocalStorage.Get("token")));
             var msg = new HttpRequestMessage(method, GetURL());
             if (_bearer && !string.IsNullOrEmpty(CurrentUser.AuthToken)) msg.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", CurrentUser.AuthToken);
             if (_noCache) msg.Headers.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true, NoStore = true };

@@ -347,7 +347,7 @@ namespace H5
                 if (t == typeof(char)) return (char)(long)dd;
                 return Convert.ChangeType((long)dd, t);
             }
-            var op = t.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == t && m.GetParameters()[0].ParameterType.IsInstanceOfType(v));
+            var op = t.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m => (m.Name == "op_Implicit" || m.Name == "op_Explicit") && m.ReturnType == t && m.GetParameters()[0].ParameterType.IsInstanceOfType(v));
             if (op != null) return op.Invoke(null, new[] { v });
             if (t == typeof(DateTime) && v is double ms) return DateTime.UnixEpoch.AddMilliseconds(ms);
             if (v is IDictionary src && IsStringDictionary(t, out var vt))
@@ -366,7 +366,7 @@ namespace H5
                     if (!from.TryGetValue(JsName(m), out var fm)) continue;
                     var val = fm is FieldInfo ff ? ff.GetValue(v) : ((PropertyInfo)fm).GetValue(v);
                     if (m is FieldInfo f) { if (!f.IsInitOnly) f.SetValue(o, FromJs(ToJs(val), f.FieldType)); }
-                    else if (m is PropertyInfo p && p.CanWrite) p.SetValue(o, FromJs(ToJs(val), p.PropertyType));
+                    else if (m is PropertyInfo p) SetProperty(o, p, FromJs(ToJs(val), p.PropertyType));
                 }
                 return o;
             }
@@ -423,9 +423,16 @@ namespace H5
                 var name = JsName(m);
                 if (!Has(jo, name)) continue;
                 if (m is FieldInfo f) { if (!f.IsInitOnly) f.SetValue(o, Get(jo, name, f.FieldType)); }
-                else if (m is PropertyInfo p && p.CanWrite) p.SetValue(o, Get(jo, name, p.PropertyType));
+                else if (m is PropertyInfo p) SetProperty(o, p, Get(jo, name, p.PropertyType));
             }
             return o;
+        }
+
+        // A get-only auto property (as on [ObjectLiteral] views of JS objects) is set through its backing field.
+        private static void SetProperty(object o, PropertyInfo p, object value)
+        {
+            if (p.CanWrite) p.SetValue(o, value);
+            else p.DeclaringType.GetField($"<{p.Name}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(o, value);
         }
 
         private static readonly ConditionalWeakTable<Delegate, JSObject> _jsOfDelegate = new();

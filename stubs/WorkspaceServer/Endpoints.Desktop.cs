@@ -25,6 +25,10 @@ public static partial class Endpoints
         auth.MapPost("/desktop/update/now", () => Results.BadRequest(NoDesktop));
         auth.MapDelete("/desktop/update/manual-flag", () => Results.Ok());
         auth.MapGet("/desktop/token", () => Results.BadRequest(NoDesktop));
+        // Desktop accounts are made with the product's online service, which can't be had here.
+        auth.MapGet("/desktop/account/oauth/{provider}", () => Results.BadRequest(NoDesktop));
+        auth.MapPost("/desktop/account", () => Results.BadRequest(NoDesktop));
+        auth.MapPost("/desktop/account/{step}", () => Results.BadRequest(NoDesktop));
         auth.MapPost("/desktop/workspaces/connect", () => Json(new JsonObject { ["Success"] = false, ["WorkspaceID"] = null, ["ErrorMessage"] = NoDesktop }));
         auth.MapPost("/desktop/open/{what}", () => Results.BadRequest(NoDesktop));
         auth.MapPost("/desktop/select/{what}/{type}", () => Results.BadRequest(NoDesktop));

@@ -133,6 +133,7 @@ public static partial class Endpoints
         });
         var uid = (string)node["UID"];
         lock (S.Gate) S.Files[uid] = f;
+        Happened("files/uploaded");
         S.Link(uid, me.UID, "UploadedBy", "Uploaded");
         if (where == "space") lock (S.Gate) ((JsonArray)(S.Spaces[target]["Content"] ??= new JsonArray())).Add(uid);
         if (where == "group") S.Link(uid, target, "SharedWith", "HasFile");

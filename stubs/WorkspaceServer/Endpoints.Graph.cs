@@ -181,6 +181,7 @@ public static partial class Endpoints
     /// <summary>Tells every open page that a node changed (EntityUpdate, about the node).</summary>
     static void NodeChanged(string uid, string kind)
     {
+        Happened("nodes/changed");
         var n = S.Node(uid);
         Socket.Send("EntityUpdate", new JsonObject { ["EType"] = "Node", ["UID"] = uid, ["Type"] = n == null ? null : (string)n["Type"], ["Change"] = kind }, about: uid);
     }

@@ -92,7 +92,8 @@ public static partial class Endpoints
         open.MapGet("/graph/ready", () => Text("true"));
         // The page carries no build hash to compare, so the front end is always the current one.
         open.MapGet("/re2/hash", (HttpContext ctx) => Text("Not changed"));
-        auth.MapGet("/graph/insight-status", () => Json(new JsonObject { ["Code"] = "updated", ["Value"] = "" }));
+        // The page asks for this on a timer, signed in or not, and does not handle a refusal: it is open.
+        open.MapGet("/graph/insight-status", () => Json(new JsonObject { ["Code"] = "updated", ["Value"] = "" }));
         // No relay to other servers runs here: the relay ends at once, as its progress message says.
         auth.MapPost("/graph/relay", (HttpContext ctx) => { Socket.Send("RelayProgress", "done", Me(ctx).UID); return Results.Ok(); });
         open.MapGet("/graph/logo", (HttpContext ctx) =>

@@ -53,6 +53,20 @@ public static partial class Endpoints
         // Custom code endpoints are code the workspace's admins write on the server; none are defined here.
         auth.MapPost("/endpoints/{**path}", (string path) => Results.NotFound($"No endpoint named {path} is defined on this stand-in server."));
 
+        // Vector (AI) search is off unless an admin turns it on; no index for it is built here either way.
+        auth.MapGet("/ai-search/settings", () => { lock (S.Gate) return Json(new JsonObject { ["Enabled"] = (bool?)S.Settings["AISearchEnabled"] ?? false }); });
+        admin.MapPost("/ai-search/settings", async (HttpContext ctx) => { var b = await Body(ctx); lock (S.Gate) S.Settings["AISearchEnabled"] = (bool?)b?["Enabled"] ?? false; return Results.Ok(); });
+        // Counts of server events ("files/uploaded", "search/queries", "nodes/changed") per time bucket since a time.
+        auth.MapGet("/maintenance/event-counter/{**key}", (string key, long? since, int? buckets) =>
+        {
+            long from = since ?? DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeMilliseconds(), to = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            int n = Math.Clamp(buckets ?? 100, 1, 1000);
+            var width = Math.Max(1, (to - from) / n);
+            List<long> times;
+            lock (EventLog) times = EventLog.TryGetValue(key ?? "", out var l) ? l.ToList() : new();
+            return Json(new JsonArray(Enumerable.Range(0, n).Select(i => (JsonNode)new JsonArray(from + i * width, times.Count(t => t >= from + i * width && t < from + (i + 1) * width))).ToArray()));
+        });
+
         auth.MapGet("/graph/encrypted", () => Json(false));
         // The notices of the outside packages this server uses: none beyond the .NET runtime.
         auth.MapGet("/graph/licenses", () => Json(new JsonArray()));
@@ -226,6 +240,13 @@ public static partial class Endpoints
             ["UID"] = uid, ["DisplayName"] = (string)f["FolderName"] ?? (string)f["Name"], ["FolderType"] = null, ["HasSubfolders"] = subs.Count > 0,
             ["ToRoot"] = Strs(toRoot), ["Subfolders"] = deep ? new JsonArray(subs.Select(x => (JsonNode)FolderOut(x, true)).ToArray()) : null
         };
+    }
+
+    static readonly Dictionary<string, List<long>> EventLog = new();
+
+    internal static void Happened(string key)
+    {
+        lock (EventLog) (EventLog.TryGetValue(key, out var l) ? l : EventLog[key] = new()).Add(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
     }
 
     static void Count(string key, int by)

@@ -76,6 +76,7 @@ public static partial class Endpoints
     {
         var watch = Stopwatch.StartNew();
         var (hits, words, query) = Filter(me, req, space, true);
+        Happened("search/queries");
         var sort = (string)req["SortMode"] ?? "Relevance";
         hits = sort == "ByCreationTimeOldestFirst" ? hits.OrderBy(h => (string)h.Node["Timestamp"]).ToList()
              : NewestFirst.Contains(sort) || words.Length == 0 ? hits.OrderByDescending(h => (string)h.Node["Timestamp"]).ToList()

@@ -59,13 +59,33 @@ app.MapGet("/", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.
 app.MapGet("/index.html", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
 app.MapGet("/h5.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/H5/h5.js")));
 app.MapGet("/tesserae.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/tesserae.css")));
+// Other style sheets and scripts of the stand-ins the page asks for by name (e.g. /Emoji.css).
+app.MapGet("/{name:regex(^[[\\w.-]]+\\.(css|js)$)}", (HttpContext ctx, string name) =>
+{
+    var file = new[] { "src/wwwroot", "stubs/Tesserae", "stubs/H5" }.Select(d => Path.Combine(repo, d, name)).FirstOrDefault(File.Exists);
+    return file != null ? SendFile(ctx, file) : Results.NotFound();
+});
+app.MapGet("/Emoji.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/Emoji.css")));
 // Looked up per request, so a front end built (or npm packages installed) after start are served too.
 void ServeTree(string prefix, string dir) => app.MapGet(prefix + "/{**path}", (HttpContext ctx, string path) =>
 {
     var file = Path.GetFullPath(Path.Combine(dir, path ?? ""));
     return file.StartsWith(dir + Path.DirectorySeparatorChar) ? SendFile(ctx, file) : Results.NotFound();
 });
-ServeTree("/_framework", Path.Combine(Resolve(builder.Configuration["FrontEndBuild"] ?? "../../src/bin/Debug/net10.0/wwwroot"), "_framework"));
+var frontEnd = Resolve(builder.Configuration["FrontEndBuild"] ?? "../../src/bin/Debug/net10.0/wwwroot");
+// A debug build leaves some _framework files (e.g. from packages) where its static web assets manifest says.
+app.MapGet("/_framework/{**path}", (HttpContext ctx, string path) =>
+{
+    var file = Path.GetFullPath(Path.Combine(frontEnd, "_framework", path ?? ""));
+    if (file.StartsWith(frontEnd + Path.DirectorySeparatorChar) && File.Exists(file)) return SendFile(ctx, file);
+    var manifest = Directory.Exists(Path.GetDirectoryName(frontEnd)) ? Directory.GetFiles(Path.GetDirectoryName(frontEnd)!, "*.staticwebassets.runtime.json").FirstOrDefault() : null;
+    if (manifest == null) return Results.NotFound();
+    var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(manifest));
+    var at = json?["Root"];
+    foreach (var part in ("_framework/" + path).Split('/')) at = at?["Children"]?[part];
+    var asset = at?["Asset"];
+    return asset == null ? Results.NotFound() : SendFile(ctx, Path.Combine((string)json["ContentRoots"]![(int)asset["ContentRootIndex"]!]!, (string)asset["SubPath"]!));
+});
 ServeTree("/node_modules", Path.Combine(repo, "node_modules"));
 ServeDir("", wwwroot);
 
