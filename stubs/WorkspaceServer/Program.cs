@@ -65,7 +65,8 @@ app.MapGet("/{name:regex(^[[\\w.-]]+\\.(css|js)$)}", (HttpContext ctx, string na
     var file = new[] { "src/wwwroot", "stubs/Tesserae", "stubs/H5" }.Select(d => Path.Combine(repo, d, name)).FirstOrDefault(File.Exists);
     return file != null ? SendFile(ctx, file) : Results.NotFound();
 });
-app.MapGet("/Emoji.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/Emoji.css")));
+// The pdf viewer points the pdf.js worker at ./pdf.worker.mjs.
+app.MapGet("/pdf.worker.mjs", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "node_modules/pdfjs-dist/build/pdf.worker.min.mjs")));
 // Looked up per request, so a front end built (or npm packages installed) after start are served too.
 void ServeTree(string prefix, string dir) => app.MapGet(prefix + "/{**path}", (HttpContext ctx, string path) =>
 {
