@@ -620,6 +620,7 @@ namespace Mosaik
                     }
                 }
 
+                AutoDiscoverViews();
                 AutoDiscoverRoutesDefinedUsingInterface();
                 DefaultRouting.Define();
                 onload?.Invoke();

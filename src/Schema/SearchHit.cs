@@ -9,5 +9,7 @@ namespace Mosaik.Schema
         public TextAndUID[] Highlights { get; set; }
         /// <summary>Set on the client when the server found this node by vector search.</summary>
         public bool FromVectorSearch { get; set; }
+        /// <summary>Sent with calendar event hits.</summary>
+        public Tesserae.ReadOnlyArray<CalendarEventAttendee> Attendees { get; set; }
     }
 }

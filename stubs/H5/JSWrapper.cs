@@ -82,6 +82,8 @@ namespace H5
 
             var w = (JSWrapper)Activator.CreateInstance(make, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null);
             w._js = js;
+            // The runtime may hand back a proxy whose finalizer is already queued (its wrapper was collected); keep it usable.
+            GC.SuppressFinalize(js);
             if (existing == null) Interop.SetWrapper(js, new WeakReference<JSWrapper>(w));
             return w;
         }

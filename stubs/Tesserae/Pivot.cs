@@ -45,8 +45,14 @@ namespace Tesserae
             _tabs.Add(tab);
             _titles.appendChild(tab.TitleElement);
             UpdateTitlesVisibility();
-            if (_selected == null) Select(id);
             return this;
+        }
+
+        // With no tab chosen yet, the first one shows when the pivot is first drawn (after its handlers are attached).
+        public override HTMLElement Render()
+        {
+            if (_selected == null && _tabs.Count > 0) Select(_tabs[0].Id);
+            return InnerElement;
         }
 
         public Pivot HideIfSingle() { _hideIfSingle = true; UpdateTitlesVisibility(); return this; }

@@ -99,7 +99,8 @@ public static partial class Endpoints
         var pageHits = hits.Skip((page - 1) * pageSize).Take(pageSize).Select(h => (JsonNode)new JsonObject
         {
             ["Node"] = Out(h.Node), ["Score"] = h.Score, ["Pinned"] = me.Pins.Contains((string)h.Node["UID"]),
-            ["Highlights"] = Highlights(h.Node, words), ["FromVectorSearch"] = false
+            ["Highlights"] = Highlights(h.Node, words), ["FromVectorSearch"] = false,
+            ["Attendees"] = (string)h.Node["Type"] == "_CalendarEvent" ? (h.Node["Attendees"] ?? new JsonArray()).DeepClone() : null
         }).ToArray();
         var perType = new JsonObject();
         foreach (var g in hits.GroupBy(h => (string)h.Node["Type"])) perType[g.Key] = g.Count();
@@ -107,9 +108,23 @@ public static partial class Endpoints
         {
             ["Results"] = new JsonArray(pageHits), ["Count"] = hits.Count.ToString(), ["ProCount"] = "0",
             ["Stats"] = new JsonObject { ["TotalCount"] = hits.Count, ["CountPerType"] = perType, ["ElapsedMilliseconds"] = watch.Elapsed.TotalMilliseconds },
-            ["Request"] = req.DeepClone(), ["Highlight"] = query, ["QueryCache"] = cacheId, ["SearchQueryUID"] = queryNode,
+            ["Request"] = Parsed(req), ["Highlight"] = words.Length == 0 ? null : "(" + string.Join("|", words.Select(System.Text.RegularExpressions.Regex.Escape)) + ")", ["QueryCache"] = cacheId, ["SearchQueryUID"] = queryNode,
             ["Incomplete"] = false, ["StillIndexing"] = false
         };
+    }
+
+    /// <summary>The request as the server read it: its query split into plain text tokens.</summary>
+    static JsonObject Parsed(JsonObject req)
+    {
+        var r = req.DeepClone().AsObject();
+        var q = (r["Query"] as JsonObject) ?? new JsonObject { ["Value"] = "" };
+        if (q["Tokens"] is not JsonArray)
+            q["Tokens"] = new JsonArray(((string)q["Value"] ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => (JsonNode)new JsonObject
+            {
+                ["Text"] = w.Trim('"'), ["Ignore"] = false, ["IsPartial"] = false, ["IsQuoted"] = w.StartsWith('"'), ["ParsedAs"] = "Text"
+            }).ToArray());
+        r["Query"] = q;
+        return r;
     }
 
     /// <summary>The counts of node types (and of the values of each value facet asked for) among the hits, leaving that facet's own filter out.</summary>

@@ -23,7 +23,10 @@ namespace Mosaik.Helpers.JS.ForceGraph.Graph2D
 
         public ForceGraph2D(HTMLElement container)
         {
-            _graph = Script.Write<JSObject>("(function(el){ try { return new ForceGraph(el); } catch (e) { return ForceGraph()(el); } })({0})", container);
+            // The canvas follows the container's size (the library alone sizes it to the window).
+            _graph = Script.Write<JSObject>(@"(function(el){ let g; try { g = new ForceGraph(el); } catch (e) { g = ForceGraph()(el); }
+                new ResizeObserver(() => { if (el.clientWidth > 0 && el.clientHeight > 0) g.width(el.clientWidth).height(el.clientHeight); }).observe(el);
+                return g; })({0})", container);
         }
 
         private ForceGraph2D<TNode, TLink> Call(string method, params object[] args)

@@ -1,0 +1,24 @@
+import { test } from 'node:test';
+import assert from 'node:assert/strict';
+import { start, signIn } from './helpers.mjs';
+
+test('spaces: the seeded spaces are listed, and opening one shows its content', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await page.goto(app.url);
+    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
+    await signIn(page, 'admin', 'admin-password');
+    await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+
+    await page.goto(app.url + '#/spaces');
+    await page.getByText('Everything on Northwind').first().waitFor({ timeout: 30000 });
+    await page.getByText('Project Atlas').first().click();
+    await page.getByText('meeting-notes.txt').first().waitFor({ timeout: 30000 });
+    assert.match(page.url(), /#\/spaces\/space\?uid=Sp4c3Pr0j3ctAtl4s0001a/);
+    assert.ok(await page.getByText('README.md').count() > 0);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
