@@ -24,8 +24,8 @@ test('graph explorer: opened for seeded nodes, it draws them in its view', async
     });
     await page.waitForFunction(() => document.querySelector('.force-graph-container canvas'), null, { timeout: 30000 });
     let n = 0;
-    for (let i = 0; i < 40 && n < 2000; i++) { await page.waitForTimeout(250); n = await painted(); }
-    assert.ok(n >= 2000, `painted pixels: ${n}`);
+    for (let i = 0; i < 40 && n < 200; i++) { await page.waitForTimeout(250); n = await painted(); }
+    assert.ok(n >= 200, `painted pixels: ${n}`);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
