@@ -27,26 +27,15 @@ namespace Mosaik.Helpers
         public static Task Load(string global, string src, bool isModule = false)
         {
             if (Script.Write<bool>("typeof globalThis[{0}] !== 'undefined'", global)) return Task.CompletedTask;
+            if (!isModule) return Tesserae.Require.LoadScriptAsync(src);
             lock (_loading)
             {
                 if (_loading.TryGetValue(src, out var pending) && !pending.IsFaulted) return pending;
                 var tcs = new TaskCompletionSource<bool>();
                 Action onLoad = () => tcs.TrySetResult(true);
                 Action<string> onError = e => tcs.TrySetException(new Exception("Failed to load " + src + ": " + e));
-                if (isModule)
-                {
-                    // An ES module build has no global of its own: its exports become the global.
-                    Script.Write("import(new URL({1}, document.baseURI).href).then(m => { globalThis[{0}] = m; {2}(); }, e => {3}(String(e)))", global, src, onLoad, onError);
-                }
-                else
-                {
-                    Script.Write(@"(function(src, ok, fail) {
-                        const s = document.createElement('script');
-                        s.src = src; s.async = true;
-                        s.onload = () => ok(); s.onerror = () => fail('network error');
-                        document.head.appendChild(s);
-                    })({0}, {1}, {2})", src, onLoad, onError);
-                }
+                // An ES module build has no global of its own: its exports become the global.
+                Script.Write("import(new URL({1}, document.baseURI).href).then(m => { globalThis[{0}] = m; {2}(); }, e => {3}(String(e)))", global, src, onLoad, onError);
                 _loading[src] = tcs.Task;
                 return tcs.Task;
             }
