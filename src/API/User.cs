@@ -34,7 +34,7 @@ namespace Mosaik.API
         /// <summary>A long-lived token with which the desktop app connects to this workspace.</summary>
         public static Task<string> GetDesktopRefreshToken(string serverURL) => REQ.New("users", "desktop-refresh-token").WithParameter("server", serverURL).GetAsync<string>();
 
-        public static Task SetPreferedLanguage(Language language) => REQ.New("users", "language").WithParameter("language", language.ToString()).PostAsync();
+        public static Task SetPreferedLanguage(Language language) => REQ.New("users", "language").WithParameter("language", Tesserae.Languages.EnumToCode(language)).PostAsync();
 
         public static Task UpdateUser(UID128 uid, UserData data) => REQ.New("users", "user", uid).WithBody(data).PutAsync();
         public static Task DeleteUser(UID128 uid) => REQ.New("users", "user", uid).DeleteAsync();

@@ -92,9 +92,12 @@ public static partial class Endpoints
             var u = AddUser(name, Str(b, "FirstName"), Str(b, "LastName"), Str(b, "Email") ?? "", null, (b?["Roles"] as JsonArray)?.Any(r => (string)r == "Admin") == true);
             return Json(u.UID);
         });
-        admin.MapPut("/users/user/{uid}", async (HttpContext ctx, string uid) =>
+        // A user may change or delete their own account; others' accounts need an admin.
+        auth.MapPut("/users/user/{uid}", async (HttpContext ctx, string uid) =>
         {
             var b = await Body(ctx);
+            var me = Me(ctx);
+            if (!me.IsAdmin && uid != me.UID) return Results.StatusCode(403);
             lock (S.Gate)
             {
                 if (!S.Users.TryGetValue(uid, out var u)) return Results.NotFound();
@@ -102,15 +105,15 @@ public static partial class Endpoints
                 u.FirstName = Str(b, "FirstName") ?? u.FirstName;
                 u.LastName = Str(b, "LastName") ?? u.LastName;
                 u.Email = Str(b, "Email") ?? u.Email;
-                if (b?["Roles"] is JsonArray roles) u.IsAdmin = roles.Any(r => (string)r == "Admin");
+                if (me.IsAdmin && b?["Roles"] is JsonArray roles) u.IsAdmin = roles.Any(r => (string)r == "Admin");
                 var n = S.Nodes[u.UID];
                 n["UserName"] = u.UserName; n["FullName"] = $"{u.FirstName} {u.LastName}"; n["Email"] = u.Email;
             }
             return Results.Ok();
         });
-        admin.MapDelete("/users/user/{uid}", (HttpContext ctx, string uid) =>
+        auth.MapDelete("/users/user/{uid}", (HttpContext ctx, string uid) =>
         {
-            if (uid == Me(ctx).UID) return Results.BadRequest("You can't delete yourself.");
+            if (!Me(ctx).IsAdmin && uid != Me(ctx).UID) return Results.StatusCode(403);
             lock (S.Gate) if (!S.Users.Remove(uid)) return Results.NotFound();
             S.DeleteNode(uid);
             return Results.Ok();

@@ -59,12 +59,7 @@ app.MapGet("/", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.
 app.MapGet("/index.html", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
 app.MapGet("/h5.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/H5/h5.js")));
 app.MapGet("/tesserae.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/tesserae.css")));
-// Other style sheets and scripts of the stand-ins the page asks for by name (e.g. /Emoji.css).
-app.MapGet("/{name:regex(^[[\\w.-]]+\\.(css|js)$)}", (HttpContext ctx, string name) =>
-{
-    var file = new[] { "src/wwwroot", "stubs/Tesserae", "stubs/H5" }.Select(d => Path.Combine(repo, d, name)).FirstOrDefault(File.Exists);
-    return file != null ? SendFile(ctx, file) : Results.NotFound();
-});
+app.MapGet("/Emoji.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/Emoji.css")));
 // The pdf viewer points the pdf.js worker at ./pdf.worker.mjs.
 app.MapGet("/pdf.worker.mjs", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "node_modules/pdfjs-dist/build/pdf.worker.min.mjs")));
 // Looked up per request, so a front end built (or npm packages installed) after start are served too.
