@@ -1,6 +1,6 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('calendar: the week of the seeded events shows them', async () => {
   const app = await start();
@@ -8,10 +8,7 @@ test('calendar: the week of the seeded events shows them', async () => {
   try {
     // The seeded events are on 17 and 18 Dec 2026: the browser's clock is set to that week.
     await page.clock.setFixedTime(new Date('2026-12-16T09:00:00Z'));
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'admin', 'admin-password');
-    await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+    await openSignedIn(app, 'admin', 'admin-password');
 
     await page.goto(app.url + '#/calendar');
     const event = page.locator('.fc-event', { hasText: 'Atlas kick-off' });

@@ -1,15 +1,12 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('AI chat: a message sent from the chat view gets the server\'s reply', async () => {
   const app = await start();
   const { page } = app;
   try {
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'admin', 'admin-password');
-    await page.locator('.tss-sidebar').first().waitFor({ timeout: 30000 });
+    await openSignedIn(app, 'admin', 'admin-password');
     await page.evaluate(() => { location.hash = '#/chat-ai'; });
     const box = page.getByPlaceholder('Type your message here');
     await box.fill('What is Project Atlas?');

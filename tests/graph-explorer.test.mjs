@@ -1,15 +1,12 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('graph explorer: opened for seeded nodes, it draws them in its view', async () => {
   const app = await start();
   const { page } = app;
   try {
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'admin', 'admin-password');
-    await page.locator('.tss-sidebar').first().waitFor({ timeout: 30000 });
+    await openSignedIn(app, 'admin', 'admin-password');
     await page.evaluate(() => { location.hash = '#/graph?uids=C0ntJ4n3D0e00000000001;0rgN0rthw1ndTr4d3rs001'; });
     // Painted pixels inside the visible part of the graph's canvas.
     const painted = () => page.evaluate(() => {

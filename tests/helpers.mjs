@@ -43,3 +43,11 @@ export async function signIn(page, user, password) {
   await page.locator('.signin-password input, input.signin-password').first().fill(password);
   await page.getByText('Sign In', { exact: true }).first().click();
 }
+
+// Opens the page, signs in from the sign-in screen and waits for the home view.
+export async function openSignedIn(app, user, password) {
+  await app.page.goto(app.url);
+  await app.page.locator('.signin-email').first().waitFor({ timeout: 60000 });
+  await signIn(app.page, user, password);
+  await app.page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+}

@@ -1,15 +1,12 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('node view: opening a seeded markdown file shows its renderer with the file name and the rendered content', async () => {
   const app = await start();
   const { page } = app;
   try {
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'user', 'user-password');
-    await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+    await openSignedIn(app, 'user', 'user-password');
     await page.goto(app.url + '#/node/F1l3R34dm3Md0000000001');
     await page.locator('.node-card-header-title', { hasText: 'README.md' }).first().waitFor({ timeout: 30000 });
     await page.locator('h1', { hasText: 'Project Atlas' }).first().waitFor({ timeout: 30000 });

@@ -1,17 +1,15 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('search: a query typed in the home search box lists the matching seeded nodes', async () => {
   const app = await start();
   const { page } = app;
   try {
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'user', 'user-password');
+    await openSignedIn(app, 'user', 'user-password');
     const box = page.locator('input[placeholder="Type a filter or search..."]').first();
     await box.waitFor({ timeout: 30000 });
-    // The route is drawn twice at start; type once the first copy has gone.
+    // Home is drawn twice at start, and a replaced page stays in the DOM for a moment: type once it has gone.
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1);
     await box.fill('parser');
     await box.press('Enter');

@@ -1,15 +1,12 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('settings: the account page saves a changed name, and signing out returns to sign-in for good', async () => {
   const app = await start();
   const { page } = app;
   try {
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'user', 'user-password');
-    await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+    await openSignedIn(app, 'user', 'user-password');
 
     await page.locator('.tss-sidebar-command:has(.fi-rr-settings)').click();
     await page.getByText('Account', { exact: true }).first().click();

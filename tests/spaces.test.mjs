@@ -1,15 +1,12 @@
 import { test } from 'node:test';
 import assert from 'node:assert/strict';
-import { start, signIn } from './helpers.mjs';
+import { start, openSignedIn } from './helpers.mjs';
 
 test('spaces: the seeded spaces are listed, and opening one shows its content', async () => {
   const app = await start();
   const { page } = app;
   try {
-    await page.goto(app.url);
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'admin', 'admin-password');
-    await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+    await openSignedIn(app, 'admin', 'admin-password');
 
     await page.goto(app.url + '#/spaces');
     await page.getByText('Everything on Northwind').first().waitFor({ timeout: 30000 });

@@ -24,6 +24,7 @@ namespace Mosaik.API
         /// <summary>The value of the field `labelField` of the node (its label), cached per node and field unless useCache is false.</summary>
         public static Task<string> GetNodeLabelAsync(UID128 uid, string labelField, bool useCache = true)
         {
+            if (UID128.IsNull(uid)) return Task.FromResult<string>(null);
             var key = (uid, labelField ?? "");
             if (useCache && _knownLabels.TryGetValue(uid, out var known)) return Task.FromResult(known);
             if (useCache && _labels.TryGetValue(key, out var cached) && !cached.IsFaulted) return cached;
@@ -35,6 +36,7 @@ namespace Mosaik.API
         /// <summary>Calls onResult with the label once known; failures are logged and onResult is not called.</summary>
         public static void GetNodeLabel(UID128 uid, string labelField, Action<string> onResult, bool useCache = true, bool fallbackToCustomLabel = true)
         {
+            if (UID128.IsNull(uid)) return;
             if (fallbackToCustomLabel && _customLabels.TryGetValue(uid, out var custom)) { onResult(custom); return; }
             GetNodeLabelAsync(uid, labelField, useCache).ContinueWith(t =>
             {

@@ -13,7 +13,15 @@ namespace Mosaik.Helpers
         public static string Get(Node node, string labelField)
         {
             if (node is null) return null;
-            var label = string.IsNullOrEmpty(labelField) ? null : node.GetString(labelField);
+            // The label field may list fall-backs ("A|B"); a part may name a field inside an object field ("Metadata.Name").
+            string label = null;
+            foreach (var field in (labelField ?? "").Split('|'))
+            {
+                var dot = field.IndexOf('.');
+                var obj = dot < 0 ? null : node.GetString(field.Substring(0, dot));
+                label = dot < 0 ? node.GetString(field) : obj != null && obj.StartsWith("{") ? Newtonsoft.Json.Linq.JObject.Parse(obj).SelectToken(field.Substring(dot + 1))?.ToString() : null;
+                if (!string.IsNullOrWhiteSpace(label)) break;
+            }
             if (string.IsNullOrWhiteSpace(label)) label = DisplayNameGetter?.Invoke(node.Type) ?? node.Type;
             return label;
         }

@@ -16,42 +16,42 @@ namespace Mosaik.Helpers
         }
 
         [External]
-        private sealed class PdfDocument
+        private sealed class PdfDocument : JSWrapper
         {
             [External]
-            public sealed class PdfDocumentZoom
+            public sealed class PdfDocumentZoom : JSWrapper
             {
                 [Name("fitToPage")]
-                public extern void FitToPage();
+                public void FitToPage() => Call("fitToPage");
                 [Name("fitToPageWidth")]
-                public extern void FitToPageWidth();
+                public void FitToPageWidth() => Call("fitToPageWidth");
                 [Name("fitToPageHeight")]
-                public extern void FitToPageHeight();
+                public void FitToPageHeight() => Call("fitToPageHeight");
                 [Name("factor")]
-                public extern void Factor(float multiplier);
+                public void Factor(float multiplier) => Call("factor", multiplier);
             }
 
-            public extern PdfDocumentZoom Zoom { [Name("zoom")] get; }
+            public PdfDocumentZoom Zoom { [Name("zoom")] get => Get<PdfDocumentZoom>("zoom"); }
             [Name("goToPage")]
-            public extern void GoToPage(int pageNumber);
+            public void GoToPage(int pageNumber) => Call("goToPage", pageNumber);
             [Name("search")]
-            public extern void Search(string[] searchFor, FindOptions type, bool entireWord);
+            public void Search(string[] searchFor, FindOptions type, bool entireWord) => Call("search", searchFor, type.ToString(), entireWord);
             [Name("getOutline")]
-            public extern void GetOutline(Action<Tesserae.ReadOnlyArray<OutlineItem>> onReady);
+            public void GetOutline(Action<Tesserae.ReadOnlyArray<OutlineItem>> onReady) => Call("getOutline", onReady);
             [Name("destroy")]
-            public extern void Destroy();
+            public void Destroy() => Call("destroy");
         }
 
         [External]
-        public sealed class OutlineItem
+        public sealed class OutlineItem : JSWrapper
         {
-            public extern bool Bold { [Name("bool")] get; }
-            public extern bool Italic { [Name("italic")] get; }
-            public extern string Title { [Name("title")] get; }
-            public extern Tesserae.ReadOnlyArray<byte> Color { [Name("color")] get; }
-            public extern Tesserae.ReadOnlyArray<OutlineItem> Items { [Name("items")] get; }
+            public bool Bold { [Name("bool")] get => Get<bool>("bool"); }
+            public bool Italic { [Name("italic")] get => Get<bool>("italic"); }
+            public string Title { [Name("title")] get => Get<string>("title"); }
+            public Tesserae.ReadOnlyArray<byte> Color { [Name("color")] get => Get<Tesserae.ReadOnlyArray<byte>>("color"); }
+            public Tesserae.ReadOnlyArray<OutlineItem> Items { [Name("items")] get => Get<Tesserae.ReadOnlyArray<OutlineItem>>("items"); }
             [Name("jumpTo")]
-            public extern void JumpTo();
+            public void JumpTo() => Call("jumpTo");
         }
 
         private delegate PdfDocument LoadDocument(string url, int rangeChunkSize, HTMLElement container, Action readyForInteraction, PageChanged pageChanged, SearchResultCountChanged searchResultCountChanged, Action<float> progressCallback, Action<object> errorCallback);

@@ -563,7 +563,7 @@ public partial class SearchBoxComponent : IComponent
 				}
 			}
 
-			if (snapshot.FirstOrDefault(a => a.Node.UID == AddSpaceUID) != null)
+			if (snapshot.FirstOrDefault(a => a.Node?.UID == AddSpaceUID) != null)
 			{
 				var component = (Button) Button("")
 					.Clip()
