@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('node view: opening a seeded markdown file shows its renderer with the file name and the rendered content', async () => {
+test('node view: a seeded markdown file shows its name and rendered content; a PDF is drawn and searchable', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -11,6 +11,13 @@ test('node view: opening a seeded markdown file shows its renderer with the file
     await page.locator('.node-card-header-title', { hasText: 'README.md' }).first().waitFor({ timeout: 30000 });
     await page.locator('h1', { hasText: 'Project Atlas' }).first().waitFor({ timeout: 30000 });
     assert.ok(await page.getByText('A small project shared with Northwind Traders.').first().isVisible());
+
+    // A PDF goes through the page's pdf.js viewer: its text is drawn, and finding in it counts matches.
+    await page.goto(app.url + '#/node/F1l3R3p0rtPdf00000001a');
+    await page.locator('.pdfViewer .textLayer', { hasText: 'Northwind revenue' }).first().waitFor({ timeout: 30000 });
+    await page.locator('input[placeholder="Find in document..."]').fill('revenue');
+    await page.keyboard.press('Enter');
+    await page.getByText('1 match', { exact: true }).waitFor({ timeout: 10000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -54,6 +54,7 @@ public static partial class Endpoints
             foreach (var k in EventFields.Where(k => k != "UID")) if (ev.ContainsKey(k)) fields[k] = ev[k]?.DeepClone();
             fields["CalendarUID"] = calendar;
             fields["Source"] = (string)cal["Source"];
+            SearchTimes(fields);
             var uid = (string)S.AddNode("_CalendarEvent", fields)["UID"];
             S.Link(uid, calendar, "InCalendar", "HasEvent");
             LinkAttendees(uid);
@@ -67,6 +68,7 @@ public static partial class Endpoints
             lock (S.Gate)
             {
                 foreach (var k in EventFields.Where(k => k is not ("UID" or "CalendarUID"))) if (ev.ContainsKey(k)) e[k] = ev[k]?.DeepClone();
+                SearchTimes(e);
                 e["Timestamp"] = Store.Now();
             }
             LinkAttendees(uid);
@@ -140,6 +142,13 @@ public static partial class Endpoints
             copy["EndUtc"] = day.Add(length).ToString("o");
             yield return copy;
         }
+    }
+
+    /// <summary>The search card reads an event's times from Start / End: the same instants as StartUtc / EndUtc.</summary>
+    static void SearchTimes(JsonObject e)
+    {
+        e["Start"] = e["StartUtc"]?.DeepClone();
+        e["End"] = e["EndUtc"]?.DeepClone();
     }
 
     static JsonObject EventOut(JsonObject e)

@@ -16,7 +16,7 @@ public static partial class Endpoints
         auth.MapGet("/contacts/from-email", (string email) =>
             S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], email?.Trim(), StringComparison.OrdinalIgnoreCase)) is { } c ? Json((string)c["UID"]) : Results.NotFound());
 
-        // Messages of a channel in time order, around the given one.
+        // A message with the messages of its channel around it, in time order.
         auth.MapGet("/chat-messages/{uid}/context", (string uid, int? previous, int? next) =>
         {
             if (S.Node(uid) is not { } m) return Results.NotFound();
@@ -25,6 +25,7 @@ public static partial class Endpoints
             int i = all.IndexOf(m);
             return Json(new JsonObject
             {
+                ["Message"] = Out(m),
                 ["PreviousMessages"] = Arr(all.Take(Math.Max(0, i)).TakeLast(previous ?? 5)),
                 ["NextMessages"] = Arr(all.Skip(i + 1).Take(next ?? 5))
             });

@@ -15,8 +15,8 @@ public static partial class Endpoints
             var b = await Body(ctx);
             if (string.IsNullOrWhiteSpace(Str(b, "Name"))) return Results.BadRequest("A team needs a name.");
             var uid = (string)S.AddNode("_AccessGroup", new JsonObject { ["Name"] = Str(b, "Name"), ["Description"] = Str(b, "Description") ?? "" })["UID"];
-            S.Link(uid, Me(ctx).UID, "HasMember", "MemberOf");
-            S.Link(uid, Me(ctx).UID, "HasAdmin", "AdminOf");
+            S.Link(uid, Me(ctx).UID, "_HasMember", "MemberOf");
+            S.Link(uid, Me(ctx).UID, "_HasAdmin", "AdminOf");
             return Json(uid);
         });
         auth.MapPut("/groups/{uid}", async (HttpContext ctx, string uid) =>
@@ -25,19 +25,19 @@ public static partial class Endpoints
             return ManageGroup(ctx, uid, g => { g["Name"] = Str(b, "Name") ?? (string)g["Name"]; g["Description"] = Str(b, "Description") ?? (string)g["Description"]; }, true);
         });
         auth.MapDelete("/groups/{uid}", (HttpContext ctx, string uid) => ManageGroup(ctx, uid, g => S.DeleteNode(uid), false));
-        auth.MapGet("/groups/{uid}/members/count", (string uid) => Json(S.Neighbors(uid, new[] { "_User" }, new[] { "HasMember" }).Count));
-        auth.MapGet("/groups/{uid}/admins", (string uid) => Json(new JsonArray(S.Neighbors(uid, new[] { "_User" }, new[] { "HasAdmin" })
+        auth.MapGet("/groups/{uid}/members/count", (string uid) => Json(S.Neighbors(uid, new[] { "_User" }, new[] { "_HasMember" }).Count));
+        auth.MapGet("/groups/{uid}/admins", (string uid) => Json(new JsonArray(S.Neighbors(uid, new[] { "_User" }, new[] { "_HasAdmin" })
             .Select(u => (JsonNode)new JsonObject { ["UID"] = (string)u["UID"], ["UserName"] = (string)u["UserName"], ["FullName"] = (string)u["FullName"], ["Email"] = (string)u["Email"] }).ToArray())));
         auth.MapGet("/groups/{uid}/photo", () => Results.Bytes(Placeholder.Png, "image/png"));
         auth.MapPost("/groups/{uid}/members", async (HttpContext ctx, string uid) =>
         {
             var users = Uids(await Body(ctx)).Where(u => S.Users.ContainsKey(u)).ToList();
-            return ManageGroup(ctx, uid, g => { foreach (var u in users) { S.Link(uid, u, "HasMember", "MemberOf"); S.Unlink(uid, u, "RequestedBy", "RequestedToJoin"); } }, false);
+            return ManageGroup(ctx, uid, g => { foreach (var u in users) { S.Link(uid, u, "_HasMember", "MemberOf"); S.Unlink(uid, u, "RequestedBy", "RequestedToJoin"); } }, false);
         });
         auth.MapDelete("/groups/{uid}/members/{user}", (HttpContext ctx, string uid, string user) => ManageGroup(ctx, uid, g => S.Unlink(uid, user), false));
         auth.MapPost("/groups/{uid}/admins/{user}", (HttpContext ctx, string uid, string user) =>
-            ManageGroup(ctx, uid, g => { S.Link(uid, user, "HasMember", "MemberOf"); S.Link(uid, user, "HasAdmin", "AdminOf"); }, false));
-        auth.MapDelete("/groups/{uid}/admins/{user}", (HttpContext ctx, string uid, string user) => ManageGroup(ctx, uid, g => S.Unlink(uid, user, "HasAdmin", "AdminOf"), false));
+            ManageGroup(ctx, uid, g => { S.Link(uid, user, "_HasMember", "MemberOf"); S.Link(uid, user, "_HasAdmin", "AdminOf"); }, false));
+        auth.MapDelete("/groups/{uid}/admins/{user}", (HttpContext ctx, string uid, string user) => ManageGroup(ctx, uid, g => S.Unlink(uid, user, "_HasAdmin", "AdminOf"), false));
         // Requests to join wait for a team admin.
         auth.MapPost("/groups/{uid}/join-requests", (HttpContext ctx, string uid) =>
         {
@@ -90,7 +90,7 @@ public static partial class Endpoints
     static IResult ManageGroup(HttpContext ctx, string uid, Action<JsonObject> change, bool answerUID)
     {
         if (S.Node(uid) is not { } g || (string)g["Type"] != "_AccessGroup") return Results.NotFound();
-        if (!Me(ctx).IsAdmin && !S.EdgesOf(uid, new[] { "HasAdmin" }).Any(e => e.To == Me(ctx).UID)) return Results.StatusCode(403);
+        if (!Me(ctx).IsAdmin && !S.EdgesOf(uid, new[] { "_HasAdmin" }).Any(e => e.To == Me(ctx).UID)) return Results.StatusCode(403);
         lock (S.Gate) change(g);
         return answerUID ? Json(uid) : Results.Ok();
     }

@@ -102,7 +102,7 @@ public static partial class Endpoints
                 : Results.NotFound());
         open.MapGet("/metadata/company/{domain}/logo", () => Results.Bytes(Placeholder.Png, "image/png"));
 
-        // Folders are _Folder nodes; subfolders hang off HasSubfolder edges.
+        // Folders are _Folder nodes; a file or subfolder points to its folder by a _ParentFolder edge (the folder back by HasFile / HasSubfolder).
         auth.MapGet("/folders/{uid}/subfolders", (string uid) => S.Node(uid) is { } f && (string)f["Type"] == "_Folder" ? Json(new JsonArray(Subfolders(uid).Select(x => (JsonNode)FolderOut(x, false)).ToArray())) : Results.NotFound());
         auth.MapGet("/folders/{uid}/tree", (string uid) => S.Node(uid) is { } f && (string)f["Type"] == "_Folder" ? Json(new JsonObject { ["Folder"] = FolderOut(f, true) }) : Results.NotFound());
         auth.MapGet("/folders/{uid}/path", (string uid, string root) =>
@@ -111,7 +111,7 @@ public static partial class Endpoints
             var path = new List<JsonObject> { f };
             for (var at = f; at != null && (string)at["UID"] != root && path.Count < 64;)
             {
-                at = S.Neighbors((string)at["UID"], new[] { "_Folder" }, new[] { "SubfolderOf" }).FirstOrDefault();
+                at = ParentFolder((string)at["UID"]);
                 if (at != null) path.Insert(0, at);
             }
             return Json(new JsonArray(path.Select(x => (JsonNode)FolderOut(x, false)).ToArray()));
@@ -226,14 +226,42 @@ public static partial class Endpoints
         });
     }
 
-    static List<JsonObject> Subfolders(string uid) => S.Neighbors(uid, new[] { "_Folder" }, new[] { "HasSubfolder" }).OrderBy(Store.Label).ToList();
+    static List<JsonObject> Subfolders(string uid) => FolderChildren(uid).Where(n => (string)n["Type"] == "_Folder").OrderBy(Store.Label).ToList();
+
+    /// <summary>The folder a file or folder is in: the end of its _ParentFolder edge.</summary>
+    static JsonObject ParentFolder(string uid) => S.Neighbors(uid, new[] { "_Folder" }, new[] { "_ParentFolder" }).FirstOrDefault();
+
+    /// <summary>What a folder holds directly: the nodes whose _ParentFolder edge ends at it, and those it reaches by HasFile / HasSubfolder.</summary>
+    static List<JsonObject> FolderChildren(string uid)
+    {
+        lock (S.Gate)
+            return S.Edges.Where(e => e.To == uid && e.Type == "_ParentFolder").Select(e => e.From)
+                .Concat(S.Edges.Where(e => e.From == uid && e.Type is "HasFile" or "HasSubfolder").Select(e => e.To))
+                .Distinct().Select(u => S.Nodes.GetValueOrDefault(u)).Where(n => n != null).ToList();
+    }
+
+    /// <summary>The UIDs a folder holds, with recursive also those its subfolders hold, all the way down.</summary>
+    static HashSet<string> FolderContent(string uid, bool recursive)
+    {
+        var found = new HashSet<string>();
+        var seen = new HashSet<string> { uid };
+        var queue = new Queue<string>(new[] { uid });
+        while (queue.Count > 0)
+            foreach (var n in FolderChildren(queue.Dequeue()))
+            {
+                var child = (string)n["UID"];
+                found.Add(child);
+                if (recursive && (string)n["Type"] == "_Folder" && seen.Add(child)) queue.Enqueue(child);
+            }
+        return found;
+    }
 
     static JsonObject FolderOut(JsonObject f, bool deep)
     {
         var uid = (string)f["UID"];
         var subs = Subfolders(uid);
         var toRoot = new List<string>();
-        for (var at = S.Neighbors(uid, new[] { "_Folder" }, new[] { "SubfolderOf" }).FirstOrDefault(); at != null && toRoot.Count < 64; at = S.Neighbors((string)at["UID"], new[] { "_Folder" }, new[] { "SubfolderOf" }).FirstOrDefault())
+        for (var at = ParentFolder(uid); at != null && toRoot.Count < 64; at = ParentFolder((string)at["UID"]))
             toRoot.Add((string)at["UID"]);
         return new JsonObject
         {

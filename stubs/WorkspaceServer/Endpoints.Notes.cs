@@ -12,7 +12,8 @@ public static partial class Endpoints
             var me = Me(ctx);
             var uid = (string)S.AddNode("_Note", new JsonObject { ["Title"] = "", ["HTML"] = "", ["Text"] = "", ["Icon"] = "", ["Owner"] = me.UID })["UID"];
             S.Link(me.UID, uid, "HasNote", "NoteOf");
-            if (!string.IsNullOrEmpty(relatedTo) && S.Node(relatedTo) != null) S.Link(uid, relatedTo, "RelatedTo", "HasNote");
+            // The client reads what a note is about by the note's _NoteOf edges, and a file's notes by its _HasNote edges.
+            if (!string.IsNullOrEmpty(relatedTo) && S.Node(relatedTo) != null) S.Link(uid, relatedTo, "_NoteOf", "_HasNote");
             NodeChanged(uid, "Add");
             return Json(uid);
         });

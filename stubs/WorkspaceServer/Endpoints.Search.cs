@@ -11,7 +11,7 @@ public static partial class Endpoints
 
     static void MapSearch(RouteGroupBuilder auth)
     {
-        // POST search[/space[/{uid}] | /abbreviations ...][/facets]: the hits, or with /facets the counts per facet value.
+        // POST search[/space[/{uid}] | /folders/{uid}/is-recursive/{bool}/content/{bool} | /abbreviations ...][/facets]: the hits, or with /facets the counts per facet value.
         Delegate search = async (HttpContext ctx, string rest, int? page, int? pageSize) =>
         {
             var request = await Body(ctx);
@@ -24,7 +24,19 @@ public static partial class Endpoints
             string space = parts.Count >= 2 && parts[0] == "space" ? parts[1] : null;
             if (parts.Count > 0 && parts[0] == "abbreviations") req["TypesFacet"] = new JsonArray("_Abbreviation");
             if (space != null && Visible(ctx, space, null) == null) return Results.NotFound("No such space.");
-            return Json(facets ? Facets(Me(ctx), req, space) : RunSearch(Me(ctx), req, space, Math.Max(1, page ?? 1), Math.Clamp(pageSize ?? 20, 1, 500)));
+            // folders/{uid}/is-recursive/{bool}/content/{bool}: with content true the files in the folder, else its subfolders;
+            // recursive takes in what the subfolders hold, all the way down.
+            HashSet<string> scope = null;
+            if (parts.Count >= 2 && parts[0] == "folders")
+            {
+                if (S.Node(parts[1]) is not { } folder || (string)folder["Type"] != "_Folder") return Results.NotFound("No such folder.");
+                string Flag(string name) { int i = parts.IndexOf(name); return i >= 0 && i + 1 < parts.Count ? parts[i + 1] : null; }
+                bool recursive = string.Equals(Flag("is-recursive"), "true", StringComparison.OrdinalIgnoreCase);
+                bool content = !string.Equals(Flag("content"), "false", StringComparison.OrdinalIgnoreCase);
+                lock (S.Gate)
+                    scope = FolderContent(parts[1], recursive).Where(u => S.Nodes.TryGetValue(u, out var n) && ((string)n["Type"] == "_Folder") != content).ToHashSet();
+            }
+            return Json(facets ? Facets(Me(ctx), req, space, scope) : RunSearch(Me(ctx), req, space, Math.Max(1, page ?? 1), Math.Clamp(pageSize ?? 20, 1, 500), scope));
         };
         auth.MapPost("/search", search);
         auth.MapPost("/search/{**rest}", search);
@@ -72,10 +84,10 @@ public static partial class Endpoints
     static readonly string[] NewestFirst = { "MostRecentFirst", "Newest", "NewestAdded", "NewestCreated", "Date", "Modified", "ByCreationTimeNewestFirst", "Descending" };
 
     /// <summary>Filters the nodes the user may see by the request's words and facets, ranks and pages them.</summary>
-    static JsonObject RunSearch(User me, JsonObject req, string space, int page, int pageSize)
+    static JsonObject RunSearch(User me, JsonObject req, string space, int page, int pageSize, HashSet<string> scope = null)
     {
         var watch = Stopwatch.StartNew();
-        var (hits, words, query) = Filter(me, req, space, true);
+        var (hits, words, query) = Filter(me, req, space, true, scope);
         Happened("search/queries");
         var sort = (string)req["SortMode"] ?? "Relevance";
         hits = sort == "ByCreationTimeOldestFirst" ? hits.OrderBy(h => (string)h.Node["Timestamp"]).ToList()
@@ -128,7 +140,7 @@ public static partial class Endpoints
     }
 
     /// <summary>The counts of node types (and of the values of each value facet asked for) among the hits, leaving that facet's own filter out.</summary>
-    static JsonObject Facets(User me, JsonObject req, string space)
+    static JsonObject Facets(User me, JsonObject req, string space, HashSet<string> scope = null)
     {
         var watch = Stopwatch.StartNew();
         var groups = new JsonObject();
@@ -136,20 +148,20 @@ public static partial class Endpoints
         var noTypes = req.DeepClone().AsObject();
         noTypes["TypesFacet"] = new JsonArray();
         var chosen = Uids(req["TypesFacet"]).ToHashSet();
-        var (typeHits, _, _) = Filter(me, noTypes, space, false);
+        var (typeHits, _, _) = Filter(me, noTypes, space, false, scope);
         groups["Type"] = Group(typeHits.GroupBy(h => (string)h.Node["Type"]).Select(g => (g.Key, g.Count())), chosen);
         if (chosen.Count > 0) active["Type"] = Group(chosen.Select(t => (t, typeHits.Count(h => (string)h.Node["Type"] == t))), chosen);
         foreach (var (key, values) in req["ValueFacets"] as JsonObject ?? new JsonObject())
         {
             var without = req.DeepClone().AsObject();
             without["ValueFacets"]!.AsObject().Remove(key);
-            var (hits, _, _) = Filter(me, without, space, false);
+            var (hits, _, _) = Filter(me, without, space, false, scope);
             var field = key.Contains('.') ? key[(key.LastIndexOf('.') + 1)..] : key;
             var picked = (values as JsonArray ?? new JsonArray()).Select(v => (string)v?["Value"]).ToHashSet();
             groups[key] = Group(hits.Select(h => h.Node[field]?.ToString()).Where(v => !string.IsNullOrEmpty(v)).GroupBy(v => v).Select(g => (g.Key, g.Count())), picked);
             if (picked.Count > 0) active[key] = Group(picked.Select(p => (p, hits.Count(h => h.Node[field]?.ToString() == p))), picked);
         }
-        var (all, _, _) = Filter(me, req, space, false);
+        var (all, _, _) = Filter(me, req, space, false, scope);
         var perType = new JsonObject();
         foreach (var g in all.GroupBy(h => (string)h.Node["Type"])) perType[g.Key] = g.Count();
         return new JsonObject
@@ -165,7 +177,7 @@ public static partial class Endpoints
             .Select(v => (JsonNode)new JsonObject { ["Value"] = v.Value, ["Count"] = v.Count, ["Active"] = active.Contains(v.Value) }).ToArray())
     };
 
-    static (List<(JsonObject Node, float Score)> Hits, string[] Words, string Query) Filter(User me, JsonObject req, string space, bool _)
+    static (List<(JsonObject Node, float Score)> Hits, string[] Words, string Query) Filter(User me, JsonObject req, string space, bool _, HashSet<string> scope = null)
     {
         string query = (string)req["Query"]?["Value"] ?? "";
         var words = query.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => w.Trim('"', '*')).Where(w => w.Length > 0).ToArray();
@@ -180,6 +192,7 @@ public static partial class Endpoints
             IEnumerable<JsonObject> pool = S.Nodes.Values.Where(n => !me.Hidden.Contains((string)n["UID"]))
                 .Where(n => Mine(n, me) && ((string)n["Type"] != "_SearchQuery" || types.Contains("_SearchQuery")));
             if (!string.IsNullOrEmpty(space)) pool = SpaceContent(space).Select(S.Node).Where(n => n != null);
+            if (scope != null) pool = pool.Where(n => scope.Contains((string)n["UID"]));
             if (req["TargetQuery"] is JsonObject tq) target = target.Count > 0 ? target.Intersect(S.Walk(tq)).ToList() : S.Walk(tq).DefaultIfEmpty("-").ToList();
             if (req["ExcludeQuery"] is JsonObject xq) exclude.UnionWith(S.Walk(xq));
             if (target.Count > 0) pool = pool.Where(n => target.Contains((string)n["UID"]));
