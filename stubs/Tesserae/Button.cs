@@ -84,7 +84,7 @@ namespace Tesserae
             _iconEl?.remove();
             _iconEl = null;
             if (string.IsNullOrWhiteSpace(icon)) return this;
-            _iconEl = TssDom.El("i", "tss-btn-icon " + icon);
+            _iconEl = TssDom.El("i", "tss-btn-icon " + UIconsExtensions.WithIconClasses(icon));
             if (!string.IsNullOrEmpty(color)) _iconEl.style.color = color;
             _iconAfterText = afterText;
             if (afterText) InnerElement.appendChild(_iconEl);

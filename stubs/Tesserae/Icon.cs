@@ -30,7 +30,7 @@ namespace Tesserae
         public Icon SetIcon(string icon, string color = null)
         {
             if (!string.IsNullOrEmpty(_iconClass)) foreach (var c in _iconClass.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)) InnerElement.classList.remove(c);
-            _iconClass = icon ?? "";
+            _iconClass = UIconsExtensions.WithIconClasses(icon) ?? "";
             foreach (var c in _iconClass.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)) InnerElement.classList.add(c);
             if (color != null) Color = color;
             return this;

@@ -42,7 +42,7 @@ namespace Tesserae
         public SearchBox SetText(string text) { Text = text; return this; }
         public SearchBox SetPlaceholder(string text) { Placeholder = text; return this; }
         public SearchBox SearchAsYouType() { _searchAsYouType = true; return this; }
-        public SearchBox SetIcon(string icon) { _icon.className = "tss-searchbox-icon " + icon; return this; }
+        public SearchBox SetIcon(string icon) { _icon.className = "tss-searchbox-icon " + UIconsExtensions.WithIconClasses(icon); return this; }
         public SearchBox SetIcon(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) => SetIcon(icon.ToClassName(weight));
         public SearchBox NoIcon() { _icon.style.display = "none"; return this; }
         public SearchBox Underlined() { _container.classList.add("tss-searchbox-underlined"); return this; }

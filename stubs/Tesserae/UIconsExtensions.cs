@@ -1,5 +1,6 @@
 // Stand-in for the Tesserae UI library: the CSS class of an interface icon, e.g. "fi fi-rr-angle-left".
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Tesserae
@@ -63,5 +64,10 @@ namespace Tesserae
             if (Synonyms.TryGetValue(kebab, out var other)) kebab = other;
             return $"fi fi-{prefix}-{kebab}";
         }
+
+        // In class lists built as $"{UIcons.X} more-classes" the icon stands as its enum name (the
+        // toolchain wrote an icon's class there); such a name becomes the icon's class.
+        public static string WithIconClasses(string classes) => classes == null ? null : string.Join(" ",
+            classes.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Select(c => char.IsUpper(c[0]) && System.Enum.TryParse<UIcons>(c, out var icon) ? icon.ToClassName() : c));
     }
 }
