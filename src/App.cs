@@ -146,6 +146,7 @@ namespace Mosaik
         {
             Tesserae.Toast.DefaultPosition = Toast.Position.TopCenter;
             Helpers.Labels.DisplayNameGetter = NodeRenderer.GetDisplayName;
+            CommandManager.Initialize();
 
             // Server URL lookup order: a value already set, then a global MSKURL, then the current
             // page address. When MSKURL exists but is only whitespace, the URL stays empty.

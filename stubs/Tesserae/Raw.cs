@@ -7,8 +7,10 @@ namespace Tesserae
     {
         private HTMLElement _content;
 
+        // An element already on the page (e.g. from OnRendered) stays where it is: the component is that element.
         public Raw(HTMLElement content = null)
         {
+            if (content?.parentElement != null) { InnerElement = content; return; }
             InnerElement = TssDom.Div("tss-raw");
             Content(content);
         }
