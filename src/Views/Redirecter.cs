@@ -21,5 +21,6 @@ public sealed class Redirecter
 
 		// Replace rather than push, so going back skips this redirect entry.
 		Router.Replace($"#/node/{uid}");
+		Router.ForceMatchCurrent();
 	}
 }

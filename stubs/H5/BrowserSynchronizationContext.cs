@@ -6,12 +6,17 @@ using System.Threading;
 
 namespace H5
 {
-    internal sealed class BrowserSynchronizationContext : SynchronizationContext
+    public sealed class BrowserSynchronizationContext : SynchronizationContext
     {
         private static readonly BrowserSynchronizationContext Instance = new BrowserSynchronizationContext();
 
         [ModuleInitializer]
         internal static void Install() => SetSynchronizationContext(Instance);
+
+        // The runtime's thread pool clears the context after each job it runs on the page's one
+        // thread: code entered from the page (callbacks, routes) sets it again, so that an async
+        // void handler's exception is logged instead of ending the runtime.
+        public static void EnsureCurrent() { if (Current != Instance) SetSynchronizationContext(Instance); }
 
         public override SynchronizationContext CreateCopy() => this;
 

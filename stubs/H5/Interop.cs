@@ -219,6 +219,7 @@ namespace H5
 
         private static object CallDelegate(Delegate d, JSObject info)
         {
+            BrowserSynchronizationContext.EnsureCurrent();
             ParameterInfo[] ps;
             lock (_params) if (!_params.TryGetValue(d.Method, out ps)) _params[d.Method] = ps = d.Method.GetParameters();
             // A closed static delegate's Method has one extra first parameter.

@@ -55,9 +55,19 @@ namespace Tesserae
             _debounceTimer = window.setTimeout(_ => { _debounceTimer = -1; Build(); }, _debounceMs);
         }
 
+        // A change of an observed value rebuilds once the code that made it has run to its end, so
+        // that several changes in a row (clear, refill, set a flag) give one build of the last state.
+        private bool _refreshQueued;
+        private void RefreshSoon()
+        {
+            if (_refreshQueued) return;
+            _refreshQueued = true;
+            window.setTimeout(_ => { _refreshQueued = false; Refresh(); }, 0);
+        }
+
         internal void Observe<T>(IObservable<T> observable)
         {
-            ObservableEvent.ValueChanged<T> onChange = _ => Refresh();
+            ObservableEvent.ValueChanged<T> onChange = _ => RefreshSoon();
             _observed.Add((() => observable.ObserveFutureChanges(onChange), () => observable.StopObserving(onChange)));
         }
 

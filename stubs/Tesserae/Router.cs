@@ -109,6 +109,7 @@ namespace Tesserae
 
         private static void Match(string url)
         {
+            H5.BrowserSynchronizationContext.EnsureCurrent();
             foreach (var transform in _transforms) url = transform(url) ?? url;
 
             var previous = _currentUrl;
