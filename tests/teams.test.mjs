@@ -1,0 +1,20 @@
+import { test } from 'node:test';
+import assert from 'node:assert/strict';
+import { start, openSignedIn } from './helpers.mjs';
+
+test('teams: with no team yet the hub offers the new-team form, and a created team opens with its admin', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.goto(app.url + '#/teams');
+    await page.locator('input[placeholder="Give your team a name"]').fill('Atlas crew', { timeout: 30000 });
+    await page.getByText('Create', { exact: true }).click();
+    await page.getByText('Team Admins').waitFor({ timeout: 30000 });
+    assert.ok(await page.getByText('Ada Admin').count() > 0);
+    assert.ok(await page.getByText('Atlas crew').count() > 0);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
