@@ -11,5 +11,7 @@ namespace Mosaik.Schema
         public bool FromVectorSearch { get; set; }
         /// <summary>Sent with calendar event hits.</summary>
         public Tesserae.ReadOnlyArray<CalendarEventAttendee> Attendees { get; set; }
+        /// <summary>Sent with organization hits.</summary>
+        public OrganizationData OrganizationData { get; set; }
     }
 }

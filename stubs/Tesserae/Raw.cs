@@ -20,6 +20,8 @@ namespace Tesserae
             _content = content;
             TssDom.ClearChildren(InnerElement);
             if (content != null) InnerElement.appendChild(content);
+            // The wrapper of a full-height element is full height too, so the element's 100% means its place's.
+            if (content?.style.height == "100%") InnerElement.style.height = "100%";
             return this;
         }
 

@@ -1,23 +1,28 @@
-// Stand-in for the Tesserae UI library: a vertical page of sections under an optional title.
+// Stand-in for the Tesserae UI library: a vertical page of titles and sections, in the order they are added.
 using static H5.Core.dom;
 
 namespace Tesserae
 {
     public class SectionStack : ComponentBase<SectionStack, HTMLElement>
     {
-        private readonly HTMLElement _title;
         private readonly HTMLElement _sections;
 
         public SectionStack()
         {
             InnerElement = TssDom.Div("tss-sectionstack");
-            _title = TssDom.Div("tss-sectionstack-title");
             _sections = TssDom.Div("tss-sectionstack-sections");
-            InnerElement.appendChild(_title);
             InnerElement.appendChild(_sections);
         }
 
-        public SectionStack Title(IComponent title) { TssDom.SetChildren(_title, title?.Render()); return this; }
+        // A title heads the sections added after it; Clear removes titles and sections alike.
+        public SectionStack Title(IComponent title)
+        {
+            if (title == null) return this;
+            var holder = TssDom.Div("tss-sectionstack-title");
+            holder.appendChild(title.Render());
+            _sections.appendChild(holder);
+            return this;
+        }
 
         public void AddAnimated(IComponent content, bool grow = false, bool customPadding = false) => Add(content, grow, customPadding);
 

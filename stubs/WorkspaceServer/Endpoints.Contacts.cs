@@ -103,7 +103,19 @@ public static partial class Endpoints
 
     static List<JsonObject> Popular(string type) =>
         S.OfType(type).OrderByDescending(n => S.EdgesOf((string)n["UID"]).Count).ThenBy(Store.Label).Take(20)
-         .Select(n => { var o = Out(n); o["Sources"] = new JsonArray((string)n["Source"] ?? "Manual"); return o; }).ToList();
+         .Select(n => type == "_Organization" ? OrganizationData(n) : WithSources(n)).ToList();
+
+    static JsonObject WithSources(JsonObject n) { var o = Out(n); o["Sources"] = new JsonArray((string)n["Source"] ?? "Manual"); return o; }
+
+    // An organization with its members (the contacts it is _OrganizationOf), as the contact lists show it.
+    static JsonObject OrganizationData(JsonObject n)
+    {
+        var o = WithSources(n);
+        var members = S.Neighbors((string)n["UID"], new[] { "_Contact" }, new[] { "_OrganizationOf" });
+        o["TopMembers"] = new JsonArray(members.Take(5).Select(m => (JsonNode)(string)m["UID"]).ToArray());
+        o["MembersCount"] = members.Count;
+        return o;
+    }
 
     static List<JsonObject> CommentsOf(string uid) => S.Neighbors(uid, new[] { "_Comment" }).OrderBy(c => (string)c["Timestamp"]).ToList();
 

@@ -112,7 +112,8 @@ public static partial class Endpoints
         {
             ["Node"] = Out(h.Node), ["Score"] = h.Score, ["Pinned"] = me.Pins.Contains((string)h.Node["UID"]),
             ["Highlights"] = Highlights(h.Node, words), ["FromVectorSearch"] = false,
-            ["Attendees"] = (string)h.Node["Type"] == "_CalendarEvent" ? (h.Node["Attendees"] ?? new JsonArray()).DeepClone() : null
+            ["Attendees"] = (string)h.Node["Type"] == "_CalendarEvent" ? (h.Node["Attendees"] ?? new JsonArray()).DeepClone() : null,
+            ["OrganizationData"] = (string)h.Node["Type"] == "_Organization" ? OrganizationData(h.Node) : null
         }).ToArray();
         var perType = new JsonObject();
         foreach (var g in hits.GroupBy(h => (string)h.Node["Type"])) perType[g.Key] = g.Count();
