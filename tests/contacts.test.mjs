@@ -2,14 +2,23 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('contacts: the people view lists the seeded contacts', async () => {
+test('contacts: the hub shows the seeded organizations and people, the people and organization views list them', async () => {
   const app = await start();
   const { page } = app;
   try {
     await openSignedIn(app, 'admin', 'admin-password');
+    const shown = page.locator('.app-content.is-shown');
+    // The hub shows as many cards as fit: with room for all, every seeded one is visible.
+    await page.evaluate(() => { location.hash = '#/contacts'; });
+    await shown.locator('.organization-card', { hasText: 'Northwind Traders' }).waitFor({ timeout: 30000 });
+    await shown.locator('.contact-card', { hasText: 'Jane Doe' }).waitFor({ timeout: 30000 });
+
     await page.evaluate(() => { location.hash = '#/contacts/people'; });
-    await page.locator('.contact-card', { hasText: 'Jane Doe' }).first().waitFor({ timeout: 30000 });
-    assert.equal(await page.locator('.contact-card', { hasText: 'Raj Patel' }).count(), 1);
+    await shown.locator('.contact-card', { hasText: 'Jane Doe' }).first().waitFor({ timeout: 30000 });
+    assert.equal(await shown.locator('.contact-card', { hasText: 'Raj Patel' }).count(), 1);
+
+    await page.evaluate(() => { location.hash = '#/contacts/organizations'; });
+    await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
