@@ -155,7 +155,8 @@ namespace Mosaik.Schema
             if (!TryGetToken(field, out var token)) return false;
             try
             {
-                value = token.ToObject<T>();
+                // As object, a field is what JS would hold: a plain value, dictionary or array.
+                value = typeof(T) == typeof(object) ? (T)ToPlain(token) : token.ToObject<T>();
                 return true;
             }
             catch (Exception e) when (e is JsonException || e is InvalidCastException || e is FormatException || e is ArgumentException)
