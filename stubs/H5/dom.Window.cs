@@ -126,8 +126,10 @@ namespace H5.Core
 
         public partial class JsConsole : JSWrapper
         {
-            public void log(params object[] args) => Call("log", args);
-            public void error(params object[] args) => Call("error", args);
+            // An exception shows with its stack, as the toolchain's exceptions (JS errors) did.
+            private static object[] Shown(object[] args) => System.Array.ConvertAll(args, a => a is System.Exception e ? e.ToString() : a);
+            public void log(params object[] args) => Call("log", Shown(args));
+            public void error(params object[] args) => Call("error", Shown(args));
             public void warn(params object[] args) => Call("warn", args);
             public void info(params object[] args) => Call("info", args);
             public void debug(params object[] args) => Call("debug", args);
