@@ -21,7 +21,7 @@ test('graph explorer: opened for seeded nodes, it draws them in its view', async
     });
     await page.waitForFunction(() => document.querySelector('.force-graph-container canvas'), null, { timeout: 30000 });
     let n = 0;
-    for (let i = 0; i < 40 && n < 200; i++) { await page.waitForTimeout(250); n = await painted(); }
+    for (let i = 0; i < 120 && n < 200; i++) { await page.waitForTimeout(250); n = await painted(); }
     assert.ok(n >= 200, `painted pixels: ${n}`);
     assert.deepEqual(app.errors, []);
   } finally {

@@ -11,6 +11,7 @@ namespace Mosaik.Schema
         public string[] FilterNodeTypes { get; set; }
         public string[] FilterEdgeTypes { get; set; }
         public int Skip { get; set; }
-        public int Limit { get; set; }
+        /// <summary>At most this many new neighbors; -1 (unset) for all.</summary>
+        public int Limit { get; set; } = -1;
     }
 }

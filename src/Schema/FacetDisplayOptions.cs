@@ -13,9 +13,10 @@ namespace Mosaik.Schema
         NoFacets,
         None,
         Nothing,
-        RenderFacets,
-        ShowFacets,
-        SingleSelect,
         WithFacets,
+        // The same option under the names that other search areas use.
+        RenderFacets = WithFacets,
+        ShowFacets = WithFacets,
+        SingleSelect,
     }
 }

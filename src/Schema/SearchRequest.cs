@@ -164,10 +164,12 @@ namespace Mosaik.Schema
         public SearchRequest SetRelatedFacet(string nodeType, IEnumerable<UID128> uids, bool? hideResultsFacet, bool? allowRanking = null)
             => SetRelatedFacet(nodeType, uids, false, hideResultsFacet ?? true);
 
+        /// <summary>Sets the values to keep (or, inverted, to leave out) for the key; the other kind already set stays.</summary>
         public SearchRequest SetValueFacet(string key, bool keepOtherTypes, bool invertedBehaviour, bool applyBefore, params string[] values)
         {
-            ValueFacets[key] = (values ?? new string[0]).Distinct()
-                .Select(v => new ValueFacet { Value = v, KeepOtherTypes = keepOtherTypes, InvertedBehaviour = invertedBehaviour, ApplyBefore = applyBefore })
+            var other = ValueFacets.TryGetValue(key, out var e) ? e.Where(x => x.InvertedBehaviour != invertedBehaviour) : new ValueFacet[0];
+            ValueFacets[key] = other.Concat((values ?? new string[0]).Distinct()
+                .Select(v => new ValueFacet { Value = v, KeepOtherTypes = keepOtherTypes, InvertedBehaviour = invertedBehaviour, ApplyBefore = applyBefore }))
                 .ToArray();
             return this;
         }

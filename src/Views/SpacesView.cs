@@ -295,7 +295,7 @@ public class SpacesView : IComponent
     public static IReadOnlyList<UserDefinedSpaceMetadata> GetCurrentUserSpaces()
     {
         // A snapshot copy, so callers can enumerate it while Spaces keeps changing.
-        return Spaces.Value.OfType<UserDefinedSpaceMetadata>().ToList();
+        return Spaces.Value.Values.OfType<UserDefinedSpaceMetadata>().ToList();
     }
 
     /// <summary>

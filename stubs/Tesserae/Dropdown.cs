@@ -221,7 +221,8 @@ namespace Tesserae
             internal HTMLElement RenderForButton() => SelectedContent != null ? SelectedContent.Render() : new TextBlock(SelectedText ?? "").Render();
 
             public Item Selected() => SelectedIf(true);
-            public Item SelectedIf(bool selected) { if (selected) SetSelectedSilently(true); return this; }
+            // Selecting tells the OnSelected handlers given so far (as choosing the item would).
+            public Item SelectedIf(bool selected) { if (selected && !_isSelected) { SetSelectedSilently(true); _onSelected?.Invoke(this); } return this; }
             public Item OnSelected(ComponentEventHandler<Item> onSelected) { _onSelected += onSelected; return this; }
             public Item OnSelected(Action onSelected) { _onSelected += _ => onSelected(); return this; }
             public Item SetData(object data) { Data = data; return this; }

@@ -97,7 +97,8 @@ public static partial class Endpoints
                         }
             return Json(new JsonObject { ["EdgeTypes"] = summary });
         });
-        // The neighbors of UIDs (only of the filter's node and edge types when given), and every edge among them and the visible nodes.
+        // The neighbors of UIDs of the filter's node and edge types (the filters list what may come: empty ones bring
+        // no new node), and every edge among them and the visible nodes.
         auth.MapPost("/nodes/expand", async (HttpContext ctx) =>
         {
             var b = await Body(ctx);
@@ -107,7 +108,7 @@ public static partial class Endpoints
             lock (S.Gate)
             {
                 var start = Uids(b?["UIDs"]);
-                var found = start.SelectMany(u => S.Neighbors(u, nodeTypes, edgeTypes)).Select(n => (string)n["UID"]).Distinct().Skip(skip);
+                var found = start.SelectMany(u => nodeTypes.Count == 0 || edgeTypes.Count == 0 ? new List<JsonObject>() : S.Neighbors(u, nodeTypes, edgeTypes)).Select(n => (string)n["UID"]).Distinct().Skip(skip);
                 if (limit >= 0) found = found.Take(limit);
                 var nodes = start.Concat(found).Distinct().ToList();
                 var shown = nodes.Concat(Uids(b?["VisibleUIDs"])).ToHashSet();
