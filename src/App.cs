@@ -605,6 +605,8 @@ namespace Mosaik
                 await UserStorage.InitializeAsync();
                 SidebarNav.WithCollapseStatePersist(UserStorage.Get, UserStorage.Set);
                 await RefreshUISettings(true, false, false);
+                // Renderers are registered before the spaces and favorites are drawn, which ask them for labels.
+                AutoDiscoverViews();
                 await SpacesView.LoadDataAsync();
 
                 // Admins check for notifications every 5 minutes, and everyone else every 15
@@ -621,7 +623,6 @@ namespace Mosaik
                     }
                 }
 
-                AutoDiscoverViews();
                 AutoDiscoverRoutesDefinedUsingInterface();
                 DefaultRouting.Define();
                 onload?.Invoke();

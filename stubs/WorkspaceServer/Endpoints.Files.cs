@@ -9,7 +9,8 @@ public static partial class Endpoints
     static void MapFiles(RouteGroupBuilder open, RouteGroupBuilder auth)
     {
         // Media elements and links can't send the bearer header, so content addresses are open here (the user is in the path).
-        open.MapGet("/files/file/{uid}", (string uid) => FileResult(uid, false));
+        // With a file token (Files.DownloadFile's link) it comes as a download.
+        open.MapGet("/files/file/{uid}", (HttpContext ctx, string uid, string? token) => FileResult(uid, token != null && Auth.UserOf(ctx, S) != null));
         // The stored rendering of a file: a PDF is its own, an email's is its HTML body.
         open.MapGet("/files/file/aspdf/{uid}", (string uid) => IsPdf(uid) ? FileResult(uid, false) : IsEmail(uid) ? Results.Text(ParseEmail(uid).Body, "text/html") : Results.NotFound());
         open.MapGet("/files/file/live-pdf-preview/{uid}", (string uid) => IsPdf(uid) ? FileResult(uid, false) : Results.NotFound());
