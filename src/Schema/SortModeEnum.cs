@@ -24,8 +24,6 @@ namespace Mosaik.Schema
         Modified,
         MostRecentFirst,
         Newest,
-        NewestAdded,
-        NewestCreated,
         Normal,
         NormalButSimilarityFirst,
         PROBABILITY,
@@ -33,10 +31,13 @@ namespace Mosaik.Schema
         RECENT_BASIC,
         Recent,
         Relevance,
-        Relevant,
         SortOrderEdge,
         SortQuery,
         Timestamp,
         Unsorted,
+        // The same orders under the names that EmbeddedSearchArea's sort menu uses.
+        NewestAdded = ByCreationTimeNewestFirst,
+        NewestCreated = ByCreationTimeNewestFirst,
+        Relevant = Normal,
     }
 }
