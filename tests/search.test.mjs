@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('search: a query typed in the home search box lists the matching seeded nodes', async () => {
+test('search: a query typed in the home search box lists the matching seeded nodes, and a filter from its suggestions narrows them', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -17,6 +17,18 @@ test('search: a query typed in the home search box lists the matching seeded nod
     for (const t of ['parser.py', 'README.md', 'meeting-notes.txt', 'Parser review'])
       await titles.filter({ hasText: t }).first().waitFor({ timeout: 30000 });
     assert.equal(await titles.filter({ hasText: 'atlas-logo.png' }).count(), 0);
+
+    // A filter picked from the box's suggestions narrows the search: Images keeps only the image.
+    await page.reload();
+    await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
+    await box.fill('images');
+    await page.locator('.search-box-results-container-parent').getByText('Images', { exact: true }).first().click({ timeout: 30000 });
+    await box.fill('atlas');
+    await box.press('Shift+Enter');
+    const shown = page.locator('.app-content.is-shown .rendered-search-result-title');
+    await shown.filter({ hasText: 'atlas-logo.png' }).waitFor({ timeout: 30000 });
+    await page.waitForTimeout(1000);
+    assert.deepEqual(await shown.allInnerTexts(), ['atlas-logo.png']);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
