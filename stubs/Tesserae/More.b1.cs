@@ -87,35 +87,6 @@ namespace Tesserae
     {
         /// <summary>Shows content next to the target; a click outside hides it only when hideOnClickOutside says so.</summary>
         public static void ShowFor(IComponent target, IComponent content, out Action hide, TooltipAnimation animation, TooltipPlacement placement, int delayShow, int delayHide, int maxWidth, bool arrow, string theme, bool allowHTML, Action onHidden, Func<bool> hideOnClickOutside)
-        {
-            var targetEl = target.Render();
-            var popup = TssDom.Div("tss-tippy" + (string.IsNullOrEmpty(theme) ? "" : " tss-tippy-" + theme));
-            popup.style.maxWidth = maxWidth > 0 ? TssDom.Px(maxWidth) : "";
-            popup.appendChild(content.Render());
-            document.body.appendChild(popup);
-            Position(targetEl, popup, placement);
-
-            bool hidden = false;
-            Action doHide = null;
-            Action<Event> outside = null;
-            doHide = () =>
-            {
-                if (hidden) return;
-                hidden = true;
-                _open.Remove(doHide);
-                document.removeEventListener("mousedown", outside);
-                popup.remove();
-                onHidden?.Invoke();
-            };
-            outside = e =>
-            {
-                var t = e.target as H5.Core.dom.Node;
-                if (t != null && (popup.contains(t) || targetEl.contains(t))) return;
-                if (hideOnClickOutside == null || hideOnClickOutside()) doHide();
-            };
-            window.setTimeout(_ => { if (!hidden) document.addEventListener("mousedown", outside); }, 1);
-            _open.Add(doHide);
-            hide = doHide;
-        }
+            => hide = Open(target.Render(), content.Render(), placement, maxWidth, theme, null, onHidden, hideOnClickOutside);
     }
 }

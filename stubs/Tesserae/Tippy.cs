@@ -54,6 +54,11 @@ namespace Tesserae
             => ShowFor(target.Render(), content.Render(), out hide, animation, placement, delayShow, delayHide, maxWidth, arrow, theme, true, onHiding, onHidden);
 
         public static void ShowFor(HTMLElement target, HTMLElement content, out Action hide, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, int maxWidth = 350, bool arrow = false, string theme = null, bool allowHTML = true, Action onHiding = null, Action onHidden = null)
+            => hide = Open(target, content, placement, maxWidth, theme, onHiding, onHidden, null);
+
+        // Shows content next to target and returns what hides it; a click outside both hides it
+        // unless hideOnClickOutside says no.
+        private static Action Open(HTMLElement target, HTMLElement content, TooltipPlacement placement, int maxWidth, string theme, Action onHiding, Action onHidden, Func<bool> hideOnClickOutside)
         {
             var popup = TssDom.Div("tss-tippy" + (string.IsNullOrEmpty(theme) ? "" : " tss-tippy-" + theme));
             popup.style.maxWidth = maxWidth > 0 ? TssDom.Px(maxWidth) : "";
@@ -78,11 +83,11 @@ namespace Tesserae
             {
                 var t = e.target as Node;
                 if (t != null && (popup.contains(t) || target.contains(t))) return;
-                doHide();
+                if (hideOnClickOutside == null || hideOnClickOutside()) doHide();
             };
             window.setTimeout(_ => { if (!hidden) document.addEventListener("mousedown", outside); }, 1);
             _open.Add(doHide);
-            hide = doHide;
+            return doHide;
         }
 
         public static void ShowFor(IComponent target, HTMLElement content, out Action hide, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, int maxWidth = 350, bool arrow = false, string theme = null, bool allowHTML = false, Action onHiding = null, Action onHidden = null)
