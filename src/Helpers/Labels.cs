@@ -18,8 +18,8 @@ namespace Mosaik.Helpers
             foreach (var field in (labelField ?? "").Split('|'))
             {
                 var dot = field.IndexOf('.');
-                var obj = dot < 0 ? null : node.GetString(field.Substring(0, dot));
-                label = dot < 0 ? node.GetString(field) : obj != null && obj.StartsWith("{") ? Newtonsoft.Json.Linq.JObject.Parse(obj).SelectToken(field.Substring(dot + 1))?.ToString() : null;
+                label = dot < 0 ? node.GetString(field)
+                    : node.UnsafeTryGetAs<Newtonsoft.Json.Linq.JObject>(field.Substring(0, dot), out var obj) ? obj.SelectToken(field.Substring(dot + 1))?.ToString() : null;
                 if (!string.IsNullOrWhiteSpace(label)) break;
             }
             if (string.IsNullOrWhiteSpace(label)) label = DisplayNameGetter?.Invoke(node.Type) ?? node.Type;

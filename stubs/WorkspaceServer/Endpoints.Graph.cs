@@ -108,7 +108,8 @@ public static partial class Endpoints
             lock (S.Gate)
             {
                 var start = Uids(b?["UIDs"]);
-                var found = start.SelectMany(u => nodeTypes.Count == 0 || edgeTypes.Count == 0 ? new List<JsonObject>() : S.Neighbors(u, nodeTypes, edgeTypes)).Select(n => (string)n["UID"]).Distinct().Skip(skip);
+                var found = (nodeTypes.Count == 0 || edgeTypes.Count == 0 ? Enumerable.Empty<JsonObject>() : start.SelectMany(u => S.Neighbors(u, nodeTypes, edgeTypes)))
+                    .Select(n => (string)n["UID"]).Distinct().Skip(skip);
                 if (limit >= 0) found = found.Take(limit);
                 var nodes = start.Concat(found).Distinct().ToList();
                 var shown = nodes.Concat(Uids(b?["VisibleUIDs"])).ToHashSet();

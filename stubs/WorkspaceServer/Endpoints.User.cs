@@ -113,7 +113,8 @@ public static partial class Endpoints
         });
         auth.MapDelete("/users/user/{uid}", (HttpContext ctx, string uid) =>
         {
-            if (!Me(ctx).IsAdmin && uid != Me(ctx).UID) return Results.StatusCode(403);
+            var me = Me(ctx);
+            if (!me.IsAdmin && uid != me.UID) return Results.StatusCode(403);
             lock (S.Gate) if (!S.Users.Remove(uid)) return Results.NotFound();
             S.DeleteNode(uid);
             return Results.Ok();
