@@ -11,8 +11,8 @@ test('teams: with no team yet the hub offers the new-team form, and a created te
     await page.locator('input[placeholder="Give your team a name"]').fill('Atlas crew', { timeout: 30000 });
     await page.getByText('Create', { exact: true }).click();
     await page.getByText('Team Admins').waitFor({ timeout: 30000 });
-    assert.ok(await page.getByText('Ada Admin').count() > 0);
-    assert.ok(await page.getByText('Atlas crew').count() > 0);
+    await page.getByText('Ada Admin').first().waitFor({ timeout: 30000 });
+    await page.getByText('Atlas crew').first().waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
