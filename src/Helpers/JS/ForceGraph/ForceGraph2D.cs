@@ -26,9 +26,9 @@ namespace Mosaik.Helpers.JS.ForceGraph.Graph2D
             // The canvas follows the container's size (the library alone sizes it to the window). The library's zoom
             // measures the canvas on the page, so the last fit asked for before the container has its size waits for it.
             _graph = Script.Write<JSObject>(@"(function(el){ let g; try { g = new ForceGraph(el); } catch (e) { g = ForceGraph()(el); }
-                const fit = g.zoomToFit; let pending = null;
-                g.zoomToFit = function() { if (el.clientWidth > 0 && el.clientHeight > 0) return fit.apply(g, arguments); pending = arguments; return g; };
-                new ResizeObserver(() => { if (el.clientWidth > 0 && el.clientHeight > 0) { g.width(el.clientWidth).height(el.clientHeight); if (pending) { fit.apply(g, pending); pending = null; } } }).observe(el);
+                const fit = g.zoomToFit, sized = () => el.clientWidth > 0 && el.clientHeight > 0; let pending = null;
+                g.zoomToFit = function() { if (sized()) return fit.apply(g, arguments); pending = arguments; return g; };
+                new ResizeObserver(() => { if (sized()) { g.width(el.clientWidth).height(el.clientHeight); if (pending) { fit.apply(g, pending); pending = null; } } }).observe(el);
                 return g; })({0})", container);
         }
 

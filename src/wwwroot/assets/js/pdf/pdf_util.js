@@ -36,7 +36,6 @@ window.pdf_util_LoadDocumentFunc = function (url, rangeChunkSize, container, rea
     goToPage: whenShown(n => { viewer.currentPageNumber = n; }),
     // type is one of First, Next, Previous, Again (PdfViewer.FindOptions).
     search: whenShown((searchFor, type, entireWord) => {
-      type = typeof type === 'number' ? ['First', 'Next', 'Previous', 'Again'][type] : type;
       query = (searchFor || []).join(' ');
       eventBus.dispatch('find', { source: null, type: type === 'First' ? '' : 'again', query, caseSensitive: false, entireWord: !!entireWord, highlightAll: true, findPrevious: type === 'Previous', matchDiacritics: false });
     }),
