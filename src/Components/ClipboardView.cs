@@ -98,8 +98,7 @@ public class ClipboardView : IComponent
                         }
 
                         var enableButton = UI.Button(T.t("Enable Clipboard History")).Class("btn-get-started").Primary();
-                        // After enabling succeeds, the hint is appended below the existing offer
-                        // rather than replacing it.
+                        // After enabling succeeds, the hint replaces the offer.
                         enableButton.OnClickSpinWhile(async () =>
                         {
                             // Runs inside the spinner, so the hint is added only once the setting

@@ -90,14 +90,16 @@ namespace Tesserae
             InnerElement.replaceChild(newComponent.Render(), o);
         }
 
+        // Sets the children: what the stack held before is replaced.
         public Stack Children(params IComponent[] children)
         {
+            Clear();
             foreach (var c in children) Add(c);
             return this;
         }
 
         public Stack Children(IEnumerable<IComponent> children) => Children(children.ToArray());
-        public Stack Children(IComponent first, IEnumerable<IComponent> rest) { Add(first); return Children(rest); }
+        public Stack Children(IComponent first, IEnumerable<IComponent> rest) => Children(new[] { first }.Concat(rest).ToArray());
 
         public Stack Horizontal() { StackOrientation = Orientation.Horizontal; return this; }
         public Stack Vertical() { StackOrientation = Orientation.Vertical; return this; }
