@@ -119,6 +119,14 @@ namespace Mosaik.Components
                 case ScheduledTaskType.NoAuth:
                 case ScheduledTaskType.NoSearch:
                 case ScheduledTaskType.CustomAuth:
+                // The types of ConnectedApps.PlaceholderTasks, which build a card for each.
+                case ScheduledTaskType.EmailArchive: case ScheduledTaskType.GoogleDrive: case ScheduledTaskType.ObsidianDataTask: case ScheduledTaskType.Notion: case ScheduledTaskType.Safari: case ScheduledTaskType.Dropbox:
+                case ScheduledTaskType.IMessages: case ScheduledTaskType.RssTask: case ScheduledTaskType.ServiceNow: case ScheduledTaskType.TeamsDataTask: case ScheduledTaskType.SlackDataTask: case ScheduledTaskType.OneDriveDataConnector:
+                case ScheduledTaskType.Gmail: case ScheduledTaskType.EvernoteDataTask: case ScheduledTaskType.Zendesk: case ScheduledTaskType.Airtable: case ScheduledTaskType.Trello: case ScheduledTaskType.LinearDataTask:
+                case ScheduledTaskType.GoogleCalendar: case ScheduledTaskType.AnythingLLMDesktopTask: case ScheduledTaskType.OutlookCalendar: case ScheduledTaskType.PerplexityCalendar: case ScheduledTaskType.GmailCalendar: case ScheduledTaskType.OneNote:
+                case ScheduledTaskType.Loom: case ScheduledTaskType.Asana: case ScheduledTaskType.GitLab: case ScheduledTaskType.Bitbucket: case ScheduledTaskType.Figma: case ScheduledTaskType.RoamResearch: case ScheduledTaskType.ClickUp: case ScheduledTaskType.Quip:
+                case ScheduledTaskType.DropboxPaper: case ScheduledTaskType.ClaudeDesktopTask: case ScheduledTaskType.ChatGPTDesktopTask: case ScheduledTaskType.OpenWebUITask: case ScheduledTaskType.Lamina: case ScheduledTaskType.Zoom: case ScheduledTaskType.TanaDesktopApp:
+                case ScheduledTaskType.LmStudioTask: case ScheduledTaskType.CherryStudio: case ScheduledTaskType.LocalLlamaTask: case ScheduledTaskType.Pipedrive: case ScheduledTaskType.Intercom: case ScheduledTaskType.Websecretary: case ScheduledTaskType.CoachingCenter: case ScheduledTaskType.Zotero:
                     break; //nothing
                 // Every enum value must appear above. A new ScheduledTaskType makes this
                 // constructor throw until it is listed.

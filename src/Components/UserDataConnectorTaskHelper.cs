@@ -393,6 +393,14 @@ namespace Mosaik.Components
                     new ConfigRssFeedModal().Show();
                     break;
                 default:
+                    // A card not connected yet (a placeholder) starts a new connection, as the
+                    // available apps list does.
+                    if (task.AuthState == AuthState.Disconnected)
+                    {
+                        ConnectedApps.TriggerConnectForTaskOfType(new UserDataConnectorTaskComponent(taskType.Value));
+                        break;
+                    }
+
                     // Checks run in a fixed order: simple-connect types without settings, then
                     // types with settings, then the OAuth fallback. HackerNewsTask is in both
                     // IsSimpleConnect and TaskHasSettings, so it skips this block and goes to the

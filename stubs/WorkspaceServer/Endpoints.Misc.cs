@@ -18,7 +18,7 @@ public static partial class Endpoints
                 {
                     ["ServerVersion"] = "stand-in", ["DaysSinceInstall"] = (int)(DateTimeOffset.UtcNow - (DateTimeOffset.TryParse((string)S.Settings["InstalledAt"], out var at) ? at : DateTimeOffset.UtcNow)).TotalDays,
                     ["UserGuideLink"] = "", ["UserContactUID"] = S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], me.Email, StringComparison.OrdinalIgnoreCase))?["UID"]?.ToString(),
-                    ["UserLanguage"] = (string)me.Preferences["Language"], ["Features"] = new JsonObject { ["FileContentExtraction"] = true },
+                    ["UserLanguage"] = (string)me.Preferences["Language"], ["Features"] = new JsonObject { ["FileContentExtraction"] = false },
                     ["EnableCalendar"] = true, ["EnableComments"] = true, ["EnableContacts"] = true, ["EnableGraph"] = true, ["EnableNotes"] = true, ["EnableObsolete"] = true,
                     ["EnableSharing"] = true, ["EnableTeams"] = true, ["EnableInbox"] = true, ["EnableApps"] = false, ["EnableClipboard"] = false, ["EnableGuestAccount"] = false,
                     ["HasChatAI"] = true, ["HasSchemas"] = true, ["HasVectorSearch"] = false, ["HasMessages"] = S.OfType("_Message").Count > 0, ["HasTickets"] = S.OfType("_Ticket").Count > 0,
@@ -117,13 +117,14 @@ public static partial class Endpoints
             return Json(new JsonArray(path.Select(x => (JsonNode)FolderOut(x, false)).ToArray()));
         });
 
-        // Data connectors, scheduled tasks, outside sign-ins and model indexes need services that don't run here.
+        // Data connectors, scheduled tasks, outside sign-ins and model indexes need services that don't run here;
+        // a run of a seeded task has nothing new to bring in.
         const string NoConnectors = "Connecting outside data sources is not available on this stand-in server.";
         auth.MapGet("/datasources/can-connect-more", () => Json(false));
         auth.MapPost("/datasources/connect/{type}", () => Results.BadRequest(NoConnectors));
         auth.MapDelete("/datasources/connect/{type}", () => Results.NotFound());
         auth.MapDelete("/datasources/tasks/{uid}", () => Results.NotFound());
-        auth.MapPost("/datasources/tasks/{uid}/run", () => Results.NotFound());
+        auth.MapPost("/datasources/tasks/{uid}/run", (string uid) => S.Tasks.ContainsKey(uid) ? Results.Ok() : Results.NotFound());
         auth.MapPut("/datasources/tasks/{uid}/settings", () => Results.NotFound());
         auth.MapPost("/datasources/tasks", () => Results.BadRequest(NoConnectors));
         auth.MapPost("/datasources/pst/refresh", () => Results.Ok());
@@ -135,7 +136,7 @@ public static partial class Endpoints
         auth.MapGet("/scheduling/tasks/{uid}/settings", () => Results.NotFound());
         auth.MapGet("/scheduling/types/{type}/settings", () => Json(new JsonObject { ["Settings"] = new JsonArray() }));
         auth.MapPost("/scheduling/tasks", () => Results.BadRequest(NoConnectors));
-        auth.MapPost("/scheduling/tasks/{uid}/run", () => Results.NotFound());
+        auth.MapPost("/scheduling/tasks/{uid}/run", (string uid) => S.Tasks.ContainsKey(uid) ? Results.Ok() : Results.NotFound());
         auth.MapGet("/scheduling/folders/defaults", () => Json(new JsonArray()));
         auth.MapPost("/scheduling/folders", () => Results.BadRequest("Folders on a computer can only be synced by the desktop app."));
         auth.MapPost("/scheduling/folders/remove", () => Results.Ok());

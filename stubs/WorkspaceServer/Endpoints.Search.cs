@@ -87,7 +87,9 @@ public static partial class Endpoints
     static JsonObject RunSearch(User me, JsonObject req, string space, int page, int pageSize, HashSet<string> scope = null)
     {
         var watch = Stopwatch.StartNew();
-        var (hits, words, query) = Filter(me, req, space, true, scope);
+        var (hits, words, query) = Filter(me, req, space, false, scope);
+        // The workspace is on the free plan: hits found only through a file's text are counted (ProCount) and left out.
+        var proCount = Filter(me, req, space, true, scope).Hits.Count - hits.Count;
         Happened("search/queries");
         var sort = (string)req["SortMode"] ?? "Relevance";
         hits = sort == "ByCreationTimeOldestFirst" ? hits.OrderBy(h => (string)h.Node["Timestamp"]).ToList()
@@ -119,7 +121,7 @@ public static partial class Endpoints
         foreach (var g in hits.GroupBy(h => (string)h.Node["Type"])) perType[g.Key] = g.Count();
         return new JsonObject
         {
-            ["Results"] = new JsonArray(pageHits), ["Count"] = hits.Count.ToString(), ["ProCount"] = "0",
+            ["Results"] = new JsonArray(pageHits), ["Count"] = hits.Count.ToString(), ["ProCount"] = proCount.ToString(),
             ["Stats"] = new JsonObject { ["TotalCount"] = hits.Count, ["CountPerType"] = perType, ["ElapsedMilliseconds"] = watch.Elapsed.TotalMilliseconds },
             ["Request"] = Parsed(req), ["Highlight"] = words.Length == 0 ? null : "(" + string.Join("|", words.Select(System.Text.RegularExpressions.Regex.Escape)) + ")", ["QueryCache"] = cacheId, ["SearchQueryUID"] = queryNode,
             ["Incomplete"] = false, ["StillIndexing"] = false
@@ -178,7 +180,7 @@ public static partial class Endpoints
             .Select(v => (JsonNode)new JsonObject { ["Value"] = v.Value, ["Count"] = v.Count, ["Active"] = active.Contains(v.Value) }).ToArray())
     };
 
-    static (List<(JsonObject Node, float Score)> Hits, string[] Words, string Query) Filter(User me, JsonObject req, string space, bool _, HashSet<string> scope = null)
+    static (List<(JsonObject Node, float Score)> Hits, string[] Words, string Query) Filter(User me, JsonObject req, string space, bool withContent, HashSet<string> scope = null)
     {
         string query = (string)req["Query"]?["Value"] ?? "";
         var words = query.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => w.Trim('"', '*')).Where(w => w.Length > 0).ToArray();
@@ -229,16 +231,16 @@ public static partial class Endpoints
                 DateTimeOffset? from = DateTimeOffset.TryParse((string)f?["From"], out var a) ? a : null, to = DateTimeOffset.TryParse((string)f?["To"], out var b) ? b : null;
                 pool = pool.Where(n => DateTimeOffset.TryParse(n[field]?.ToString(), out var t) && (from == null || t >= from) && (to == null || t <= to)).ToList();
             }
-            hits = pool.Select(n => (Node: n, Score: Score(n, words))).Where(h => words.Length == 0 || h.Score > 0).ToList();
+            hits = pool.Select(n => (Node: n, Score: Score(n, words, withContent))).Where(h => words.Length == 0 || h.Score > 0).ToList();
         }
         return (hits, words, query);
     }
 
     /// <summary>Words found in the label count more than words found elsewhere; a node missing any word scores 0.</summary>
-    static float Score(JsonObject n, string[] words)
+    static float Score(JsonObject n, string[] words, bool withContent)
     {
         if (words.Length == 0) return 1;
-        if (!S.Matches(n, string.Join(' ', words))) return 0;
+        if (!S.Matches(n, string.Join(' ', words), withContent)) return 0;
         var label = Store.Label(n);
         return words.Sum(w => label.Contains(w, StringComparison.OrdinalIgnoreCase) ? 2f : 1f);
     }

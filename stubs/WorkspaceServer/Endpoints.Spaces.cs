@@ -170,12 +170,21 @@ public static partial class Endpoints
             var mine = S.Spaces.Values.Where(sp => CanSee(sp, me) && which(sp)).ToList();
             return new JsonObject
             {
-                ["DataConnectorTasks"] = new JsonArray(), ["LocalFolderSpacesTasks"] = new JsonArray(), ["EmailArchiveSpacesTasks"] = new JsonArray(),
+                ["DataConnectorTasks"] = TasksOut("DataConnector"), ["LocalFolderSpacesTasks"] = new JsonArray(), ["EmailArchiveSpacesTasks"] = TasksOut("EmailArchive"),
                 ["UserDefinedSpacesTasks"] = new JsonArray(mine.Where(sp => (string)sp["Kind"] == "UserDefined").Select(sp => (JsonNode)SpaceOut(sp, me)).ToArray()),
                 ["SavedSearchSpaces"] = new JsonArray(mine.Where(sp => (string)sp["Kind"] == "SavedSearch").Select(sp => (JsonNode)SpaceOut(sp, me)).ToArray())
             };
         }
     }
+
+    /// <summary>The workspace's tasks of a kind (DataConnector or EmailArchive) as the client reads them, each with a hash of its state.</summary>
+    static JsonArray TasksOut(string kind) => new(S.Tasks.Values.Where(t => (string)t["Kind"] == kind).Select(t =>
+    {
+        var o = t.DeepClone().AsObject();
+        o.Remove("Kind");
+        o["TaskHash"] = $"{t.ToJsonString().GetHashCode():x8}";
+        return (JsonNode)o;
+    }).ToArray());
 
     static string CreateSpace(User me, JsonNode body, string kind)
     {

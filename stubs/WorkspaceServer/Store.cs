@@ -34,6 +34,8 @@ public sealed class Store
     public readonly Dictionary<string, StoredFile> Files = new();
     public readonly Dictionary<string, string> Blobs = new();
     public readonly Dictionary<string, JsonObject> Spaces = new();
+    /// <summary>The data connectors (apps, feeds) and email archives set up in the workspace, by TaskUID; Kind tells which.</summary>
+    public readonly Dictionary<string, JsonObject> Tasks = new();
     public readonly Dictionary<string, JsonObject> Chats = new();
     public readonly Dictionary<string, JsonObject> Assistants = new();
     public JsonObject Settings = new();
@@ -74,6 +76,7 @@ public sealed class Store
             };
         foreach (var sp in seed["spaces"]?.AsArray() ?? new JsonArray())
             s.Spaces[(string)sp["TaskUID"]] = sp.DeepClone().AsObject();
+        foreach (var t in seed["tasks"]?.AsArray() ?? new JsonArray()) s.Tasks[(string)t["TaskUID"]] = t.DeepClone().AsObject();
         foreach (var c in seed["chats"]?.AsArray() ?? new JsonArray()) s.Chats[(string)c["UID"]] = c.DeepClone().AsObject();
         foreach (var a in seed["assistants"]?.AsArray() ?? new JsonArray()) s.Assistants[(string)a["UID"]] = a.DeepClone().AsObject();
         s.Settings = seed["settings"]?.DeepClone().AsObject() ?? new JsonObject();
@@ -184,12 +187,12 @@ public sealed class Store
 
     public List<JsonObject> OfType(string type) { lock (Gate) return Nodes.Values.Where(n => (string)n["Type"] == type).ToList(); }
 
-    /// <summary>Plain matching: every word of the query is a substring of some string field of the node.</summary>
-    public bool Matches(JsonObject node, string query)
+    /// <summary>Plain matching: every word of the query is a substring of some string field of the node (or, withContent, of its file's text).</summary>
+    public bool Matches(JsonObject node, string query, bool withContent = true)
     {
         if (string.IsNullOrWhiteSpace(query) || query.Trim() == "*") return true;
         var text = string.Join(" ", node.Where(kv => kv.Key != "UID" && kv.Value is JsonValue v && v.GetValueKind() == JsonValueKind.String)
-                                         .Select(kv => (string)kv.Value)) + " " + TextOf((string)node["UID"]);
+                                         .Select(kv => (string)kv.Value)) + (withContent ? " " + TextOf((string)node["UID"]) : "");
         return query.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                     .All(w => text.Contains(w.Trim('"', '*'), StringComparison.OrdinalIgnoreCase));
     }
