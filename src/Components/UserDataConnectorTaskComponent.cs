@@ -173,8 +173,9 @@ namespace Mosaik.Components
             }
             else
             {
-                DisplayName = "Unknown DataSource Type";
-                ImageSrc = "";
+                // A type with no registered display data shows the name and image the server gave the task.
+                DisplayName = task.DisplayName ?? "Unknown DataSource Type";
+                ImageSrc = task.Image ?? "";
                 Description = "";
             }
         }

@@ -480,7 +480,7 @@ namespace Mosaik.Views
                             folderUID = selectedFolder;
                             // Uses the last selected UID as the current folder within this
                             // archive.
-                            Router.Push(DefaultRoutes.Spaces.ForEmailArchiveSpace(localFolderUID, selectedFolderUIDs.Last()));
+                            Router.Push(DefaultRoutes.Spaces.ForEmailArchiveSpace(taskNodeUID, localFolderUID, selectedFolderUIDs.Last()));
                         },
 () =>
                     {
