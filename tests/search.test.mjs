@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('search: a query typed in the home search box lists the matching seeded nodes, and a filter from its suggestions narrows them', async () => {
+test('search: a query typed in the home search box lists the matching seeded nodes (on the free plan, those matching only in a file\'s text are counted as locked), and a filter from its suggestions narrows them', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -14,9 +14,12 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await box.fill('parser');
     await box.press('Enter');
     const titles = page.locator('.rendered-search-result-title');
-    for (const t of ['parser.py', 'README.md', 'meeting-notes.txt', 'Parser review'])
+    for (const t of ['parser.py', 'Parser review'])
       await titles.filter({ hasText: t }).first().waitFor({ timeout: 30000 });
-    assert.equal(await titles.filter({ hasText: 'atlas-logo.png' }).count(), 0);
+    // README.md and meeting-notes.txt hold the word only in their text.
+    await page.getByText('Unlock 2 more results when you upgrade to Pro').first().waitFor({ timeout: 30000 });
+    for (const t of ['atlas-logo.png', 'README.md', 'meeting-notes.txt'])
+      assert.equal(await titles.filter({ hasText: t }).count(), 0);
 
     // A filter picked from the box's suggestions narrows the search: Images keeps only the image.
     await page.reload();
