@@ -11,7 +11,7 @@ test('apps: Connect on an available app ends at the free plan\'s upgrade prompt;
     await page.goto(app.url + '#/spaces/connect-apps');
     const card = page.locator('button:visible', { has: page.getByText('Google Drive', { exact: true }) });
     await card.getByText('Connect', { exact: true }).first().click({ timeout: 30000 });
-    await page.getByText('Get Curiosity Pro').first().waitFor({ timeout: 30000 });
+    await page.getByText(/^Get \w+ Pro$/).first().waitFor({ timeout: 30000 });
     assert.equal(await page.getByText("It's great to have you as a customer", { exact: false }).count(), 0);
 
     await page.goto(app.url + '#/inboxes');
