@@ -15,6 +15,8 @@ namespace Mosaik
 {
     public static partial class App
     {
+        public delegate void NavigatedHandler();
+
         /// <summary>
         /// Runs once login completes: registers backend message handlers, then finishes UI setup.
         /// Handlers are added before onload so messages arriving during page load are not lost.

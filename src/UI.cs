@@ -1252,7 +1252,8 @@ namespace Mosaik
         /// <param name="html"></param>
         /// <returns></returns>
         public static IComponent IFrameFromHTML(string html, string styleSheet = null, bool allowScripts = false, bool allowPopups = false, bool monitorClicks = false,
-            H5.Core.es5.RegExp highlighter = null, Action<MouseEvent> onClick = null, Action<PointerEvent> onContextClick = null)
+            H5.Core.es5.RegExp highlighter = null, Action<MouseEvent> onClick = null, Action<PointerEvent> onContextClick = null,
+            bool setupLinksToTargetBlank = false, bool scrollable = false, bool enableScrollCapture = true, Action<MouseEvent> onMouseEnter = null, Action<PointerEvent> onTab = null)
         {
             int lastHeight = 0;
             var div = Tesserae.UI.Div(Tesserae.UI._("w-100"), Tesserae.UI.Span(Tesserae.UI._(text: t("Loading..."))));
@@ -1268,11 +1269,16 @@ namespace Mosaik
             {
                 sandbox += "allow-popups ";
             }
+            if (setupLinksToTargetBlank)
+            {
+                // The new tab a link opens is a page of its own, not a sandboxed copy.
+                sandbox += "allow-popups allow-popups-to-escape-sandbox ";
+            }
             iframe.setAttribute("sandbox", sandbox);
             // The frame starts at 10px and only ever grows: adjustNewIframeHeight raises the
             // height when scrollHeight exceeds the last value and never shrinks it.
             iframe.style.height = "10px";
-            iframe.setAttribute("scrolling", "no");
+            iframe.setAttribute("scrolling", scrollable ? "yes" : "no");
             void adjustNewIframeHeight()
             {
                 // contentDocument or its body can be null before the document has been written, so
@@ -1298,6 +1304,38 @@ namespace Mosaik
                     link.rel = "stylesheet";
                     link.type = "text/css";
                     iframe.contentDocument.head.appendChild(link);
+                }
+                if (setupLinksToTargetBlank)
+                {
+                    // Every link of the content opens in a new tab.
+                    foreach (var a in iframe.contentDocument.querySelectorAll("a[href]"))
+                    {
+                        a.setAttribute("target", "_blank");
+                        a.setAttribute("rel", "noopener noreferrer");
+                    }
+                }
+                if (!enableScrollCapture)
+                {
+                    // The wheel over the frame scrolls what holds the frame, as if the frame were not there.
+                    iframe.contentWindow.onwheel += (WheelEvent we) =>
+                    {
+                        Script.Write("var p = {0}.parentElement; while (p && !(p.scrollHeight > p.clientHeight && /(auto|scroll)/.test(getComputedStyle(p).overflowY))) p = p.parentElement; (p || document.scrollingElement).scrollBy({1}, {2});", iframe, we.deltaX, we.deltaY);
+                        we.preventDefault();
+                    };
+                }
+                // The mouse's Enter and Tab: a click in the content (not on one of its links) acts as
+                // Enter on what holds the frame, the context menu as Tab.
+                if (onMouseEnter != null)
+                {
+                    iframe.contentWindow.onclick += (MouseEvent clickEvent) =>
+                    {
+                        if (setupLinksToTargetBlank && Script.Write<bool>("!!({0}.target && {0}.target.closest && {0}.target.closest('a[href]'))", clickEvent)) return;
+                        onMouseEnter(clickEvent);
+                    };
+                }
+                if (onTab != null)
+                {
+                    iframe.contentWindow.oncontextmenu += (PointerEvent contextEvent) => onTab(contextEvent);
                 }
                 iframe.contentWindow.onload = (_) => adjustNewIframeHeight();
                 iframe.contentWindow.onfocus = (_) => adjustNewIframeHeight();

@@ -74,7 +74,7 @@ namespace Mosaik.Components {
             }
 
             _modal.SetContent(UI.VStack().HS().ScrollY().Children(rssTaskSpaces.OfType<UserDataConnectorTask>().Select(task => {
-                var status = new DataTaskStatus(task.TaskUID, DataTaskStatus.DataTaskStatusUILocation.Embedded, 8);
+                var status = new DataTaskStatus(task.TaskUID, DataTaskStatus.DataTaskStatusUILocation.Embedded, 8, renderContainableOnly: true, renderOnlyCompleted: true);
                 // Rebuild the whole list one second after a status reports full progress, so the
                 // card reflects the finished sync. The rebuild reads the current Spaces value
                 // rather than the dictionary that was passed in.

@@ -364,7 +364,7 @@ namespace Mosaik.Components
             return UI.Button("")
                 .Class("contact-card-small")
                 .ReplaceContent(
-                    _OrganizationRenderer.CreateTitle(organizationUID, 24.px(), true)
+                    _OrganizationRenderer.CreateTitle(organizationUID, size: 24.px(), hideName: true)
                         .WS<IComponent>()
                     )
                 .OnClick((c, e)=>onClick(organizationUID));

@@ -67,7 +67,8 @@ namespace Mosaik.Components
                         .Select(folderInfo =>
                             {
                                 var progress = new DataTaskStatus(folderInfo.TaskUID, DataTaskStatus.DataTaskStatusUILocation.Embedded,
-                                    height: 8);
+                                    iconSize: 8,
+                                    animateSize: true);
 
                                 progress.OnUpdate(status =>
                                 {

@@ -86,12 +86,12 @@ namespace Mosaik.Components.Nodes
                         // new tab.
                         var sanitized = await DOMPurify.Sanitize((string)htmlBlobText);
 
-                        frame.Content(Mosaik.UI.IFrameFromHTML(sanitized, monitorClicks: true, onClick: (me) =>
+                        frame.Content(Mosaik.UI.IFrameFromHTML(sanitized, scrollable: false, enableScrollCapture: false, setupLinksToTargetBlank: true, onMouseEnter: (me) =>
                         {
                             RenderedSearchResult.ActiveElement.OnEnter();
                             Tesserae.UI.StopEvent(me);
                         },
-                        onContextClick: (pe) =>
+                        onTab: (pe) =>
                         {
                             RenderedSearchResult.ActiveElement.OnTab(ContextMenuSource.Mouse, pe);
                             Tesserae.UI.StopEvent(pe);

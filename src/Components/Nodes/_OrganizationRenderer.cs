@@ -136,6 +136,21 @@ namespace Mosaik.Components.Nodes
             return stack;
 		}
 
+		/// <summary>The organization's logo at the given size; with hideName the name is not shown beside it, only on hover.</summary>
+		internal static IComponent CreateTitle(UID128 orgUID, UnitSize size, bool hideName)
+		{
+			if (!hideName)
+				return CreateTitle(orgUID, size, true);
+
+			var holder = Raw();
+			Aggregated.GetNodeLabel(orgUID, "Domain", domain =>
+			{
+				holder.Content(Metadata.GetCompanyLogo(domain).NoShrink().W(size).H(size)).H(size);
+			}, false, false);
+			API.Aggregated.GetNodeLabel(orgUID, LabelFieldStatic, r => holder.Render().title = r, true, false);
+			return HStack().AlignItemsCenter().W(10).Grow(1).Children(holder);
+		}
+
 		public async Task<CardContent> PreviewAsync(Node node, Parameters state)
 		{
 			NodeRendererDefinition customRenderer = GetCustomRenderer();

@@ -72,9 +72,15 @@ public class DataTaskStatus : IComponent
 
     private bool _isHidden;
 
-    public DataTaskStatus(UID128[] taskUIDs, DataTaskStatusUILocation uiLocation, int height = 8, bool hasLabel = false, bool showTooltip = true, TooltipPlacement tooltipPlacement = TooltipPlacement.Right)
+    /// <param name="renderContainableOnly">Draws nothing outside its own box: no tooltip, and the finished check sits inside the row.</param>
+    /// <param name="renderOnlyCompleted">Shows only the finished check; while the tasks run the widget stays hidden.</param>
+    /// <param name="iconSize">Size in pixels of the finished check (by default the icon's own size).</param>
+    /// <param name="animateSize">The widget grows into view when it appears instead of showing at once.</param>
+    public DataTaskStatus(UID128[] taskUIDs, DataTaskStatusUILocation uiLocation, int height = 8, bool hasLabel = false, bool showTooltip = true, TooltipPlacement tooltipPlacement = TooltipPlacement.Right,
+        bool renderContainableOnly = false, bool renderOnlyCompleted = false, int? iconSize = null, bool animateSize = false)
     {
         if (taskUIDs == null) throw new ArgumentNullException(nameof(taskUIDs));
+        if (renderContainableOnly) showTooltip = false;
 
         _container = UI.Defer(async () =>
         {
@@ -237,10 +243,14 @@ public class DataTaskStatus : IComponent
                                             }
                                   );
 
-                if (anyNeverRan)
+                if (anyNeverRan && renderOnlyCompleted)
                 {
-                    _container.Show();
-                    _onShow?.Invoke();
+                    _isHidden = true;
+                    _container.Collapse();
+                }
+                else if (anyNeverRan)
+                {
+                    ShowContainer(animateSize);
 
                     progressBar.Indeterminated();
 
@@ -265,8 +275,12 @@ public class DataTaskStatus : IComponent
                                       .JustifyContent(ItemJustify.Start)
                                       .Children(
                                           label,
-                                          UI.Icon("fal fa-check", color: "var(--tss-success-background-color)").MT(-22).PR(2)
+                                          UI.Icon("fal fa-check", color: "var(--tss-success-background-color)").MT(renderContainableOnly ? 0 : -22).PR(2)
                                       );
+                    if (iconSize.HasValue)
+                    {
+                        checkmark.Render().style.fontSize = iconSize.Value + "px";
+                    }
 
                     // With no task running, the widget is hidden when every task is missing,
                     // NeverRan, Error or Idle. Otherwise at least one task is still in
@@ -297,8 +311,7 @@ public class DataTaskStatus : IComponent
                     }
                     else
                     {
-                        _container.Show();
-                        _onShow?.Invoke();
+                        ShowContainer(animateSize);
                         // The view re-renders after five seconds so that an expired ShowAsFinished
                         // turns Idle and the widget hides. Nothing is rendered while the app is
                         // hidden.
@@ -314,10 +327,16 @@ public class DataTaskStatus : IComponent
                     }
                 }
             }
+            else if (renderOnlyCompleted)
+            {
+                // Running: nothing is shown until the tasks finish.
+                _isHidden = true;
+                _container.Collapse();
+                progressBar.RemoveTooltip();
+            }
             else
             {
-                _container.Show();
-                _onShow?.Invoke();
+                ShowContainer(animateSize);
             }
 
             return UI.VStack().Children(
@@ -443,9 +462,22 @@ public class DataTaskStatus : IComponent
             });
     }
 
-    public DataTaskStatus(UID128 taskUID, DataTaskStatusUILocation uiLocation, int height = 8, bool hasLabel = false, bool showTooltip = true)
-        : this(new[] { taskUID }, uiLocation, height, hasLabel, showTooltip)
+    public DataTaskStatus(UID128 taskUID, DataTaskStatusUILocation uiLocation, int height = 8, bool hasLabel = false, bool showTooltip = true,
+        bool renderContainableOnly = false, bool renderOnlyCompleted = false, int? iconSize = null, bool animateSize = false)
+        : this(new[] { taskUID }, uiLocation, height, hasLabel, showTooltip, renderContainableOnly: renderContainableOnly, renderOnlyCompleted: renderOnlyCompleted, iconSize: iconSize, animateSize: animateSize)
     {
+    }
+
+    /// <summary>Shows the widget; with animate, a widget that was not on view grows into it.</summary>
+    private void ShowContainer(bool animate)
+    {
+        var wasShown = _container.Render().style.display != "none";
+        _container.Show();
+        _onShow?.Invoke();
+        if (animate && !wasShown)
+        {
+            Script.Write("{0}.animate([{ transform: 'scaleY(0)', opacity: 0 }, { transform: 'scaleY(1)', opacity: 1 }], { duration: 200, easing: 'ease-out' })", _container.Render());
+        }
     }
 
     /// <summary>

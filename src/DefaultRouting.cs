@@ -1,0 +1,9 @@
+namespace Mosaik
+{
+    public static partial class App
+    {
+        public static partial class DefaultRouting
+        {
+        }
+    }
+}
