@@ -64,7 +64,7 @@ public sealed class AbbreviationsHub : IComponent
                         renderedResultElements.Add(result.Node.UID, rendered);
                         return new ReplacedResult(rendered);
                     }
-                    )
+                    , keepPadding: true)
                 .WithCardCustomizer((node, card) =>
                 {
                     if (!showEditOptions)
@@ -213,7 +213,7 @@ public sealed class AbbreviationsHub : IComponent
                     ;
 
                 return new ReplacedResult(container, rendered);
-            })
+            }, keepPadding: true)
             .WithoutRanking())
             .SearchFor(new SearchRequest("")
             {

@@ -52,7 +52,7 @@ public class OrganizationsView : IComponent
 		{
 			r.WrapResults()
 			.WithResultsPerPage(50)
-			.WithCustomizedRenderer((hit, card) => CustomizeCard(hit, card, r));
+			.WithCustomizedRenderer((hit, card) => CustomizeCard(hit, card, r), customizeOnlyOnRender: true);
 
 		});
 

@@ -39,6 +39,8 @@ namespace Mosaik.Helpers
         public Action OnEnter { get; internal set; }
         public Action<ContextMenuSource,Event> OnTab { get; internal set; }
         public SearchHit SearchHit { get; private set; }
+        /// <summary>The node of the hit shown.</summary>
+        public Node Node => SearchHit?.Node;
 
         // ###################################
         // rendering logic event triggers

@@ -36,6 +36,8 @@ namespace Mosaik.Helpers
         private Func<SearchHit, List<RenderedSearchResult>, RegExp, IComponent> _searchHitRenderer;
         private Func<SearchHit, RenderedSearchResult, ReplacedResult> _searchHitCustomizer;
         private bool _searchHitCustomizerKeepOnTab;
+        private bool _searchHitCustomizerKeepPadding;
+        private bool _searchHitCustomizeOnlyOnRender;
         private UID128 _cachedQueryUID;
         private int _lastRetrievedSearch;
         private SettableObservable<IComponent> _resultsContainer;
@@ -775,10 +777,14 @@ namespace Mosaik.Helpers
             return this;
         }
 
-        public SearchRenderer WithCustomizedRenderer(Func<SearchHit, RenderedSearchResult, ReplacedResult> renderer, bool keepOnTab = true)
+        /// <param name="keepPadding">The customized content keeps a result's inner spacing instead of filling the row to its edges.</param>
+        /// <param name="customizeOnlyOnRender">The customizer runs when the result is first drawn; a later redraw of the node leaves that row as it is.</param>
+        public SearchRenderer WithCustomizedRenderer(Func<SearchHit, RenderedSearchResult, ReplacedResult> renderer, bool keepOnTab = true, bool keepPadding = false, bool customizeOnlyOnRender = false)
         {
             this._searchHitCustomizer = renderer;
             this._searchHitCustomizerKeepOnTab = keepOnTab;
+            this._searchHitCustomizerKeepPadding = keepPadding;
+            this._searchHitCustomizeOnlyOnRender = customizeOnlyOnRender;
             this._searchHitRenderer = null;
             return this;
         }
@@ -837,6 +843,7 @@ namespace Mosaik.Helpers
 
         public void BeginSearch()
         {
+            CachedRenders.Clear();
             if (App.InterfaceSettings.HasVectorSearch && App.InterfaceSettings.DisableAISearch)
             {
                 _request.VectorSearchMode = VectorSearchMode.NoVectorSearch;
@@ -1459,12 +1466,21 @@ namespace Mosaik.Helpers
         private List<RenderedSearchResult> _allSearchHitsRenderedSoFar = new();
 
         /// <summary>
+        /// The renders of the hits drawn since the last search began, in order; a hit drawn again
+        /// (the same hit of the same answer) is taken from here. A search box drops entries to
+        /// have them drawn anew.
+        /// </summary>
+        public List<RenderedSearchResult> CachedRenders { get; } = new();
+
+        /// <summary>
         /// Rebuilds one hit in place. The new render takes the old hit's slot in the list, and the
         /// old component's content is replaced, so its DOM position and list order are kept. The
         /// redraw hook points at the new render, so further redraws chain on.
         /// </summary>
         private void RedrawSearchResult(SearchRenderer owner, SearchHit searchHit, List<RenderedSearchResult> allSearchHitsRenderedSoFar, int maxContentHeight)
         {
+            if (_searchHitCustomizer is not null && _searchHitCustomizeOnlyOnRender) return;
+
             var rsr = RenderOneSearchHit(owner, searchHit, null, this._customizeCard, this._highlightPattern, maxContentHeight, LastSearchQueryUID, IsFolderRenderer, false);
             rsr.RedrawFrom = (_searchHit, _flash) => RedrawSearchResult(owner, _searchHit, allSearchHitsRenderedSoFar, maxContentHeight);
 
@@ -1479,6 +1495,7 @@ namespace Mosaik.Helpers
                 var customizedResult = _searchHitCustomizer(searchHit, rsr);
                 if (customizedResult.Content != (IComponent)rsr)
                 { // Add search result to renderer 
+                    if (_searchHitCustomizerKeepPadding) customizedResult.Content.P(8);
                     rsr.ReplaceContent(customizedResult.Content, customizedResult.Title, customizedResult.Icon, searchHit, _searchHitCustomizerKeepOnTab);
                     HighlightComponent(customizedResult.Content, _highlightPattern);
                 }
@@ -1500,6 +1517,9 @@ namespace Mosaik.Helpers
 
         internal RenderedSearchResult RenderSearchHit(SearchHit searchHit, List<RenderedSearchResult> allSearchHitsRenderedSoFar, int maxContentHeight)
         {
+            var cached = CachedRenders.FirstOrDefault(c => ReferenceEquals(c.SearchHit, searchHit));
+            if (cached != null) return cached;
+
             var rsr = RenderOneSearchHit(this, searchHit, allSearchHitsRenderedSoFar, this._customizeCard, this._highlightPattern, maxContentHeight, LastSearchQueryUID, IsFolderRenderer, this._selectionEnabled);
             rsr.RedrawFrom = (_searchHit, _flash) => RedrawSearchResult(this, _searchHit, allSearchHitsRenderedSoFar, maxContentHeight);
             // Registers this render for MaybeRedraw by node UID. A later render of the same node
@@ -1511,6 +1531,7 @@ namespace Mosaik.Helpers
                 var customizedResult = _searchHitCustomizer(searchHit, rsr);
                 if (customizedResult.Content != (IComponent)rsr)
                 { // Add search result to renderer 
+                    if (_searchHitCustomizerKeepPadding) customizedResult.Content.P(8);
                     rsr.ReplaceContent(UI.Class(
                         UI.Class(customizedResult.Content, "rendered-search-result-custom")
                        , "result"), customizedResult.Title, customizedResult.Icon, searchHit,
@@ -1521,10 +1542,11 @@ namespace Mosaik.Helpers
                     HookRenderedHitEvents(allSearchHitsRenderedSoFar, rsr, _selectionEnabled);
                 }
 
+                CachedRenders.Add(rsr);
                 return AppendAnyFlags(searchHit, rsr);
             }
 
-
+            CachedRenders.Add(rsr);
             return AppendAnyFlags(searchHit, rsr);
         }
 

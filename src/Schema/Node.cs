@@ -26,6 +26,9 @@ namespace Mosaik.Schema
 
         public UID128 UID { get; set; }
         public string Type { get; set; }
+        /// <summary>The node's schema: the name of its type.</summary>
+        [JsonIgnore]
+        public string Schema => Type;
         public DateTime Timestamp { get; set; }
 
         /// <summary>The node's edges, when the server sends them along.</summary>

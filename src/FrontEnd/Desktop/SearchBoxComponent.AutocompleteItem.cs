@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using H5.Core;
 using Mosaik.Schema;
 using Tesserae;
+using TNT;
 using static H5.Core.dom;
 
 namespace Mosaik.FrontEnd.Desktop
@@ -9,8 +11,9 @@ namespace Mosaik.FrontEnd.Desktop
     public partial class SearchBoxComponent
     {
         /// <summary>
-        /// One entry of the search box list: the rendered row, the node it stands for (null for
-        /// "Search for" and notices), its group, and what Enter and Tab do on it.
+        /// One entry of the search box list: the rendered row, the node it stands for (for "Search
+        /// for" and notices an entry with IDHelper.SearchAutocompleteEmptyEntry, and a CustomEntry
+        /// that shows the row itself), its group, and what Enter and Tab do on it.
         /// </summary>
         public class AutocompleteItem : IComponent
         {
@@ -24,6 +27,22 @@ namespace Mosaik.FrontEnd.Desktop
             public AutocompleteMethod Method { get; set; } = AutocompleteMethod.JustText;
             /// <summary>Text of the undo button shown above the list after a command changed the filters.</summary>
             public string UndoText { get; set; }
+            /// <summary>The row of an entry that stands for no node: the list shows it as it is.</summary>
+            public CustomAutocompleteEntry CustomEntry { get; }
+            /// <summary>A mark of the entry (e.g. "autocomplete-search-for", SearchTags.MOCK_QUERY_TEXT).</summary>
+            public string Tag { get; set; }
+            /// <summary>The kind of node the entry is, as a short label (null for entries of no node).</summary>
+            public string TagText => CustomEntry != null || string.IsNullOrEmpty(Node?.Type) ? null : T.t(Node.Type.TrimStart('_'));
+            /// <summary>The entry's name as shown, in the user's language.</summary>
+            public string NamingNodeInUsersLanguage => (_content.Render().querySelector(".rendered-search-result-title")?.textContent ?? Text).Trim();
+            /// <summary>The row shows a preview under its name.</summary>
+            public bool IsSmallPreview => _content.Render().classList.contains("rendered-search-result-with-body");
+            /// <summary>The row has no icon or image.</summary>
+            public bool WithoutIcon => _content.Render().querySelector(".rendered-search-result-icon, .rendered-search-result-image, .space-card-emoji") == null;
+            /// <summary>Called when the row is on the page: a selected row is scrolled into view.</summary>
+            public Action Loaded => () => { if (IsSelected) ShowWithoutAnimations(); };
+            /// <summary>The options shown for the row (Tab), while they are open: a click on the row then does nothing.</summary>
+            public object Tooltip { get; private set; }
 
             public AutocompleteItem(SearchBoxComponent owner, string groupKey, IComponent content, Node node, float score, bool pinned, bool hasOnEnter, bool hasOnTab, Action onEnter, Action onTab, IComponent shortcutLabel = null)
             {
@@ -34,19 +53,15 @@ namespace Mosaik.FrontEnd.Desktop
                 OnEnter = onEnter;
                 OnTab = onTab;
 
-                // Mousedown must not take the focus from the text box (its blur closes the list).
-                var element = content.Render();
-                element.onmousedown += e => e.preventDefault();
-                element.onmouseenter += e => _owner.SelectOnly(this);
-                element.onclick += e =>
-                {
-                    e.stopPropagation();
-                    _owner.InterpretCommand(this);
-                };
-
                 if (node != null && !UID.UID128.IsNull(node.UID))
                 {
                     GlobalRenderedAutocompleteItems[node.UID] = new WeakRef<AutocompleteItem>(this);
+                    App.Graph.Put(node, content);
+                }
+                else
+                {
+                    Node = new Node(IDHelper.SearchAutocompleteEmptyEntry, "", "", "");
+                    CustomEntry = new CustomAutocompleteEntry(owner, this, content);
                 }
             }
 
@@ -88,6 +103,7 @@ namespace Mosaik.FrontEnd.Desktop
                 var element = _content.Render();
                 if (active) element.classList.add("rendered-search-result-options-open");
                 else element.classList.remove("rendered-search-result-options-open");
+                Tooltip = active ? element : null;
             }
 
             public void ShowWithoutAnimations()
@@ -108,6 +124,39 @@ namespace Mosaik.FrontEnd.Desktop
             }
 
             public HTMLElement Render() => _content.Render();
+
+            /// <summary>The node's tags that do not repeat its kind, joined for showing (null: none).</summary>
+            public string FormatNonConflictingTags()
+            {
+                var tags = Node?["Tags"] as object[];
+                if (tags == null) return null;
+                var kind = TagText;
+                var names = tags.Select(t => t?.ToString()).Where(t => !string.IsNullOrWhiteSpace(t) && !string.Equals(t, kind, StringComparison.OrdinalIgnoreCase)).Distinct().ToArray();
+                return names.Length == 0 ? null : string.Join(" · ", names);
+            }
+        }
+
+        /// <summary>The row of a list entry that stands for no node; the mouse over it selects it, a click acts on it.</summary>
+        public sealed class CustomAutocompleteEntry
+        {
+            public IComponent R { get; }
+
+            public CustomAutocompleteEntry(SearchBoxComponent owner, AutocompleteItem item, IComponent row)
+            {
+                R = row;
+                // Mousedown must not take the focus from the text box (its blur closes the list).
+                var element = row.Render();
+                element.onmousedown += e => e.preventDefault();
+                element.onmouseenter += e => owner.SelectOnly(item);
+                element.onclick += e =>
+                {
+                    e.stopPropagation();
+                    owner.InterpretCommand(item);
+                };
+            }
+
+            /// <summary>The row takes the whole width of the list.</summary>
+            public void FillLine() => R.WS();
         }
     }
 }

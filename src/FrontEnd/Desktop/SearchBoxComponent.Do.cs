@@ -9,6 +9,8 @@ namespace Mosaik.FrontEnd.Desktop
         private static class Do
         {
             public static void After(int milliseconds, Action action) => window.setTimeout(_ => action(), milliseconds);
+
+            public static void Nothing() { }
         }
     }
 }

@@ -620,8 +620,8 @@ public partial class SearchBoxComponent
 		}
 	}
 
-	/// <summary>Adds one entry of the list to the results container, in list order, with a caption when the group changes.</summary>
-	private void AddAutocompleteRow(AutocompleteItem item)
+	/// <summary>Takes one entry of the list in list order (for the keyboard), with a caption before it when the group changes.</summary>
+	private void RegisterAutocompleteRow(AutocompleteItem item)
 	{
 		if (_resultsContainer.Render().firstElementChild == null)
 		{
@@ -635,7 +635,6 @@ public partial class SearchBoxComponent
 		}
 		_lastRenderedGroupKey = group;
 
-		_resultsContainer.Add(item);
 		if (!_orderedAutocompleteEntries.Contains(item))
 		{
 			_orderedAutocompleteEntries.Add(item);
@@ -671,7 +670,7 @@ public partial class SearchBoxComponent
 	private bool TabOnSelected()
 	{
 		var item = _orderedAutocompleteEntries.FirstOrDefault(a => a.IsSelected);
-		if (item == null || item.Node == null) return false;
+		if (item == null || item.Node == null || item.CustomEntry != null) return false;
 
 		if (item.Node.Type == "_Filter")
 		{
@@ -845,6 +844,19 @@ public partial class SearchBoxComponent
 	}
 
 	private static bool IsMounted(HTMLElement element) => element != null && element.IsMounted();
+
+	/// <summary>Runs the action; a failure is written to the console instead of stopping the caller.</summary>
+	private static void Try(Action action)
+	{
+		try
+		{
+			action();
+		}
+		catch (Exception e)
+		{
+			console.error(e.ToString());
+		}
+	}
 
 	private static string txx(string text) => T.t(text ?? "");
 

@@ -227,6 +227,11 @@ public partial class SearchBoxComponent : IComponent
 					_saveBtn?.Collapse();
 					_textBox.Text = "";
 					_textBox.SetPlaceholder(_defaultPlaceholder);
+					if (_parentSearchRenderer != null)
+					{
+						_parentSearchRenderer.CachedRenders.RemoveAll(a => a.Node.UID == IDHelper.SearchClipboard);
+					}
+
 					_searchAsYouType = false;
 					_showCommands = false;
 					_showKnownFilters = false;
@@ -257,6 +262,11 @@ public partial class SearchBoxComponent : IComponent
 
 				if (!_isAppCommandBar)
 				{
+					if (_parentSearchRenderer != null)
+					{
+						_parentSearchRenderer.CachedRenders.RemoveAll(a => a.Node.UID == IDHelper.SearchClipboard);
+					}
+
 					_resultsContainer.Collapse();
 					_autocompleteIsVisible = false;
 
@@ -444,32 +454,131 @@ public partial class SearchBoxComponent : IComponent
 						snapshot[0].Method = AutocompleteMethod.JustText;
 					}
 				}
+				else if (snapshot[0].Node.UID == IDHelper.SearchAutocompleteEmptyEntry)
+				{
+					snapshot[0].Tag = "autocomplete-search-for";
+				}
 
 				if (_textBox.Text.ToLowerInvariant().EndsWith("pinned"))
 				{
 					_sortMode = SortModeEnum.FAVORITES;
+					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				if (_textBox.Text.ToLowerInvariant().EndsWith("recent"))
 				{
 					_sortMode = SortModeEnum.RECENT_BASIC;
+					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				if (_activeFilters?.FirstOrDefault(a => a.Text == "pinned") != null)
 				{
 					_sortMode = SortModeEnum.PROBABILITY;
+					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				if (_activeFilters?.FirstOrDefault(a => a.Text == "recent") != null)
 				{
 					_sortMode = SortModeEnum.PROBABILITY;
+					_parentSearchRenderer.CachedRenders.Clear();
 				}
 
 				void AddEntry(AutocompleteItem item)
 				{
-					// Each entry is its own rendered row (built by RenderResult): it selects itself
-					// on hover and acts on click.
-					AddAutocompleteRow(item);
+					RegisterAutocompleteRow(item);
+					if (item.CustomEntry != null)
+					{
+						item.CustomEntry.FillLine();
+						_resultsContainer.Add(item.CustomEntry.R);
+						return;
+					}
+
+					var result = new ResultSmallComponent(item.Node.UID, item.Node.Schema, App.Graph)
+					{
+						State =
+						{
+							Query = (!_isAppCommandBar).Opt(item.Tag)._(item.NamingNodeInUsersLanguage),
+							QueryTag = (!_isAppCommandBar).Opt(item.TagText),
+							Extra = item.FormatNonConflictingTags(),
+							IsSelected = item.IsSelected,
+							UseFilterWithIDConstraint = item.Tag == SearchTags.MOCK_QUERY_TEXT,
+							ForceConstraintOnName = item.IsSmallPreview,
+							Searching = false,
+							AfterRenderedAfterSearching = item.Loaded,
+							WithoutIcon = item.WithoutIcon,
+
+							OnHideTooltip = () =>
+							{
+								_focusOnBlur = false;
+								// Both branches compute a pixel height. With items it is 76 plus
+								// the scroll height. Without items the scroll height is capped: 30
+								// plus the lesser of the scroll height and 75% of the body height.
+								// For example, scroll height 900 on a 1000px body gives min(930,
+								// 780) = 780.
+								UpdateCommandBarHeightAndPosition(
+									(int) (_hasAutocompleteItems
+										? 76 + _resultsContainer.Render().scrollHeight
+										: Math.Min(
+											30 + _resultsContainer.Render().scrollHeight,
+											30 + (document.body.clientHeight * 0.75))),
+									Do.Nothing);
+
+								// _focusOnBlur stays false for 50 ms so that a blur caused by the
+								// resize does not close the autocomplete; after that, blur closes
+								// it again.
+								window.setTimeout((_) => { _focusOnBlur = true; }, 50);
+							},
+						}
+					};
+
+					result.OnPrioritized(() =>
+					{
+						item.IsSelected = true;
+
+						foreach (var entry in _autocompleteEntries)
+						{
+							if (entry != item)
+							{
+								entry.IsSelected = false;
+							}
+						}
+
+						foreach (var entry in _orderedAutocompleteEntries)
+						{
+							if (entry != item)
+							{
+								entry.IsSelected = false;
+							}
+						}
+
+						// Not needed if we closed the popup window
+						if (!_isAppCommandBar)
+						{
+							_focusOnBlur = false;
+							UpdateCommandBarHeightAndPosition(
+								(int) (_hasAutocompleteItems
+									? 76 + _resultsContainer.Render().scrollHeight
+									: Math.Min(
+										30 + _resultsContainer.Render().scrollHeight,
+										30 + (document.body.clientHeight * 0.75))),
+								() => { });
+
+							window.setTimeout((_) => { _focusOnBlur = true; }, 50);
+						}
+					});
+
+					result.OnClick(() =>
+					{
+						if (item.Tooltip != null)
+						{
+							return;
+						}
+
+						Try(() => { _undoCommandsList = null; });
+						InterpretCommand(item);
+					});
+
+					_resultsContainer.Add(result);
 				}
 
 				// The first entry is added on its own before the loop so it always sits at the
@@ -526,6 +635,11 @@ public partial class SearchBoxComponent : IComponent
 			if (_undoCommandsList != null && snapshot.Length > 0 && snapshot[0].UndoText != null)
 			{
 				var _wasInCommandsMode = _showCommands;
+				if (_parentSearchRenderer != null)
+				{
+					_parentSearchRenderer.CachedRenders.RemoveAll(a => a.Node.UID == IDHelper.SearchClipboard);
+				}
+
 				var text = T.t("Undo");
 				var component = (Button) Button("")
 					.Clip()
@@ -533,6 +647,13 @@ public partial class SearchBoxComponent : IComponent
 					{
 						// Undo only undoes the set filter.
 						_undoCommandsList();
+						// Undo drops at most three cached renders from the end and always keeps at
+						// least one entry in the cache.
+						for (var i = 0; i < 3 && _parentSearchRenderer.CachedRenders.Count > 1; i++)
+						{
+							_parentSearchRenderer.CachedRenders.RemoveAt(_parentSearchRenderer.CachedRenders.Count - 1);
+						}
+
 						RetakeCurrentSim();
 						// The commands-mode flag is restored from the value captured when this
 						// button was built, not from its value at click time.
@@ -691,6 +812,11 @@ public partial class SearchBoxComponent : IComponent
 						if (_textBox.Text.Length == 0)
 						{
 							e.preventDefault();
+							if (!_isAppCommandBar && _parentSearchRenderer != null)
+							{
+								_parentSearchRenderer.CachedRenders.Clear();
+							}
+
 							_clearBtnFunc?.Invoke(_textBox.Text);
 
 							var resetText = _isAppCommandBar ? "" : _defaultPlaceholder;
