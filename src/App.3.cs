@@ -236,7 +236,9 @@ namespace Mosaik
                         // selecting a team.
                         ShowDefault(
                             new TeamsHub(
-                                selectedTeamUID: state.TryGetValue("teamuid", out var t) && !string.IsNullOrEmpty(t) ? new UID128(t) : null
+                                createTeam: false,
+                                teamuid: state.TryGetValue("teamuid", out var t) && !string.IsNullOrEmpty(t) ? new UID128(t) : null,
+                                overrideAccess: true
                             ),
                             T.t("Teams")
                         );

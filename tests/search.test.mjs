@@ -18,6 +18,7 @@ test('search: a query typed in the home search box lists the matching seeded nod
       await titles.filter({ hasText: t }).first().waitFor({ timeout: 30000 });
     assert.equal(await titles.filter({ hasText: 'atlas-logo.png' }).count(), 0);
 
+
     // A filter picked from the box's suggestions narrows the search: Images keeps only the image.
     await page.reload();
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
@@ -29,6 +30,18 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await shown.filter({ hasText: 'atlas-logo.png' }).waitFor({ timeout: 30000 });
     await page.waitForTimeout(1000);
     assert.deepEqual(await shown.allInnerTexts(), ['atlas-logo.png']);
+
+    // The box's own list: a result picked with the keyboard (Down selects the last row, Enter opens it) opens the node.
+    await box.fill('');
+    await box.pressSequentially('atlas', { delay: 100 });
+    const list = page.locator('.search-box-results-container-parent');
+    await list.locator('.rendered-search-result-title', { hasText: 'atlas-logo.png' }).waitFor({ timeout: 30000 });
+    await box.press('ArrowDown');
+    const picked = list.locator('.rendered-search-result-active .rendered-search-result-title');
+    await picked.waitFor({ timeout: 10000 });
+    const name = (await picked.innerText()).trim();
+    await box.press('Enter');
+    await page.locator('.tss-modal', { hasText: name }).waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -59,7 +59,7 @@ namespace Mosaik.Components
             var back = Tesserae.UI.Button("").SetIcon(UIcons.Keyboard).Tooltip(
                 VStack().W(80).AlignItemsCenter().Children(TextBlock(T.t("Commands")).PT(8).PB(12),
                     Mosaik.UI.Keys(Keys.Code.Tab).PB(8)), delayShow: 250,
-                maxWidth: 350).OnClick(() =>
+                allowOverflow: true, maxWidth: 350).OnClick(() =>
             {
                 CommandManager.ShowCommandsSearch(commands, null, source: ContextMenuSource.Keyboard);
             });

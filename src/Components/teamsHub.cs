@@ -29,7 +29,19 @@ namespace Mosaik.Components
         /// Top level page.
         /// </summary>
         public TeamsHub(bool embedded = false, UID128 selectedTeamUID = null, bool withTitle = true)
-        {   
+            : this(false, selectedTeamUID, false, embedded, withTitle)
+        {
+        }
+
+        /// <summary>
+        /// The page with the team teamuid selected; with createTeam the new-team form opens at once; with
+        /// overrideAccess the team opens even when the user is neither its member nor its admin (otherwise
+        /// such a team is only listed).
+        /// </summary>
+        public TeamsHub(bool createTeam, UID128 teamuid, bool overrideAccess, bool embedded = false, bool withTitle = true)
+        {
+            var selectedTeamUID = teamuid;
+            _overrideAccess = overrideAccess;
             _embedded = embedded;
 
             _teams = new ObservableList<Team>();
@@ -37,7 +49,10 @@ namespace Mosaik.Components
             // whole page.
             _container = UI.Defer(_teams, (IReadOnlyList<Team> memberOf) => CreateView(memberOf, selectedTeamUID, withTitle).AsTask()).S();
             LoadAsync().FireAndForget();
+            if (createTeam) ShowNewTeam();
         }
+
+        private readonly bool _overrideAccess;
 
         /// <summary>
         /// Create view for the list of teams
@@ -59,7 +74,7 @@ namespace Mosaik.Components
                 {
                     // The UID passed to the constructor is applied only when it is present in the
                     // loaded list; otherwise the current selection is kept.
-                    if (teams.Any(t => t.GroupNode.Value.UID == selectedTeamUID))
+                    if (teams.Any(t => t.GroupNode.Value.UID == selectedTeamUID && (_overrideAccess || t.UserIsMember || t.UserIsOwner)))
                         _selectedTeam.Value = teams.First(t => t.GroupNode.Value.UID == selectedTeamUID);
                 }
 

@@ -116,8 +116,12 @@ namespace Tesserae
                 left = Align(name, r.left, r.width, p.width);
                 if (top < 0) top = r.bottom + 6;
             }
-            left = Math.Max(4, Math.Min(left, window.innerWidth - p.width - 4));
-            top = Math.Max(4, Math.Min(top, window.innerHeight - p.height - 4));
+            // A tooltip that allows overflow stays next to its target even past the window's edge.
+            if (!target.hasAttribute("data-tss-tooltip-allow-overflow"))
+            {
+                left = Math.Max(4, Math.Min(left, window.innerWidth - p.width - 4));
+                top = Math.Max(4, Math.Min(top, window.innerHeight - p.height - 4));
+            }
             popup.style.left = TssDom.Px(left);
             popup.style.top = TssDom.Px(top);
         }
