@@ -22,6 +22,7 @@ public static partial class Endpoints
             lock (S.Gate)
             {
                 S.Spaces.Remove(uid);
+                SpacesChanged(sp);
                 if (withUploadedFiles == true)
                     foreach (var c in Content(sp).Where(c => (string)S.Node(c)?["UploadedTo"] == uid).ToList()) S.DeleteNode(c);
             }
@@ -98,7 +99,7 @@ public static partial class Endpoints
             if (Visible(ctx, uid, null) is not { } sp) return Results.NotFound();
             var me = Me(ctx);
             if ((string)sp["Owner"] == me.UID) return Results.BadRequest("The owner of a space can't leave it.");
-            lock (S.Gate) { Remove(sp, "Members", me.UID); Remove(sp, "Admins", me.UID); }
+            lock (S.Gate) { SpacesChanged(sp); Remove(sp, "Members", me.UID); Remove(sp, "Admins", me.UID); }
             return Text("");
         });
         auth.MapDelete("/share/{uid}/access/{user}", (HttpContext ctx, string uid, string user) =>
@@ -133,8 +134,14 @@ public static partial class Endpoints
     {
         if (Visible(ctx, uid, null) is not { } sp) return Results.NotFound();
         if (!CanManage(sp, Me(ctx))) return Results.StatusCode(403);
-        lock (S.Gate) change(sp);
+        lock (S.Gate) { var before = Members(sp); change(sp); SpacesChanged(sp, before); }
         return Results.Ok();
+    }
+
+    /// <summary>Tells each member of the space (and each of the former members given) that their spaces changed: an empty StatusUpdate has the app load its spaces again.</summary>
+    static void SpacesChanged(JsonObject sp, IEnumerable<string> formerMembers = null)
+    {
+        foreach (var u in Members(sp).Concat(formerMembers ?? Enumerable.Empty<string>()).Distinct()) Socket.Send("StatusUpdate", "", u);
     }
 
     /// <summary>The content of a space by its uid: the listed nodes, or for a saved search the nodes it finds.</summary>
@@ -151,8 +158,10 @@ public static partial class Endpoints
         var o = new JsonObject();
         foreach (var k in new[] { "TaskUID", "DisplayName", "Description", "Icon", "FaIcon", "Image", "IsSharedSpace", "SavedSearchRequest", "LastSeenDate" })
             if (sp.ContainsKey(k)) o[k] = sp[k]?.DeepClone();
+        // The icon the app draws a space with (FaIcon) is the icon chosen for it when there is one.
+        if (!string.IsNullOrEmpty((string)sp["Icon"])) o["FaIcon"] = (string)sp["Icon"];
         o["TaskHash"] = $"{sp.ToJsonString().GetHashCode():x8}";
-        o["Access"] = (string)sp["Owner"] == me.UID ? "Owner" : Admins(sp).Contains(me.UID) ? "Own" : "Write";
+        o["Access"] = CanManage(sp, me) ? "Write" : "Read";
         if ((string)sp["Kind"] == "SavedSearch")
         {
             DateTimeOffset.TryParse((string)sp["LastSeenDate"], out var seen);
@@ -188,7 +197,7 @@ public static partial class Endpoints
             ["Content"] = new JsonArray()
         };
         if (kind == "SavedSearch") { sp["SavedSearchRequest"] = Str(body, "SavedSearchRequest") ?? "{}"; sp["LastSeenDate"] = Store.Now(); }
-        lock (S.Gate) S.Spaces[uid] = sp;
+        lock (S.Gate) { S.Spaces[uid] = sp; SpacesChanged(sp); }
         return uid;
     }
 
@@ -199,6 +208,7 @@ public static partial class Endpoints
         lock (S.Gate)
             foreach (var k in new[] { "DisplayName", "Description", "Icon", "FaIcon", "Image", "IsSharedSpace", "SavedSearchRequest" })
                 if (body is JsonObject b && b.ContainsKey(k)) sp[k] = b[k]?.DeepClone();
+        lock (S.Gate) SpacesChanged(sp);
         return Results.Ok();
     }
 }
