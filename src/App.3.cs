@@ -376,13 +376,15 @@ namespace Mosaik
                     {
                         // Without a "name" parameter, the dialog is prefilled with a default name.
                         var name = state.TryGetValue("name", out var name_value) ? name_value : T.t("My awesome space");
-                        // UIDs are '|' separated and empty entries are skipped. The parsed list is
-                        // not passed to the new space dialog below.
+                        // UIDs are '|' separated and empty entries are skipped. The created space
+                        // gets them, and the app goes to it.
                         var uidsToAdd = state.TryGetValue("uids", out var uids_value) ? uids_value.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(v => new UID128(v)).ToArray() : null;
                         ShowDefault(new SpacesView(false), T.t("Spaces"));
 
                         SpaceEditorModal.NewSpaceModal(async meta =>
                         {
+                            foreach (var uid in uidsToAdd ?? new UID128[0]) await API.Spaces.AddToCollection(meta.TaskUID, uid);
+                            Router.Navigate(DefaultRoutes.Spaces.ForUserSpace(meta.TaskUID));
                         }, null, false, name, false);
                     }
                 );
