@@ -196,7 +196,7 @@ namespace Tesserae
             public IComponent Content { get; }
             public string Text { get; private set; }
             private string _selectedText;
-            public string SelectedText { get => _selectedText ?? Text; private set => _selectedText = value; }
+            public string SelectedText { get => string.IsNullOrEmpty(_selectedText) ? Text : _selectedText; private set => _selectedText = value; }
             public object Data { get; private set; }
             public bool IsEnabled { get; private set; } = true;
 
