@@ -16,7 +16,7 @@ namespace Tesserae
             _button = (HTMLButtonElement)document.createElement("button");
             _button.type = "button";
             _button.className = "tss-sidebar-command";
-            if (!string.IsNullOrEmpty(icon)) _button.appendChild(TssDom.El("i", icon.StartsWith("fi-") ? "fi " + icon : icon));
+            if (!string.IsNullOrEmpty(icon)) _button.appendChild(TssDom.El("i", UIconsExtensions.WithIconClasses(icon.StartsWith("fi-") ? "fi " + icon : icon)));
             TssDom.On(_button, "click", e => { UI.StopEvent(e); RaiseOnClick((MouseEvent)e); });
         }
 

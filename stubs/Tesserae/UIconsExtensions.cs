@@ -31,11 +31,11 @@ namespace Tesserae
             ["arrow-turn-left"] = "undo-alt", ["arrows-small"] = "arrows", ["broadcast-2"] = "broadcast-tower", ["envelope-forward"] = "share",
             ["family-duplicate"] = "duplicate", ["file-ppt"] = "file-powerpoint", ["filter-list-x"] = "filter-list", ["link-copy"] = "copy",
             ["list-ol"] = "list", ["list-ul"] = "list", ["magic-wand-sparkles"] = "magic-wand", ["magic-wand-sparkles-cross"] = "magic-wand",
-            ["paper-plane-top-sheet"] = "paper-plane-top", ["resize-width"] = "arrows-h", ["screen-capture"] = "camera", ["sidebar-close"] = "sidebar-flip",
+            ["paper-plane-top-sheet"] = "paper-plane-top", ["resize-width"] = "arrows-h", ["screen-capture"] = "camera", ["sidebar-close"] = "sidebar-flip", ["sidebar-open"] = "sidebar",
             ["sidebar-left"] = "sidebar", ["sidebar-left-all"] = "sidebar", ["square-rounded"] = "square", ["square-close"] = "square-x",
             ["ticket-simple"] = "ticket-alt", ["unlink"] = "link-slash", ["wrap-text"] = "text-width", ["xmark-small-light"] = "cross-small",
             ["block-search"] = "search", ["subfolder-search"] = "search", ["user-add-head-2"] = "user-add", ["lock-minus-design"] = "lock-alt",
-            ["check-design-tick"] = "check-double", ["calendar-circle"] = "calendar-clock", ["frequency"] = "hourglass", ["keybinds"] = "keyboard-brightness",
+            ["check-design-tick"] = "check-double", ["aw"] = "arrow-small-left", ["ar"] = "arrow-small-right", ["calendar-circle"] = "calendar-clock", ["frequency"] = "hourglass", ["keybinds"] = "keyboard-brightness",
         };
 
         // Pascal or snake names become the font's kebab names ("AngleLeft" -> "angle-left"); a leading
@@ -66,8 +66,13 @@ namespace Tesserae
         }
 
         // In class lists built as $"{UIcons.X} more-classes" the icon stands as its enum name (the
-        // toolchain wrote an icon's class there); such a name becomes the icon's class.
+        // toolchain wrote an icon's class there), upper-case or snake ("fi_rr_plus"); such a name
+        // becomes the icon's class. A font class named by another name of its glyph
+        // ("fi-rr-sidebar-open") becomes the font's name for it.
         public static string WithIconClasses(string classes) => classes == null ? null : string.Join(" ",
-            classes.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Select(c => char.IsUpper(c[0]) && System.Enum.TryParse<UIcons>(c, out var icon) ? icon.ToClassName() : c));
+            classes.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Select(c => (char.IsUpper(c[0]) || c.Contains('_')) && System.Enum.TryParse<UIcons>(c, out var icon) ? icon.ToClassName() : FontClass(c)));
+
+        private static string FontClass(string c) =>
+            c.Length > 6 && c.StartsWith("fi-") && c[5] == '-' && Synonyms.TryGetValue(c.Substring(6), out var other) ? c.Substring(0, 6) + other : c;
     }
 }
