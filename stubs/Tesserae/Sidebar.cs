@@ -1,4 +1,4 @@
-// Stand-in for the Tesserae UI library: the app sidebar (header, content and footer entries; open or closed to icons; drag-sortable content).
+// Stand-in for the Tesserae UI library: the app sidebar (header, content and footer entries; open or closed to icons; shown or hidden; drag-sortable content).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,8 +39,9 @@ namespace Tesserae
             set => _container.classList.toggle("tss-sidebar-closed", value);
         }
 
-        public Sidebar Show() { IsClosed = false; return this; }
-        public Sidebar Collapse() { IsClosed = true; return this; }
+        // Showing and hiding (collapsing) the whole sidebar leave its open or closed state as it is.
+        public Sidebar Show() { _container.classList.remove("tss-collapse"); return this; }
+        public Sidebar Collapse() { _container.classList.add("tss-collapse"); return this; }
         public Sidebar Toggle() { IsClosed = !IsClosed; return this; }
 
         public Sidebar AddHeader(ISidebarItem item) { Add(_headerItems, _header, item, false); return this; }
