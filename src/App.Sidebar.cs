@@ -44,11 +44,9 @@ namespace Mosaik
                 var openClose = new SidebarCommand("fi-rr-sidebar-open").Tooltip("Close Sidebar");
                 openClose.OnClick(() =>
                 {
-                    // Only the closing click is written to user storage, and the opening click
-                    // never clears it, so after one manual close the stored flag stays true and
-                    // every later rebuild in the default mode starts closed.
-                    if (!Current.IsClosed)
-                        Mosaik.Helpers.UserStorage.SetBool(SidebarClosed, true);
+                    // Each click writes the state it leaves to user storage, so later rebuilds in
+                    // the default mode start closed only while the user keeps it closed.
+                    Mosaik.Helpers.UserStorage.SetBool(SidebarClosed, !Current.IsClosed);
                     Current.IsClosed = !Current.IsClosed;
                 });
                 // Read once per rebuild; it is consulted only when the settings force neither
@@ -69,8 +67,8 @@ namespace Mosaik
                         break;
 
                     default:
-                        // When the user never closed the sidebar, its current open or closed state
-                        // is left unchanged.
+                        // When the user has not left the sidebar closed, its current open or closed
+                        // state is left unchanged.
                         if (wasManuallyClosed)
                         {
                             App.Sidebar.Current.IsClosed = true;

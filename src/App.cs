@@ -603,6 +603,7 @@ namespace Mosaik
                 // and then routes. onload runs after the routes are defined and before the router
                 // starts.
                 await UserStorage.InitializeAsync();
+                Sidebar.LoadStoredWidth();
                 SidebarNav.WithCollapseStatePersist(UserStorage.Get, UserStorage.Set);
                 await RefreshUISettings(true, false, false);
                 // Renderers are registered before the spaces and favorites are drawn, which ask them for labels.

@@ -109,8 +109,8 @@ namespace Mosaik
                 // Mobile detection relies only on the user agent containing Android, iPhone or
                 // iPad; the result is passed to the Tesserae sidebar constructor.
                 var isMobile = window.navigator.userAgent.Contains("Android") || window.navigator.userAgent.Contains("iPhone") || window.navigator.userAgent.Contains("iPad");
-                // Current is assigned before HookDragEvents runs, which reads Current to apply the
-                // stored width.
+                // Current is assigned before HookDragEvents runs, whose drag reads Current; the
+                // stored width is applied once user storage has loaded (LoadStoredWidth).
                 var sidebar = Current = Id<Tesserae.Sidebar>(Tesserae.UI.Sidebar(!isMobile), "app-sidebar");
 
                 var dragArea = Id<IComponent>(Empty(), "app-sidebar-drag-area");
@@ -148,10 +148,11 @@ namespace Mosaik
                 }
             }
 
-            private static void HookDragEvents(IComponent dragArea)
+            /// <summary>
+            /// Applies the width the user dragged the sidebar to; called once user storage has loaded.
+            /// </summary>
+            internal static void LoadStoredWidth()
             {
-                var render = dragArea.Render();
-
                 //Load width if we have cached value
                 var sidebarWidthString = UserStorage.Get("sidebar-width");
                 if (!String.IsNullOrEmpty(sidebarWidthString))
@@ -163,6 +164,11 @@ namespace Mosaik
                         Current.Render().style.width = sidebarWidthString + "px";
                     }
                 }
+            }
+
+            private static void HookDragEvents(IComponent dragArea)
+            {
+                var render = dragArea.Render();
 
                 // Shared by the handlers below: set on mouse down, updated while dragging, and
                 // persisted on release.
@@ -172,9 +178,9 @@ namespace Mosaik
                 {
                     e.preventDefault();
                     var x = (int)e.As<MouseEvent>().movementX;
-                    // Strips the trailing "px"; an empty or too-short style width counts as 0, for
+                    // Strips the trailing "px"; with no style width yet the drawn width is taken, for
                     // example "260px" becomes 260.
-                    var parsedWidth = Current.Render().style.width.Length < 2 ? 0 : Current.Render().style.width.Remove(Current.Render().style.width.Length - 2).As<int>();
+                    var parsedWidth = Current.Render().style.width.Length < 2 ? (int)Current.Render().offsetWidth : Current.Render().style.width.Remove(Current.Render().style.width.Length - 2).As<int>();
 
                     // Adds the horizontal mouse movement and clamps to 200 px, for example 260
                     // plus -80 gives 200, not 180.
