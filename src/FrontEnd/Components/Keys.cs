@@ -200,7 +200,7 @@ namespace Mosaik.FrontEnd.Components
                 default:
                     // Letters and function keys have no case above and reach the caller only
                     // through this parse.
-                    if (Enum.TryParse<Code>(key, out Code code))
+                    if (Enum.TryParse<Code>(key, ignoreCase: true, out Code code))
                         return code;
                     else
                         return Code.Question;
