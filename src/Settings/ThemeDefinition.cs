@@ -25,6 +25,8 @@ namespace Mosaik.Settings
         ThemeDefinition darkTheme;
         readonly ITheme theme;
         static ThemeDefinition _activeTheme;
+        // The theme as chosen, whose dark variant a switch of the system's mode follows.
+        static ThemeDefinition _chosenTheme;
 
         public ThemeDefinition(PreferredTheme source, ITheme theme)
         {
@@ -64,7 +66,7 @@ namespace Mosaik.Settings
             var mq = H5.Core.dom.window.matchMedia("(prefers-color-scheme: dark)");
             // This is set before the switch so the active theme is never left pointing at the
             // previous theme; each branch then picks the light or dark entry for the mode.
-            _activeTheme = theme;
+            _activeTheme = _chosenTheme = theme;
             switch (source)
             {
                 // Any source value other than Light or Dark is handled the same as Auto.
@@ -140,9 +142,9 @@ namespace Mosaik.Settings
             {
                 Tesserae.UI.Theme.Light();
             }
-            // _activeTheme may already be the dark variant, but Activate only follows DarkTheme
-            // from the theme it is given, so a dark variant stays in use after a switch back to
-            // light.
+            // Activate only follows DarkTheme from the theme it is given, so the chosen theme (not
+            // the dark variant that may be active) is the one given for the new mode.
+            _activeTheme = e.matches ? _chosenTheme.DarkTheme ?? _chosenTheme : _chosenTheme;
             Activate(_activeTheme);
         }
 
