@@ -20,3 +20,61 @@ test('spaces: the seeded spaces are listed, and opening one shows its content', 
     await app.stop();
   }
 });
+
+test('spaces: a space renamed from its card menu shows its new name in the list and the sidebar at once', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.goto(app.url + '#/spaces');
+    const content = page.locator('.app-content.is-shown');
+    const card = content.locator('.space-card', { hasText: 'Project Atlas' }).first();
+    await card.waitFor({ timeout: 30000 });
+    await card.locator('.tss-sidebar-command').last().click();
+    await page.locator('.tss-sidebar-btn', { hasText: /^Edit$/ }).last().click();
+    const modal = page.locator('.tss-modal').last();
+    await modal.locator('input').first().fill('Project Atlas Two');
+    await modal.getByText('Save', { exact: true }).click();
+    await content.locator('.space-card', { hasText: 'Project Atlas Two' }).waitFor({ timeout: 15000 });
+    await page.locator('#app-sidebar').getByText('Project Atlas Two').first().waitFor({ state: 'attached', timeout: 15000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('spaces: #/spaces/new with a name and uids creates a space holding those items and opens it', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.goto(app.url + '#/spaces/new?name=Handpicked&uids=F1l3R34dm3Md0000000001|F1l3N0t3sTxt000000001a');
+    const modal = page.locator('.tss-modal').last();
+    await modal.getByText('Create', { exact: true }).click();
+    await page.waitForURL(/#\/spaces\/space\?uid=/, { timeout: 30000 });
+    const content = page.locator('.app-content.is-shown');
+    await content.getByText('README.md').first().waitFor({ timeout: 30000 });
+    assert.ok(await content.getByText('notes.txt').count() > 0);
+    assert.ok(await content.getByText('Handpicked').count() > 0);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('spaces: a plain member of a shared space is offered Leave Space, not Share', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'user', 'user-password');
+    await page.goto(app.url + '#/spaces');
+    const card = page.locator('.app-content.is-shown .space-card', { hasText: 'Project Atlas' }).first();
+    await card.waitFor({ timeout: 30000 });
+    await card.locator('.tss-sidebar-command').last().click();
+    await page.locator('.tss-sidebar-btn', { hasText: 'Leave Space' }).last().waitFor({ timeout: 15000 });
+    assert.equal(await page.locator('.tss-sidebar-btn', { hasText: /^Share$/ }).count(), 0);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
