@@ -54,6 +54,8 @@ public static partial class Endpoints
             foreach (var k in EventFields.Where(k => k != "UID")) if (ev.ContainsKey(k)) fields[k] = ev[k]?.DeepClone();
             fields["CalendarUID"] = calendar;
             fields["Source"] = (string)cal["Source"];
+            // The user may edit the events of calendars they can add to.
+            fields["UserCanEdit"] = (bool?)cal["UserCanAdd"] ?? false;
             SearchTimes(fields);
             var uid = (string)S.AddNode("_CalendarEvent", fields)["UID"];
             S.Link(uid, calendar, "InCalendar", "HasEvent");
