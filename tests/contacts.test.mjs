@@ -8,8 +8,8 @@ test('contacts: the hub shows the seeded organizations and people, the people an
   try {
     await openSignedIn(app, 'admin', 'admin-password');
     const shown = page.locator('.app-content.is-shown');
-    // The hub shows as many cards as fit: with room for all, every seeded one is visible.
-    await page.evaluate(() => { location.hash = '#/contacts'; });
+    // The hub opens from the sidebar; it shows as many cards as fit: with room for all, every seeded one is visible.
+    await page.getByText('Contacts', { exact: true }).first().click();
     await shown.locator('.organization-card', { hasText: 'Northwind Traders' }).waitFor({ timeout: 30000 });
     await shown.locator('.contact-card', { hasText: 'Jane Doe' }).waitFor({ timeout: 30000 });
 

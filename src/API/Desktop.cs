@@ -121,10 +121,26 @@ namespace Mosaik.API
 
         // e-mail
         public static Task OpenNewEmailTo(UID128 account = null, UID128 accountTask = default)
-            => D("email", "new").WithParameter("to", account?.ToString() ?? "").WithParameter("task", accountTask).PostAsync();
+            => OpenEmailWindow(D("email", "new").WithParameter("to", account?.ToString() ?? "").WithParameter("task", accountTask));
         public static Task OpenNewEmailTo(UID128 receiver) => OpenNewEmailTo(null, receiver);
         public static Task OpenReplyOrForwardEmail(EmailAction action, UID128 emailUID, string extraParameters = null)
-            => D("email", emailUID, action.ToString()).WithParameter("extra", extraParameters ?? "").PostAsync();
+            => OpenEmailWindow(D("email", emailUID, action.ToString()).WithParameter("extra", extraParameters ?? ""), extraParameters);
+
+        /// <summary>
+        /// The desktop app opens its mail window itself; in the browser the server answers the draft it made, which the
+        /// page's composer (the in-app send-email route) opens, with the extra route parameters.
+        /// </summary>
+        private static async Task OpenEmailWindow(REQ request, string extraParameters = null)
+        {
+            if (IsDesktop)
+            {
+                await request.PostAsync();
+                return;
+            }
+            var draft = await request.PostAsync<DraftEmail>();
+            var source = UID128.IsNull(draft.SourceEmail) ? "" : $"&sourceEmail={draft.SourceEmail}";
+            Tesserae.Router.Navigate($"{DefaultRoutes.SendEmailInApp}?taskUID={draft.TaskUID}&action={draft.Action}&draftUID={draft.DraftMessageUID}{source}{extraParameters}");
+        }
         public static Task OpenForwardAttachment(UID128 fileUID, UID128 accountTask) => D("email", "forward-attachment", fileUID).WithParameter("task", accountTask).PostAsync();
         public static Task OpenEmailDraft(UID128 draftUID) => D("email", "drafts", draftUID, "open").PostAsync();
         public static Task<DraftEmail> GetDraftEmail(UID128 draftUID) => D("email", "drafts", draftUID).GetAsync<DraftEmail>();

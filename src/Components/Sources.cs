@@ -316,6 +316,7 @@ namespace Mosaik.Components
                     displayName = "Microsoft Teams";
                     imgSrc = "./assets/img/icons/logos/microsoft-teams.svg";
                     break;
+                case Mosaik.Schema.ScheduledTaskType.Outlook:
                 case Mosaik.Schema.ScheduledTaskType.MicrosoftOutlook:
                     displayName = "Microsoft Outlook";
                     imgSrc = "./assets/img/icons/logos/outlook.svg";

@@ -51,8 +51,8 @@ namespace UID
         public override int GetHashCode() => _value is null ? 0 : _value.GetHashCode();
         public int CompareTo(UID128 other) => string.CompareOrdinal(_value, other?._value);
 
-        // A null reference and an id with no value are the same null id.
-        public static bool operator ==(UID128 a, UID128 b) => string.Equals(a?._value, b?._value, StringComparison.Ordinal);
+        // Ids compare by their text; a null reference equals only a null reference, so UID128.Empty (an id with no value) is not null.
+        public static bool operator ==(UID128 a, UID128 b) => a is null || b is null ? ReferenceEquals(a, b) : string.Equals(a._value, b._value, StringComparison.Ordinal);
         public static bool operator !=(UID128 a, UID128 b) => !(a == b);
         public static explicit operator UID128(string value) => value is null ? null : new UID128(value);
         public static implicit operator string(UID128 uid) => uid?._value;

@@ -61,7 +61,8 @@ public static partial class Endpoints
         auth.MapDelete("/desktop/clipboard/entries/{uid}", dropClip);
         auth.MapDelete("/desktop/clipboard/items/{uid}", dropClip);
 
-        // Drafts are kept; sending or opening mail needs a mail client, which the desktop app is.
+        // E-mail: drafts are kept per user; the workspace's mail account (a task with a root folder of mail folders) sends,
+        // replies, moves and flags mail on the stored data. The browser opens the composer on the draft answered.
         auth.MapPost("/desktop/email/drafts", async (HttpContext ctx) =>
         {
             var b = await Body(ctx) as JsonObject ?? new JsonObject();
@@ -73,25 +74,212 @@ public static partial class Endpoints
         });
         auth.MapGet("/desktop/email/drafts/{uid}", (HttpContext ctx, string uid) =>
         {
+            lock (S.Gate) return MyDraft(ctx, uid) is { } d ? Json(DraftOut(d)) : Results.NotFound();
+        });
+        auth.MapDelete("/desktop/email/drafts/{uid}", (HttpContext ctx, string uid) => { lock (S.Gate) return MyDraft(ctx, uid) != null && Drafts().Remove(uid) ? Results.Ok() : Results.NotFound(); });
+        auth.MapPost("/desktop/email/drafts/{uid}/open", (HttpContext ctx, string uid) => { lock (S.Gate) return MyDraft(ctx, uid) is { } d ? Json(DraftOut(d)) : Results.NotFound(); });
+        // Sending stores the mail as a sent email of the account (in its "Sent Items" folder, linked to the contacts written to) and drops the draft.
+        auth.MapPost("/desktop/email/drafts/{uid}/send", (HttpContext ctx, string uid) =>
+        {
+            var me = Me(ctx);
+            JsonObject d;
+            lock (S.Gate) d = MyDraft(ctx, uid);
+            if (d == null) return Results.NotFound();
+            var task = S.Spaces.GetValueOrDefault(Str(d, "TaskUID") ?? "") ?? SenderTask(me);
+            if (task == null) return Results.BadRequest("No mail account to send from.");
+            string[] List(string key) => (d[key] as JsonArray)?.Select(x => (string)x).Where(x => !string.IsNullOrWhiteSpace(x)).ToArray() ?? Array.Empty<string>();
+            var (to, cc, bcc) = (List("TO"), List("CC"), List("BCC"));
+            if (to.Length + cc.Length + bcc.Length == 0) return Results.BadRequest("The mail has no recipient.");
+            var subject = Str(d, "Subject") ?? "";
+            var from = $"{me.FirstName} {me.LastName} <{me.Email}>";
+            var eml = $"From: {from}\r\nTo: {string.Join(", ", to)}\r\n" + (cc.Length > 0 ? $"Cc: {string.Join(", ", cc)}\r\n" : "")
+                    + $"Subject: {subject}\r\nDate: {DateTimeOffset.UtcNow:r}\r\nContent-Type: text/html; charset=utf-8\r\n\r\n{Str(d, "HTMLBody") ?? ""}\r\n";
+            var data = System.Text.Encoding.UTF8.GetBytes(eml);
+            var name = (string.IsNullOrWhiteSpace(subject) ? "(no subject)" : subject) + ".eml";
+            var node = S.AddNode("_FileEntry", new JsonObject
+            {
+                ["OriginalName"] = name, ["ContentType"] = "message/rfc822", ["Extension"] = ".eml", ["Size"] = data.Length, ["Indexed"] = true,
+                ["Source"] = (string)task["TaskTypeName"], ["Unread"] = false, ["Blocked"] = false, ["Url"] = "",
+                ["Metadata"] = new JsonObject { ["Subject"] = subject, ["From"] = me.Email, ["To"] = string.Join(", ", to) }
+            });
+            var sent = (string)node["UID"];
             lock (S.Gate)
             {
-                if (Drafts()[uid] is not JsonObject d || (string)d["Owner"] != Me(ctx).UID) return Results.NotFound();
-                var o = d.DeepClone().AsObject();
-                o.Remove("Owner");
-                return Json(o);
+                S.Files[sent] = new StoredFile { Name = name, ContentType = "message/rfc822", Data = data };
+                Drafts().Remove(uid);
             }
+            if (MailFolder(task, "Sent Items") is { } folder) S.Link((string)folder["UID"], sent, "HasFile", "_ParentFolder");
+            if (ContactOf(me.Email) is { } self) S.Link(sent, self, "_EmailSentBy", "_SentEmail");
+            foreach (var (list, edge, back) in new[] { (to, "_EmailSentTo", "_ReceivedEmail"), (cc, "_EmailSentCC", "_ReceivedEmailCC"), (bcc, "_EmailSentBCC", "_ReceivedEmailBCC") })
+                foreach (var c in list.Select(ContactOf).Where(c => c != null).Distinct()) S.Link(sent, c, edge, back);
+            NodeChanged(sent, "Add");
+            return Results.Ok();
         });
-        auth.MapDelete("/desktop/email/drafts/{uid}", (HttpContext ctx, string uid) => { lock (S.Gate) return Drafts().Remove(uid) ? Results.Ok() : Results.NotFound(); });
-        auth.MapPost("/desktop/email/drafts/{uid}/{action}", () => Results.BadRequest(NoDesktop));
-        auth.MapPost("/desktop/email/{a}", () => Results.BadRequest(NoDesktop));
-        auth.MapPost("/desktop/email/{a}/{b}", () => Results.BadRequest(NoDesktop));
-        auth.MapPost("/desktop/email/{a}/{b}/{c}", () => Results.BadRequest(NoDesktop));
-        auth.MapDelete("/desktop/email/{a}", () => Results.BadRequest(NoDesktop));
-        auth.MapDelete("/desktop/email/{a}/read", () => Results.BadRequest(NoDesktop));
-        auth.MapGet("/desktop/email/{uid}/previous", () => Results.NotFound());
-        auth.MapGet("/desktop/email/{uid}/move-targets", () => Json(new JsonObject()));
+        auth.MapPost("/desktop/email/forward-attachment/{uid}", () => Results.BadRequest(NoDesktop));
+        // No mail window opens here: the composer is part of the page.
+        auth.MapPost("/desktop/email/window/close", () => Results.Ok());
+        // A new mail from the account, to a contact when one is given.
+        auth.MapPost("/desktop/email/new", (HttpContext ctx, string to, string task) =>
+        {
+            var account = S.Spaces.GetValueOrDefault(task ?? "") ?? SenderTask(Me(ctx));
+            if (account == null) return Results.BadRequest("No mail account to send from.");
+            var contact = S.Node(to);
+            return Json(NewDraft(ctx, account, "Compose", null, "", contact?["Email"] is { } e ? new[] { (string)e } : Array.Empty<string>(), Array.Empty<string>()));
+        });
+        // Reply, reply all and forward make a draft answering the email; archive and read move or flag it.
+        auth.MapPost("/desktop/email/{uid}/{action}", (HttpContext ctx, string uid, string action) =>
+        {
+            if (!IsEmail(uid) || S.Node(uid) is not { } email) return Results.NotFound();
+            var me = Me(ctx);
+            switch (action)
+            {
+                case "archive":
+                    if (MailTask(uid) is not { } t || MailFolder(t, "Archive") is not { } archive) return Results.BadRequest("This mail account has no archive folder.");
+                    MoveMail(uid, (string)archive["UID"]);
+                    return Results.Ok();
+                case "read":
+                    lock (S.Gate) email["Unread"] = false;
+                    NodeChanged(uid, "Update");
+                    return Results.Ok();
+            }
+            if (!Enum.TryParse<MailAction>(action, out var act)) return Results.NotFound();
+            var account = MailTask(uid) ?? SenderTask(me);
+            if (account == null) return Results.BadRequest("No mail account to send from.");
+            var h = ParseEmail(uid).Headers;
+            string[] Addresses(string header) => (h.GetValueOrDefault(header) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            bool NotMe(string a) => !a.Contains(me.Email, StringComparison.OrdinalIgnoreCase);
+            var (to, cc) = act switch
+            {
+                MailAction.Reply => (Addresses("From"), Array.Empty<string>()),
+                MailAction.ReplyAll => (Addresses("From").Concat(Addresses("To")).Where(NotMe).ToArray(), Addresses("Cc").Where(NotMe).ToArray()),
+                _ => (Array.Empty<string>(), Array.Empty<string>())
+            };
+            var subject = (act == MailAction.Forward ? "FW: " : "RE: ") + Thread(h.GetValueOrDefault("Subject"));
+            return Json(NewDraft(ctx, account, act.ToString(), uid, subject, to, cc));
+        });
+        auth.MapPost("/desktop/email/{uid}/move/{folder}", (string uid, string folder) =>
+        {
+            if (!IsEmail(uid) || MailTask(uid) is not { } t || !MailFolders(t).Any(f => (string)f["UID"] == folder)) return Results.NotFound();
+            MoveMail(uid, folder);
+            return Results.Ok();
+        });
+        // Deleting moves the mail to the account's "Deleted Items"; deleting it there removes it.
+        auth.MapDelete("/desktop/email/{uid}", (string uid) =>
+        {
+            if (!IsEmail(uid)) return Results.NotFound();
+            var deleted = MailTask(uid) is { } t ? MailFolder(t, "Deleted Items") : null;
+            if (deleted != null && ParentFolder(uid) != deleted) MoveMail(uid, (string)deleted["UID"]);
+            else { S.DeleteNode(uid); NodeChanged(uid, "Delete"); }
+            return Results.Ok();
+        });
+        auth.MapDelete("/desktop/email/{uid}/read", (string uid) =>
+        {
+            if (!IsEmail(uid) || S.Node(uid) is not { } email) return Results.NotFound();
+            lock (S.Gate) email["Unread"] = true;
+            NodeChanged(uid, "Update");
+            return Results.Ok();
+        });
+        // The email being answered, read from the stored message.
+        auth.MapGet("/desktop/email/{uid}/previous", (string uid) =>
+        {
+            if (!IsEmail(uid)) return Results.NotFound();
+            var (h, body) = ParseEmail(uid);
+            JsonArray Addresses(string header) => Strs((h.GetValueOrDefault(header) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+            return Json(new JsonObject
+            {
+                ["TaskUID"] = (string)MailTask(uid)?["TaskUID"], ["SourceEmail"] = uid, ["From"] = Addresses("From"), ["TO"] = Addresses("To"), ["CC"] = Addresses("Cc"), ["BCC"] = new JsonArray(),
+                ["Subject"] = h.GetValueOrDefault("Subject") ?? "", ["HTMLBody"] = body, ["TextBody"] = "",
+                ["Sent"] = DateTimeOffset.TryParse(h.GetValueOrDefault("Date"), out var sent) ? sent.ToString("o") : null
+            });
+        });
+        // The folders of the email's account it can be moved to: all but the one it is in.
+        auth.MapGet("/desktop/email/{uid}/move-targets", (string uid) =>
+        {
+            var map = new JsonObject();
+            if (IsEmail(uid) && MailTask(uid) is { } t)
+                foreach (var f in MailFolders(t).Where(f => f != ParentFolder(uid)))
+                    map[(string)f["UID"]] = new JsonObject { ["UID"] = (string)f["UID"], ["DisplayName"] = Store.Label(f) };
+            return Json(new JsonObject { ["TargetMap"] = map });
+        });
         auth.MapGet("/extractor/desktop/status", () => Json((JsonNode)null));
     }
 
     static JsonObject Drafts() => (S.Settings["Drafts"] ??= new JsonObject()).AsObject();
+
+    enum MailAction { Reply, ReplyAll, Forward }
+
+    static JsonObject MyDraft(HttpContext ctx, string uid) => Drafts()[uid] is JsonObject d && (string)d["Owner"] == Me(ctx).UID ? d : null;
+
+    static JsonObject DraftOut(JsonObject d)
+    {
+        var o = d.DeepClone().AsObject();
+        o.Remove("Owner");
+        return o;
+    }
+
+    /// <summary>Stores a draft of the user's from the account, to the given addresses (with the contacts of those addresses), and answers it.</summary>
+    static JsonObject NewDraft(HttpContext ctx, JsonObject account, string action, string source, string subject, string[] to, string[] cc)
+    {
+        var uid = Store.NewUID();
+        var d = new JsonObject
+        {
+            ["DraftMessageUID"] = uid, ["TaskUID"] = (string)account["TaskUID"], ["Action"] = action, ["SourceEmail"] = source,
+            ["TO"] = Strs(to), ["CC"] = Strs(cc), ["BCC"] = new JsonArray(),
+            ["ToUIDs"] = Strs(to.Select(ContactOf).Where(c => c != null).Distinct()), ["CcUIDs"] = Strs(cc.Select(ContactOf).Where(c => c != null).Distinct()), ["BccUIDs"] = new JsonArray(),
+            ["Subject"] = subject, ["HTMLBody"] = "", ["TextBody"] = "", ["Attachments"] = new JsonArray(), ["Owner"] = Me(ctx).UID
+        };
+        lock (S.Gate) Drafts()[uid] = d;
+        return DraftOut(d);
+    }
+
+    /// <summary>The contact with the address ("Name &lt;a@b&gt;" or "a@b"), if there is one.</summary>
+    static string ContactOf(string address)
+    {
+        var m = System.Text.RegularExpressions.Regex.Match(address ?? "", @"<([^>]+)>");
+        var email = (m.Success ? m.Groups[1].Value : address ?? "").Trim();
+        return (string)S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], email, StringComparison.OrdinalIgnoreCase))?["UID"];
+    }
+
+    /// <summary>The mail account an email (or folder) belongs to: the task whose root folder is at the top of its folders.</summary>
+    static JsonObject MailTask(string uid)
+    {
+        var seen = new HashSet<string>();
+        for (var at = uid; at != null && seen.Add(at); at = (string)ParentFolder(at)?["UID"])
+            lock (S.Gate)
+                if (S.Spaces.Values.FirstOrDefault(sp => (string)sp["RootFolderUID"] == at) is { } task) return task;
+        return null;
+    }
+
+    /// <summary>The folders under the account's root folder.</summary>
+    static List<JsonObject> MailFolders(JsonObject task)
+    {
+        var found = new List<JsonObject>();
+        var next = new Queue<string>(new[] { (string)task["RootFolderUID"] });
+        while (next.Count > 0)
+            foreach (var f in S.Neighbors(next.Dequeue(), new[] { "_Folder" }, new[] { "HasSubfolder" }).Where(f => !found.Contains(f)))
+            {
+                found.Add(f);
+                next.Enqueue((string)f["UID"]);
+            }
+        return found;
+    }
+
+    static JsonObject MailFolder(JsonObject task, string name) => MailFolders(task).FirstOrDefault(f => string.Equals(Store.Label(f), name, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>The first mail account the user can see that may send (the workspace's EmailSenderTasks).</summary>
+    static JsonObject SenderTask(User me)
+    {
+        lock (S.Gate)
+        {
+            var senders = (S.Settings["UI"]?["EmailSenderTasks"] as JsonArray)?.Select(x => (string)x).ToList() ?? new();
+            return senders.Select(t => S.Spaces.GetValueOrDefault(t ?? "")).FirstOrDefault(sp => sp != null && CanSee(sp, me));
+        }
+    }
+
+    static void MoveMail(string uid, string folder)
+    {
+        foreach (var old in S.EdgesOf(uid, new[] { "_ParentFolder" })) S.Unlink(uid, old.To, "_ParentFolder", "HasFile");
+        S.Link(folder, uid, "HasFile", "_ParentFolder");
+        NodeChanged(uid, "Update");
+    }
 }

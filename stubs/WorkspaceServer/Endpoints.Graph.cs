@@ -164,11 +164,12 @@ public static partial class Endpoints
         }
     }
 
-    /// <summary>Notes and past searches belong to their user; everything else is the workspace's.</summary>
+    /// <summary>Notes, past searches and clipboard entries belong to their user; everything else is the workspace's.</summary>
     static bool Mine(JsonObject n, User me) => (string)n["Type"] switch
     {
         "_Note" => (string)n["Owner"] == me.UID,
         "_SearchQuery" => (string)n["User"] == me.UID,
+        "_ClipboardEntry" => (string)n["Owner"] == me.UID,
         _ => true
     };
 

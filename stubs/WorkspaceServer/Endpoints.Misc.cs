@@ -129,7 +129,8 @@ public static partial class Endpoints
         auth.MapPost("/datasources/pst/refresh", () => Results.Ok());
         auth.MapGet("/datasources/types/{type}/settings", () => Json(new JsonObject { ["Settings"] = new JsonArray() }));
         auth.MapPost("/datasources/types/{type}/validate", () => Json(NoConnectors));
-        auth.MapGet("/datasources/email-task/{uid}", () => Results.NotFound());
+        // The mail account to write about a node with: the one the node's mail is in, else the first the user may send from; null when there is none.
+        auth.MapGet("/datasources/email-task/{uid}", (HttpContext ctx, string uid) => Json((JsonNode)(string)(MailTask(uid) ?? SenderTask(Me(ctx)))?["TaskUID"]));
         auth.MapPost("/datasources/rss", () => Results.BadRequest(NoConnectors));
         auth.MapPut("/datasources/rss/{uid}", () => Results.NotFound());
         auth.MapGet("/scheduling/tasks/{uid}/settings", () => Results.NotFound());

@@ -189,9 +189,9 @@ public static partial class Endpoints
         List<(JsonObject Node, float Score)> hits;
         lock (S.Gate)
         {
-            // Past searches are found only when asked for by type, and only the user's own.
+            // Past searches are found only when asked for by type, and only the user's own; blobs (contents of other nodes) are not results.
             IEnumerable<JsonObject> pool = S.Nodes.Values.Where(n => !me.Hidden.Contains((string)n["UID"]))
-                .Where(n => Mine(n, me) && ((string)n["Type"] != "_SearchQuery" || types.Contains("_SearchQuery")));
+                .Where(n => Mine(n, me) && (string)n["Type"] != "_Blob" && ((string)n["Type"] != "_SearchQuery" || types.Contains("_SearchQuery")));
             if (!string.IsNullOrEmpty(space)) pool = SpaceContent(space).Select(S.Node).Where(n => n != null);
             if (scope != null) pool = pool.Where(n => scope.Contains((string)n["UID"]));
             if (req["TargetQuery"] is JsonObject tq) target = target.Count > 0 ? target.Intersect(S.Walk(tq)).ToList() : S.Walk(tq).DefaultIfEmpty("-").ToList();

@@ -149,7 +149,7 @@ public static partial class Endpoints
     static JsonObject SpaceOut(JsonObject sp, User me)
     {
         var o = new JsonObject();
-        foreach (var k in new[] { "TaskUID", "DisplayName", "Description", "Icon", "FaIcon", "Image", "IsSharedSpace", "SavedSearchRequest", "LastSeenDate" })
+        foreach (var k in new[] { "TaskUID", "DisplayName", "Description", "Icon", "FaIcon", "Image", "IsSharedSpace", "SavedSearchRequest", "LastSeenDate", "TaskTypeName", "RootFolderUID", "NoSpace", "AuthState" })
             if (sp.ContainsKey(k)) o[k] = sp[k]?.DeepClone();
         o["TaskHash"] = $"{sp.ToJsonString().GetHashCode():x8}";
         o["Access"] = (string)sp["Owner"] == me.UID ? "Owner" : Admins(sp).Contains(me.UID) ? "Own" : "Write";
@@ -170,7 +170,7 @@ public static partial class Endpoints
             var mine = S.Spaces.Values.Where(sp => CanSee(sp, me) && which(sp)).ToList();
             return new JsonObject
             {
-                ["DataConnectorTasks"] = new JsonArray(), ["LocalFolderSpacesTasks"] = new JsonArray(), ["EmailArchiveSpacesTasks"] = new JsonArray(),
+                ["DataConnectorTasks"] = new JsonArray(mine.Where(sp => (string)sp["Kind"] == "DataConnector").Select(sp => (JsonNode)SpaceOut(sp, me)).ToArray()), ["LocalFolderSpacesTasks"] = new JsonArray(), ["EmailArchiveSpacesTasks"] = new JsonArray(),
                 ["UserDefinedSpacesTasks"] = new JsonArray(mine.Where(sp => (string)sp["Kind"] == "UserDefined").Select(sp => (JsonNode)SpaceOut(sp, me)).ToArray()),
                 ["SavedSearchSpaces"] = new JsonArray(mine.Where(sp => (string)sp["Kind"] == "SavedSearch").Select(sp => (JsonNode)SpaceOut(sp, me)).ToArray())
             };

@@ -814,6 +814,13 @@ namespace Mosaik.FrontEnd.Desktop
 
 		void AddContact(IComponent nameOrEmpty, SettableObservable<string> iconUrl, string icon, Node node, bool triggerAutocompleteSearch = false)
 		{
+			// A contact already picked is not added twice (the composer may set the same initial
+			// recipients more than once).
+			if (_selectedContacts.Any(f => f.Node != null && f.Node.UID == node.UID))
+			{
+				return;
+			}
+
 			IComponent addIcon;
 			if (!string.IsNullOrWhiteSpace(icon))
 			{

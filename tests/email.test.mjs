@@ -1,0 +1,93 @@
+import { test } from 'node:test';
+import assert from 'node:assert/strict';
+import { start, openSignedIn } from './helpers.mjs';
+
+const senderTask = 'T4skAtl4sM41l00000001a';
+const jane = 'C0ntJ4n3D0e00000000001';
+const raj = 'C0ntR4jP4t3l000000001a';
+
+test('email: a mail to two contacts lists each once, is sent from the account and found by search', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.evaluate(a => { location.hash = `#/send-email?taskUID=${a.senderTask}&action=Compose&to=${a.jane}|${a.raj}`; }, { senderTask, jane, raj });
+    const composer = page.locator('.tss-modal', { hasText: 'Subject' });
+    await composer.getByText('Atlas mail').waitFor({ timeout: 30000 });
+    await composer.locator('.contacts-picker-contact', { hasText: 'Raj Patel' }).waitFor();
+    await page.waitForTimeout(1000);
+    assert.equal(await composer.locator('.contacts-picker-contact', { hasText: 'Jane Doe' }).count(), 1);
+    assert.equal(await composer.locator('.contacts-picker-contact', { hasText: 'Raj Patel' }).count(), 1);
+
+    await composer.locator('.email-subject input, input.email-subject').first().fill('Contract dates for Northwind');
+    await composer.getByText('Send', { exact: true }).click();
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
+
+    // The sent mail is found by search; its preview shows each recipient once.
+    await page.evaluate(() => { location.hash = '#/'; });
+    const box = page.locator('input[placeholder="Type a filter or search..."]').first();
+    await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 30000 });
+    await box.fill('Contract dates');
+    await box.press('Enter');
+    const hit = page.locator('.rendered-search-result-title', { hasText: 'Contract dates for Northwind' });
+    await hit.first().waitFor({ timeout: 30000 });
+    await hit.first().click();
+    const preview = page.locator('.tss-modal', { hasText: 'To:' });
+    await preview.getByText('Raj Patel').first().waitFor({ timeout: 30000 });
+    assert.equal(await preview.getByText('Jane Doe', { exact: true }).count(), 1);
+    assert.equal(await preview.getByText('Raj Patel', { exact: true }).count(), 1);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('email: Reply opens the composer with the quoted mail; Move and Archive put the mail in another folder of its account', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.evaluate(() => { location.hash = '#/node/F1l3M33t1ngEml0000001a'; });
+    await page.getByText('Reply', { exact: true }).first().click({ timeout: 30000 });
+    const composer = page.locator('.tss-modal', { hasText: 'Subject' });
+    await composer.getByText('Atlas mail').waitFor({ timeout: 30000 });
+    await composer.locator('.contacts-picker-contact', { hasText: 'Jane Doe' }).waitFor();
+    const subject = composer.locator('.email-subject input, input.email-subject').first();
+    await page.waitForFunction(() => document.querySelector('.email-subject input, input.email-subject')?.value === 'RE: Kick-off meeting', null, { timeout: 15000 });
+    // The original message is added below by "Show original message".
+    await composer.locator('button:has(.fi-rr-menu-dots)').first().click();
+    const body = composer.frameLocator('iframe').first().locator('body');
+    await body.getByText('Looking forward to the kick-off on Thursday.', { exact: false }).waitFor({ timeout: 15000 });
+    assert.match(await body.innerText(), /Jane Doe <jane@northwind\.example> wrote:/);
+    assert.equal(await subject.inputValue(), 'RE: Kick-off meeting');
+    await page.keyboard.press('Escape');
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
+
+    // Move... on the search hit offers the account's other folders.
+    await page.evaluate(() => { location.hash = '#/'; });
+    await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 30000 });
+    const box = page.locator('input[placeholder="Type a filter or search..."]').first();
+    await box.fill('Kick-off meeting');
+    await box.press('Enter');
+    const hit = page.locator('.rendered-search-result-title', { hasText: 'Kick-off meeting' }).first();
+    await hit.click({ button: 'right', timeout: 30000 });
+    await page.getByText('Move...', { exact: true }).last().click();
+    await page.getByText('Northwind', { exact: true }).last().click();
+    await page.waitForTimeout(1000);
+    await page.evaluate(() => { location.hash = '#/node/M41lN0rthw1ndF0ld3r01a'; });
+    const shown = page.locator('.app-content.is-shown');
+    await shown.getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
+
+    // Archive from the mail's own view moves it to the account's Archive folder.
+    await page.evaluate(() => { location.hash = '#/node/F1l3M33t1ngEml0000001a'; });
+    await shown.locator('button:has(.fi-rr-archive)').first().click({ timeout: 30000 });
+    await page.waitForTimeout(1000);
+    await page.evaluate(() => { location.hash = '#/node/M41lArch1v3F0ld3r0001a'; });
+    await shown.getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
+    await page.evaluate(() => { location.hash = '#/node/M41lN0rthw1ndF0ld3r01a'; });
+    await shown.getByText('0 results', { exact: false }).first().waitFor({ timeout: 30000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
