@@ -7,7 +7,8 @@ test('AI chat: a message sent from the chat view gets the server\'s reply', asyn
   const { page } = app;
   try {
     await openSignedIn(app, 'admin', 'admin-password');
-    await page.evaluate(() => { location.hash = '#/chat-ai'; });
+    // The chat opens from the assistant's command in the sidebar.
+    await page.locator('.tss-sidebar-command:has(.chat-profile-on-sidebar)').click();
     const box = page.getByPlaceholder('Type your message here');
     await box.fill('What is Project Atlas?');
     await box.press('Enter');

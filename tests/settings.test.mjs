@@ -8,7 +8,8 @@ test('settings: the account page saves a changed name, and signing out returns t
   try {
     await openSignedIn(app, 'user', 'user-password');
 
-    await page.locator('.tss-sidebar-command:has(.fi-rr-settings)').click();
+    // The footer's settings command (the Apps section has primary commands with the same icon).
+    await page.locator('.tss-sidebar-command:not(.tss-sidebar-command-primary):has(.fi-rr-settings)').click();
     await page.getByText('Account', { exact: true }).first().click();
     await page.getByText('Sign out', { exact: true }).waitFor({ timeout: 30000 });
     const first = page.locator('.tss-label-content input').first();

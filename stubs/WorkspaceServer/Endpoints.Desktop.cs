@@ -1,5 +1,5 @@
 // Stand-in for the workspace server: the desktop-app and billing endpoints. The browser version runs here: no desktop app,
-// no mail client, no billing; the plan is the unpaid free plan.
+// no billing; the plan is the unpaid free plan. Mail goes through the seeded mail account (a task and its mail folders).
 using System.Text.Json.Nodes;
 
 namespace WorkspaceServer;

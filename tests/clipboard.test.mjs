@@ -1,0 +1,28 @@
+import { test } from 'node:test';
+import assert from 'node:assert/strict';
+import { start, openSignedIn } from './helpers.mjs';
+
+test('clipboard: the history lists the user\'s own entries, and the images and text filters narrow it', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    const shown = page.locator('.app-content.is-shown');
+    const count = async route => {
+      await page.evaluate(r => { location.hash = r; }, route);
+      await page.waitForTimeout(500);
+      await shown.getByText(/^\d+ results?$/).first().waitFor({ timeout: 30000 });
+      await page.waitForTimeout(1000);
+      return shown.getByText(/^\d+ results?$/).first().innerText();
+    };
+    assert.equal(await count('#/clipboard'), '3 results');
+    await shown.getByText('Northwind contract: twelve months', { exact: false }).first().waitFor();
+    assert.equal(await shown.getByText('Parser review moved to Friday, 14:00.').count(), 0);
+    assert.equal(await count('#/clipboard?filter=images'), '1 result');
+    assert.equal(await count('#/clipboard?filter=text'), '2 results');
+    assert.equal(await shown.getByText('https://docs.example/csv').count(), 1);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
