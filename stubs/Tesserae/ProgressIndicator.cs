@@ -25,6 +25,12 @@ namespace Tesserae
 
         public ProgressIndicator Progress(int position, int total) => Progress(total <= 0 ? 0f : 100f * position / total);
 
+        public string Foreground
+        {
+            get => _bar.style.background;
+            set => _bar.style.background = value ?? "";
+        }
+
         public ProgressIndicator Indeterminated()
         {
             InnerElement.classList.add("tss-progress-indeterminate");

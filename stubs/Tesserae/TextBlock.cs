@@ -29,6 +29,12 @@ namespace Tesserae
             set => InnerElement.innerHTML = value ?? "";
         }
 
+        public string Foreground
+        {
+            get => InnerElement.style.color;
+            set => InnerElement.style.color = value ?? "";
+        }
+
         public string Title
         {
             get => InnerElement.title;

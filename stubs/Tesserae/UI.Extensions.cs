@@ -264,6 +264,8 @@ namespace Tesserae
 
         public static T Tooltip<T>(this T c, string text, TooltipPlacement placement) where T : IComponent => c.Tooltip(text, TooltipAnimation.None, placement);
 
+        public static T Tooltip<T>(this T c, string text, int showDelay, TooltipPlacement placement = TooltipPlacement.Top, int hideDelay = 0) where T : IComponent => c.Tooltip(text, TooltipAnimation.None, placement, showDelay, hideDelay);
+
         public static T Tooltip<T>(this T c, IComponent tooltip, bool interactive = false, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, bool arrow = false, bool followCursor = false, int maxWidth = 350, bool hideOnClick = true, string theme = null, bool touch = true, int showDelay = 0, bool ignoreToast = false, int hideDelay = 0) where T : IComponent
         {
             if (tooltip == null) { Tippy.Detach(c.Render()); return c; }

@@ -9,7 +9,7 @@ namespace Tesserae
         ArrowsSmall, As, At, Aw, BO, Ba, Back, Backward, Ban, Battery0, Bc, Bf,
         Bg, Bh, BilanceScale, Bk, Bold, Bolt, Book, Bot, Box, BoxAlt, Boxicons_regular_download, Briefcase,
         Broadcast2, Browser, Brush, Bs, Bulb, Bullseye, CHECK, CLIP, Ca, Calendar, CalendarCircle, CalendarDay,
-        CalendarDays, CalendarLines, CalendarWeek, Cancel_bold, CaretDown, ChatArrowGrow, Check, CheckCircle, CheckDesignTick, Check_Circle, Checked, Circle_Info,
+        CalendarDays, CalendarLines, CalendarWeek, Cancel_bold, CaretDown, CaretLeft, ChatArrowGrow, Check, CheckCircle, CheckDesignTick, Check_Circle, Checked, Circle_Info, CloseCircle,
         Clear, Clipboard, ClockCircle, CloudDatabase, Code, CodeSimple, Cog, Collaborator, Color, Comment, CommentAlt, CommentPencil,
         Comments, Compress, Computer, Configure, Connect_plug_3, Copy, Cross, CrossSmall, Cross_Circle, DataTransfer, Data_transfer, Database,
         Delete, DeleteRed, DevelopmentDesign, Disk, Document, Document_sidebar, Domain_verification, Download, Earth, Earth_Americas, Edit, EditAlt,

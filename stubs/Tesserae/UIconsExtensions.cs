@@ -13,7 +13,7 @@ namespace Tesserae
             ["accounts"] = "users-alt", ["add-symbol"] = "add", ["add-puzzle-1"] = "puzzle-alt", ["apply"] = "check",
             ["arrow-alt"] = "arrow-small-right", ["back"] = "arrow-small-left", ["backward"] = "rewind",
             ["battery-0"] = "battery-empty", ["bot"] = "robot", ["checked"] = "check", ["circle-info"] = "info",
-            ["clear"] = "cross-small", ["clock-circle"] = "clock", ["cloud-database"] = "database", ["code"] = "code-simple",
+            ["clear"] = "cross-small", ["clock-circle"] = "clock", ["close-circle"] = "cross-circle", ["cloud-database"] = "database", ["code"] = "code-simple",
             ["cog"] = "settings", ["collaborator"] = "user-add", ["color"] = "palette", ["comment-pencil"] = "comment-pen",
             ["configure"] = "settings-sliders", ["connect-plug-3"] = "plug-connection", ["delete-red"] = "trash",
             ["earth"] = "earth-americas", ["edit-pencil"] = "pencil", ["email-at"] = "at", ["face-meh"] = "meh",
