@@ -18,6 +18,8 @@ var root = builder.Environment.ContentRootPath;
 string Resolve(string p) => Path.GetFullPath(Path.Combine(root, p));
 var repo = Resolve("../..");
 var store = Store.Load(Resolve(builder.Configuration["Seed"] ?? "seed.json"));
+// --OOBECompleted false starts a workspace whose first-run setup is still to be done.
+if (builder.Configuration["OOBECompleted"] is { } oobe) store.Settings["OOBECompleted"] = bool.Parse(oobe);
 builder.Services.AddSingleton(store);
 
 var app = builder.Build();
@@ -58,6 +60,9 @@ var wwwroot = Resolve(Path.Combine(repo, "src/wwwroot"));
 app.MapGet("/", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
 app.MapGet("/index.html", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
 app.MapGet("/h5.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/H5/h5.js")));
+// The admin package stand-in's scripts, at the address AdminBridge loads them from.
+app.MapGet("/Mosaik.FrontEnd.Admin.min.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/AdminPackage/Mosaik.FrontEnd.Admin.min.js")));
+app.MapGet("/Mosaik.FrontEnd.Admin.meta.min.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/AdminPackage/Mosaik.FrontEnd.Admin.meta.min.js")));
 app.MapGet("/tesserae.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/tesserae.css")));
 app.MapGet("/Emoji.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/Emoji.css")));
 // The pdf viewer points the pdf.js worker at ./pdf.worker.mjs.
