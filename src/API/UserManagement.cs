@@ -37,6 +37,8 @@ namespace Mosaik.API
         public static Task RemoveUserFromGroupAsync(UID128 groupUID, UID128 userUID) => REQ.New("groups", groupUID, "members", userUID).DeleteAsync();
         public static Task PromoteToAdmin(UID128 groupUID, UID128 userUID) => REQ.New("groups", groupUID, "admins", userUID).PostAsync();
         public static Task DemoteAdmin(UID128 groupUID, UID128 userUID) => REQ.New("groups", groupUID, "admins", userUID).DeleteAsync();
+        /// <summary>Sends a notice to each member of the team.</summary>
+        public static Task NotifyGroupAsync(UID128 groupUID, string title, string message) => REQ.New("groups", groupUID, "notify").WithBody(new { Title = title, Message = message }).PostAsync();
 
         /// <summary>The names of the user's two-factor devices.</summary>
         public static async Task<string[]> GetTwoFactorAuthentication(UID128 userUID) => await REQ.New("users", "user", userUID, "2fa").GetAsync<string[]>() ?? new string[0];

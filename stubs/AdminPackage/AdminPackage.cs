@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices.JavaScript;
 using System.Threading.Tasks;
+using Mosaik.Components;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Mosaik.Settings;
@@ -10,14 +13,53 @@ using T = TNT.T;
 namespace Mosaik.FrontEnd.Admin
 {
     /// <summary>
-    /// The part of the admin package that the preferences route needs. The admin script
-    /// (wwwroot/Mosaik.FrontEnd.Admin.min.js, loaded by AdminBridge.LoadAdminPackage) calls Load,
-    /// which fills the route's handler in AdminBridge.AdminRoutes.
+    /// Stand-in for the admin package that AdminBridge.LoadAdminPackage loads (built apart from the front end, not in
+    /// the tree). Its script (stubs/AdminPackage/Mosaik.FrontEnd.Admin.min.js) calls Load, which fills every route
+    /// handler of AdminBridge.AdminRoutes and the entry points that pages call (AdminPackage.EntryPoints.cs).
     /// </summary>
     public static partial class AdminPackage
     {
+        /// <summary>The admin pages this stand-in leaves out, by route: each shows a page that names it.</summary>
+        static readonly Dictionary<string, string> LeftOut = new()
+        {
+            ["#/admin/settings/subscriptions"] = "Subscriptions", ["#/admin/settings/interface"] = "Interface settings",
+            ["#/admin/settings/indexes"] = "Indexes", ["#/admin/settings/file-indexing"] = "File indexing", ["#/admin/tasks"] = "Tasks",
+            ["#/admin/settings/network"] = "Network", ["#/admin/settings/backup"] = "Backup", ["#/admin/endpoints"] = "Endpoints",
+            ["#/admin/custom-indexes"] = "Custom indexes", ["#/admin/search"] = "Search settings", ["#/admin/settings/nlp"] = "Language processing",
+            ["#/admin/monitoring"] = "Monitoring", ["#/admin/workspace-integrations"] = "Workspace integrations", ["#/admin/ai-integrations"] = "AI integrations",
+            ["#/admin/api-integrations"] = "API integrations", ["#/admin/allowed-apps"] = "Allowed apps", ["#/admin/data/nodes"] = "Data nodes",
+            ["#/admin/shell"] = "Shell", ["#/admin/code"] = "Code", ["#/admin/languages"] = "Languages", ["#/admin/sso"] = "Single sign-on",
+            ["#/admin/audit"] = "Audit", ["#/admin/access-control"] = "Access control", ["#/admin/data"] = "Data", ["#/data"] = "Data",
+            ["#/admin/logs"] = "Logs", ["#/data/import/csv/nodes"] = "Import nodes from CSV", ["#/data/import/csv/edges"] = "Import edges from CSV",
+            ["#/edit/:uid"] = "Node editor page",
+        };
+
         [JSExport]
-        internal static void Load() => AdminBridge.AdminRoutes["#/preferences"] = ShowPreferencesAsync;
+        internal static void Load()
+        {
+            foreach (var route in AdminBridge.AdminRoutes.Keys.ToList())
+                AdminBridge.AdminRoutes[route] = state => ShowLeftOut(route);
+            AdminBridge.AdminRoutes["#/preferences"] = ShowPreferencesAsync;
+            AdminBridge.AdminRoutes["#/admin/initial-setup"] = state => Shown(() => App.Show(new OOBEView(state), T.t("Initial Setup")));
+            AdminBridge.AdminRoutes["#/admin/settings/tokens"] = state => Shown(() => App.ShowDefault(new TokensView(), T.t("Tokens")));
+            AdminBridge.AdminRoutes["#/admin/obsolete"] = state => Shown(() => App.ShowDefault(new ObsoletePage(state), T.t("Obsolete")));
+            LoadEntryPoints();
+        }
+
+        static Task Shown(System.Action show)
+        {
+            show();
+            return Task.CompletedTask;
+        }
+
+        static Task ShowLeftOut(string route)
+        {
+            var name = LeftOut.TryGetValue(route, out var n) ? n : route;
+            App.ShowDefault(UI.VStack().S().P(32).Children(
+                UI.TextBlock(T.t(name)).Medium().SemiBold().PB(16),
+                UI.TextBlock(T.t($"The admin page \"{name}\" is not part of this stand-in of the admin package.")).Secondary()), T.t(name));
+            return Task.CompletedTask;
+        }
 
         /// <summary>
         /// Shows the page named by the "id" parameter; an id with no page here shows the general one.

@@ -59,7 +59,7 @@ public static partial class Endpoints
         {
             if (S.Node(uid) == null) return Results.NotFound();
             if (S.Node(ObsoleteFlag) == null) S.AddNode("_StatusFlags", new JsonObject { ["Name"] = "Obsolete" }, ObsoleteFlag);
-            S.Link(uid, ObsoleteFlag, "HasFlag", "FlagOf");
+            S.Link(uid, ObsoleteFlag, "HasFlag", "_HasObsoleted");
             NodeChanged(uid, "Update");
             return Results.Ok();
         });

@@ -50,12 +50,30 @@ public static partial class Endpoints
             var groups = Uids(await Body(ctx));
             return Json(Strs(groups.Where(g => S.EdgesOf(g, new[] { "RequestedBy" }).Any(e => e.To == user))));
         });
+        // A notice from a team admin reaches each member as a notification.
+        auth.MapPost("/groups/{uid}/notify", async (HttpContext ctx, string uid) =>
+        {
+            var b = await Body(ctx);
+            if (string.IsNullOrWhiteSpace(Str(b, "Title")) || string.IsNullOrWhiteSpace(Str(b, "Message"))) return Results.BadRequest("A notice needs a title and a message.");
+            return ManageGroup(ctx, uid, g =>
+            {
+                foreach (var u in S.Neighbors(uid, new[] { "_User" }, new[] { "_HasMember" }).Select(m => S.Users.GetValueOrDefault((string)m["UID"])).Where(u => u != null))
+                {
+                    S.AddNode("_Notification", new JsonObject
+                    {
+                        ["Title"] = $"{Store.Label(g)}: {Str(b, "Title")}", ["HtmlContent"] = System.Net.WebUtility.HtmlEncode(Str(b, "Message")),
+                        ["JsonContent"] = b.ToJsonString(), ["For"] = u.UID, ["Read"] = false
+                    });
+                    Socket.Send("NotificationCountUpdate", Unread(u).ToString(), u.UID);
+                }
+            }, false);
+        });
         auth.MapDelete("/groups/{uid}/join-requests/{user}", (HttpContext ctx, string uid, string user) => ManageGroup(ctx, uid, g => S.Unlink(uid, user, "RequestedBy", "RequestedToJoin"), false));
 
         auth.MapGet("/tokens", (HttpContext ctx) =>
         {
             lock (S.Gate) return Json(new JsonArray(Tokens().Where(t => (string)t.Value["Owner"] == Me(ctx).UID)
-                .Select(t => (JsonNode)new JsonObject { ["UID"] = t.Key, ["Purpose"] = (string)t.Value["Purpose"], ["CreatedBy"] = Me(ctx).UserName, ["ValidUntilUtc"] = null }).ToArray()));
+                .Select(t => (JsonNode)new JsonObject { ["UID"] = t.Key, ["Purpose"] = (string)t.Value["Purpose"], ["CreatedBy"] = Me(ctx).UserName, ["ValidUntilUtc"] = (string)t.Value["ValidUntilUtc"] }).ToArray()));
         });
         auth.MapDelete("/tokens/{uid}", (HttpContext ctx, string uid) =>
         {
@@ -70,8 +88,9 @@ public static partial class Endpoints
         Delegate create = (HttpContext ctx, string purpose, string path) =>
         {
             var kind = ctx.Request.Path.Value!.Split('/')[3];
-            lock (S.Gate) Tokens()[Store.NewUID()] = new JsonObject { ["Owner"] = Me(ctx).UID, ["Purpose"] = purpose ?? "", ["Kind"] = kind, ["Path"] = path, ["Created"] = Store.Now() };
-            return Json(Store.NewUID() + Store.NewUID());
+            var uid = Store.NewUID();
+            lock (S.Gate) Tokens()[uid] = new JsonObject { ["Owner"] = Me(ctx).UID, ["Purpose"] = purpose ?? "", ["Kind"] = kind, ["Path"] = path, ["Created"] = Store.Now(), ["ValidUntilUtc"] = DateTimeOffset.UtcNow.AddYears(1).ToString("o") };
+            return Json(uid);
         };
         auth.MapPost("/tokens/{kind}", create);
         auth.MapPost("/tokens/upload/{user}", create);

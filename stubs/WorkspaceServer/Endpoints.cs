@@ -28,6 +28,7 @@ public static partial class Endpoints
         MapDesktop(auth);
         MapFiles(open, auth);
         MapMisc(open, auth, admin);
+        MapAdmin(auth, admin);
     }
 
     static User Me(HttpContext ctx) => Auth.UserOf(ctx, S);
