@@ -40,7 +40,7 @@ namespace Mosaik.FrontEnd.Admin
             foreach (var route in AdminBridge.AdminRoutes.Keys.ToList())
                 AdminBridge.AdminRoutes[route] = state => ShowLeftOut(route);
             AdminBridge.AdminRoutes["#/preferences"] = ShowPreferencesAsync;
-            AdminBridge.AdminRoutes["#/admin/initial-setup"] = state => Shown(() => App.Show(new OOBEView(state), T.t("Initial Setup")));
+            AdminBridge.AdminRoutes["#/admin/initial-setup"] = state => Shown(() => { App.HideNavigation(); App.Show(new OOBEView(state), T.t("Initial Setup")); });
             AdminBridge.AdminRoutes["#/admin/settings/tokens"] = state => Shown(() => App.ShowDefault(new TokensView(), T.t("Tokens")));
             AdminBridge.AdminRoutes["#/admin/obsolete"] = state => Shown(() => App.ShowDefault(new ObsoletePage(state), T.t("Obsolete")));
             LoadEntryPoints();

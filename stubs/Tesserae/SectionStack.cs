@@ -30,7 +30,7 @@ namespace Tesserae
         {
             if (content == null) return;
             var section = TssDom.Div("tss-sectionstack-section");
-            if (grow) section.style.flexGrow = "1";
+            if (grow) { section.style.flexGrow = "1"; section.classList.add("tss-sectionstack-grow"); }
             if (customPadding) section.style.padding = "0";
             if (snap)
             {
