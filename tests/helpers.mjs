@@ -15,10 +15,11 @@ function freePort() {
   });
 }
 
-export async function start() {
+// Extra server arguments (e.g. ['--OOBECompleted', 'false']) follow the port.
+export async function start(serverArgs = []) {
   const port = await freePort();
   const dir = path.join(root, 'stubs/WorkspaceServer');
-  const server = spawn('dotnet', ['bin/Debug/net10.0/WorkspaceServer.dll', '--Port', String(port)], { cwd: dir, stdio: ['ignore', 'pipe', 'inherit'] });
+  const server = spawn('dotnet', ['bin/Debug/net10.0/WorkspaceServer.dll', '--Port', String(port), ...serverArgs], { cwd: dir, stdio: ['ignore', 'pipe', 'inherit'] });
   await new Promise((resolve, reject) => {
     server.stdout.on('data', d => { if (String(d).includes(`127.0.0.1:${port}`)) resolve(); });
     server.on('exit', code => reject(new Error(`server exited ${code}`)));
