@@ -24,13 +24,8 @@ public static partial class Endpoints
         auth.MapPost("/desktop/update/check", () => Results.Ok());
         auth.MapPost("/desktop/update/now", () => Results.BadRequest(NoDesktop));
         auth.MapDelete("/desktop/update/manual-flag", () => Results.Ok());
-        auth.MapGet("/desktop/token", () => Results.BadRequest(NoDesktop));
-        // Desktop accounts are made with the product's online service, which can't be had here.
+        // Desktop tokens, accounts, workspace connections and requests to the shell: Endpoints.DesktopShell.cs.
         auth.MapGet("/desktop/account/oauth/{provider}", () => Results.BadRequest(NoDesktop));
-        auth.MapPost("/desktop/account", () => Results.BadRequest(NoDesktop));
-        auth.MapPost("/desktop/account/{step}", () => Results.BadRequest(NoDesktop));
-        auth.MapPost("/desktop/workspaces/connect", () => Json(new JsonObject { ["Success"] = false, ["WorkspaceID"] = null, ["ErrorMessage"] = NoDesktop }));
-        auth.MapPost("/desktop/open/{what}", () => Results.BadRequest(NoDesktop));
         auth.MapPost("/desktop/select/{what}/{type}", () => Results.BadRequest(NoDesktop));
         auth.MapGet("/desktop/outlook/stores", () => Json(new JsonObject()));
         auth.MapGet("/desktop/extension-image/{extension}", () => Results.Bytes(Placeholder.Png, "image/png"));
@@ -50,6 +45,15 @@ public static partial class Endpoints
         auth.MapPost("/desktop/boost", async (HttpContext ctx) => { var b = await Body(ctx); lock (S.Gate) Me(ctx).Preferences["desktop-boost"] = b?.DeepClone(); return Results.Ok(); });
         auth.MapGet("/desktop/clipboard/options", (HttpContext ctx) => { lock (S.Gate) return Json(Me(ctx).Preferences["desktop-clipboard"]?.DeepClone() ?? new JsonObject()); });
         auth.MapPost("/desktop/clipboard/options", async (HttpContext ctx) => { var b = await Body(ctx); lock (S.Gate) Me(ctx).Preferences["desktop-clipboard"] = b?.DeepClone(); return Results.Ok(); });
+        // Copying an entry of the history puts its text on the machine's clipboard again (through the shell) and moves it up.
+        auth.MapPost("/desktop/clipboard/copy/{uid}", (HttpContext ctx, string uid) =>
+        {
+            if (S.Node(uid) is not { } n || (string)n["Type"] != "_ClipboardEntry") return Results.NotFound();
+            lock (S.Gate) n["Timestamp"] = Store.Now();
+            AskShell(Me(ctx), new JsonObject { ["What"] = "clipboard", ["Text"] = (string)n["TextContent"] });
+            Socket.Send("ClipboardUpdate", uid, Me(ctx).UID);
+            return Results.Ok();
+        });
         auth.MapPost("/desktop/clipboard/{copy}/{uid}", () => Results.BadRequest(NoDesktop));
         Delegate dropClip = (HttpContext ctx, string uid) =>
         {

@@ -69,7 +69,8 @@ public static partial class Endpoints
         });
         auth.MapPost("/users/language", (HttpContext ctx, string language) => { lock (S.Gate) Me(ctx).Preferences["Language"] = language; return Results.Ok(); });
         // Desktop apps sign in with a refresh token; none runs here, so the browser's session is the only one.
-        auth.MapGet("/users/desktop-refresh-token", () => Results.BadRequest("Desktop apps can't connect to this stand-in server."));
+        // The token a browser hands to the desktop app to connect it to this workspace as this user.
+        auth.MapGet("/users/desktop-refresh-token", (HttpContext ctx) => Json(NewDesktopToken(Me(ctx).UID)));
         // Invitations: no mail goes out from here, so each invitation link is printed on the server's console.
         admin.MapPost("/users/invite", async (HttpContext ctx) =>
         {

@@ -26,6 +26,7 @@ public static partial class Endpoints
         MapContacts(auth);
         MapGroups(auth);
         MapDesktop(auth);
+        MapDesktopShell(open, auth);
         MapFiles(open, auth);
         MapMisc(open, auth, admin);
     }

@@ -57,6 +57,14 @@ IResult SendFile(HttpContext ctx, string path)
 var wwwroot = Resolve(Path.Combine(repo, "src/wwwroot"));
 app.MapGet("/", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
 app.MapGet("/index.html", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
+// The desktop app: the same page with the desktop shell stand-in's preload script ahead of the front end.
+app.MapGet("/desktop.html", (HttpContext ctx) =>
+{
+    NoCache(ctx.Response);
+    var html = File.ReadAllText(Path.Combine(wwwroot, "index.html"));
+    return Results.Content(html.Replace("<script src=\"./h5.js\"></script>", "<script src=\"./desktop-shell.js\"></script>\n    <script src=\"./h5.js\"></script>"), "text/html");
+});
+app.MapGet("/desktop-shell.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/DesktopShell/desktop-shell.js")));
 app.MapGet("/h5.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/H5/h5.js")));
 app.MapGet("/tesserae.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/tesserae.css")));
 app.MapGet("/Emoji.css", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/Tesserae/Emoji.css")));
@@ -108,5 +116,6 @@ app.Map("/api/{**rest}", (HttpContext ctx) =>
     return Results.NotFound();
 });
 
-app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"Open http://127.0.0.1:{port}/"));
+var desktop = builder.Configuration.GetValue("Desktop", false);
+app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine(desktop ? $"Open http://127.0.0.1:{port}/desktop.html (the desktop app, in the desktop shell stand-in)" : $"Open http://127.0.0.1:{port}/"));
 app.Run();
