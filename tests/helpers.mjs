@@ -19,6 +19,8 @@ export async function start() {
   const port = await freePort();
   const dir = path.join(root, 'stubs/WorkspaceServer');
   const server = spawn('dotnet', ['bin/Debug/net10.0/WorkspaceServer.dll', '--Port', String(port)], { cwd: dir, stdio: ['ignore', 'pipe', 'inherit'] });
+  let output = '';
+  server.stdout.on('data', d => { output += d; });
   await new Promise((resolve, reject) => {
     server.stdout.on('data', d => { if (String(d).includes(`127.0.0.1:${port}`)) resolve(); });
     server.on('exit', code => reject(new Error(`server exited ${code}`)));
@@ -33,6 +35,8 @@ export async function start() {
   const url = `http://127.0.0.1:${port}/`;
   return {
     page, url, errors,
+    // What the server wrote so far (e.g. the mails it "sends").
+    serverOutput: () => output,
     async stop() { await browser.close(); server.kill(); },
   };
 }

@@ -81,9 +81,10 @@
   }
 
   // What the workspace asks of the shell (open the dashboard at a route, open the search box ...), fetched as it comes.
+  var refusedToken = null;
   function takeRequests() {
     var t = signedInToken();
-    if (!t || kind() !== 'main') return;
+    if (!t || t === refusedToken || kind() !== 'main') return;
     post('/desktop/shell/requests', {}, t).then(function (text) {
       (JSON.parse(text) || []).forEach(function (r) {
         sent.push({ channel: 'workspace-request', args: [r] });
@@ -95,14 +96,21 @@
           store.setItem('desktop-shell:clipboard', r.Text || '');
         } else openWindow(r.What);
       });
-    }, function () { });
+    }, function () { refusedToken = t; });
   }
   setInterval(takeRequests, 500);
+
+  // An image picked in the shell's file dialog goes to the page as an <img> (image-selected).
+  function pickImage(file) {
+    var r = new FileReader();
+    r.onload = function () { push('image-selected', '<img src="' + r.result + '" alt="">'); };
+    r.readAsDataURL(file);
+  }
 
   // A copy made on the machine, as the shell reports it to the workspace's clipboard history.
   function reportCopy(text) {
     store.setItem('desktop-shell:clipboard', text);
-    return post('/desktop/clipboard/captured/text', { Text: text }, signedInToken());
+    return post('/desktop/clipboard/entries', { Text: text }, signedInToken());
   }
 
   function record(channel, args) {
@@ -165,6 +173,7 @@
     push: push,
     openWindow: openWindow,
     reportCopy: reportCopy,
+    pickImage: pickImage,
     clipboard: function () { return store.getItem('desktop-shell:clipboard'); },
     signOut: function () { store.removeItem('desktop-shell:token'); },
     get canSetLocation() { return canSetLocation; }
@@ -178,16 +187,17 @@
     box.id = 'desktop-shell-signin';
     box.style.cssText = 'position:fixed;inset:0;z-index:2147483647;display:flex;flex-direction:column;gap:8px;align-items:center;justify-content:center;background:#f4f4f8;font:14px sans-serif';
     box.innerHTML = '<b>Desktop app: sign in to the workspace</b><input name="user" placeholder="User name"><input name="password" type="password" placeholder="Password">' +
-      '<button type="submit">Sign in</button><a href="#/desktop/welcome">Create an account</a><span class="desktop-shell-error" style="color:#b00"></span>';
+      '<button type="button">Sign in</button><a href="#/desktop/welcome">Create an account</a><span class="desktop-shell-error" style="color:#b00"></span>';
     box.querySelector('a').onclick = function (e) { e.preventDefault(); box.remove(); openWindow('welcome'); };
-    box.onsubmit = function (e) {
-      e.preventDefault();
+    box.onsubmit = function (e) { e.preventDefault(); signIn(); };
+    box.querySelector('button').onclick = box.onsubmit;
+    function signIn() {
       post('/login/create', { UserName: box.user.value, Password: box.password.value }).then(function (token) {
         store.setItem('desktop-shell:token', token);
         box.remove();
         then(token);
       }, function () { box.querySelector('.desktop-shell-error').textContent = 'Invalid user name or password'; });
-    };
+    }
     document.documentElement.appendChild(box);
   }
 
@@ -200,18 +210,20 @@
   function buildPanel() {
     panel = document.createElement('details');
     panel.id = 'desktop-shell-panel';
-    panel.style.cssText = 'position:fixed;left:4px;bottom:4px;z-index:2147483646;max-width:420px;font:11px sans-serif;background:#fff;border:1px solid #ccc;padding:2px 6px;opacity:.9';
+    panel.style.cssText = 'position:fixed;left:50%;transform:translateX(-50%);bottom:4px;z-index:2147483646;max-width:420px;font:11px sans-serif;background:#fff;border:1px solid #ccc;padding:2px 6px;opacity:.9';
     panel.innerHTML = '<summary>Desktop shell</summary>' +
       '<div><select class="desktop-shell-channel">' + ['window-set-location', 'set-commands', 'clear-search-box', 'image-selected', 'search-box-was-opened',
         'window-is-focused', 'refresh-frontend-settings'].map(function (c) { return '<option>' + c + '</option>'; }).join('') + '</select>' +
       ' <input class="desktop-shell-arg" placeholder="argument"> <button class="desktop-shell-push">Push</button></div>' +
       '<div><input class="desktop-shell-copy" placeholder="text copied on the machine"> <button class="desktop-shell-report">Copy</button></div>' +
+      '<div>Pick an image: <input type="file" accept="image/*" class="desktop-shell-image"></div>' +
       '<div><button data-open="search-box">Search box</button> <button data-open="main">Main window</button> <button data-open="welcome">Welcome</button></div>' +
       '<pre class="desktop-shell-sent" style="white-space:pre-wrap;margin:2px 0"></pre>';
     panel.querySelector('.desktop-shell-push').onclick = function () {
       var c = panel.querySelector('.desktop-shell-channel').value, a = panel.querySelector('.desktop-shell-arg').value;
       push(c, c === 'refresh-frontend-settings' ? a === 'true' : a);
     };
+    panel.querySelector('.desktop-shell-image').onchange = function (e) { if (e.target.files[0]) pickImage(e.target.files[0]); };
     panel.querySelector('.desktop-shell-report').onclick = function () { reportCopy(panel.querySelector('.desktop-shell-copy').value); };
     panel.querySelectorAll('[data-open]').forEach(function (b) { b.onclick = function () { openWindow(b.getAttribute('data-open')); }; });
     document.documentElement.appendChild(panel);

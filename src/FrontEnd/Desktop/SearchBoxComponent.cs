@@ -622,6 +622,8 @@ public partial class SearchBoxComponent : IComponent
 		if (isAppCommandBar)
 		{
 			_container.WhenMounted(() => { });
+			// The command bar starts faded (below) and shows once its window has it on the page.
+			_container.WhenMounted(() => _container.Show());
 		}
 
 		if (isAppCommandBar)

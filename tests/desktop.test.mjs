@@ -1,0 +1,168 @@
+import { test } from 'node:test';
+import assert from 'node:assert/strict';
+import { start, openSignedIn } from './helpers.mjs';
+
+// The desktop app: the front end on /desktop.html, inside the desktop shell stand-in, which signs in itself first.
+async function shellSignIn(page, user, password) {
+  await page.locator('#desktop-shell-signin input[name=user]').fill(user, { timeout: 60000 });
+  await page.locator('#desktop-shell-signin input[name=password]').fill(password);
+  await page.locator('#desktop-shell-signin button').click();
+}
+
+async function openDesktop(app, page = app.page) {
+  await page.goto(app.url + 'desktop.html');
+  await shellSignIn(page, 'user', 'user-password');
+  await page.getByText('Favorites').first().waitFor({ timeout: 60000 });
+}
+
+const sent = page => page.evaluate(() => desktopShell.sent.map(s => s.channel));
+
+// A window the shell opens (search box ...), with its page errors counted with the app's.
+async function shellWindow(app, what) {
+  const [win] = await Promise.all([app.page.context().waitForEvent('page'), app.page.evaluate(w => desktopShell.openWindow(w), what)]);
+  win.on('pageerror', e => app.errors.push(String(e)));
+  return win;
+}
+
+test('desktop: the shell signs in and hands its token over; a revoked session signs in again through the shell', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openDesktop(app);
+    assert.ok((await sent(page)).includes('log-me-in'));
+
+    await page.evaluate(() => fetch('/api/login/logout', { method: 'POST', headers: { Authorization: 'Bearer ' + localStorage.getItem('desktop-shell:token') } }));
+    await page.reload();
+    await shellSignIn(page, 'user', 'user-password');
+    await page.getByText('Favorites').first().waitFor({ timeout: 60000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('desktop welcome: an empty field is refused; an account is made, confirmed with the mailed code, and the app opens signed in', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await page.goto(app.url + 'desktop.html#/desktop/welcome');
+    await page.getByText('Get started').first().click({ timeout: 60000 });
+    await page.getByText('Sign up with email').first().click();
+    await page.getByPlaceholder('Your first name').fill('Ines');
+    await page.getByPlaceholder('Your email').fill('ines.moreau@example.org');
+    const last = page.getByPlaceholder('Your last name');
+    await last.fill('M');
+    await last.fill('');
+    await page.getByText('This field is required').first().waitFor({ timeout: 10000 });
+    assert.ok(await page.locator('button', { hasText: 'Continue' }).first().isDisabled());
+
+    await last.fill('Moreau');
+    await page.locator('button', { hasText: 'Continue' }).first().click();
+    await page.getByText('We just sent a confirmation code to ines.moreau@example.org').waitFor({ timeout: 20000 });
+    const code = /Account code for ines\.moreau@example\.org: (\d{6})/.exec(app.serverOutput())[1];
+    await page.locator('.otp-digit input, input.otp-digit').first().click();
+    await page.keyboard.type(code);
+    await page.locator('button', { hasText: 'Continue' }).first().click();
+    await page.getByText('Account confirmed').first().waitFor({ timeout: 20000 });
+
+    await page.goto(app.url + 'desktop.html#/');
+    await page.reload();
+    await page.getByText('Good', { exact: false }).filter({ hasText: 'Ines' }).first().waitFor({ timeout: 60000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('desktop search box: the frameless window shows its box, takes the shell\'s command, and Enter opens the search in the main window', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openDesktop(app);
+    const box = await shellWindow(app, 'search-box');
+    const input = box.locator('.search-box-input input, input.search-box-input').first();
+    await input.waitFor({ state: 'visible', timeout: 60000 });
+    await box.evaluate(() => desktopShell.push('set-commands', 'parser'));
+    await box.waitForFunction(() => document.querySelector('.search-box-input input, input.search-box-input').value === 'parser', null, { timeout: 20000 });
+    await input.press('Enter');
+
+    await page.waitForURL(/#\/search\?query=parser/, { timeout: 20000 });
+    await page.locator('.rendered-search-result-title').filter({ hasText: 'parser.py' }).first().waitFor({ timeout: 30000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('desktop: the shell moves the main window (window-set-location), and a copy it reports is listed in the clipboard history', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openDesktop(app);
+    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/clipboard'));
+    await page.getByText('CLIPBOARD', { exact: true }).first().waitFor({ timeout: 30000 });
+
+    await page.evaluate(() => desktopShell.reportCopy('Invoice 2291 for Halvorsen Ltd'));
+    await page.locator('.app-content.is-shown').getByText('Invoice 2291 for Halvorsen Ltd').first().waitFor({ timeout: 30000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('desktop notes: an image picked in the shell goes into the open note and stays there', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openDesktop(app);
+    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/notes'));
+    await page.getByText('New Note', { exact: true }).first().click({ timeout: 30000 });
+    await page.waitForURL(/#\/node\//, { timeout: 30000 });
+    const noteUrl = page.url();
+    const editor = page.frameLocator('iframe.squire-editor').first().locator('body');
+    await editor.click({ timeout: 30000 });
+    await page.keyboard.type('Whiteboard after the review: ');
+    const png = 'data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAFklEQVR4AWP4z8DwHwyBNBgwMDAwAAB3Tgf5Vb9PHwAAAABJRU5ErkJggg==';
+    await page.evaluate(p => desktopShell.push('image-selected', `<img src="${p}" alt="whiteboard">`), png);
+    await editor.locator('img[alt="whiteboard"]').waitFor({ timeout: 10000 });
+    await page.waitForTimeout(2000);
+
+    await page.goto(noteUrl);
+    await page.reload();
+    await editor.locator('img[alt="whiteboard"]').waitFor({ timeout: 60000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('connect app: the browser copies a workspace token and opens the app; the desktop app connects with the token', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await page.context().grantPermissions(['clipboard-read', 'clipboard-write'], { origin: app.url.replace(/\/$/, '') });
+    await openSignedIn(app, 'user', 'user-password');
+    await page.goto(app.url + '#/workspaces/connect-app');
+    await page.getByText('Copy token', { exact: true }).first().click({ timeout: 30000 });
+    await page.getByText('Copied token').first().waitFor({ timeout: 10000 });
+    const token = await page.evaluate(() => navigator.clipboard.readText());
+    assert.match(token, /^\w{44}$/);
+    await page.getByText('Open Curiosity', { exact: true }).first().click();
+    await page.getByText('Launching your Curiosity app...').first().waitFor({ timeout: 10000 });
+
+    // The desktop app is a window of its own.
+    const [desktop] = await Promise.all([page.context().waitForEvent('page'), page.evaluate(() => { window.open('about:blank'); })]);
+    desktop.on('pageerror', e => app.errors.push(String(e)));
+    await openDesktop(app, desktop);
+    await desktop.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/workspaces/connect-app?step=token'));
+    const field = desktop.getByPlaceholder('Enter your workspace token here');
+    await field.waitFor({ state: 'visible', timeout: 30000 });
+    await field.fill(token);
+    await desktop.locator('button', { hasText: 'Continue' }).first().click();
+    await desktop.getByText('Connected, switching to your new workspace...').first().waitFor({ timeout: 20000 });
+    assert.ok((await sent(desktop)).includes('workspaces-switch-to'));
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
