@@ -68,7 +68,9 @@
   }
 
   // A window that needs a sign-in again: the shell forgets the token it held and signs in anew, then starts the window again.
+  // The welcome window is where a machine without an account signs up, so it stays as it is.
   function needLogin() {
+    if (kind() === 'welcome') return;
     store.removeItem('desktop-shell:token');
     showSignIn(function () { location.reload(); });
   }
