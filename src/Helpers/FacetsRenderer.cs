@@ -508,8 +508,8 @@ namespace Mosaik.Helpers
 
 		/// <summary>
 		/// With existingFacets null every saved value is applied. Otherwise only keys present in
-		/// the current results are applied, and type values are limited to those in the active Type
-		/// group.
+		/// the current results are applied, and type values are limited to those the Type facet
+		/// offers (active or not).
 		/// </summary>
 		internal static void ApplySavedFacetsToRequest(SavedFacets savedFacets, SearchRequest request, FacetsResult existingFacets = null)
 		{
@@ -522,7 +522,7 @@ namespace Mosaik.Helpers
 				}
 				else
 				{
-					if (existingFacets.ActiveFacets.TryGetValue("Type", out var typeGroup))
+					if (existingFacets.ActiveFacets.TryGetValue("Type", out var typeGroup) || existingFacets.Facets.TryGetValue("Type", out typeGroup))
 					{
 						request.SetTypesFacet(savedFacets.TypeFacets
 									.Where(t => typeGroup.Facets.Any(f => f.Value == t))

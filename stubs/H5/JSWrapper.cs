@@ -33,6 +33,9 @@ namespace H5
         public JSObject JsObject => _js;
 
         protected JSWrapper() { }
+
+        /// <summary>True while a wrapper is made for an existing JS object: a constructor that makes its own element (new HTMLAudioElement()) then makes none.</summary>
+        [ThreadStatic] protected static bool Wrapping;
         protected JSWrapper(JSObject js) { Attach(js); }
 
         // For wrappers made with `new` (e.g. new Blob(...)): binds the new JS object to this wrapper.
@@ -80,7 +83,10 @@ namespace H5
             else if (typeof(JSWrapper).IsAssignableFrom(t) && !t.IsAbstract) make = t;
             else make = typeof(JSWrapper);
 
-            var w = (JSWrapper)Activator.CreateInstance(make, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null);
+            JSWrapper w;
+            Wrapping = true;
+            try { w = (JSWrapper)Activator.CreateInstance(make, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, null, null); }
+            finally { Wrapping = false; }
             w._js = js;
             // The runtime may hand back a proxy whose finalizer is already queued (its wrapper was collected); keep it usable.
             GC.SuppressFinalize(js);

@@ -246,10 +246,12 @@ namespace H5.Core
 
         public partial class HTMLAudioElement : HTMLMediaElement
         {
+            public HTMLAudioElement() { if (!Wrapping) Attach(document.createElement("audio").JsObject); }
         }
 
         public partial class HTMLVideoElement : HTMLMediaElement
         {
+            public HTMLVideoElement() { if (!Wrapping) Attach(document.createElement("video").JsObject); }
             public string poster { get => Get<string>("poster"); set => Set("poster", value); }
             public double width { get => Get<double>("width"); set => Set("width", value); }
             public double height { get => Get<double>("height"); set => Set("height", value); }
@@ -257,6 +259,7 @@ namespace H5.Core
 
         public partial class HTMLSourceElement : HTMLElement
         {
+            public HTMLSourceElement() { if (!Wrapping) Attach(document.createElement("source").JsObject); }
             public string src { get => Get<string>("src"); set => Set("src", value); }
             public string type { get => Get<string>("type"); set => Set("type", value); }
         }

@@ -65,7 +65,8 @@ public static partial class Endpoints
         // No converter to PDF runs here, so no live preview is ever started: files show as they are.
         auth.MapPost("/files/file/{uid}/live-pdf-preview", (string uid) => S.Files.ContainsKey(uid) ? Json(false) : Results.NotFound());
         auth.MapDelete("/files/file/{uid}/live-pdf-preview", () => Results.Ok());
-        auth.MapGet("/files/file/{uid}/transcript", () => Results.NotFound("No transcript: nothing transcribes audio here."));
+        // Nothing transcribes here: a file has the transcript the seed gives it, or none (null).
+        auth.MapGet("/files/file/{uid}/transcript", (string uid) => S.Files.TryGetValue(uid, out var f) ? Json(f.Transcript) : Results.NotFound());
         // The files live on the server, not on the user's computer: a browser opens them by downloading.
         auth.MapPost("/files/file/{uid}/open", (string uid) => S.Files.ContainsKey(uid) ? Text("") : Results.NotFound());
         auth.MapPost("/files/file/{uid}/open-folder", () => Text("Sorry, folders can only be opened on the computer that holds them."));

@@ -7,7 +7,9 @@ public static partial class Endpoints
 {
     static void MapGraph(RouteGroupBuilder open, RouteGroupBuilder auth)
     {
-        auth.MapGet("/nodes/{uid}", (HttpContext ctx, string uid) => S.Node(uid) is { } n && Mine(n, Me(ctx)) ? Json(Out(n)) : Results.NotFound());
+        // A space the user sees is a _Space node too, read from the space itself.
+        auth.MapGet("/nodes/{uid}", (HttpContext ctx, string uid) => S.Node(uid) is { } n ? (Mine(n, Me(ctx)) ? Json(Out(n)) : Results.NotFound())
+            : Visible(ctx, uid, null) is { } sp ? Json(SpaceNode(sp)) : Results.NotFound());
         // Sets the given fields; UID, Type and Timestamp stay the server's.
         auth.MapPut("/nodes/{uid}", async (HttpContext ctx, string uid) =>
         {
@@ -54,7 +56,8 @@ public static partial class Endpoints
             var q = await Body(ctx);
             lock (S.Gate)
             {
-                var nodes = S.Walk(q).Select(S.Node).Where(n => n != null).Select(n => fields == false ? new JsonObject { ["UID"] = n["UID"]?.DeepClone(), ["Type"] = n["Type"]?.DeepClone(), ["Timestamp"] = n["Timestamp"]?.DeepClone() } : n).ToList();
+                // Without fields the nodes come light: their names and short properties, not their content.
+                var nodes = S.Walk(q).Select(S.Node).Where(n => n != null).Select(n => fields == false ? WithoutContent(n) : n).ToList();
                 return Json(new JsonObject { ["Nodes"] = Arr(nodes), ["Count"] = nodes.Count });
             }
         });
@@ -163,6 +166,9 @@ public static partial class Endpoints
             return Store.Label(n);
         }
     }
+
+    static readonly HashSet<string> ContentFields = new() { "HTML", "Text", "TextContent", "RenderHTML", "Document", "DescriptionHTML", "HtmlContent", "HTMLBody" };
+    static JsonObject WithoutContent(JsonObject n) => new(n.Where(kv => !ContentFields.Contains(kv.Key)).Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.DeepClone())));
 
     /// <summary>Notes and past searches belong to their user; everything else is the workspace's.</summary>
     static bool Mine(JsonObject n, User me) => (string)n["Type"] switch

@@ -140,7 +140,8 @@ public static partial class Endpoints
         return r;
     }
 
-    /// <summary>The counts of node types (and of the values of each value facet asked for) among the hits, leaving that facet's own filter out.</summary>
+    /// <summary>The counts of node types (and of the values of each value facet asked for) among the hits, leaving the user's own picks of
+    /// that facet out; each facet is answered once: among the active ones when the user picked some of its values, else among the others.</summary>
     static JsonObject Facets(User me, JsonObject req, string space, HashSet<string> scope = null)
     {
         var watch = Stopwatch.StartNew();
@@ -150,17 +151,18 @@ public static partial class Endpoints
         noTypes["TypesFacet"] = new JsonArray();
         var chosen = Uids(req["TypesFacet"]).ToHashSet();
         var (typeHits, _, _) = Filter(me, noTypes, space, false, scope);
-        groups["Type"] = Group(typeHits.GroupBy(h => (string)h.Node["Type"]).Select(g => (g.Key, g.Count())), chosen);
-        if (chosen.Count > 0) active["Type"] = Group(chosen.Select(t => (t, typeHits.Count(h => (string)h.Node["Type"] == t))), chosen);
+        (chosen.Count > 0 ? active : groups)["Type"] = Group(typeHits.GroupBy(h => (string)h.Node["Type"]).Select(g => (g.Key, g.Count()))
+            .Concat(chosen.Where(t => typeHits.All(h => (string)h.Node["Type"] != t)).Select(t => (t, 0))), chosen);
         foreach (var (key, values) in req["ValueFacets"] as JsonObject ?? new JsonObject())
         {
+            // The values applied before (the page's own filters, not shown) stay applied.
             var without = req.DeepClone().AsObject();
-            without["ValueFacets"]!.AsObject().Remove(key);
+            without["ValueFacets"]![key] = new JsonArray((values as JsonArray ?? new JsonArray()).Where(v => (bool?)v?["ApplyBefore"] ?? false).Select(v => v.DeepClone()).ToArray());
             var (hits, _, _) = Filter(me, without, space, false, scope);
             var field = key.Contains('.') ? key[(key.LastIndexOf('.') + 1)..] : key;
-            var picked = (values as JsonArray ?? new JsonArray()).Select(v => (string)v?["Value"]).ToHashSet();
-            groups[key] = Group(hits.Select(h => h.Node[field]?.ToString()).Where(v => !string.IsNullOrEmpty(v)).GroupBy(v => v).Select(g => (g.Key, g.Count())), picked);
-            if (picked.Count > 0) active[key] = Group(picked.Select(p => (p, hits.Count(h => h.Node[field]?.ToString() == p))), picked);
+            var picked = (values as JsonArray ?? new JsonArray()).Where(v => !((bool?)v?["ApplyBefore"] ?? false)).Select(v => (string)v?["Value"]).ToHashSet();
+            var counts = hits.Select(h => h.Node[field]?.ToString()).Where(v => !string.IsNullOrEmpty(v)).GroupBy(v => v).Select(g => (g.Key, g.Count())).ToList();
+            (picked.Count > 0 ? active : groups)[key] = Group(counts.Concat(picked.Where(p => counts.All(c => c.Key != p)).Select(p => (p, 0))), picked);
         }
         var (all, _, _) = Filter(me, req, space, false, scope);
         var perType = new JsonObject();
@@ -207,14 +209,14 @@ public static partial class Endpoints
                     pool = pool.Where(n => near.Contains((string)n["UID"]) != invert).ToList();
                 }
             // A value facet keyed "Type.Field" filters nodes of that type by the field's value (any of the values; inverted ones exclude);
-            // nodes of other types stay only when the facet keeps other types.
+            // nodes of other types stay only when each of its values keeps other types (a page's hidden exclusion doesn't undo the user's pick).
             foreach (var (key, facets) in req["ValueFacets"] as JsonObject ?? new JsonObject())
             {
                 var list = (facets as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
                 if (list.Count == 0) continue;
                 int dot = key.LastIndexOf('.');
                 string type = dot > 0 ? key[..dot] : null, field = dot > 0 ? key[(dot + 1)..] : key;
-                bool keepOthers = list.Any(f => (bool?)f["KeepOtherTypes"] ?? false);
+                bool keepOthers = list.All(f => (bool?)f["KeepOtherTypes"] ?? false);
                 var yes = list.Where(f => !((bool?)f["InvertedBehaviour"] ?? false)).Select(f => (string)f["Value"]).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 var no = list.Where(f => (bool?)f["InvertedBehaviour"] ?? false).Select(f => (string)f["Value"]).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 pool = pool.Where(n =>

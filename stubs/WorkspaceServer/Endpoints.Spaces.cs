@@ -163,6 +163,16 @@ public static partial class Endpoints
         return o;
     }
 
+    static JsonObject SpaceNode(JsonObject sp)
+    {
+        lock (S.Gate)
+            return new JsonObject
+            {
+                ["UID"] = (string)sp["TaskUID"], ["Type"] = "_Space", ["DisplayName"] = (string)sp["DisplayName"], ["Description"] = (string)sp["Description"],
+                ["Icon"] = (string)sp["Icon"], ["Image"] = (string)sp["Image"], ["Kind"] = (string)sp["Kind"], ["Timestamp"] = (string)sp["LastSeenDate"] ?? Store.Now()
+            };
+    }
+
     static JsonObject SpacesMetadata(User me, Func<JsonObject, bool> which)
     {
         lock (S.Gate)

@@ -23,6 +23,7 @@ public sealed class StoredFile
 {
     public string Name, ContentType;
     public byte[] Data;
+    public JsonNode Transcript;
 }
 
 public sealed class Store
@@ -70,7 +71,8 @@ public sealed class Store
             s.Files[uid] = new StoredFile
             {
                 Name = (string)f["Name"], ContentType = (string)f["ContentType"],
-                Data = f["Base64"] is { } b ? Convert.FromBase64String((string)b) : Encoding.UTF8.GetBytes((string)f["Text"] ?? "")
+                Data = f["Base64"] is { } b ? Convert.FromBase64String((string)b) : Encoding.UTF8.GetBytes((string)f["Text"] ?? ""),
+                Transcript = f["Transcript"]?.DeepClone()
             };
         foreach (var sp in seed["spaces"]?.AsArray() ?? new JsonArray())
             s.Spaces[(string)sp["TaskUID"]] = sp.DeepClone().AsObject();

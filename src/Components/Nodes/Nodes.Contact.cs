@@ -454,7 +454,7 @@ namespace Mosaik.Components.Nodes
                                 .TakeAll()
                         )
                     )
-                    .SetValueFacet("_FileEntry.ContentType", false, true, true, Mosaik.Helpers.FileExtensions.FileTypeToContentType(FilesType.Documents).Append("text/calendar").Append("application/ics").ToArray())
+                    .SetValueFacet("_FileEntry.ContentType", false, false, true, Mosaik.Helpers.FileExtensions.FileTypeToContentType(FilesType.Documents).Append("text/calendar").Append("application/ics").ToArray())
                     );
 
             return results.S();
@@ -469,7 +469,7 @@ namespace Mosaik.Components.Nodes
                     .WithTargetQuery(
                         Query.StartAt(node.UID).Out(["_FileEntry"], ["_AppearsIn", "_SentEmail", "_ReceivedEmail", "_ReceivedEmailCC", "_ReceivedEmailBCC"])
                              .TakeAll()
-                    ).SetValueFacet("_FileEntry.ContentType", false, false, true, Mosaik.Helpers.FileExtensions.FileTypeToContentType(FilesType.Documents)));
+                    ).SetValueFacet("_FileEntry.ContentType", false, true, true, Mosaik.Helpers.FileExtensions.FileTypeToContentType(FilesType.Documents)));
 
             return results.S();
         }
