@@ -57,14 +57,16 @@ namespace Mosaik.Components.Nodes
         {
             var iframe = UI.IFrame(UI._("border-0 w-100"));
 
-            // With only "allow-scripts" in the sandbox, the framed page runs scripts in a separate
-            // origin.
-            iframe.setAttribute("sandbox", "allow-scripts");
+            // The frame's own first (blank) page shares the app's origin, so the hooks below can reach
+            // it; a linked page of another site still runs its scripts in its own origin.
+            iframe.setAttribute("sandbox", "allow-scripts allow-same-origin");
             iframe.setAttribute("scrolling", "no");
 
             // The real URL is loaded only after the frame's own first load. The command hook and
             // link capture are attached at this point, inside onload.
             iframe.onload = (e) => {
+                // Only that first load: the linked page's own load must not start it again.
+                iframe.onload = null;
                 CommandManager.HookOnIframe(iframe);
 
                 iframe.contentWindow.location.href = url;
