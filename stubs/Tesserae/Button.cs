@@ -11,6 +11,9 @@ namespace Tesserae
         private HTMLElement _iconEl;
         private bool _iconAfterText;
         private bool _spinning;
+        // While SpinWhile's action runs: what the action itself set IsEnabled to, which stays when it ends.
+        private bool _busy;
+        private bool? _enabledSetWhileBusy;
         private HTMLElement[] _savedContent;
 
         public Button(string text = "")
@@ -42,7 +45,7 @@ namespace Tesserae
         public bool IsEnabled
         {
             get => !InnerElement.disabled;
-            set { InnerElement.disabled = !value; InnerElement.classList.toggle("tss-disabled", !value); }
+            set { if (_busy) _enabledSetWhileBusy = value; InnerElement.disabled = !value; InnerElement.classList.toggle("tss-disabled", !value); }
         }
 
         public bool IsPrimary
@@ -205,6 +208,8 @@ namespace Tesserae
             var wasEnabled = IsEnabled;
             IsEnabled = false;
             ToSpinner(text);
+            _busy = true;
+            _enabledSetWhileBusy = null;
             try { await action(); }
             catch (Exception ex)
             {
@@ -213,8 +218,9 @@ namespace Tesserae
             }
             finally
             {
+                _busy = false;
                 UndoSpinner();
-                IsEnabled = wasEnabled;
+                IsEnabled = _enabledSetWhileBusy ?? wasEnabled;
             }
         }
     }

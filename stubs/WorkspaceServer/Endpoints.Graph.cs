@@ -170,10 +170,11 @@ public static partial class Endpoints
     static readonly HashSet<string> ContentFields = new() { "HTML", "Text", "TextContent", "RenderHTML", "Document", "DescriptionHTML", "HtmlContent", "HTMLBody" };
     static JsonObject WithoutContent(JsonObject n) => new(n.Where(kv => !ContentFields.Contains(kv.Key)).Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.DeepClone())));
 
-    /// <summary>Notes and past searches belong to their user; everything else is the workspace's.</summary>
+    /// <summary>Notes, notifications and past searches belong to their user; everything else is the workspace's.</summary>
     static bool Mine(JsonObject n, User me) => (string)n["Type"] switch
     {
         "_Note" => (string)n["Owner"] == me.UID,
+        "_Notification" => (string)n["For"] == me.UID,
         "_SearchQuery" => (string)n["User"] == me.UID,
         _ => true
     };
