@@ -19,6 +19,15 @@ test('contacts: the hub shows the seeded organizations and people, the people an
 
     await page.evaluate(() => { location.hash = '#/contacts/organizations'; });
     await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
+
+    // A person's Emails tab lists the emails, and Files the documents.
+    await page.evaluate(() => { location.hash = '#/node/C0ntJ4n3D0e00000000001'; });
+    const titles = shown.locator('.rendered-search-result-title');
+    await titles.filter({ hasText: 'Kick-off meeting' }).first().waitFor({ timeout: 30000 });
+    assert.equal(await titles.filter({ hasText: 'meeting-notes.txt' }).count(), 0);
+    await shown.getByText('Files', { exact: true }).first().click();
+    await titles.filter({ hasText: 'meeting-notes.txt' }).first().waitFor({ timeout: 30000 });
+    assert.equal(await titles.filter({ hasText: 'Kick-off meeting' }).count(), 0);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

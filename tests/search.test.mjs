@@ -34,3 +34,54 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await app.stop();
   }
 });
+
+test('search: each facet shows once and a picked value narrows the hits; a saved filter loaded on a new search narrows it', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'user', 'user-password');
+    const box = page.locator('input[placeholder="Type a filter or search..."]').first();
+    const bar = page.locator('.app-content.is-shown .facets-bar');
+    const titles = page.locator('.app-content.is-shown .rendered-search-result-title');
+    const search = async words => {
+      await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
+      await box.fill(words);
+      await box.press('Enter');
+      await bar.getByText('Type', { exact: true }).first().waitFor({ timeout: 30000 });
+    };
+    // Picks a value from a facet's list, then closes the list, which runs the search again.
+    const pick = async (facet, value) => {
+      await bar.getByText(facet, { exact: true }).first().click();
+      await page.locator('.tss-tippy').getByText(value, { exact: true }).first().click();
+      await page.mouse.click(130, 500);
+    };
+
+    await search('atlas');
+    assert.equal(await bar.getByText('Type', { exact: true }).count(), 1);
+    assert.equal(await bar.getByText('Content Type', { exact: true }).count(), 1);
+    await pick('Content Type', 'image/png');
+    await page.waitForFunction(() => [...document.querySelectorAll('.app-content.is-shown .rendered-search-result-title')].map(t => t.innerText).join() === 'atlas-logo.png', null, { timeout: 30000 });
+
+    await page.reload();
+    await search('northwind');
+    await pick('Type', 'Organization');
+    await page.waitForFunction(() => [...document.querySelectorAll('.app-content.is-shown .rendered-search-result-title')].map(t => t.innerText).join() === 'Northwind Traders', null, { timeout: 30000 });
+    await page.locator('button:has(i.fi-rr-filter)').first().click();
+    await page.getByText('Save Filter', { exact: true }).click();
+    await page.locator('input[placeholder="Give the filters a name"]').fill('Organizations only');
+    await Promise.all([
+      page.waitForResponse(r => r.url().includes('/search/facets/saved') && r.request().method() === 'POST'),
+      page.getByText('Save', { exact: true }).click()]);
+
+    await page.reload();
+    await search('northwind');
+    assert.ok((await titles.count()) > 1);
+    await page.locator('button:has(i.fi-rr-filter)').first().click();
+    await page.getByText('Load Filter', { exact: true }).click();
+    await page.getByText('Organizations only', { exact: true }).click();
+    await page.waitForFunction(() => [...document.querySelectorAll('.app-content.is-shown .rendered-search-result-title')].map(t => t.innerText).join() === 'Northwind Traders', null, { timeout: 30000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
