@@ -359,8 +359,8 @@ namespace H5
             }
             if (v is not IConvertible && t.IsClass && !t.IsAbstract && t != typeof(string) && t.GetConstructor(Type.EmptyTypes) != null)
             {
-                // A C# object reinterpreted as another data class: members copied by name; one with a by-name indexer
-                // (a node's fields) gives the others through it, as the JS object held them all as its members.
+                // A C# object reinterpreted as another data class: members copied by name; a dictionary's entries, or what a
+                // by-name indexer gives (a node's fields), count as members, as the JS object held them all as its members.
                 var o = Activator.CreateInstance(t);
                 var from = DataMembers(v.GetType()).ToDictionary(JsName, m => m);
                 var byName = v.GetType().GetProperty("Item", new[] { typeof(string) });
@@ -368,6 +368,7 @@ namespace H5
                 {
                     object val;
                     if (from.TryGetValue(JsName(m), out var fm)) val = fm is FieldInfo ff ? ff.GetValue(v) : ((PropertyInfo)fm).GetValue(v);
+                    else if (v is IDictionary d) { if (!d.Contains(JsName(m))) continue; val = d[JsName(m)]; }
                     else if (byName != null && byName.GetValue(v, new object[] { JsName(m) }) is { } named) val = named;
                     else continue;
                     if (m is FieldInfo f) { if (!f.IsInitOnly) f.SetValue(o, FromJs(ToJs(val), f.FieldType)); }
