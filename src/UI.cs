@@ -571,11 +571,18 @@ namespace Mosaik
             return () => Tesserae.UI.Button(text).NoBackground().Regular().SetIcon(icon);
         }
 
-        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false)
+        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true)
         {
             var area = new SearchArea(triggerSearchOnFirstRender);
             // Tooltips opened from the search box close once the focus leaves it.
             if (autoHideTooltipsOnFocusOut) area.SearchBox(sb => sb.Render().addEventListener("focusout", _ => Tippy.HideAll()));
+            // The search box gets a button that hides and shows the quick filters (the facets).
+            area.AllowToggleQuickFilters = allowToggleQuickFilters;
+            // When the server keeps the query's results, all pages open one after the other
+            // instead of page by page as the list is scrolled.
+            if (autoOpenIfCached) area.Renderer(r => r.AutoOpenIfCached = true);
+            // Without previews a hit opens its node's page instead of a preview card.
+            if (!allowPreview) area.Renderer(r => r.WithCardCustomizer((node, card) => card.Header.OnClick = () => Router.Navigate(DefaultRoutes.Node(node.UID))));
             return area;
         }
 

@@ -512,12 +512,12 @@ namespace Mosaik.Components
 
                     var calendarsSelectorContainer = UI.VStack().W(400).MaxHeight(400.px()).ScrollY().Children(calendars.GroupBy(c => c.Source).Select(cg =>
                     {
-                        SourceDisplayData sourceDisplay = Sources.GetSourceDisplay(cg.Key);
+                        SourceDisplayData sourceDisplay = Sources.GetSourceDisplay(cg.Key, includeEmpty: true);
 
                         return UI.VStack().PB(8).Children(
 
                             UI.HStack().AlignItemsCenter().PT(4).PB(4).PL(4).WS().Children(
-                                sourceDisplay.IconOrImageCompoinent().W(16).H(16),
+                                sourceDisplay.IconOrImageCompoinent(inSpaceCommand: true, showProfileImage: false).W(16).H(16),
                                 UI.TextBlock(sourceDisplay.DisplayName).PL(8).W(10).Grow(1).Ellipsis()
                             ),
 

@@ -61,14 +61,16 @@ namespace Mosaik.Components
                     }
                 });
             Tutorial.RegisterTip(UserTips.TRYT_NEW_EMAIL_1, btnNewEmail, TutorialItem.Tooltip(t("Quickly write new emails"),
-                t($"Compose emails quickly and efficiently with a click or the shortcut {(ElectronBridge.OS == OS.MacOS ? "⌘" : "Ctrl")} + N.")));
+                t($"Compose emails quickly and efficiently with a click or the shortcut {(ElectronBridge.OS == OS.MacOS ? "⌘" : "Ctrl")} + N."), actions: null),
+                unique: true);
 
 
             // The lambda reads defered when the sync fires, after it is assigned below, so the
             // forward reference is resolved by then.
             var btnSync = CreateSyncShortcut(refreshAction: () => defered.Refresh());
             Tutorial.RegisterTip(UserTips.TRYT_EMAIL_INBOX_SYNC_1, btnSync, TutorialItem.Tooltip(t("Check for new emails"),
-                t("Keep your email inbox current and organized with a single click. Sync your emails instantly, ensuring you never miss an important message.")));
+                t("Keep your email inbox current and organized with a single click. Sync your emails instantly, ensuring you never miss an important message.")),
+                unique: true);
 
             defered = Tesserae.UI.Defer(() => CreateAsync(btnNewEmail, btnSync));
 
@@ -141,7 +143,8 @@ namespace Mosaik.Components
 
                 Tutorial.RegisterTip(UserTips.TRYT_EMAIL_INBOX_ATTACHMENTS_SEARCH_1, btnOnlyAttachments,
                     TutorialItem.Tooltip(t("Attachment-Only Search"),
-                    t("Refine your search by focusing on email attachments. Click here to search exclusively within attachments for more accurate results.")));
+                    t("Refine your search by focusing on email attachments. Click here to search exclusively within attachments for more accurate results.")),
+                    unique: true);
 
 
                 // The inbox folder IDs are joined with '|' into one path segment, e.g. two inboxes

@@ -56,9 +56,9 @@ namespace Mosaik.Components
             // The same command list feeds both the Tab command search and the quick buttons, which
             // show only commands marked ShowOnViewAndPreview.
             var commands = RenderedSearchResult.GetCommands(hit, null, _title, extraCommands: _extraCommands).ToArray();
-            var back = Tesserae.UI.Button("").SetIcon(UIcons.Keyboard).Tooltip(
+            var back = Tesserae.UI.Button("").SetIcon(UIcons.Keyboard).Tooltip("",
                 VStack().W(80).AlignItemsCenter().Children(TextBlock(T.t("Commands")).PT(8).PB(12),
-                    Mosaik.UI.Keys(Keys.Code.Tab).PB(8)), delayShow: 250,
+                    Mosaik.UI.Keys(Keys.Code.Tab).PB(8)), delay: 250,
                 allowOverflow: true, maxWidth: 350).OnClick(() =>
             {
                 CommandManager.ShowCommandsSearch(commands, null, source: ContextMenuSource.Keyboard);

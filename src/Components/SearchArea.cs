@@ -28,6 +28,9 @@ namespace Mosaik.Components
         private List<IComponent> _headerExtraElements = new List<IComponent>();
         private bool _withoutSearchBox = false;
 
+        /// <summary>The search box gets a button that hides and shows the quick filters.</summary>
+        internal bool AllowToggleQuickFilters { get; set; }
+
         public SearchArea(bool triggerSearchOnFirstRender = true)
         {
             _facetsOptions = FacetDisplayOptions.NoFacets;
@@ -269,7 +272,7 @@ namespace Mosaik.Components
             }
             else
             {
-                (result, var search, searchBox) = EmbeddedSearchArea.Create(_facetsOptions, _customizeSearchBox, _customizeSearchRenderer);
+                (result, var search, searchBox) = EmbeddedSearchArea.Create(_facetsOptions, _customizeSearchBox, _customizeSearchRenderer, AllowToggleQuickFilters);
                 _searchRenderer = search;
 
                 if (_headerExtraElements.Count > 0)

@@ -18,11 +18,12 @@ namespace Mosaik.Components
         /// never cleared. A value may be empty.
         /// </summary>
         static Dictionary<string,string> _cachedSourceImages = new Dictionary<string, string>();
-        public static SourceDisplayData GetSourceDisplay(string source, bool withCustom = true, bool ignoreComputer = false)
+        /// <param name="includeEmpty">A blank source is listed under the same name as a missing one, instead of with no name.</param>
+        public static SourceDisplayData GetSourceDisplay(string source, bool withCustom = true, bool ignoreComputer = false, bool includeEmpty = false)
         {
             // A null source returns early, before any cache access, because a null dictionary key
             // would throw.
-            if (source == null) {
+            if (source == null || (includeEmpty && string.IsNullOrWhiteSpace(source))) {
                 return new SourceDisplayData { DisplayName = "Unknown DataSource Type", Image = "", Icon = "" };
             }
             string img = null;
@@ -74,7 +75,7 @@ namespace Mosaik.Components
             if (ignoreComputer && source.Contains("Computer")) {
                 img = "";
             }
-            var res = new SourceDisplayData { DisplayName = customDisplayName, Image = img, Icon = icon };
+            var res = new SourceDisplayData { DisplayName = customDisplayName, Image = img, Icon = icon, SourceImage = string.IsNullOrWhiteSpace(img) ? img : GetSourceImage(source) };
             // The cache is written on every call, even when img is empty or null, and with
             // whatever custom image won this time. A later call with withCustom false still picks
             // up that cached image, because the cache is read before the built-in lookup.

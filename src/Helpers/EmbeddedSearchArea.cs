@@ -10,7 +10,7 @@ namespace Mosaik.Helpers
     internal static class EmbeddedSearchArea
     {
         public static (Tesserae.IComponent Renderer, SearchRenderer Search, Mosaik.FrontEnd.Desktop.SearchBoxComponent SearchBox)
-            Create(FacetDisplayOptions facets, Action<Mosaik.FrontEnd.Desktop.SearchBoxComponent> customizeSearchBox = null, Action<SearchRenderer> customizeSearch = null)
+            Create(FacetDisplayOptions facets, Action<Mosaik.FrontEnd.Desktop.SearchBoxComponent> customizeSearchBox = null, Action<SearchRenderer> customizeSearch = null, bool allowToggleQuickFilters = false)
         {
             var searchBox = new Mosaik.FrontEnd.Desktop.SearchBoxComponent(new Tesserae.Parameters(), false);
             customizeSearchBox?.Invoke(searchBox);
@@ -45,6 +45,21 @@ namespace Mosaik.Helpers
             if (facets == FacetDisplayOptions.RenderFacets)
             {
                 facetsSideBar = search.RenderFacets();
+                if (allowToggleQuickFilters)
+                {
+                    // A button in the search box hides the quick filters (the facets bar) and
+                    // shows them again; the bar sits in a holder so its own show/collapse stays.
+                    var quickFilters = Tesserae.UI.VStack().Children(facetsSideBar);
+                    var shown = true;
+                    var btnToggle = UI.SearchBoxButton(Tesserae.UIcons.Filter).Tooltip(TNT.T.t("Hide or show the filters"));
+                    btnToggle.OnClick(() =>
+                    {
+                        shown = !shown;
+                        if (shown) quickFilters.Show(); else quickFilters.Collapse();
+                    });
+                    searchBox.AppendToSearchBox(btnToggle);
+                    facetsSideBar = quickFilters;
+                }
             } else
             {
                 facetsSideBar = Tesserae.UI.Empty();

@@ -110,6 +110,9 @@ namespace Mosaik.Helpers
 
         internal bool IsFolderRenderer { get; set; }
 
+        /// <summary>When the server keeps the results of the query (it answered with a query cache id), all pages are opened one after the other without scrolling.</summary>
+        internal bool AutoOpenIfCached { get; set; }
+
         public SearchRenderer OnFirstPage(Action<SearchResult> firstPageLoaded)
         {
 
@@ -918,6 +921,7 @@ namespace Mosaik.Helpers
                 },
                 innerToken
             );
+            _searchResultsRenderer.OpenAllPages = () => AutoOpenIfCached && !UID128.IsNull(_cachedQueryUID);
 
             // Registration waits for mount, because the parent modal can only be found once the
             // component is in the DOM. The delete handler is removed again when the component is

@@ -25,6 +25,8 @@ namespace Mosaik.Helpers
         private Action _removeLastScrollWatcher;
         private Action _showLoadingMessage;
         private Action _removeLoadMoreButton;
+        /// <summary>When it answers true, each next page is requested as soon as the previous one is on the page, without waiting for the user to scroll to it.</summary>
+        internal Func<bool> OpenAllPages { get; set; }
 
         public double Width => _resultsDiv.getBoundingClientRect().As<DOMRect>().width;
         private HTMLElement _lastGroupContainer = null;
@@ -354,7 +356,7 @@ namespace Mosaik.Helpers
                 clearTimeout(timerID);
                 timerID = setTimeout(_ =>
                 {
-                    InitiateRequestForDataIfTargetIsStillVisible();
+                    InitiateRequestForDataIfTargetIsStillVisible(OpenAllPages?.Invoke() == true);
                 }, 500);
 
                 DomObserver.WhenRemoved(target, () => observer.disconnect());

@@ -271,12 +271,13 @@ namespace Tesserae
             return c;
         }
 
-        /// <summary>A tooltip that, with allowOverflow, is not pushed back inside the window: it stays at its placement next to the component.</summary>
-        public static T Tooltip<T>(this T c, IComponent tooltip, int delayShow, bool allowOverflow, int maxWidth = 350, TooltipPlacement placement = TooltipPlacement.Top) where T : IComponent
+        /// <summary>A tooltip of a text (shown above the content when not blank) and a content, shown after delay ms; with allowOverflow it is not pushed back inside the window: it stays at its placement next to the component.</summary>
+        public static T Tooltip<T>(this T c, string text, IComponent tooltip, int delay = 0, bool allowOverflow = false, int maxWidth = 350) where T : IComponent
         {
             if (allowOverflow) c.Render().setAttribute("data-tss-tooltip-allow-overflow", "");
             else c.Render().removeAttribute("data-tss-tooltip-allow-overflow");
-            return c.Tooltip(tooltip, placement: placement, delayShow: delayShow, maxWidth: maxWidth);
+            var content = string.IsNullOrWhiteSpace(text) ? tooltip : VStack().Children(TextBlock(text), tooltip);
+            return c.Tooltip(content, delayShow: delay, maxWidth: maxWidth);
         }
 
         public static T RemoveTooltip<T>(this T c) where T : IComponent { Tippy.Detach(c.Render()); return c; }

@@ -60,7 +60,7 @@ namespace Mosaik.Components.Nodes
 
             // When the related search finds nothing, the whole related column collapses, including
             // its separator, so the properties take the full width.
-            var relatedSearchArea = Mosaik.UI.SearchArea()
+            var relatedSearchArea = Mosaik.UI.SearchArea(allowPreview: true)
                 .NoFacets()
                 .NoSearchBox()
                 .Renderer(r => r

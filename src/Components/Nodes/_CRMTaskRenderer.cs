@@ -61,7 +61,7 @@ namespace Mosaik.Components.Nodes
 
             // No results collapses the related column, header included, letting the properties and
             // body column fill the row.
-            var relatedSearchArea = Mosaik.UI.SearchArea()
+            var relatedSearchArea = Mosaik.UI.SearchArea(allowPreview: true)
                 .NoFacets()
                 .NoSearchBox()
                 .Renderer(r => r

@@ -77,7 +77,7 @@ namespace Mosaik.Components.Nodes
         {
             // Only _CollectionOf edges added since the given time are followed, with any target
             // node type.
-            var searchArea = Mosaik.UI.SearchArea()
+            var searchArea = Mosaik.UI.SearchArea(allowToggleQuickFilters: true)
                 .WithFacets()
                 .Renderer((r) => r.WithNoResultsMessage(NoRecentContent))
                 .OnSearch((sr) => sr.WithTargetQuery(API.Query.StartAt(node.UID)
@@ -103,7 +103,7 @@ namespace Mosaik.Components.Nodes
 
         IComponent CollectionContent(Node node)
         {
-            return Mosaik.UI.SearchArea()
+            return Mosaik.UI.SearchArea(allowToggleQuickFilters: true)
                 .WithFacets()
                 .Renderer((r) => r.WithNoResultsMessage(NoContent))
                 .OnSearch((sr) => sr.WithTargetQuery(API.Query.StartAt(node.UID)

@@ -55,7 +55,7 @@ namespace Mosaik.Components.Nodes
 
             // An empty result set collapses the related column entirely, so the note body takes
             // the row.
-            var relatedSearchArea = Mosaik.UI.SearchArea()
+            var relatedSearchArea = Mosaik.UI.SearchArea(allowPreview: true)
                 .NoFacets()
                 .NoSearchBox()
                 .Renderer(r => r

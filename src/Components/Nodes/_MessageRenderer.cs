@@ -155,7 +155,7 @@ namespace Mosaik.Components.Nodes
 
                 // This search will search for all messages that are connected
                 // via Reply relationships
-                var area = UI.SearchArea()
+                var area = UI.SearchArea(autoOpenIfCached: true)
                              .OnSearch((Schema.SearchRequest sr) => sr.WithTargetQuery(Query.StartAt(uid)
                                                                                             .Out(GeneratedSchema._Message.Name, GeneratedSchema._Message.__HasReply)
                                                                                             .TakeAll())

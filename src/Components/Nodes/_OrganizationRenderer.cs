@@ -321,7 +321,7 @@ namespace Mosaik.Components.Nodes
 					var dd = Sources.GetSourceDisplay(src);
 
 					stack.Add(HorizontalSeparator(HStack().Children(
-										dd.IconOrImageCompoinent().W(24).H(24).AlignCenter(),
+										dd.IconOrImageCompoinent(onBackground: false, colorNonIcons: true).W(24).H(24).AlignCenter(),
 										TextBlock(dd.DisplayName).PL(8)
 									)).Left());
 					currentSrc = src;

@@ -31,7 +31,8 @@ namespace Mosaik.FrontEnd.Components
     /// </summary>
     /// <param name="once">When false, finishing the tip does not mark it as viewed, so it can show again.</param>
     /// <param name="acknowledgable">When false, the tip counts as viewed as soon as it shows, without waiting for the user to acknowledge it.</param>
-    public static void RegisterTip(Schema.UserTips forTip, IComponent host, TutorialItem tipItem, bool onlyDesktop = false, bool once = true, bool acknowledgable = true)
+    /// <param name="unique">When true, the tip is shown on its own, never as one step of a tour of several tips.</param>
+    public static void RegisterTip(Schema.UserTips forTip, IComponent host, TutorialItem tipItem, bool onlyDesktop = false, bool once = true, bool acknowledgable = true, bool unique = false)
     {
       if (SearchBoxComponent.IsAppCommandBar) return;
 
@@ -57,6 +58,7 @@ namespace Mosaik.FrontEnd.Components
       _tutorialItemsHosts[forTip] = new WeakRef<IComponent>(host);
       if (once) _repeatableTips.Remove(forTip); else _repeatableTips.Add(forTip);
       if (acknowledgable) _viewedOnShowTips.Remove(forTip); else _viewedOnShowTips.Add(forTip);
+      if (unique) _uniqueTips.Add(forTip); else _uniqueTips.Remove(forTip);
 
       try
       {
@@ -158,6 +160,11 @@ namespace Mosaik.FrontEnd.Components
               continue;
             }
 
+            // A unique tip makes a tour of its own: it is left queued while other tips are
+            // gathered, and when it comes first no other tip joins it.
+            var unique = _uniqueTips.Contains(t);
+            if (unique && tutorialItemsToShow.Count > 0) continue;
+
             tutorialItem.ForTip = t;
             if (tutorialItem.ForHookedElement)
             {
@@ -167,6 +174,7 @@ namespace Mosaik.FrontEnd.Components
             // The rect is taken at queue time and is only used for sorting. It is null for dialog
             // items, which SortTutorialItems sets apart before any distance is computed.
             tutorialItemsToShow.Add((t, tutorialItem, tutorialItem.HostItem?.Render()?.getBoundingClientRect()?.As<dom.DOMRect>()));
+            if (unique) break;
 
             // A tour holds at most five tips. Reaching five also pauses further tips for 30
             // minutes, so the leftover queued tips wait rather than following straight after.
@@ -316,6 +324,7 @@ namespace Mosaik.FrontEnd.Components
     private static Dictionary<Schema.UserTips, WeakRef<IComponent>> _tutorialItemsHosts = new Dictionary<Schema.UserTips, WeakRef<IComponent>>();
     private static HashSet<Schema.UserTips> _repeatableTips = new HashSet<Schema.UserTips>();
     private static HashSet<Schema.UserTips> _viewedOnShowTips = new HashSet<Schema.UserTips>();
+    private static HashSet<Schema.UserTips> _uniqueTips = new HashSet<Schema.UserTips>();
     private static bool _currentlyShowing = false;
     private static double _debounceShowTips = 0;
     private static bool _readingTips = false;
@@ -396,12 +405,14 @@ namespace Mosaik.FrontEnd.Components
     private string _description;
     private string _imgUrl;
     private string _color;
+    private IComponent[] _actions;
 
     #region Builder
 
     private TutorialItem() { }
 
-    public static TutorialItem Tooltip(string title, string description, string imgUrl = null, string color = null)
+    /// <param name="actions">Extra buttons shown before Next / Got it, for the user to act on the tip straight away.</param>
+    public static TutorialItem Tooltip(string title, string description, string imgUrl = null, string color = null, IComponent[] actions = null)
     {
       var tip = new TutorialItem
       {
@@ -409,6 +420,7 @@ namespace Mosaik.FrontEnd.Components
         _description = description,
         _imgUrl = imgUrl,
         _color = color ?? "var(--tss-primary-background-color)",
+        _actions = actions,
         ForHookedElement = true,
       };
       return tip;
@@ -504,11 +516,11 @@ namespace Mosaik.FrontEnd.Components
                 .AlignItemsCenter()
                 .JustifyContent(ItemJustify.End)
                 .Padding("12px 18px 12px 18px")
-                .Children(
+                .Children((_actions ?? Array.Empty<IComponent>()).Append(
                   UI.Button(Index < Total - 1 ? t("Next") : t("Got it"))
-                    .OnClick(onNextOrDone),
+                    .OnClick(onNextOrDone)).Append(
                   UI.If(Total > 1, UI.TextBlock(t($"{Index + 1} of {Total}")).Small())
-                )
+                ))
             ), onXClick);
         tipContent.WhenMounted(() =>
         {
