@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('node view: a seeded markdown file shows its name and rendered content; a PDF is drawn and searchable', async () => {
+test('node view: a seeded markdown file shows its name and rendered content; a PDF is drawn and searchable; a collection hides and shows its filters', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -18,6 +18,17 @@ test('node view: a seeded markdown file shows its name and rendered content; a P
     await page.locator('input[placeholder="Find in document..."]').fill('revenue');
     await page.keyboard.press('Enter');
     await page.getByText('1 match', { exact: true }).waitFor({ timeout: 10000 });
+
+    // A collection lists what it holds; the filter button of its search box hides the filters and shows them again.
+    await page.goto(app.url + '#/node/C0ll3ct10nK1ck0ff0001a');
+    await page.getByText('Parsed Document').first().waitFor({ timeout: 30000 });
+    const filters = page.locator('.facets-bar');
+    await filters.waitFor({ timeout: 30000 });
+    const toggle = page.locator('button:has(i.search-box-font-icon.fi-rr-filter)');
+    await toggle.click();
+    await filters.waitFor({ state: 'hidden', timeout: 5000 });
+    await toggle.click();
+    await filters.waitFor({ timeout: 5000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
