@@ -2,17 +2,38 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('AI chat: a message sent from the chat view gets the server\'s reply', async () => {
+test('AI chat: each question sent from the chat view gets its own answer naming matching items, and Send is back after each', async () => {
   const app = await start();
   const { page } = app;
   try {
     await openSignedIn(app, 'admin', 'admin-password');
     await page.evaluate(() => { location.hash = '#/chat-ai'; });
     const box = page.getByPlaceholder('Type your message here');
-    await box.fill('What is Project Atlas?');
+    const send = page.locator('.chat-box-container button:has(.fi-rr-note-sticky)');
+    const stop = page.locator('.chat-box-container button:has(.fi-rr-stop)');
+    // Enter sends only while Send is enabled; once the answer is in, Send stays in place of Stop.
+    const ask = async (question, answered) => {
+      await box.fill(question);
+      await box.press('Enter');
+      await page.getByText(answered).first().waitFor({ timeout: 30000 });
+      await page.waitForTimeout(1000);
+      assert.ok(await send.isVisible(), `Send is shown after the answer to "${question}"`);
+      assert.ok(!(await stop.isVisible()), `Stop is hidden after the answer to "${question}"`);
+    };
+    await ask('Who is Jane Doe?', 'mention "Jane", "Doe"');
+    // An empty message sends nothing.
+    const bubbles = await page.locator('.chat-bubble').count();
+    await box.fill('   ');
     await box.press('Enter');
-    await page.getByText('No AI model runs on this stand-in server').first().waitFor({ timeout: 30000 });
-    assert.ok(await page.getByText('What is Project Atlas?').count() >= 1);
+    await page.waitForTimeout(500);
+    assert.equal(await page.locator('.chat-bubble').count(), bubbles);
+    await ask('Tell me about the parser', 'mention "parser"');
+    await ask('Is the Northwind contract signed?', 'mention "Northwind", "contract", "signed"');
+    const answers = await page.locator('.chat-bubble-assistant').allInnerTexts();
+    assert.equal(answers.length, 3);
+    assert.match(answers[0], /Jane Doe/);
+    assert.doesNotMatch(answers[0], /parser\.py/);
+    assert.match(answers[1], /parser\.py/);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -121,7 +121,7 @@ namespace Tesserae
             var sel = SelectedItems;
             var text = TssDom.Span("tss-dropdown-text");
             if (sel.Length == 0) { text.textContent = _button.getAttribute("data-placeholder") ?? ""; text.classList.add("tss-dropdown-placeholder"); }
-            else if (sel.Length == 1 && sel[0].SelectedContent != null) text.appendChild(sel[0].RenderForButton());
+            else if (sel.Length == 1 && (sel[0].SelectedContent != null || sel[0].SelectedText == null)) text.appendChild(sel[0].RenderForButton());
             else text.textContent = SelectedText;
             _button.appendChild(text);
             _button.appendChild(TssDom.El("i", "tss-dropdown-arrow fi fi-rr-angle-small-down"));
@@ -218,7 +218,9 @@ namespace Tesserae
                 InnerElement.classList.toggle("tss-dropdown-item-selected", value);
             }
 
-            internal HTMLElement RenderForButton() => SelectedContent != null ? SelectedContent.Render() : new TextBlock(SelectedText ?? "").Render();
+            // An item made of a component with no text of its own shows a copy of that component.
+            internal HTMLElement RenderForButton() => SelectedContent != null ? SelectedContent.Render()
+                : SelectedText == null && Content != null ? (HTMLElement)Content.Render().cloneNode(true) : new TextBlock(SelectedText ?? "").Render();
 
             public Item Selected() => SelectedIf(true);
             // Selecting tells the OnSelected handlers given so far (as choosing the item would).

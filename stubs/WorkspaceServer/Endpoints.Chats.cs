@@ -1,11 +1,21 @@
-// Stand-in for the workspace server: AI chats and assistants. No language model runs here, so each reply says so.
+// Stand-in for the workspace server: AI chats and assistants. No language model runs here: a reply names the workspace items
+// whose text holds the question's words (citing them as the chat's references), and an email draft is put together from the request.
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace WorkspaceServer;
 
 public static partial class Endpoints
 {
-    const string NoModelReply = "No AI model runs on this stand-in server, so this message can't be answered here.";
+    /// <summary>The author the client reads an assistant's message by (ChatAIView.AssistantAuthor).</summary>
+    const string AssistantAuthor = "ZnXduz9XkWz1qjFAwk8voJ";
+
+    /// <summary>Words of a question that say nothing about what it asks for.</summary>
+    static readonly HashSet<string> QuestionWords = new(StringComparer.OrdinalIgnoreCase)
+    {
+        "what", "which", "who", "whom", "whose", "when", "where", "why", "how", "the", "and", "are", "was", "were", "is", "about", "does", "did",
+        "with", "from", "that", "this", "there", "can", "you", "your", "tell", "give", "show", "find", "for", "any", "have", "has", "please", "summarize"
+    };
 
     static void MapChats(RouteGroupBuilder auth)
     {
@@ -58,10 +68,10 @@ public static partial class Endpoints
             var text = b is JsonValue v && v.TryGetValue<string>(out var t) ? t : Str(b, "Text") ?? "";
             return Json(Ask(Me(ctx), c, text, addToHistory ?? true));
         });
-        auth.MapPost("/chatai/chats/{uid}/draft-email", (HttpContext ctx, string uid) =>
+        auth.MapPost("/chatai/chats/{uid}/draft-email", async (HttpContext ctx, string uid) =>
         {
             if (Chat(ctx, uid) is not { } c) return Results.NotFound();
-            Reply(c, NoModelReply, true);
+            Reply(c, DraftEmail(Me(ctx), await Body(ctx)), true, null);
             return Results.Ok();
         });
 
@@ -144,23 +154,95 @@ public static partial class Endpoints
             if (((JsonArray)chat["Messages"]).Count <= 1 && (string)chat["Name"] == "New chat") chat["Name"] = text.Length > 60 ? text[..60] : text;
             chat["Time"] = Store.Now();
         }
-        Reply(chat, NoModelReply, addToHistory);
+        var (answer, references) = Answer(chat, text);
+        Reply(chat, answer, addToHistory, references);
         return uid;
     }
 
-    static void Reply(JsonObject chat, string text, bool store)
+    /// <summary>
+    /// The answer to a question: the items (of the chat's nodes, or of the whole workspace) whose text holds most of the question's words,
+    /// each with a line of its text around the first word found, cited as [n]; the references map each n to its item.
+    /// </summary>
+    static (string, JsonObject) Answer(JsonObject chat, string question)
+    {
+        var words = Regex.Split(question, @"[^\p{L}\p{N}]+").Where(w => w.Length > 2 && !QuestionWords.Contains(w)).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
+        var about = Uids(chat["ChattingAbout"]).Select(S.Node).Where(n => n != null).ToList();
+        List<JsonObject> pool;
+        lock (S.Gate) pool = about.Count > 0 ? about : S.Nodes.Values.Where(n => (string)n["Type"] != "_SearchQuery").ToList();
+        var found = pool.Select(n => (Node: n, Text: NodeText(n)))
+            .Select(h => (h.Node, h.Text, Score: words.Sum(w => !h.Text.Contains(w, StringComparison.OrdinalIgnoreCase) ? 0 : Store.Label(h.Node).Contains(w, StringComparison.OrdinalIgnoreCase) ? 2 : 1)))
+            .Where(h => h.Score > 0).OrderByDescending(h => h.Score).ThenByDescending(h => (string)h.Node["Timestamp"]).Take(5).ToList();
+        // A chat about given items answers from them even when the question names none of its words (e.g. "Summarize ...").
+        var fromAbout = found.Count == 0 && about.Count > 0;
+        if (fromAbout) found = about.Select(n => (n, NodeText(n), 0)).ToList();
+        var named = string.Join(", ", words.Select(w => $"\"{w}\""));
+        if (found.Count == 0)
+            return (words.Length == 0 ? "Ask about something in the workspace, for example a project, a person or a file." : $"Nothing in the workspace mentions {named}.", null);
+        var references = new JsonObject();
+        var lines = new List<string> { fromAbout ? "From the items this chat is about:" : $"{found.Count} item{(found.Count == 1 ? "" : "s")} in the workspace mention{(found.Count == 1 ? "s" : "")} {named}:" };
+        foreach (var (n, t, _) in found)
+        {
+            references[(references.Count + 1).ToString()] = new JsonObject { ["UID"] = (string)n["UID"], ["Page"] = 1 };
+            // The line quoted is the first text of the item, other than its name, that holds a word of the question.
+            var label = Store.Label(n);
+            var texts = Regex.Split(Regex.Replace(t, "<[^>]*>", " "), @"\s*\n\s*").Select(x => Regex.Replace(x, @"[\s#*`>_\[\]]+", " ").Trim()).Where(x => x.Length > 0 && !x.Equals(label, StringComparison.OrdinalIgnoreCase)).ToList();
+            var quote = texts.Where(x => words.Any(w => x.Contains(w, StringComparison.OrdinalIgnoreCase))).OrderByDescending(x => x.Contains(' ')).FirstOrDefault() ?? texts.FirstOrDefault(x => x.Contains(' ')) ?? "";
+            lines.Add($"- **{label}** ({((string)n["Type"]).TrimStart('_')}){(quote.Length == 0 ? "" : ": " + (quote.Length > 140 ? quote[..140] + "..." : quote))} [{references.Count}]");
+        }
+        return (string.Join("\n", lines), references);
+    }
+
+    /// <summary>All the text of a node: its string fields (a line each) and its file's content.</summary>
+    static string NodeText(JsonObject n) =>
+        string.Join("\n", n.Where(kv => kv.Key is not ("UID" or "Type" or "Timestamp") && kv.Value is JsonValue v && v.GetValueKind() == System.Text.Json.JsonValueKind.String).Select(kv => (string)kv.Value))
+        + "\n" + S.TextOf((string)n["UID"]);
+
+    /// <summary>An email draft from the request: greets whom it goes to, answers its subject in the style asked for, and signs with the user's name.</summary>
+    static string DraftEmail(User me, JsonNode req)
+    {
+        var style = Str(req, "Style") ?? "";
+        var conveys = Regex.Match(style, @"CONVEYS THIS MESSAGE:\s*-----\s*(.*?)\s*-----", RegexOptions.Singleline);
+        var moods = new (string Key, string Line)[]
+        {
+            ("POSITIVE", "I agree with it, let's go ahead."), ("NEGATIVE", "I'm afraid I don't agree with it."), ("CELEBRATING", "Congratulations, this is great to hear!"),
+            ("LOVED", "I loved the news!"), ("NOT HAPPY", "I'm not happy at all with it."), ("DISAPPOINTED", "I'm very disappointed with it."),
+            ("UNSUBSCRIBE", "Please unsubscribe me from these emails.")
+        };
+        var to = (req?["To"] as JsonArray)?.Select(x => (string)x).Where(x => !string.IsNullOrWhiteSpace(x)).ToList() ?? new();
+        var subject = Str(req, "Subject");
+        var about = Regex.Replace(Str(req, "Text") ?? "", @"\s+", " ").Trim();
+        var lines = new List<string>
+        {
+            to.Count > 0 ? $"Hello {string.Join(", ", to)}," : "Hello,", "",
+            (string.IsNullOrWhiteSpace(subject) ? "Thank you for your message" : $"Thank you for your message about \"{subject}\"")
+                + (about.Length > 0 ? $" (\"{(about.Length > 80 ? about[..80] + "..." : about)}\")." : "."),
+            conveys.Success ? conveys.Groups[1].Value : moods.FirstOrDefault(m => style.Contains(m.Key, StringComparison.OrdinalIgnoreCase)).Line ?? style, "",
+            "Best regards,", $"{me.FirstName} {me.LastName}".Trim()
+        };
+        return string.Join("\n", lines);
+    }
+
+    /// <summary>
+    /// Stores the reply with its references and streams it on the socket a line a part, then DONE. As a model would, it starts
+    /// after a wait: the client's send (its button's 300 ms fade, then Stop) runs before the first part.
+    /// </summary>
+    static void Reply(JsonObject chat, string text, bool store, JsonObject references)
     {
         var chatUID = (string)chat["UID"];
         if (store)
             lock (S.Gate)
-                ((JsonArray)chat["Messages"]).Add(new JsonObject { ["UID"] = Store.NewUID(), ["Author"] = (string)chat["Assistant"], ["Text"] = text, ["Time"] = Store.Now(), ["ChattingAbout"] = null });
+                ((JsonArray)chat["Messages"]).Add(new JsonObject { ["UID"] = Store.NewUID(), ["Author"] = AssistantAuthor, ["Text"] = text, ["Time"] = Store.Now(), ["ChattingAbout"] = null, ["References"] = references });
         var owner = (string)chat["Owner"];
+        var parts = Regex.Split(text, @"(?<=\n)");
         _ = Task.Run(async () =>
         {
-            await Task.Delay(200);
-            Socket.Send("ChatAI", $"{chatUID}§0§{text}", owner);
-            await Task.Delay(50);
-            Socket.Send("ChatAI", $"{chatUID}§1§<DONE>", owner);
+            await Task.Delay(1000);
+            for (var i = 0; i < parts.Length; i++)
+            {
+                Socket.Send("ChatAI", $"{chatUID}§{i}§{parts[i]}", owner);
+                await Task.Delay(50);
+            }
+            Socket.Send("ChatAI", $"{chatUID}§{parts.Length}§<DONE>", owner);
         });
     }
 
