@@ -134,7 +134,7 @@ public class OrganizationsView : IComponent
 
 		}).FireAndForget();
 
-		btnSelectSources.Tooltip(sourcesSelectorContainer);
+		btnSelectSources.Tooltip(sourcesSelectorContainer, true);
 
 		return sa;
 

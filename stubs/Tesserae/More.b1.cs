@@ -68,9 +68,13 @@ namespace Tesserae
         /// <summary>The items the command's menu shows on click.</summary>
         public static SidebarCommand Menus(this SidebarCommand command, params ISidebarItem[] items) => command.OnClickMenu(() => items);
 
+        /// <summary>A tooltip, interactive or not: a bool passed second is interactive, as in the full overload.</summary>
+        public static T Tooltip<T>(this T component, IComponent tooltip, bool interactive) where T : IComponent
+            => component.Tooltip(tooltip, interactive, TooltipAnimation.None);
+
         /// <summary>A tooltip that a click on the component closes (when dismissible).</summary>
-        public static T Tooltip<T>(this T component, IComponent tooltip, bool dismissible) where T : IComponent
-            => component.Tooltip(tooltip, interactive: false, hideOnClick: dismissible);
+        public static T Tooltip<T>(this T component, IComponent tooltip, bool dismissible, bool interactive = false) where T : IComponent
+            => component.Tooltip(tooltip, interactive, TooltipAnimation.None, hideOnClick: dismissible);
 
         /// <summary>OK/Cancel buttons, each button passed through its chain function before it is shown.</summary>
         public static void OkCancel(this Dialog dialog, Action onOk = null, Action onCancel = null, Func<Button, Button> onOkChain = null, Func<Button, Button> onCancelChain = null)

@@ -34,7 +34,16 @@ namespace Tesserae
             {
                 if (!_attached.ContainsKey(target)) return;
                 window.clearTimeout(a.Timer);
-                a.Timer = window.setTimeout(_ => { if (a.Hide == null && TssDom.IsMounted(target)) ShowFor(target, a.Content(), out a.Hide, TooltipAnimation.None, a.Placement, 0, 0, a.MaxWidth, false, a.Theme, a.Interactive, null, () => a.Hide = null); }, Math.Max(a.Delay, 1));
+                a.Timer = window.setTimeout(_ =>
+                {
+                    if (a.Hide != null || !TssDom.IsMounted(target)) return;
+                    var content = a.Content();
+                    ShowFor(target, content, out a.Hide, TooltipAnimation.None, a.Placement, 0, 0, a.MaxWidth, false, a.Theme, a.Interactive, null, () => a.Hide = null);
+                    // An interactive popup stays while the pointer is over it, and hides as the pointer leaves it, as it does leaving the target.
+                    if (!a.Interactive) return;
+                    TssDom.On(content.parentElement, "mouseenter", __ => window.clearTimeout(a.Timer));
+                    TssDom.On(content.parentElement, "mouseleave", __ => { window.clearTimeout(a.Timer); a.Timer = window.setTimeout(___ => { a.Hide?.Invoke(); }, 300); });
+                }, Math.Max(a.Delay, 1));
             });
             TssDom.On(target, "mouseleave", e =>
             {

@@ -54,7 +54,14 @@ namespace Tesserae
         }
 
         public TutorialModal ContentPadding(string padding) { _content.style.padding = padding; return this; }
-        public TutorialModal SetContent(IComponent content) { TssDom.SetChildren(_content, content?.Render()); return this; }
+        // The content fills the content area (at least), so content sized to its parent (e.g. with S()) gets the area's height.
+        public TutorialModal SetContent(IComponent content)
+        {
+            var el = content?.Render();
+            if (el != null) el.style.flex = "1 1 0";
+            TssDom.SetChildren(_content, el);
+            return this;
+        }
         public TutorialModal SetFooterCommands(params IComponent[] commands) { _modal.SetFooterCommands(commands); return this; }
         public TutorialModal LightDismiss() { _modal.LightDismiss(); return this; }
         public TutorialModal NoLightDismiss() { _modal.NoLightDismiss(); return this; }
