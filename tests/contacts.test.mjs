@@ -19,6 +19,12 @@ test('contacts: the hub shows the seeded organizations and people, the people an
 
     await page.evaluate(() => { location.hash = '#/contacts/organizations'; });
     await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
+    // The source filter pop-up stays open while used: leaving out Outlook leaves the organization from Gmail.
+    await shown.locator('button.space-command-icon-only').first().hover();
+    await page.locator('.tss-tippy').getByText('Outlook', { exact: true }).last().click({ timeout: 30000 });
+    await shown.locator('.organization-card', { hasText: 'Northwind Traders' }).waitFor({ state: 'detached', timeout: 30000 });
+    await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
+    assert.equal(await shown.locator('.organization-card', { hasText: 'Northwind Traders' }).count(), 0);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('teams: with no team yet the hub offers the new-team form, and a created team opens with its admin', async () => {
+test('teams: with no team yet the hub offers the new-team form, and a created team opens with its admin, and a member is added from the list and removed', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -13,6 +13,23 @@ test('teams: with no team yet the hub offers the new-team form, and a created te
     await page.getByText('Team Admins').waitFor({ timeout: 30000 });
     await page.getByText('Ada Admin').first().waitFor({ timeout: 30000 });
     await page.getByText('Atlas crew').first().waitFor({ timeout: 30000 });
+    // A member is added from the list of users in "Add Users", then removed from the Members tab.
+    await page.getByText('Add Users', { exact: true }).click();
+    const modal = page.locator('.tss-tutorial-modal-content');
+    const add = modal.locator('.rendered-search-result-custom', { hasText: 'Uma User' }).locator('button');
+    await add.waitFor({ timeout: 30000 });
+    // The list shows the whole row (it had been clipped to 10 px).
+    const list = await modal.locator('.search-area').boundingBox(), button = await add.boundingBox();
+    assert.ok(button.y + button.height <= list.y + list.height, 'the row is shown whole');
+    await add.click();
+    await page.getByText('Done', { exact: true }).click();
+    await page.getByText('2 members').waitFor({ timeout: 30000 });
+    const row = page.locator('.rendered-search-result-custom', { hasText: 'Uma User' });
+    await row.waitFor({ timeout: 30000 });
+    await row.locator('button:has(.fi-rr-delete)').click();
+    await page.getByText('Ok', { exact: true }).click();
+    await page.getByText('1 member', { exact: true }).waitFor({ timeout: 30000 });
+    assert.equal(await row.count(), 0);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
