@@ -673,7 +673,7 @@ namespace Mosaik.Helpers
 
             if (onEnter != null)
             {
-                if (searchHit.Node.Type == "_ClipbardEntry")
+                if (searchHit.Node.Type == "_ClipboardEntry")
                 {
                     yield return new CommandDefinition(T.t("Copy"), "c", UIcons.Copy, () => {
                         onEnter();
