@@ -475,6 +475,7 @@ namespace Mosaik.Components
                     // with isReconnect set to true so the source limit is not checked.
                     switch (task.AuthState)
                     {
+                        case AuthState.Connected:
                         case AuthState.Unknown:
                             AppEditModal.ShowAppSpaceEditorModal(task);
                             break;

@@ -6,6 +6,7 @@ using System.Linq;
 namespace Mosaik.Schema
 {
     /// <summary>The options of a scheduled task or AI model as the server sends and accepts them.</summary>
+    [Newtonsoft.Json.JsonObject]
     public sealed class SettingsHolder : IEnumerable<Setting>
     {
         public Setting[] Settings { get; set; } = Array.Empty<Setting>();

@@ -125,11 +125,36 @@ public static partial class Endpoints
         auth.MapDelete("/datasources/connect/{type}", () => Results.NotFound());
         auth.MapDelete("/datasources/tasks/{uid}", () => Results.NotFound());
         auth.MapPost("/datasources/tasks/{uid}/run", (string uid) => S.Tasks.ContainsKey(uid) ? Results.Ok() : Results.NotFound());
-        auth.MapPut("/datasources/tasks/{uid}/settings", () => Results.NotFound());
+        // Settings travel as a list of options (name, value, type); a task's settings are kept as name and value, the way the seeded tasks hold them.
+        auth.MapPut("/datasources/tasks/{uid}/settings", async (HttpContext ctx, string uid) =>
+        {
+            var body = await Body(ctx);
+            lock (S.Gate)
+            {
+                if (!S.Tasks.TryGetValue(uid, out var task)) return Results.NotFound();
+                task["Settings"] = new JsonArray((body?["Settings"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+                    .Select(x => (JsonNode)new JsonObject { ["Name"] = Str(x, "Name"), ["Value"] = Str(x, "Value") }).ToArray());
+                return Results.Ok();
+            }
+        });
         auth.MapPost("/datasources/tasks", () => Results.BadRequest(NoConnectors));
         auth.MapPost("/datasources/pst/refresh", () => Results.Ok());
-        auth.MapGet("/datasources/types/{type}/settings", () => Json(new JsonObject { ["Settings"] = new JsonArray() }));
-        auth.MapPost("/datasources/types/{type}/validate", () => Json(NoConnectors));
+        // The options of a task type (name, default value, type) are the workspace's settings.TaskTypeSettings; a type not there has none.
+        auth.MapGet("/datasources/types/{type}/settings", (string type) =>
+        {
+            lock (S.Gate) return Json(new JsonObject { ["Settings"] = S.Settings["TaskTypeSettings"]?[type]?.DeepClone() ?? new JsonArray() });
+        });
+        // An empty answer means valid; otherwise the first option whose value does not fit its type.
+        auth.MapPost("/datasources/types/{type}/validate", async (HttpContext ctx) =>
+        {
+            var bad = ((await Body(ctx))?["Settings"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(x => Str(x, "Type") switch
+            {
+                "int" => !int.TryParse(Str(x, "Value"), out _),
+                "bool" => Str(x, "Value") is not ("true" or "false"),
+                _ => false
+            });
+            return Json(bad == null ? "" : $"{Str(bad, "Name")} must be {(Str(bad, "Type") == "int" ? "a whole number" : "true or false")}");
+        });
         // The mail account to write about a node with: the one the node's mail is in, else the first the user may send from; null when there is none.
         auth.MapGet("/datasources/email-task/{uid}", (HttpContext ctx, string uid) => Json((JsonNode)(string)(MailTask(uid) ?? SenderTask(Me(ctx)))?["TaskUID"]));
         auth.MapPost("/datasources/rss", () => Results.BadRequest(NoConnectors));
