@@ -23,3 +23,31 @@ test('apps: Connect on an available app ends at the free plan\'s upgrade prompt;
     await app.stop();
   }
 });
+
+test('apps: Configure on a connected app opens its settings; a changed setting is saved and shown after a reload', async () => {
+  const app = await start();
+  const { page } = app;
+  const openEditor = async () => {
+    await page.goto(app.url + '#/spaces/connect-apps');
+    await page.getByText('Connected Apps', { exact: true }).first().click({ timeout: 30000 });
+    const card = page.locator('button.app-card:visible', { has: page.getByText('Google Drive', { exact: true }) });
+    await card.getByText('Configure', { exact: true }).click({ timeout: 30000 });
+    await page.getByText('Configure Google Drive').waitFor({ timeout: 30000 });
+    return page.locator('.tss-modal .tss-label', { hasText: 'Folders' }).locator('input');
+  };
+  try {
+    await openSignedIn(app, 'user', 'user-password');
+    const folders = await openEditor();
+    assert.equal(await folders.inputValue(), 'My Drive/Projects');
+    await folders.fill('My Drive/Reports');
+    await page.locator('.tss-modal button', { hasText: 'Save' }).click();
+    await page.getByText('Configure Google Drive').waitFor({ state: 'hidden', timeout: 30000 });
+
+    await page.reload();
+    await page.getByText('Favorites').first().waitFor({ timeout: 60000 });
+    assert.equal(await (await openEditor()).inputValue(), 'My Drive/Reports');
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
