@@ -74,7 +74,7 @@ test('desktop welcome: an empty field is refused; an account is made, confirmed 
   }
 });
 
-test('desktop search box: the frameless window shows its box, takes the shell\'s command, and Enter opens the search in the main window', async () => {
+test('desktop search box: the frameless window shows its box, takes the shell\'s command, and Enter opens the search in the main window; typing lists the hits and the one picked opens there', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -88,6 +88,17 @@ test('desktop search box: the frameless window shows its box, takes the shell\'s
 
     await page.waitForURL(/#\/search\?query=parser/, { timeout: 20000 });
     await page.locator('.rendered-search-result-title').filter({ hasText: 'parser.py' }).first().waitFor({ timeout: 30000 });
+
+    // Typing lists the hits under the box; the one picked with the keyboard opens in the main window.
+    await input.fill('');
+    await input.pressSequentially('parser');
+    const list = box.locator('.search-box-results-container');
+    await list.getByText('Search for parser', { exact: true }).waitFor({ timeout: 20000 });
+    await list.locator('.rendered-search-result-title').filter({ hasText: 'parser.py' }).first().waitFor({ timeout: 20000 });
+    for (let i = 0; i < 10 && !/^parser\.py/.test(await list.locator('.rendered-search-result-active').first().innerText()); i++) await input.press('ArrowDown');
+    await input.press('Enter');
+    await page.waitForURL(/#\/node\/F1l3P4rs3rPy000000001a/, { timeout: 20000 });
+    await page.getByText('def parse(line)').first().waitFor({ timeout: 20000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
