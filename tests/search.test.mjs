@@ -16,8 +16,8 @@ test('search: a query typed in the home search box lists the matching seeded nod
     const titles = page.locator('.rendered-search-result-title');
     for (const t of ['parser.py', 'Parser review'])
       await titles.filter({ hasText: t }).first().waitFor({ timeout: 30000 });
-    // README.md and meeting-notes.txt hold the word only in their text.
-    await page.getByText('Unlock 2 more results when you upgrade to Pro').first().waitFor({ timeout: 30000 });
+    // Files that hold the word only in their text (README.md, meeting-notes.txt ...) are counted, not listed.
+    await page.getByText('Unlock 3 more results when you upgrade to Pro').first().waitFor({ timeout: 30000 });
     for (const t of ['atlas-logo.png', 'README.md', 'meeting-notes.txt'])
       assert.equal(await titles.filter({ hasText: t }).count(), 0);
 
