@@ -69,7 +69,7 @@ test('search: each facet shows once and a picked value narrows the hits; a saved
     const pick = async (facet, value) => {
       await bar.getByText(facet, { exact: true }).first().click();
       await page.locator('.tss-tippy').getByText(value, { exact: true }).first().click();
-      await page.mouse.click(130, 500);
+      await page.mouse.click(250, 8);
     };
 
     await search('atlas');
