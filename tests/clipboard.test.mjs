@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('clipboard: the history lists the user\'s own entries, and the images and text filters narrow it', async () => {
+test('clipboard: the history lists the user\'s own entries, and the images and text filters narrow it; a copied page\'s links open in a new tab', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -20,7 +20,9 @@ test('clipboard: the history lists the user\'s own entries, and the images and t
     assert.equal(await shown.getByText('Parser review moved to Friday, 14:00.').count(), 0);
     assert.equal(await count('#/clipboard?filter=images'), '1 result');
     assert.equal(await count('#/clipboard?filter=text'), '2 results');
-    assert.equal(await shown.getByText('https://docs.example/csv').count(), 1);
+    // A copied page is shown from its HTML, its links opening in a new tab.
+    const link = shown.frameLocator('iframe').getByText('docs.example/csv');
+    assert.equal(await link.getAttribute('target', { timeout: 30000 }), '_blank');
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
