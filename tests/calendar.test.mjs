@@ -25,6 +25,9 @@ test('calendar: events created on the grid are edited and deleted from their pre
   const app = await start();
   const { page } = app;
   try {
+    // The edit's refetch comes over the page's socket, opened by a one-second timer after sign-in; the fixed
+    // time fakes the page's timers, which then run late (seconds), so the edit waits until the socket is there.
+    const socket = page.waitForEvent('websocket', { predicate: ws => ws.url().includes('/api/ws'), timeout: 60000 });
     await page.clock.setFixedTime(new Date('2026-12-16T09:00:00Z'));
     await openSignedIn(app, 'user', 'user-password');
     await page.goto(app.url + '#/calendar');
@@ -48,6 +51,7 @@ test('calendar: events created on the grid are edited and deleted from their pre
     await create('2026-12-16', 'Vendor call');
 
     // Edit from the preview: rename and send the update.
+    await socket;
     await page.locator('.fc-event', { hasText: 'Budget sync' }).first().click();
     await page.locator('.tss-modal-header-commands button:has(.fi-rr-calendar)').click();
     const title = page.locator('.tss-modal input').first();
