@@ -109,10 +109,13 @@ test('desktop: the shell moves the main window (window-set-location), and a copy
   const app = await start();
   const { page } = app;
   try {
+    // The history is refreshed over the page's socket, which a timer opens after sign-in: the copy waits for it.
+    const socket = page.waitForEvent('websocket', { predicate: ws => ws.url().includes('/api/ws'), timeout: 60000 });
     await openDesktop(app);
     await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/clipboard'));
     await page.getByText('CLIPBOARD', { exact: true }).first().waitFor({ timeout: 30000 });
 
+    await socket;
     await page.evaluate(() => desktopShell.reportCopy('Invoice 2291 for Halvorsen Ltd'));
     await page.locator('.app-content.is-shown').getByText('Invoice 2291 for Halvorsen Ltd').first().waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);

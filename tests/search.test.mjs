@@ -24,6 +24,8 @@ test('search: a query typed in the home search box lists the matching seeded nod
 
     // A filter picked from the box's suggestions narrows the search: Images keeps only the image.
     await page.reload();
+    // Home is drawn again once the settings are loaded: the filter is picked after that.
+    await page.waitForLoadState('networkidle');
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
     await box.fill('images');
     await page.locator('.search-box-results-container-parent').getByText('Images', { exact: true }).first().click({ timeout: 30000 });
