@@ -153,6 +153,9 @@ namespace Mosaik
                 Tesserae.Router.Navigate("#/admin/initial-setup", false);
             }
         }
+        /// <summary>uiSettings reloads the interface settings from the server; appSettings also rebuilds the sidebar's app entries from them.</summary>
+        public static Task RefreshUISettings(bool uiSettings, bool appSettings) => uiSettings ? RefreshUISettings(rebuildSidebar: appSettings) : Task.CompletedTask;
+
         public static async Task RefreshUISettings(bool rebuildSidebar = true, bool onlyIfTasksChanged = false, bool forceRebuildSidebar = false)
         {
             // The 15-second throttle applies only to task-change polling once settings have

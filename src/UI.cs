@@ -571,7 +571,8 @@ namespace Mosaik
             return () => Tesserae.UI.Button(text).NoBackground().Regular().SetIcon(icon);
         }
 
-        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true)
+        /// <param name="hideHistory">Accepted for callers that ask for no search history; the area keeps none, so there is nothing to hide.</param>
+        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true, bool hideHistory = false)
         {
             var area = new SearchArea(triggerSearchOnFirstRender);
             // Tooltips opened from the search box close once the focus leaves it.
@@ -1551,6 +1552,17 @@ namespace Mosaik
             // Gets highlighted
             return Tesserae.UI.Button(t("Connect Apps")).Class("onboarding-action").Class("btn-get-started").MinWidth(180.px()).Primary()
                 .OnClick(() => Router.Navigate(fromPreferences ? DefaultRoutes.Preferences.Open("available-apps") : "#/spaces/connect-apps", true));
+        }
+
+        /// <summary>The Connect Apps button; forCalendars gives the calendar one instead.</summary>
+        internal static Button ConnectApps(bool forCalendars, bool fromPreferences = false) => forCalendars ? ConnectCalendar() : ConnectApps(fromPreferences);
+
+        /// <summary>A text block whose text is HTML (breakHTML) and whose line breaks are kept (breakLines). breakLines is nullable so that
+        /// a positional (text, bool, bool) call still means (text, treatAsHTML, selectable).</summary>
+        public static Tesserae.TextBlock TextBlock(string text, bool breakHTML, bool? breakLines)
+        {
+            var textBlock = Tesserae.UI.TextBlock(text, treatAsHTML: breakHTML);
+            return breakLines == true ? textBlock.BreakSpaces() : textBlock;
         }
 
         internal static Button ConnectFeed()

@@ -113,7 +113,7 @@ namespace Mosaik.Components
         {
             // Settings are reloaded before reading the inbox lists, so a newly connected account
             // shows up without a restart.
-            await App.RefreshUISettings();
+            await App.RefreshUISettings(uiSettings: true, appSettings: true);
 
             // With no inboxes both header buttons are hidden and the empty-state page is shown
             // instead of a search.
@@ -151,7 +151,7 @@ namespace Mosaik.Components
                 // give "a|b".
                 var folders = string.Join("|", InterfaceSettings.EmailInboxes.Values.Select(u => u.ToString()));
                 // Will search also attachments
-                return UI.SearchArea()
+                return UI.SearchArea(hideHistory: true)
                     .Renderer(r => r.WithEndpoint($"folders/{folders}/is-recursive/{false}/content/{true}")
                     .WithSelection().WithoutRanking()
                     .WithFacetsFilter(f => f.Key switch
@@ -192,7 +192,7 @@ namespace Mosaik.Components
                     t("Search emails and attachments in one place"),
                     t("Organize all your emails accounts"),
                     t("Connect also your calendars for the best experience"),
-                    UI.ConnectApps(), UIcons.CHECK, UIcons.CHECK, UIcons.CHECK, UIcons.CHECK,
+                    UI.ConnectApps(forCalendars: false), UIcons.CHECK, UIcons.CHECK, UIcons.CHECK, UIcons.CHECK,
                     "var(--tss-success-background-color)", "var(--tss-success-background-color)", "var(--tss-success-background-color)", "var(--tss-success-background-color)"));
         }
 

@@ -535,7 +535,8 @@ namespace Mosaik.Components.Nodes
             return results.S();
         }
 
-        public static IComponent GetExternalLink(string url, bool tooltip = false)
+        /// <summary>A button opening the link in a new window; with hide it is made collapsed, to be shown later.</summary>
+        public static IComponent GetExternalLink(string url, bool tooltip = false, bool hide = false)
         {
             if (ExternalLinksHelper.TryMatchUrl(ref url, out var providerName, out var fallbackIcon, out var knownIcon))
             {
@@ -546,6 +547,7 @@ namespace Mosaik.Components.Nodes
                 {
                     button.Tooltip(T.t($"Open on {providerName}"));
                 }
+                if (hide) button.Collapse();
                 return button;
             }
             return UI.TextBlock("");

@@ -98,7 +98,7 @@ namespace Mosaik.Components.Nodes
                 return UI.Empty();
 
             // The body is rendered as HTML with line breaks preserved.
-            var content = UI.TextBlock(body, treatAsHTML: true).WS().BreakSpaces().H(100);
+            var content = UI.TextBlock(body, breakHTML: true, breakLines: true).WS().BreakSpaces().H(100);
 
             return content;
         }

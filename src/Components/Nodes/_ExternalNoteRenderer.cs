@@ -75,7 +75,7 @@ namespace Mosaik.Components.Nodes
             // of stretching it; the related column stays between 300 and 600 px.
             return HStack().Children(
                 ScrollBar.Scroll(
-                    UI.TextBlock(node.GetString("HTML"), treatAsHTML: true).WS()
+                    UI.TextBlock(node.GetString("HTML"), breakHTML: true, breakLines: true).WS()
                         .BreakSpaces()
                         .Height(100.px()).Grow()),
                 relatedStack.HS().MaxWidth(600.px()).MinWidth(300.px()));

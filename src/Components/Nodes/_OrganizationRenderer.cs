@@ -173,7 +173,7 @@ namespace Mosaik.Components.Nodes
 			// are dropped.
 			var titleCommands = node.UnsafeTryGetAs<string[]>("ExternalLinks", out var links) ?
 				links
-				  .Select(l => _ContactRenderer.GetExternalLink(l))
+				  .Select(l => _ContactRenderer.GetExternalLink(l, hide: false))
 				  .Where(c => c != null)
 				  .ToArray()
 				: Array.Empty<IComponent>();
