@@ -972,6 +972,12 @@ namespace Mosaik
             return new Header(renderer, node, customTitle, href, showTimestamp, onClick);
         }
 
+        /// <summary>A div holding the component's element.</summary>
+        public static HTMLDivElement DIV(IComponent child) => DIV(child.Render());
+
+        /// <summary>The node header, with the names some callers give: style for renderer, title for customTitle.</summary>
+        public static Header Header(INodeStyle style, Node node, IComponent title) => Header(renderer: style, node: node, customTitle: title);
+
         public static Header Header(IComponent title)
         {
             return new Header(title);

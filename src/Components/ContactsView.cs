@@ -335,7 +335,7 @@ namespace Mosaik.Components
             return UI.Button("")
                 .Class("contact-card")
                 .ReplaceContent(
-                    _ContactRenderer.CreateTitle(data.UID, 32.px(), null, true, label:label, subtitle:string.IsNullOrWhiteSpace(label)?"":data.Email)
+                    _ContactRenderer.CreateTitle(data.UID, 32.px(), label:label, secondaryLabel:string.IsNullOrWhiteSpace(label)?"":data.Email)
                         .WS<IComponent>()
                 )
                 .OnClick((c, e)=>onClick(data.UID));
@@ -349,7 +349,7 @@ namespace Mosaik.Components
             return UI.Button("")
                 .Class("contact-card-small")
                 .ReplaceContent(
-                    _ContactRenderer.CreateTitle(data.UID, 24.px(), null, true,
+                    _ContactRenderer.CreateTitle(data.UID, 24.px(), 
                         label: data.Email==null && data.FullName==null?null: data.AsLabelNode().Get(_ContactRenderer.LabelFieldStatic))
                         .WS<IComponent>()
                 )

@@ -55,7 +55,7 @@ namespace Mosaik.Components
             var hit = new SearchHit { Node = node };
             // The same command list feeds both the Tab command search and the quick buttons, which
             // show only commands marked ShowOnViewAndPreview.
-            var commands = RenderedSearchResult.GetCommands(hit, null, _title, extraCommands: _extraCommands).ToArray();
+            var commands = hit.GetCommands(null, _title, extra: _extraCommands).ToArray();
             var back = Tesserae.UI.Button("").SetIcon(UIcons.Keyboard).Tooltip("",
                 VStack().W(80).AlignItemsCenter().Children(TextBlock(T.t("Commands")).PT(8).PB(12),
                     Mosaik.UI.Keys(Keys.Code.Tab).PB(8)), delay: 250,
@@ -72,8 +72,8 @@ namespace Mosaik.Components
             // Replacing the container means later Render calls return the full-page view instead
             // of the card layout built in the constructor.
             _container = content.Render();
-            var fakeRenderedHit = new RenderedSearchResult(null, content, _title, icon: null, hit,
-                hasEnterAction: false, hasTabAction: false, onEnter: null, extraCommands: _extraCommands, enableSelection: false);
+            var fakeRenderedHit = new RenderedSearchResult(null, content, _title, body: null, hit,
+                unlisted: false, resultRendered: false);
             content.WhenMounted(() =>
             {
                 // The card registers as the active hit only once it is on screen, and the removal

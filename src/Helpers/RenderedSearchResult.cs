@@ -177,6 +177,16 @@ namespace Mosaik.Helpers
             }
         }
 
+        /// <summary>
+        /// A hit shown by itself, as a node card's page, and not by a search renderer: body is shown in the icon's place.
+        /// unlisted and resultRendered tell whether the hit stands in a result list and was rendered by one; such a hit
+        /// is neither, so it has no selection and no Enter or Tab action of its own whatever they say.
+        /// </summary>
+        public RenderedSearchResult(SearchRenderer searchRenderer, IComponent content, IComponent title, IComponent body, SearchHit hit, bool unlisted, bool resultRendered)
+            : this(searchRenderer, content, title, body, hit, hasEnterAction: false, hasTabAction: false, onEnter: null, extraCommands: null, enableSelection: false)
+        {
+        }
+
         public RenderedSearchResult
             (
                 SearchRenderer searchRenderer,
@@ -1851,5 +1861,12 @@ namespace Mosaik.Helpers
                 CommandManager.UpdateInfoBox(InfoBoxMode.App);
             }
         }
+    }
+
+    public static class SearchHitCommandsExtensions
+    {
+        /// <summary>The commands of a hit not shown in a result list, the given extra ones first.</summary>
+        public static IEnumerable<CommandDefinition> GetCommands(this SearchHit hit, Action onEnter, IComponent copyTextFromComponent, CommandDefinition[] extra = null)
+            => RenderedSearchResult.GetCommands(hit, onEnter, copyTextFromComponent, extra);
     }
 }

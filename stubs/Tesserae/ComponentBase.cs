@@ -26,6 +26,9 @@ namespace Tesserae
             return (T)this;
         }
 
+        /// <summary>clicked is the name some callers give clearPrevious: true replaces the handlers set before.</summary>
+        public T OnClick(ComponentEventHandler<T, MouseEvent> onClick, bool clicked) => OnClick(onClick, clearPrevious: clicked);
+
         public virtual T OnClick(Action action, bool clearPrevious = true, bool preventDefault = false) => OnClick((s, e) => action(), clearPrevious, preventDefault);
 
         public T OnContextMenu(ComponentEventHandler<T, MouseEvent> onContextMenu, bool clearPrevious = true)

@@ -259,6 +259,10 @@ namespace Mosaik.Components.Nodes
             return holder;
         }
 
+        /// <summary>The contact's photo and name, without a photo URL, the name cut to the width it has; secondaryLabel is shown under it.</summary>
+        internal static IComponent CreateTitle(UID128 contactUID, UnitSize imageSize, string label = null, string secondaryLabel = null)
+            => CreateTitle(contactUID, imageSize, null, true, label, secondaryLabel);
+
         internal static IComponent CreateTitle(UID128 contactUID, UnitSize imageSize, string imageUrl, bool overflowText, string label = null, string subtitle = null)
         {
             var holder = UI.Raw();

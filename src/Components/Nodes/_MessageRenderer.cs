@@ -25,9 +25,9 @@ namespace Mosaik.Components.Nodes
         #region INodeRenderer
         public CardContent CompactView(Node node)
             => UI.CardContent(
-                header: UI.Header(renderer: this,
+                header: UI.Header(style: this,
                                   node: node,
-                                  customTitle: CreateCompactTitle(node)),
+                                  title: CreateCompactTitle(node)),
                 body: CreateBody(node, compactView: true))
                      .UseMessageStyle();
 
@@ -40,9 +40,9 @@ namespace Mosaik.Components.Nodes
             }
 
             return UI.CardContent(
-                    header: UI.Header(renderer: new _MessageRenderer(),
+                    header: UI.Header(style: new _MessageRenderer(),
                                       node: node,
-                                      customTitle: CreateBody(node, compactView: true).Class("rendered-search-result-message")),
+                                      title: CreateBody(node, compactView: true).Class("rendered-search-result-message")),
                     body: null
                 ).UseMessageStyle();
         }
@@ -57,9 +57,9 @@ namespace Mosaik.Components.Nodes
                 return null;
             }
             return UI.CardContent(
-                header: UI.Header(renderer: this,
+                header: UI.Header(style: this,
                                   node: node,
-                                  customTitle: CreateTitle(node)),
+                                  title: CreateTitle(node)),
                 body: CreateBody(node, compactView: false))
                      .PreviewWidth(80.vw())
                      .PreviewHeight(80.vh());
@@ -87,7 +87,7 @@ namespace Mosaik.Components.Nodes
                 });
             }
 
-            var messageContent = UI.DIV(UI.Raw(html, true).Render());
+            var messageContent = UI.DIV(UI.Raw(html));
 
             // Go through the links and if they are links to node edits, update them to call the preview.
             // This overrides the default functionality of the onpopstate event to update the page.
@@ -185,7 +185,7 @@ namespace Mosaik.Components.Nodes
 
             Aggregated.GetNodeNeighbors(node.UID, GeneratedSchema._Contact.Name, GeneratedSchema._Message.__HasAuthor, (authorContacts) =>
             {
-                foreach (var label in authorContacts.Select(a => _ContactRenderer.CreateTitle(a, 24.px(), null, false)))
+                foreach (var label in authorContacts.Select(a => _ContactRenderer.CreateTitle(a, 24.px())))
                 {
                     title.Add(label);
                 }
@@ -238,11 +238,14 @@ namespace Mosaik.Components.Nodes
                  .PR(4);
 
         #region Message Renderer
+        /// <summary>A message of the context the server returns, as a node.</summary>
+        private static IComponent MessageComponent(Node message, bool highlighted = false) => MessageComponent(ChatMessageData.FromNode(message), highlighted);
+
         private static IComponent MessageComponent(ChatMessageData message, bool highlighted = false)
         {
             var senderIcon = UI.Button("")
                                         .ReplaceContent(_ContactRenderer.CreateBubble(message.SenderUID))
-                                        .OnClick((s, e) => NodePreview.For(message.UID), clearPrevious: true);
+                                        .OnClick((s, e) => NodePreview.For(message.UID), clicked: true);
 
             var content = CreateBody(message);
 
@@ -274,7 +277,7 @@ namespace Mosaik.Components.Nodes
                 });
             }
 
-            var messageContent = UI.DIV(UI.Raw(message.HTML, true).Render());
+            var messageContent = UI.DIV(UI.Raw(message.HTML));
 
             foreach (H5.Core.dom.HTMLAnchorElement link in messageContent.querySelectorAll<H5.Core.dom.HTMLAnchorElement>("a"))
             {
@@ -317,17 +320,17 @@ namespace Mosaik.Components.Nodes
                 // Show the next ones...
                 foreach(var message in context.NextMessages.Reverse())
                 {
-                    messages.Add(MessageComponent(ChatMessageData.FromNode(message)));
+                    messages.Add(MessageComponent(message));
                 }
 
                 // Show the main one
-                var messageContent = MessageComponent(ChatMessageData.FromNode(context.Message), highlighted: true).WS().Render();
+                var messageContent = MessageComponent(context.Message, highlighted: true).WS().Render();
                 messages.Add(UI.Raw(messageContent));
 
                 // Show the previous ones
                 foreach (var message in context.PreviousMessages)
                 {
-                    messages.Add(MessageComponent(ChatMessageData.FromNode(message)));
+                    messages.Add(MessageComponent(message));
                 }
 
                 // Scroll the message into view
@@ -360,7 +363,7 @@ namespace Mosaik.Components.Nodes
                                        .MinWidth(50.px())
                                        .SetIcon("fal fa-comment-alt-dots")
                                        .SetText(replies + "")
-                                       .OnClick((s, e) => ShowRepliesPreview(uid), clearPrevious: true)
+                                       .OnClick((s, e) => ShowRepliesPreview(uid), clicked: true)
                                    : UI.Empty();
             });
         #endregion
