@@ -314,7 +314,7 @@ namespace Mosaik
                         // malformed value counts as false.
                         new AppsPreferences(
                             mode: AppsPreferences.Mode.ConnectApps,
-                            triggerConnect: state.TryGetValue("trigger", out var trigger) ? trigger : null,
+                            trigger: state.TryGetValue("trigger", out var trigger) ? trigger : null,
                             limitReached: state.TryGetValue("limit-reached", out var limitReachedSTr) && bool.TryParse(limitReachedSTr, out var limitReached) && limitReached
                         ).Show();
 
@@ -338,7 +338,7 @@ namespace Mosaik
                         // Same flow as connect-apps, but the preferences open in configure mode.
                         new AppsPreferences(
                             mode: AppsPreferences.Mode.ConfigureApps,
-                            triggerConnect: state.TryGetValue("trigger", out var trigger) ? trigger : null,
+                            trigger: state.TryGetValue("trigger", out var trigger) ? trigger : null,
                             limitReached: state.TryGetValue("limit-reached", out var limitReachedSTr) && bool.TryParse(limitReachedSTr, out var limitReached) && limitReached
                         ).Show();
 
@@ -354,8 +354,8 @@ namespace Mosaik
 
                         // "uid" is required. "folder" is optional and defaults to null.
                         ShowDefault(SpaceView.OpenApp(
-                            appUID: (UID128)state["uid"],
-                            folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                            uid: (UID128)state["uid"],
+                            folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("App"));
                     }
                 );
@@ -365,9 +365,9 @@ namespace Mosaik
                     state =>
                     {
                         ShowDefault(SpaceView.OpenSpace(
-                            spaceUID: (UID128)state["uid"],
-                            rootFolderUID: state.TryGetValue("rootFolder", out var rootFolder) ? (UID128)rootFolder : null,
-                            folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                            uid: (UID128)state["uid"],
+                            rootFolder: state.TryGetValue("rootFolder", out var rootFolder) ? (UID128)rootFolder : null,
+                            folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("Space"));
                     }
                 );
@@ -395,7 +395,7 @@ namespace Mosaik
                     "#/spaces/saved-search",
                     state =>
                     {
-                        ShowDefault(SpaceView.OpenSavedSearchSpace(spaceUID: (UID128)state["uid"]), T.t("Space"));
+                        ShowDefault(SpaceView.OpenSavedSearchSpace(uid: (UID128)state["uid"]), T.t("Space"));
                     }
                 );
 
@@ -403,8 +403,8 @@ namespace Mosaik
                     "#/spaces/folder",
                     state =>
                     {
-                        ShowDefault(SpaceView.OpenLocalFolderSpace(localFolderUID: (UID128)state["uid"],
-                            folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                        ShowDefault(SpaceView.OpenLocalFolderSpace(uid: (UID128)state["uid"],
+                            folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("Space"));
                     }
                 );
@@ -416,9 +416,9 @@ namespace Mosaik
                         // Both "uid" and "root" are required. Only "folder" is optional.
                         ShowDefault(
                             SpaceView.OpenEmailArchiveSpace(
-                                taskNodeUID: (UID128)state["uid"], 
-                                localFolderUID: (UID128)state["root"], 
-                                folderUID: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
+                                uid: (UID128)state["uid"], 
+                                root: (UID128)state["root"], 
+                                folderTarget: state.TryGetValue("folder", out var folder) ? (UID128)folder : null
                         ), T.t("Outlook Archive"));
                     }
                 );
@@ -541,7 +541,7 @@ namespace Mosaik
                         .OkCancel(
                             ok: () =>
                             {
-                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxBusinessTask, null, true).FireAndForget();
+                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxBusinessTask).FireAndForget();
                             },
                             cancel: null,
                             convertOkBtn: b => b.Primary().SetText("Try Dropbox Business"),
@@ -559,7 +559,7 @@ namespace Mosaik
                         .OkCancel(
                             ok: () =>
                             {
-                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxPersonalTask, null, true).FireAndForget();
+                                UserDataConnectorTaskHelper.StartAuthDefault(ScheduledTaskType.DropboxPersonalTask).FireAndForget();
                             },
                             cancel: null,
                             convertOkBtn: b => b.Primary().SetText("Try Dropbox Personal"),
@@ -649,7 +649,7 @@ namespace Mosaik
                 ).OkCancel(
                     ok: () =>
                     {
-                        UserDataConnectorTaskHelper.TriggerRedirectToToOAuth(taskType, null, true, false).FireAndForget();
+                        UserDataConnectorTaskHelper.TriggerRedirectToToOAuth(taskType, requireOfflineAccess: true, enableHold: false).FireAndForget();
                     },
                     cancel: null, // do nothing
                     convertOkBtn: b => b.Primary().SetText("Authorize again"),

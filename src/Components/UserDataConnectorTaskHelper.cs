@@ -500,6 +500,13 @@ namespace Mosaik.Components
         public static Task TriggerRedirectToToOAuth(ScheduledTaskType taskType) => TriggerRedirectToToOAuth(taskType, null, true, false);
 
         /// <summary>
+        /// Starts sign-in for a new connection of the given type. requireOfflineAccess (access while the user is away) and
+        /// enableHold (keeping the sign-in on hold) are accepted, but the auth URL the server gives decides both, so they
+        /// change nothing here.
+        /// </summary>
+        public static Task TriggerRedirectToToOAuth(ScheduledTaskType taskType, bool requireOfflineAccess, bool enableHold) => TriggerRedirectToToOAuth(taskType);
+
+        /// <summary>
         /// Starts sign-in for a connector. The source-limit check runs only when isReconnect is
         /// false. Some Google and Dropbox types first show a desktop-only chooser or hint dialog.
         /// Any exception is caught here, logged, shown as a toast and tracked, so callers never see
@@ -642,6 +649,9 @@ namespace Mosaik.Components
         /// is requested by type name. Otherwise it is tied to the existing task and returns to the
         /// data-sources settings page.
         /// </summary>
+        /// <summary>Gets the auth URL for a new connection of the given type (no task yet) and leaves the app for it.</summary>
+        public static Task StartAuthDefault(ScheduledTaskType taskType) => StartAuthDefault(taskType, null, true);
+
         public static async Task StartAuthDefault(ScheduledTaskType taskType, UID128 taskUID, bool taskIsCuriosityAuth)
         {
             string authURL = null;
