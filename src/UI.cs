@@ -918,14 +918,14 @@ namespace Mosaik
                 maxWidth: maxWidth, loadMessage: loadMessage, wrap: wrap, maxItemsToShow: maxItemsToShow);
         }
 
-        public static Neighbors Neighbors(Func<Task<UIDResults>> query, string[] targetNodeTypes = null,
+        public static Neighbors Neighbors(Func<Task<UIDResults>> query, string[] limitToOntologyKeys = null,
             bool showSearchBox = false,
             FacetDisplayOptions facetDisplay = FacetDisplayOptions.Nothing,
             Func<IComponent> noResultsMessage = null,
             Action<SearchRenderer> renderer = null, Action<FrontEnd.Desktop.SearchBoxComponent> searchBox = null,
             SortModeEnum defaultSortMode = SortModeEnum.MostRecentFirst)
         {
-            return new Neighbors(query, targetNodeTypes, showSearchBox,
+            return new Neighbors(query, limitToOntologyKeys, showSearchBox,
                 facetDisplay, noResultsMessage, renderer, searchBox, defaultSortMode);
         }
 
@@ -975,8 +975,12 @@ namespace Mosaik
         /// <summary>A div holding the component's element.</summary>
         public static HTMLDivElement DIV(IComponent child) => DIV(child.Render());
 
-        /// <summary>The node header, with the names some callers give: style for renderer, title for customTitle.</summary>
+        /// <summary>The node header, with the names some callers give: style for renderer, title for customTitle, links for href
+        /// and onActionClick for onClick (what a click on the header does instead of opening the node).</summary>
         public static Header Header(INodeStyle style, Node node, IComponent title) => Header(renderer: style, node: node, customTitle: title);
+        public static Header Header(INodeStyle style, Node node, string links) => Header(renderer: style, node: node, href: links);
+        public static Header Header(INodeStyle style, Node node, Action onActionClick) => Header(renderer: style, node: node, onClick: onActionClick);
+        public static Header Header(INodeStyle style, Node node, IComponent title, Action onActionClick) => Header(renderer: style, node: node, customTitle: title, onClick: onActionClick);
 
         public static Header Header(IComponent title)
         {

@@ -99,6 +99,8 @@ namespace Tesserae
         }
 
         public Stack Children(IEnumerable<IComponent> children) => Children(children.ToArray());
+        /// <summary>Children, for callers that name the stack type: Children&lt;Stack&gt;(...).</summary>
+        public T Children<T>(params IComponent[] children) where T : Stack => (T)Children(children);
         public Stack Children(IComponent first, IEnumerable<IComponent> rest) => Children(new[] { first }.Concat(rest).ToArray());
 
         public Stack Horizontal() { StackOrientation = Orientation.Horizontal; return this; }

@@ -30,7 +30,7 @@ namespace Mosaik.Components.Nodes
         {
             // Only the compact card has this action. The header built in PreviewAsync passes no
             // onActionClick, so the preview and full view do not offer it.
-            return UI.CardContent(UI.Header(this, node, CreateTitle(node), onClick: () => {
+            return UI.CardContent(UI.Header(this, node, CreateTitle(node), onActionClick: () => {
                                       ElectronBridge.OpenNewWindow(node.GetString("Url"), true);
                                   }),
                                   null);

@@ -28,7 +28,7 @@ namespace Mosaik.Components.Nodes
 
         public CardContent CompactView( Node node )
         {
-            return UI.CardContent(UI.Header(this, node, onClick: () => {
+            return UI.CardContent(UI.Header(this, node, onActionClick: () => {
                                       Mosaik.FrontEnd.Desktop.ElectronBridge.OpenNewWindow(node.GetString("Url"), true);
                                   }),
                                   null);
@@ -42,7 +42,7 @@ namespace Mosaik.Components.Nodes
         {
             var content = RenderIFrame(node.GetString("Url"));
 
-            return UI.CardContent(UI.Header(this, node, onClick: () => {
+            return UI.CardContent(UI.Header(this, node, onActionClick: () => {
                             Mosaik.FrontEnd.Desktop.ElectronBridge.OpenNewWindow(node.GetString("Url"), true);
                         }),
                         content).PreviewWidth(80.vw()).PreviewHeight(80.vh());

@@ -50,7 +50,7 @@ namespace Mosaik.Components.Nodes
         var query = API.Query.StartAt(node.UID).Out("_Note", "_LabelOf").TakeAll();
         var res = await query.GetUIDsAsync();
         return res;
-      }, targetNodeTypes: new string[] { "_Note" }).S<Neighbors>();
+      }, limitToOntologyKeys: new string[] { "_Note" }).S<Neighbors>();
       return comp;
     }
   }

@@ -27,10 +27,10 @@ namespace Mosaik.Components.Nodes
     public string Icon => "book";
     
     public CardContent CompactView(Node node) =>
-      UI.CardContent(UI.Header(this, node, customTitle: CreateTitle(node)), null)
+      UI.CardContent(UI.Header(this, node, title:CreateTitle(node)), null)
     ;
     
-    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children(
+    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children<Stack>(
       Tesserae.UI.Icon(FontAwesome.AppendStyle(Icon), Color).PR<Icon>(8),
       TextBlock(node.GetString("Owner")).SemiBold().Primary().PR<TextBlock>(8),
       Tesserae.UI.Icon(UIcons.AngleSmallRight, UIconsWeight.Regular, TextSize.Small, "var(--tss-secondary-foreground-color)").PR<Icon>(8),
@@ -39,7 +39,7 @@ namespace Mosaik.Components.Nodes
       
     public async Task<CardContent> PreviewAsync(Node node, Parameters state)
     {
-      var card = UI.Header(this, node, customTitle: CreateTitle(node));
+      var card = UI.Header(this, node, title: CreateTitle(node));
       var content = CreateView(node);
       return UI.CardContent(card, content);
     }
@@ -62,7 +62,7 @@ namespace Mosaik.Components.Nodes
           var query = API.Query.StartAt(node.UID).Out("_Issue", "_RepositoryOf").TakeAll();
           var res = await query.GetUIDsAsync();
           return res;
-        }, targetNodeTypes: new string[] { "_Issue" }).S<Neighbors>(),
+        }, limitToOntologyKeys: new string[] { "_Issue" }).S<Neighbors>(),
         true
       );
       piv.Pivot(
@@ -75,7 +75,7 @@ namespace Mosaik.Components.Nodes
             TakeAll();
           var res = await query.GetUIDsAsync();
           return res;
-        }, targetNodeTypes: new string[] { "_IssueUser" }).S<Neighbors>(),
+        }, limitToOntologyKeys: new string[] { "_IssueUser" }).S<Neighbors>(),
         true
       );
       return piv.S<Pivot>();

@@ -26,12 +26,12 @@ namespace Mosaik.Components.Nodes
     public string Icon => "search";
     
     public CardContent CompactView(Node node) =>
-      UI.CardContent(UI.Header(this, node, href:DefaultRoutes.SearchFor(GetRequest(node))), null)
+      UI.CardContent(UI.Header(this, node, links:DefaultRoutes.SearchFor(GetRequest(node))), null)
     ;
       
     public async Task<CardContent> PreviewAsync(Node node, Parameters state)
     {
-      var card = UI.Header(this, node, href: DefaultRoutes.SearchFor(GetRequest(node)));
+      var card = UI.Header(this, node, links: DefaultRoutes.SearchFor(GetRequest(node)));
       return UI.CardContent(card, null);
     }
         

@@ -26,17 +26,17 @@ namespace Mosaik.Components.Nodes
     public string Icon => "question-square";
     
     public CardContent CompactView(Node node) =>
-      UI.CardContent(UI.Header(this, node, customTitle: CreateTitle(node)), TextBlock(node.GetString("Text")))
+      UI.CardContent(UI.Header(this, node, title: CreateTitle(node)), TextBlock(node.GetString("Text")))
     ;
 
-    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children(
+    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children<Stack>(
       Tesserae.UI.Icon(FontAwesome.AppendStyle(Icon), Color).PR<Icon>(8),
       TextBlock(node.GetString("Subject")).SemiBold().Primary()
     );
 
     public async Task<CardContent> PreviewAsync(Node node, Parameters state)
     {
-      return UI.CardContent(UI.Header(this, node, customTitle: CreateTitle(node)), CreateView(node));
+      return UI.CardContent(UI.Header(this, node, title: CreateTitle(node)), CreateView(node));
     }
         
     public async Task<IComponent> ViewAsync(Node node, Parameters state)

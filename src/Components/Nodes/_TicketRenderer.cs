@@ -28,17 +28,17 @@ namespace Mosaik.Components.Nodes
     public string Icon => "question-square";
     
     public CardContent CompactView(Node node) =>
-      UI.CardContent(UI.Header(this, node, customTitle: CreateTitle(node)), null)
+      UI.CardContent(UI.Header(this, node, title: CreateTitle(node)), null)
     ;
 
-    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children(
+    Stack CreateTitle(Node node) => HStack().WS<Stack>().AlignItemsCenter().Children<Stack>(
       Tesserae.UI.Icon(FontAwesome.AppendStyle(Icon), Color).PR<Icon>(8),
       TextBlock(node.GetString("Subject")).SemiBold().Primary()
     );
 
     public async Task<CardContent> PreviewAsync(Node node, Parameters state)
     {
-      return UI.CardContent(UI.Header(this, node, customTitle: CreateTitle(node)), CreateView(node));
+      return UI.CardContent(UI.Header(this, node, title: CreateTitle(node)), CreateView(node));
     }
         
     public async Task<IComponent> ViewAsync(Node node, Parameters state)
@@ -57,7 +57,7 @@ namespace Mosaik.Components.Nodes
       var info = Mosaik.UI.NeighborsLinks(node.UID, new string[] { "_Contact", "_EmailAddress" }, "_TicketSubmittedBy");
       res.Add(Render(node.GetString("Subject"), node.GetString("Text"), false, info, null));
 
-      res.Add(HStack().WS<Stack>().Children(
+      res.Add(HStack().WS<Stack>().Children<Stack>(
         TextBlock("Assigned To ").Secondary().PR<TextBlock>(px(8)),
         Mosaik.UI.NeighborsLinks(node.UID, new string[] { "_Contact", "_EmailAddress" }, "_TicketAssignedTo")
       ).PB<Stack>(8));
@@ -84,7 +84,7 @@ namespace Mosaik.Components.Nodes
     static IComponent Render(string title, string text, bool isHTML, IComponent author, IComponent attachments)
     {
       return Card(
-        VStack().WS<Stack>().Children(
+        VStack().WS<Stack>().Children<Stack>(
           author.PB<IComponent>(8), 
           If(!string.IsNullOrWhiteSpace(title), TextBlock(title).SemiBold().PB<TextBlock>(px(8))),
           TextBlock(text, isHTML, false).SemiBold(),
