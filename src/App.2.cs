@@ -64,7 +64,7 @@ namespace Mosaik
                 LocalStorage.Saved.Json["UserName"] = firstName.Text.Trim();
                 md.Hide();
 				// Replace keeps the name prompt out of the browser history.
-				Tesserae.Router.Navigate("#/home", replace: true);
+				Tesserae.Router.Navigate("#/home", historyAction: HistoryAction.Replace);
             });
 
 
@@ -155,6 +155,15 @@ namespace Mosaik
         }
         /// <summary>uiSettings reloads the interface settings from the server; appSettings also rebuilds the sidebar's app entries from them.</summary>
         public static Task RefreshUISettings(bool uiSettings, bool appSettings) => uiSettings ? RefreshUISettings(rebuildSidebar: appSettings) : Task.CompletedTask;
+
+        /// <summary>
+        /// The names some callers give: refreshViews rebuilds the sidebar (rebuildSidebar) and overrideCache rebuilds it even
+        /// when unchanged (forceRebuildSidebar). The settings are always fetched anew, so ignoreCache changes nothing.
+        /// </summary>
+        public static Task RefreshUISettings(bool? refreshViews, bool ignoreCache = false, bool overrideCache = false) => RefreshUISettings(refreshViews ?? true, false, overrideCache);
+
+        /// <summary>forceRebuild is another name for forceRebuildSidebar.</summary>
+        public static Task RefreshUISettings(bool? forceRebuild) => RefreshUISettings(forceRebuildSidebar: forceRebuild == true);
 
         public static async Task RefreshUISettings(bool rebuildSidebar = true, bool onlyIfTasksChanged = false, bool forceRebuildSidebar = false)
         {

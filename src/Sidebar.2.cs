@@ -259,7 +259,7 @@ namespace Mosaik
                         actions.Add(new Tesserae.SidebarButton("CURIOSITY_ONBOARDING", UIcons.ChatArrowGrow, "Onboarding")
                             .OnClick(() => Router.Navigate("#/home?first-time=true", true)));
                         actions.Add(new Tesserae.SidebarButton("CURIOSITY_UPGRADE", UIcons.ChatArrowGrow, "Upgrade")
-                            .OnClick(() => UpgradeToPro.ShowUpgradeModal(UpgradeToPro.Reason.UpgradeTooltip).FireAndForget()));
+                            .OnClick(() => UpgradeToPro.ShowUpgradeModal(UpgradeToPro.Reason.UpgradeTooltip, alert: false, requestCheck: true).FireAndForget()));
 
                         // "All tips" is offered only when more than one tip is available; with a
                         // single tip, its own entry is enough.

@@ -572,9 +572,14 @@ namespace Mosaik
         }
 
         /// <param name="hideHistory">Accepted for callers that ask for no search history; the area keeps none, so there is nothing to hide.</param>
-        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true, bool hideHistory = false)
+        /// <param name="multiSelect">Results can be selected, several at once.</param>
+        /// <param name="showNoResults">A search with no hits shows the no-results message; without it the list stays empty.</param>
+        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true, bool hideHistory = false,
+            bool multiSelect = false, bool showNoResults = true)
         {
             var area = new SearchArea(triggerSearchOnFirstRender);
+            if (multiSelect) area.Renderer(r => r.WithSelection());
+            if (!showNoResults) area.Renderer(r => r.WithNoResultsMessage(sr => Tesserae.UI.Empty()));
             // Tooltips opened from the search box close once the focus leaves it.
             if (autoHideTooltipsOnFocusOut) area.SearchBox(sb => sb.Render().addEventListener("focusout", _ => Tippy.HideAll()));
             // The search box gets a button that hides and shows the quick filters (the facets).
@@ -1582,11 +1587,15 @@ namespace Mosaik
                 .OnClick(() => new ConfigRssFeedModal().Show());
         }
 
-        public static IComponent EmptyBenefits(string title, string image, string b1, string b2, string b3, string b4,
-            IComponent action, UIcons i1 = UIcons.Speedometer, UIcons i2 = UIcons.Speedometer, UIcons i3 = UIcons.Speedometer, UIcons i4 = UIcons.Speedometer,
-            string c1 = "var(--tss-success-background-color)", string c2 = "var(--tss-success-background-color)", string c3 = "var(--tss-success-background-color)",
-            string c4 = "var(--tss-success-background-color)")
+        public static IComponent EmptyBenefits(string headline, string image, string bullet1, string bullet2, string bullet3, string bullet4,
+            IComponent btn1, UIcons icon1 = UIcons.Speedometer, UIcons icon2 = UIcons.Speedometer, UIcons icon3 = UIcons.Speedometer, UIcons icon4 = UIcons.Speedometer,
+            string color1 = "var(--tss-success-background-color)", string color2 = "var(--tss-success-background-color)", string color3 = "var(--tss-success-background-color)",
+            string color4 = "var(--tss-success-background-color)")
         {
+            // The names the callers give, under the shorter ones used below.
+            string title = headline, b1 = bullet1, b2 = bullet2, b3 = bullet3, b4 = bullet4, c1 = color1, c2 = color2, c3 = color3, c4 = color4;
+            UIcons i1 = icon1, i2 = icon2, i3 = icon3, i4 = icon4;
+            var action = btn1;
             var content = Tesserae.UI.VStack().WS().PB(10).JustifyContent(ItemJustify.Center).Children(
                 Tesserae.UI.Image(image).Contain().H(32),
                 Tesserae.UI.TextBlock(title).Medium().SemiBold().PT(20).NoWrap(),

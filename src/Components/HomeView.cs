@@ -51,7 +51,7 @@ namespace Mosaik.Components
             // it through this captured variable instead of through the search area.
             SearchBoxComponent capturedBox = null;
 
-            var searchArea = UI.SearchArea()
+            var searchArea = UI.SearchArea(showNoResults: true)
                 .WithFacets();
 
             searchArea.OnSearch(sr =>
@@ -1103,21 +1103,21 @@ namespace Mosaik.Components
         {
             return UI.VStack().S().AlignItemsCenter().JustifyContent(ItemJustify.Center).Children(
                     UI.EmptyBenefits(
-                        title: "Connect your apps to get started".t(),
+                        headline: "Connect your apps to get started".t(),
                         image: "./assets/img/icons/apps.svg",
-                        b1: "Be more productive with faster access, less switching".t(),
-                        b2: "Organize all your data across apps".t(),
-                        b3: "Search everything in one place".t(),
-                        b4: App.IsDesktopApp ? "Quickly access your information from the command bar".t() : null,
+                        bullet1: "Be more productive with faster access, less switching".t(),
+                        bullet2: "Organize all your data across apps".t(),
+                        bullet3: "Search everything in one place".t(),
+                        bullet4: App.IsDesktopApp ? "Quickly access your information from the command bar".t() : null,
                         UI.ConnectApps(),
-                        i1: UIcons.CheckDesignTick,
-                        i2: UIcons.CheckDesignTick,
-                        i3: UIcons.CheckDesignTick,
-                        i4: UIcons.CheckDesignTick,
-                        c1: "var(--tss-success-background-color)",
-                        c2: "var(--tss-success-background-color)",
-                        c3: "var(--tss-success-background-color)",
-                        c4: "var(--tss-success-background-color)"
+                        icon1: UIcons.CheckDesignTick,
+                        icon2: UIcons.CheckDesignTick,
+                        icon3: UIcons.CheckDesignTick,
+                        icon4: UIcons.CheckDesignTick,
+                        color1: "var(--tss-success-background-color)",
+                        color2: "var(--tss-success-background-color)",
+                        color3: "var(--tss-success-background-color)",
+                        color4: "var(--tss-success-background-color)"
                     )
                 );
         }

@@ -251,7 +251,7 @@ namespace Mosaik.Components
 			App.onNavigated -= App_onNavigated;
 
 			if (window.location.href.Contains("first-time"))
-				Router.Navigate("#/home?show-intro=true", pushOntoHistory: false);
+				Router.Navigate("#/home?show-intro=true", addToHistory: false);
 		}
 
 		public void ShowFirstTime()
@@ -611,7 +611,7 @@ namespace Mosaik.Components
 					// refreshed views include the assistant. Next runs only after both awaits
 					// succeed.
 					await DataSources.SimpleConnect(ScheduledTaskType.OpenAI);
-					await App.RefreshUISettings(rebuildSidebar: true);
+					await App.RefreshUISettings(refreshViews: true, ignoreCache: false, overrideCache: true);
 
 					Next();
 				});
@@ -632,7 +632,7 @@ namespace Mosaik.Components
 								T.t("Ask questions, translate text"),
 								T.t("Draft emails, write posts and more"),
 								T.t("Create your own AI assistants"),
-								action: UI.Button(T.t("Learn More"))
+								btn1: UI.Button(T.t("Learn More"))
 									.OnClick(() => ElectronBridge.OpenNewWindow("https://nimbus.example/ai-assistant", true)),
 								UIcons.Robot,
 								UIcons.Robot,
@@ -694,7 +694,7 @@ namespace Mosaik.Components
 				{
 					UserStorage.Set("post-upgrade-action", "enable-ai");
 
-					await Mosaik.FrontEnd.Components.UpgradeToPro.ShowUpgradeModal(Mosaik.FrontEnd.Components.UpgradeToPro.Reason.AISearch, debugForce: true);
+					await Mosaik.FrontEnd.Components.UpgradeToPro.ShowUpgradeModal(Mosaik.FrontEnd.Components.UpgradeToPro.Reason.AISearch, ignoreActiveLicenses: true);
 				}
 				else
 				{
@@ -744,7 +744,7 @@ namespace Mosaik.Components
 			App.InterfaceSettings.HasVectorSearch = true;
 			App.InterfaceSettings.DisableAISearch = false;
 
-			await App.RefreshUISettings(rebuildSidebar: true);
+			await App.RefreshUISettings(refreshViews: true, ignoreCache: false, overrideCache: true);
 		}
 
 		IComponent EnableClipboard()
@@ -762,7 +762,7 @@ namespace Mosaik.Components
 					clipboardOptions.Retention = ClipboardRetention.Until_4_weeks_of_inactivity;
 
 					await Desktop.SetClipboardOptions(clipboardOptions);
-					await App.RefreshUISettings(rebuildSidebar: true);
+					await App.RefreshUISettings(refreshViews: true, ignoreCache: false, overrideCache: true);
 
 					Next();
 				});
@@ -918,7 +918,7 @@ namespace Mosaik.Components
 						.H(64)
 						.PB(8)
 						.TextCenter()
-						.OnClick(() => Mosaik.FrontEnd.Components.UpgradeToPro.ShowUpgradeModal(Mosaik.FrontEnd.Components.UpgradeToPro.Reason.Onboarding, debugForce: true).FireAndForget()),
+						.OnClick(() => Mosaik.FrontEnd.Components.UpgradeToPro.ShowUpgradeModal(Mosaik.FrontEnd.Components.UpgradeToPro.Reason.Onboarding, ignoreActiveLicenses: true, redirectToOnboarding: false).FireAndForget()),
 					UI.Button(T.t("Not now"))
 						.Wrap()
 						.W(100)
@@ -956,7 +956,7 @@ namespace Mosaik.Components
 				.OnClick(() =>
 				{
 					_modal.Hide();
-					Router.Navigate("#/home?show-intro=true", pushOntoHistory: false);
+					Router.Navigate("#/home?show-intro=true", addToHistory: false);
 				})
 				.Medium()
 				.Primary();
@@ -1042,7 +1042,7 @@ namespace Mosaik.Components
 
 					// The tutorial is shown only after the settings refresh completes. The result
 					// is not awaited by the click handler.
-					App.RefreshUISettings(rebuildSidebar: true)
+					App.RefreshUISettings(refreshViews: true, ignoreCache: false, overrideCache: false)
 						.ContinueWith(t =>
 						{
 							App.Sidebar.ShowBusyTutorial();

@@ -429,7 +429,7 @@ namespace Mosaik.Components
                                 // are then reloaded in the background, so the new source can
                                 // appear without blocking the caller.
                                 await API.DataSources.RunImmediately(task.TaskUID);
-                                await App.RefreshUISettings(forceRebuildSidebar: true);
+                                await App.RefreshUISettings(forceRebuild: true);
                                 Views.SpacesView.LoadDataAsync().FireAndForget();
                                 return;
                             case AuthState.HasAuth:

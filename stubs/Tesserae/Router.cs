@@ -58,9 +58,12 @@ namespace Tesserae
             Match(hash);
         }
 
-        // A silent navigation does not ask the will-navigate handlers first.
-        public static void Navigate(string path, bool reload = false, bool replace = false, bool pushOntoHistory = true, bool silent = false)
+        // A silent navigation does not ask the will-navigate handlers first. addToHistory is another name for
+        // pushOntoHistory, and historyAction: HistoryAction.Replace another way to say replace.
+        public static void Navigate(string path, bool reload = false, bool replace = false, bool pushOntoHistory = true, bool silent = false, bool addToHistory = true, HistoryAction historyAction = HistoryAction.Push)
         {
+            replace |= historyAction == HistoryAction.Replace;
+            pushOntoHistory &= addToHistory;
             var url = HashOf(path);
             if (!silent)
                 foreach (var handler in _willNavigate.ToArray())
@@ -202,4 +205,6 @@ namespace Tesserae
             else window.history.replaceState(null, "", url);
         }
     }
+
+    public enum HistoryAction { Push, Replace }
 }

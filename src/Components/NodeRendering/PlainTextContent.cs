@@ -47,6 +47,11 @@ namespace Mosaik.Components.NodeRendering
 			this.IsSeparator = isSeparator;
 		}
 
+		/// <summary>Plain text, not a separator. useParser is accepted, but the text is always shown as written, never parsed.</summary>
+		public PlainTextContent(string text, bool? useParser = null) : this(text, false)
+		{
+		}
+
 		/// <summary>
 		/// Both members are immutable values, so a shallow copy is independent of the original.
 		/// </summary>

@@ -241,7 +241,7 @@ namespace Mosaik.Components.NodeRendering
 		}
 
 		[SerializationConstructor]
-		public TabsContent(TabContent[] tabs) => this.Tabs = tabs;
+		public TabsContent(params TabContent[] tabs) => this.Tabs = tabs;
 
 		/// <summary>
 		/// A null tab array clones to an empty array, so the copy never has null Tabs.

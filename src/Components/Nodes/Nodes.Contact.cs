@@ -587,9 +587,9 @@ namespace Mosaik.Components.Nodes
         public static NodeRendererDefinition GetEmpty()
         {
             var emptyRender = NodeRendererDefinition.GetEmpty();
-            emptyRender.ContentView = new TabsContent(new[] {
+            emptyRender.ContentView = new TabsContent(
                 new TabContent(ContentTabName, "address-card", new PlainTextContent("... the contact information will show here ...", false))
-            });
+            );
 
             emptyRender.NodeRendererSettings.UserSuggestionsForFields = new[] {
                 "Email", "FirstName", "FullName", "LastName", "CanonicalName", "DisplayName", "JobTitle", "Phones", "OtherEmails", "Metadata", "ExternalLinks"

@@ -88,7 +88,7 @@ namespace Mosaik.Components.Nodes
 
         IComponent RenderRelated(Node node)
         {
-            return UI.SearchArea().Renderer(r => r.WithSelection())
+            return UI.SearchArea(multiSelect: true)
                 .OnSearch(s => s.SetRelatedFacet("_Abbreviation", node.UID))
                 .WithFacets()
                 .S();
@@ -142,8 +142,8 @@ namespace Mosaik.Components.Nodes
         {
             var empty = NodeRendererDefinition.GetEmpty();
 
-            empty.ContentView = new TabsContent(new[] {
-                new TabContent(ContentTabName, "AD", new PlainTextContent("... the abbreviation information will show here ...", isSeparator: false)) });
+            empty.ContentView = new TabsContent(
+                new TabContent(ContentTabName, "AD", new PlainTextContent("... the abbreviation information will show here ...", useParser: false)));
 
             return empty;
         }

@@ -136,8 +136,8 @@ namespace Mosaik.Components.Nodes
         {
             var empty = NodeRendererDefinition.GetEmpty();
 
-            empty.ContentView = new TabsContent(new[] {
-                new TabContent(ContentTabName, "users", new PlainTextContent("... the team info will show here ...", isSeparator: false)) });
+            empty.ContentView = new TabsContent(
+                new TabContent(ContentTabName, "users", new PlainTextContent("... the team info will show here ...", useParser: false)));
 
             return empty;
         }

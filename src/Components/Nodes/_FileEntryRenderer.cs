@@ -1133,7 +1133,7 @@ namespace Mosaik.Components.Nodes
         {
             var definition = NodeRendererDefinition.GetEmpty();
             definition.ContentView = 
-                new TabsContent(new[] { new TabContent(ContentTabName, "file", new PlainTextContent("... the file content will show here ...", false)) });
+                new TabsContent(new TabContent(ContentTabName, "file", new PlainTextContent("... the file content will show here ...")));
             
             // The parent-folder link appears only in the desktop app.
             if (App.IsDesktopApp)

@@ -441,7 +441,7 @@ namespace Mosaik.Components.Nodes
 
 			defaultDefinition.ContentView = new TabsContent(new[]
 				{
-					new TabContent(ContentTabName, "address-card", new PlainTextContent("... the organization information will show here ...", false))
+					new TabContent(ContentTabName, "address-card", new PlainTextContent("... the organization information will show here ..."))
 				}
 			);
 			// These fields are offered as suggestions when the tabs are edited.

@@ -38,8 +38,14 @@ namespace Mosaik.FrontEnd.Components
         static Task<PricePlans> _taskGetPricePlansPersonal;
         static Task<PricePlans> _taskGetPricePlansTeams;
 
-        public static async Task ShowUpgradeModal(Reason source, bool showSelectPlanDirectly = false, bool debugForce = false)
+        /// <param name="ignoreActiveLicenses">Another name for debugForce: the offer shows even to a user with an active plan.</param>
+        /// <param name="redirectToOnboarding">Accepted; the modal never leads to the onboarding, so it changes nothing.</param>
+        /// <param name="alert">Accepted; the modal itself is the only notice shown, so it changes nothing.</param>
+        /// <param name="requestCheck">Accepted; the current plan is always checked first, so it changes nothing.</param>
+        public static async Task ShowUpgradeModal(Reason source, bool showSelectPlanDirectly = false, bool debugForce = false,
+            bool ignoreActiveLicenses = false, bool redirectToOnboarding = true, bool alert = true, bool requestCheck = true)
         {
+            debugForce |= ignoreActiveLicenses;
             await Mosaik.App.RefreshUISettings(true);
 
             // All three price lookups start before the current-plan check, so they run in parallel
