@@ -950,7 +950,7 @@ namespace Mosaik
 
             if(_activeSearchRenderer != null)
             {
-                if (_activeSearchRenderer.TryHandleMove(moveDirection, hasModalOpen: _activeRenderedHitFromModal != null))
+                if (_activeSearchRenderer.TryHandleMove(moveDirection, isModal: _activeRenderedHitFromModal != null))
                 {
                     return true;
                 }

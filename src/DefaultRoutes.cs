@@ -90,9 +90,11 @@ namespace Mosaik
             /// readers must parse it without regard to case.
             /// </summary>
             public static string OpenChat(UID128 chatUID, bool pending, UID128 messageUID) => $"{Base}?chatUID={chatUID}&pending={pending}&messageUID={messageUID}";
-            /// <summary>Opens a chat, optionally at one of its messages; scrollIntoView=false is passed on only when set.</summary>
-            public static string OpenChat(UID128 chatUID, UID128 messageUID = null, bool scrollIntoView = true)
-                => $"{Base}?chatUID={chatUID}" + (UID128.IsNull(messageUID) ? "" : $"&messageUID={messageUID}") + (scrollIntoView ? "" : "&scrollIntoView=false");
+            /// <summary>Opens a chat, optionally at one of its messages; scrollIntoView=false is passed on only when set. With
+            /// pendingMessageUID the chat opens waiting for that message's answer. pinToTop is accepted, but the chat list
+            /// has no pinned chats, so it changes nothing.</summary>
+            public static string OpenChat(UID128 chatUID, UID128 messageUID = null, bool scrollIntoView = true, UID128 pendingMessageUID = null, bool pinToTop = false)
+                => !UID128.IsNull(pendingMessageUID) ? OpenChat(chatUID, true, pendingMessageUID) : $"{Base}?chatUID={chatUID}" + (UID128.IsNull(messageUID) ? "" : $"&messageUID={messageUID}") + (scrollIntoView ? "" : "&scrollIntoView=false");
         }
 
         public static class Spaces

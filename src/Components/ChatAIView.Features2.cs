@@ -236,7 +236,7 @@ namespace Mosaik.Components
             var messageUID = await ChatAI.PostMessage(chat.UID, inputPrompt, addToHistory: true);
             Analytics.Track(Analytics.EventType.ViewChatMessageWithSelectionContext);
 
-            btnContinueOnChat.OnClick(() => Router.Navigate(DefaultRoutes.ChatAI.OpenChat(chat!.UID, pending: true, messageUID: messageUID)));
+            btnContinueOnChat.OnClick(() => Router.Navigate(DefaultRoutes.ChatAI.OpenChat(chat!.UID, pinToTop: false, pendingMessageUID: messageUID)));
             btnRegenerate.OnClickSpinWhile(async () =>
             {
                 streamingMessage.Clear();

@@ -1046,11 +1046,11 @@ namespace Mosaik.Components
             }
             if (view is INodeCustomStyle inis && view is INodeImageStyle inis2)
             {
-                return DefaultRendererWithCustomStyle(inis, inis2, data, TextSize.XS, null, onClick: onClick);
+                return DefaultRendererWithCustomStyle(inis, inis2, data, onClick: onClick);
             }
             else if (view is INodeCustomStyle inis1)
             {
-                return DefaultRendererWithCustomStyle(inis1, null, data, TextSize.XS, null, onClick: onClick);
+                return DefaultRendererWithCustomStyle(inis1, null, data, onClick: onClick);
             }
             else if (view is INodeImageStyle inis3)
             {

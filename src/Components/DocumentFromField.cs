@@ -30,7 +30,7 @@ namespace Mosaik.Components
             {
                 case Mode.Text:
                     // A missing field renders as empty text rather than failing.
-                    _simpleDoc = TextBlock(node.GetString(field) ?? "", textSize: textSize).BreakSpaces();
+                    _simpleDoc = TextBlock(node.GetString(field) ?? "", small: false, preserveLineBreaks: true, textSize).BreakSpaces();
                     break;
                 case Mode.FastDocument:
                     _simpleDoc = Defer(async () =>

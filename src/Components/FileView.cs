@@ -48,7 +48,7 @@ namespace Mosaik.Components
                     // Page changes from the inner viewer are forwarded, so PageNumber keeps the
                     // same observable across re-renders.
                     _viewer.PageNumber.Observe(p => _pageObservable.Value = p);
-                    var preview = await _viewer.PreviewAsync(node, null, initialSearchQuery: _initialSearchTerms);
+                    var preview = await _viewer.PreviewAsync(node, initialSearchTerms: _initialSearchTerms);
                     var rendered = preview.Merge();
                     rendered.GrowBody();
 

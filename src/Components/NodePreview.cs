@@ -244,8 +244,10 @@ namespace Mosaik.Components
         /// <summary>
         /// Convert the given node to a preview modal...
         /// </summary>
-        public async static Task<Modal> CreatePreviewModalForAsync(Schema.Node node, Parameters state = null, Action<Header> headerModifier = null)
+        public async static Task<Modal> CreatePreviewModalForAsync(Schema.Node node, Parameters preloaded = null, Action<Header> headerModifier = null)
         {
+            // preloaded: the route state the preview opens with.
+            var state = preloaded;
             // Mark as viewed if needed
             var shouldMarkAsViewed = App.SaveViewsOf.Contains(node.Type);
             var shouldLogAuditViewed = App.AuditedNodeTypes.Contains(node.Type);

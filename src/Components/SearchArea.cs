@@ -128,7 +128,7 @@ namespace Mosaik.Components
         {
             Node = node,
             Highlights = System.Array.Empty<TextAndUID>()
-        }, null, maxContentHeight: maxContentHeight);
+        }, maxContentHeight: maxContentHeight);
 
         /// <summary>
         /// With no search box the request goes straight to the renderer. Otherwise a first render

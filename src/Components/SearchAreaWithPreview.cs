@@ -234,7 +234,7 @@ namespace Mosaik.Components
                     regex = null;
                 }
 
-                var modal = await NodePreview.CreatePreviewModalForAsync(node, state: parameters);
+                var modal = await NodePreview.CreatePreviewModalForAsync(node, preloaded: parameters);
                 if (modal != null)
                 {
                     // A modal is shown embedded in the right pane rather than as an overlay.

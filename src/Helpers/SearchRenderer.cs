@@ -202,8 +202,10 @@ namespace Mosaik.Helpers
             }
         }
 
-        public bool TryHandleMove(MoveDirection direction, bool hasModalOpen)
+        public bool TryHandleMove(MoveDirection direction, bool isModal)
         {
+            // isModal: the active hit is the one shown in an open preview modal.
+            var hasModalOpen = isModal;
             // In these positions, pressing a key with no active hit starts from the first hit.
             // Other positions leave the keys unhandled until a hit is active.
             var _caUsesRelativeIndex = _searchAreaPosition == SearchAreaPosition.Full || _searchAreaPosition == SearchAreaPosition.Top || _searchAreaPosition == SearchAreaPosition.Left;
@@ -1518,6 +1520,9 @@ namespace Mosaik.Helpers
 
             GlobalRenderedHits[searchHit.Node.UID] = new WeakRef<RenderedSearchResult>(rsr);
         }
+
+        /// <summary>A hit rendered on its own, not added to a list of rendered hits.</summary>
+        internal RenderedSearchResult RenderSearchHit(SearchHit searchHit, int maxContentHeight) => RenderSearchHit(searchHit, null, maxContentHeight);
 
         internal RenderedSearchResult RenderSearchHit(SearchHit searchHit, List<RenderedSearchResult> allSearchHitsRenderedSoFar, int maxContentHeight)
         {

@@ -16,12 +16,14 @@ namespace Mosaik.Views
     {
         public static async Task<IComponent> CreateFullContentAsync(FilesType actualType, FileInfo fileInfo,
             int pageNumber, Action<int> onPageNumberUpdate,
-            bool isPDF = true,
+            bool isDedicatedPdf = true,
             string initialSearchQuery = null,
             bool enableHotkeys = true,
             bool showDownload = false,
             string livePdfPreviewUri = null)
         {
+            // A dedicated PDF is the file itself; otherwise the server's rendered PDF of it is shown.
+            var isPDF = isDedicatedPdf;
             await ExternalLibraries.LoadPdfAsync();
 
             // Non-PDF files start out using the rendered PDF endpoint, whether or not a preview

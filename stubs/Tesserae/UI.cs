@@ -28,6 +28,14 @@ namespace Tesserae
             return new Raw(div);
         }
 
+        // small gives small text whatever textSize says; preserveLineBreaks keeps the text's line breaks. small is
+        // nullable so that a positional (text, bool, bool, size) call still means (text, treatAsHTML, selectable, size).
+        public static TextBlock TextBlock(string text, bool? small, bool preserveLineBreaks, TextSize textSize)
+        {
+            var tb = TextBlock(text, textSize: small == true ? TextSize.Small : textSize);
+            return preserveLineBreaks ? tb.BreakSpaces() : tb;
+        }
+
         public static TextBlock TextBlock(string text = "", bool treatAsHTML = false, bool selectable = false, TextSize textSize = TextSize.Small, TextWeight textWeight = TextWeight.Regular, string title = null)
             => new TextBlock(text, treatAsHTML, selectable, textSize, textWeight).SetTitle(title);
 

@@ -129,6 +129,9 @@ namespace Mosaik.Components.Nodes
 
         public Task<CardContent> PreviewAsync(Node node, Parameters state) => PreviewAsync(node, state, null);
 
+        /// <summary>The preview with no route state, the viewer searching for initialSearchTerms once open.</summary>
+        public Task<CardContent> PreviewAsync(Node node, string initialSearchTerms) => PreviewAsync(node, null, initialSearchTerms);
+
         public async Task<CardContent> PreviewAsync(Node node, Parameters state, string initialSearchQuery)
         {
             // A draft is identified only by the metadata string "True". It opens in the desktop
@@ -708,7 +711,7 @@ namespace Mosaik.Components.Nodes
                 case FilesType.Audio:
                     return await Views.FileEntryRendererForAudio.CreateFullContentAsync(fileInfo);
                 case FilesType.PDF:
-                    return await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isPDF: true, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf);
+                    return await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: true, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf);
                 case FilesType.Email:
                     return await IfIndexed(fileInfo, Views.FileEntryRendererForEmail.CreateFullContentAsync(node, unreadStatus, state));
                 case FilesType.Calendar:
@@ -723,7 +726,7 @@ namespace Mosaik.Components.Nodes
                     // the download view.
                     bool canRenderAsPdf = !CanRenderAsTextFile(fileInfo.ContentType) && (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None);
                     return canRenderAsPdf
-                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isPDF: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
+                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : (CanRenderAsTextFile(fileInfo.ContentType)
                                 ? await Views.FileEntryRendererForText.CreateFullContentAsync(fileInfo)
                                 : CreateIndexingView(fileInfo));
@@ -731,7 +734,7 @@ namespace Mosaik.Components.Nodes
                     // Images use the PDF viewer under the same preview condition and otherwise
                     // fall back to the plain image view.
                     return (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None) 
-                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isPDF: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
+                            ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : await Views.FileEntryRendererForImage.CreateFullContentAsync(fileInfo);
                 case FilesType.Json:
                     return await Views.FileEntryRendererForCode.CreateFullContentAsync(fileInfo);
