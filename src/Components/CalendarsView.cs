@@ -448,7 +448,7 @@ namespace Mosaik.Components
                 {
                     // A mini calendar icon showing today's day number. Its extra squares tilt left
                     // or right to hint which direction leads back to today.
-                    HTMLDivElement todayDate = UI.Div(UI._("today-date", text: DateTimeOffset.Now.Day.ToString("00")));
+                    HTMLDivElement todayDate = UI.Div(UI._("today-date", t: DateTimeOffset.Now.Day.ToString("00")));
                     HTMLDivElement todaySquare1 = UI.Div(UI._("today-square-1"));
                     HTMLDivElement todaySquare2 = UI.Div(UI._("today-square-2"));
 

@@ -309,6 +309,18 @@ namespace Mosaik.Components
         /// <summary>
         /// Display a given modal in preview mode
         /// </summary>
+        /// <summary>
+        /// Shows a new modal as the node's preview, built by build(modal, window, sender): the modal, the browser window it
+        /// shows in, and the node it previews.
+        /// </summary>
+        public static Task ShowModalAsPreviewFor(Schema.Node node, Action<Modal, Window, Schema.Node> build)
+        {
+            var modal = new Modal();
+            build(modal, window, node);
+            ShowModalAsPreviewFor(node, modal);
+            return Task.CompletedTask;
+        }
+
         public static void ShowModalAsPreviewFor(Schema.Node node, Modal modal, RenderedSearchResult renderedHit = null)
         {
             // Get the header commands...

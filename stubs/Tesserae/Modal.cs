@@ -24,6 +24,10 @@ namespace Tesserae
         private Action<KeyboardEvent> _escListener;
         private Action<Event> _escHandler;
 
+        // The modal box's size (the same as H and W on it).
+        public UnitSize Height { set => this.H(value); }
+        public UnitSize Width { set => this.W(value); }
+
         public delegate void OnHideHandler(Modal sender);
         public delegate void OnShowHandler(Modal sender);
         private event OnHideHandler onHide;

@@ -8,8 +8,11 @@ namespace Tesserae
     {
         public static Attributes _(string className = null, string id = null, string src = null, string href = null, string rel = null, string target = null,
             string text = null, string type = null, string role = null, string alt = null, string name = null, string value = null, string title = null,
-            Action<CSSStyleDeclaration> styles = null, string ariaLabel = null, bool? disabled = null, int? tabIndex = null, string download = null)
+            Action<CSSStyleDeclaration> styles = null, string ariaLabel = null, bool? disabled = null, int? tabIndex = null, string download = null,
+            string t = null)
         {
+            // t is a short name for text.
+            text ??= t;
             return new Attributes
             {
                 ClassName = className, Id = id, Src = src, Href = href, Rel = rel, Target = target, Text = text, Type = type, Role = role, Alt = alt,

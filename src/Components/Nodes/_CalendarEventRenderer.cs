@@ -911,23 +911,26 @@ namespace Mosaik.Components.Nodes
             // header falls back to "Calendar Event" when the name is blank.
             var node = await eventImported.UID.GetNodeAsync();
 
-            var modal = new Modal();
-            modal.H( 80.vh() );
-            modal.W( 80.vw() );
+            await NodePreview.ShowModalAsPreviewFor(
+                node,
+                ( modal, window, sender ) =>
+                {
+                    modal.Height = 80.vh();
+                    modal.Width  = 80.vw();
 
-            modal.SetHeader(
-                string.IsNullOrWhiteSpace( eventImported.Name )
-                    ? UI.TextBlock( T.t( "Calendar Event" ) )
-                        .MediumPlus()
-                        .SemiBold()
-                    : UI.TextBlock( eventImported.Name )
-                        .MediumPlus()
-                        .SemiBold()
+                    modal.SetHeader(
+                        string.IsNullOrWhiteSpace( eventImported.Name )
+                            ? UI.TextBlock( T.t( "Calendar Event" ) )
+                                .MediumPlus()
+                                .SemiBold()
+                            : UI.TextBlock( eventImported.Name )
+                                .MediumPlus()
+                                .SemiBold()
+                    );
+
+                    modal.Content( RenderCalendarData( eventImported ) );
+                }
             );
-
-            modal.Content( RenderCalendarData( eventImported ) );
-
-            NodePreview.ShowModalAsPreviewFor( node, modal );
         }
     }
 }
