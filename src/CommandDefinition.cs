@@ -82,7 +82,9 @@ namespace Mosaik
             CreateContainer();
         }
 
-        public CommandDefinition(string name, string shortCode, UIcons icon, System.Action action) {
+        public CommandDefinition(string name, string to, UIcons icon, System.Action onClick) {
+            // to is the command's shortcut, onClick what it does.
+            var shortCode = to; var action = onClick;
             this.CloseAfter = true;
             Name = name;
             ShortCode = shortCode;

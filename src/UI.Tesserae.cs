@@ -88,7 +88,7 @@ namespace Mosaik
         public static T Inline<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.Inline<T>(@c);
         public static global::System.Boolean IsMounted(global::Tesserae.IComponent @c) => global::Tesserae.UI.IsMounted(@c);
         public static global::System.Boolean IsMounted(global::H5.Core.dom.HTMLElement @el) => global::Tesserae.UI.IsMounted(@el);
-        public static global::Tesserae.ItemsList ItemsList(global::Tesserae.IComponent[] @items, params global::Tesserae.UnitSize[] @columns) => global::Tesserae.UI.ItemsList(@items, @columns);
+        public static global::Tesserae.ItemsList ItemsList(global::Tesserae.IComponent[] @items, params global::Tesserae.UnitSize[] @percentWidth) => global::Tesserae.UI.ItemsList(@items, @percentWidth);
         public static global::Tesserae.Label Label(global::System.String @text = @"") => global::Tesserae.UI.Label(@text);
         public static global::Tesserae.Label Label(global::Tesserae.IComponent @label) => global::Tesserae.UI.Label(@label);
         public static global::Tesserae.Link Link(global::System.String @url, global::Tesserae.IComponent @content, global::System.Boolean @noUnderline = false) => global::Tesserae.UI.Link(@url, @content, @noUnderline);

@@ -890,7 +890,7 @@ namespace Mosaik.Components
                         ? UI.Empty()
                         : UI.ItemsList(
                             GetTeamActionButtons(),
-                            columns: new[]
+                            percentWidth: new[]
                             {
                                 25.percent(),
                                 25.percent(),

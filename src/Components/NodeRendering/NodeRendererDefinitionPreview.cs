@@ -139,9 +139,9 @@ namespace Mosaik.Components.NodeRendering
                 )
                 .Select((fc, i) => new CommandDefinition(
                     name: fc.Name,
-                    shortCode: $"l+{i}",
+                    to: $"l+{i}",
                     icon: UIcons.ShareSquare,
-                    action: () => ElectronBridge.OpenNewWindow(node.GetString(fc.FieldName), true)
+                    onClick: () => ElectronBridge.OpenNewWindow(node.GetString(fc.FieldName), true)
                     ))
                 .ToArray();
         }
