@@ -571,9 +571,15 @@ namespace Mosaik
             return () => Tesserae.UI.Button(text).NoBackground().Regular().SetIcon(icon);
         }
 
-        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true)
+        /// <param name="hideHistory">Accepted for callers that ask for no search history; the area keeps none, so there is nothing to hide.</param>
+        /// <param name="multiSelect">Results can be selected, several at once.</param>
+        /// <param name="showNoResults">A search with no hits shows the no-results message; without it the list stays empty.</param>
+        public static SearchArea SearchArea(bool triggerSearchOnFirstRender = true, bool autoHideTooltipsOnFocusOut = false, bool allowToggleQuickFilters = false, bool autoOpenIfCached = false, bool allowPreview = true, bool hideHistory = false,
+            bool multiSelect = false, bool showNoResults = true)
         {
             var area = new SearchArea(triggerSearchOnFirstRender);
+            if (multiSelect) area.Renderer(r => r.WithSelection());
+            if (!showNoResults) area.Renderer(r => r.WithNoResultsMessage(sr => Tesserae.UI.Empty()));
             // Tooltips opened from the search box close once the focus leaves it.
             if (autoHideTooltipsOnFocusOut) area.SearchBox(sb => sb.Render().addEventListener("focusout", _ => Tippy.HideAll()));
             // The search box gets a button that hides and shows the quick filters (the facets).
@@ -917,14 +923,14 @@ namespace Mosaik
                 maxWidth: maxWidth, loadMessage: loadMessage, wrap: wrap, maxItemsToShow: maxItemsToShow);
         }
 
-        public static Neighbors Neighbors(Func<Task<UIDResults>> query, string[] targetNodeTypes = null,
+        public static Neighbors Neighbors(Func<Task<UIDResults>> query, string[] limitToOntologyKeys = null,
             bool showSearchBox = false,
             FacetDisplayOptions facetDisplay = FacetDisplayOptions.Nothing,
             Func<IComponent> noResultsMessage = null,
             Action<SearchRenderer> renderer = null, Action<FrontEnd.Desktop.SearchBoxComponent> searchBox = null,
             SortModeEnum defaultSortMode = SortModeEnum.MostRecentFirst)
         {
-            return new Neighbors(query, targetNodeTypes, showSearchBox,
+            return new Neighbors(query, limitToOntologyKeys, showSearchBox,
                 facetDisplay, noResultsMessage, renderer, searchBox, defaultSortMode);
         }
 
@@ -970,6 +976,16 @@ namespace Mosaik
         {
             return new Header(renderer, node, customTitle, href, showTimestamp, onClick);
         }
+
+        /// <summary>A div holding the component's element.</summary>
+        public static HTMLDivElement DIV(IComponent child) => DIV(child.Render());
+
+        /// <summary>The node header, with the names some callers give: style for renderer, title for customTitle, links for href
+        /// and onActionClick for onClick (what a click on the header does instead of opening the node).</summary>
+        public static Header Header(INodeStyle style, Node node, IComponent title) => Header(renderer: style, node: node, customTitle: title);
+        public static Header Header(INodeStyle style, Node node, string links) => Header(renderer: style, node: node, href: links);
+        public static Header Header(INodeStyle style, Node node, Action onActionClick) => Header(renderer: style, node: node, onClick: onActionClick);
+        public static Header Header(INodeStyle style, Node node, IComponent title, Action onActionClick) => Header(renderer: style, node: node, customTitle: title, onClick: onActionClick);
 
         public static Header Header(IComponent title)
         {
@@ -1553,6 +1569,17 @@ namespace Mosaik
                 .OnClick(() => Router.Navigate(fromPreferences ? DefaultRoutes.Preferences.Open("available-apps") : "#/spaces/connect-apps", true));
         }
 
+        /// <summary>The Connect Apps button; forCalendars gives the calendar one instead.</summary>
+        internal static Button ConnectApps(bool forCalendars, bool fromPreferences = false) => forCalendars ? ConnectCalendar() : ConnectApps(fromPreferences);
+
+        /// <summary>A text block whose text is HTML (breakHTML) and whose line breaks are kept (breakLines). breakLines is nullable so that
+        /// a positional (text, bool, bool) call still means (text, treatAsHTML, selectable).</summary>
+        public static Tesserae.TextBlock TextBlock(string text, bool breakHTML, bool? breakLines)
+        {
+            var textBlock = Tesserae.UI.TextBlock(text, treatAsHTML: breakHTML);
+            return breakLines == true ? textBlock.BreakSpaces() : textBlock;
+        }
+
         internal static Button ConnectFeed()
         {
             // Gets highlighted
@@ -1560,11 +1587,15 @@ namespace Mosaik
                 .OnClick(() => new ConfigRssFeedModal().Show());
         }
 
-        public static IComponent EmptyBenefits(string title, string image, string b1, string b2, string b3, string b4,
-            IComponent action, UIcons i1 = UIcons.Speedometer, UIcons i2 = UIcons.Speedometer, UIcons i3 = UIcons.Speedometer, UIcons i4 = UIcons.Speedometer,
-            string c1 = "var(--tss-success-background-color)", string c2 = "var(--tss-success-background-color)", string c3 = "var(--tss-success-background-color)",
-            string c4 = "var(--tss-success-background-color)")
+        public static IComponent EmptyBenefits(string headline, string image, string bullet1, string bullet2, string bullet3, string bullet4,
+            IComponent btn1, UIcons icon1 = UIcons.Speedometer, UIcons icon2 = UIcons.Speedometer, UIcons icon3 = UIcons.Speedometer, UIcons icon4 = UIcons.Speedometer,
+            string color1 = "var(--tss-success-background-color)", string color2 = "var(--tss-success-background-color)", string color3 = "var(--tss-success-background-color)",
+            string color4 = "var(--tss-success-background-color)")
         {
+            // The names the callers give, under the shorter ones used below.
+            string title = headline, b1 = bullet1, b2 = bullet2, b3 = bullet3, b4 = bullet4, c1 = color1, c2 = color2, c3 = color3, c4 = color4;
+            UIcons i1 = icon1, i2 = icon2, i3 = icon3, i4 = icon4;
+            var action = btn1;
             var content = Tesserae.UI.VStack().WS().PB(10).JustifyContent(ItemJustify.Center).Children(
                 Tesserae.UI.Image(image).Contain().H(32),
                 Tesserae.UI.TextBlock(title).Medium().SemiBold().PT(20).NoWrap(),

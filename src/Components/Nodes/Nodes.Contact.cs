@@ -259,6 +259,10 @@ namespace Mosaik.Components.Nodes
             return holder;
         }
 
+        /// <summary>The contact's photo and name, without a photo URL, the name cut to the width it has; secondaryLabel is shown under it.</summary>
+        internal static IComponent CreateTitle(UID128 contactUID, UnitSize imageSize, string label = null, string secondaryLabel = null)
+            => CreateTitle(contactUID, imageSize, null, true, label, secondaryLabel);
+
         internal static IComponent CreateTitle(UID128 contactUID, UnitSize imageSize, string imageUrl, bool overflowText, string label = null, string subtitle = null)
         {
             var holder = UI.Raw();
@@ -535,7 +539,8 @@ namespace Mosaik.Components.Nodes
             return results.S();
         }
 
-        public static IComponent GetExternalLink(string url, bool tooltip = false)
+        /// <summary>A button opening the link in a new window; with hide it is made collapsed, to be shown later.</summary>
+        public static IComponent GetExternalLink(string url, bool tooltip = false, bool hide = false)
         {
             if (ExternalLinksHelper.TryMatchUrl(ref url, out var providerName, out var fallbackIcon, out var knownIcon))
             {
@@ -546,6 +551,7 @@ namespace Mosaik.Components.Nodes
                 {
                     button.Tooltip(T.t($"Open on {providerName}"));
                 }
+                if (hide) button.Collapse();
                 return button;
             }
             return UI.TextBlock("");
@@ -581,9 +587,9 @@ namespace Mosaik.Components.Nodes
         public static NodeRendererDefinition GetEmpty()
         {
             var emptyRender = NodeRendererDefinition.GetEmpty();
-            emptyRender.ContentView = new TabsContent(new[] {
+            emptyRender.ContentView = new TabsContent(
                 new TabContent(ContentTabName, "address-card", new PlainTextContent("... the contact information will show here ...", false))
-            });
+            );
 
             emptyRender.NodeRendererSettings.UserSuggestionsForFields = new[] {
                 "Email", "FirstName", "FullName", "LastName", "CanonicalName", "DisplayName", "JobTitle", "Phones", "OtherEmails", "Metadata", "ExternalLinks"

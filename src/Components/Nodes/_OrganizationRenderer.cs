@@ -173,7 +173,7 @@ namespace Mosaik.Components.Nodes
 			// are dropped.
 			var titleCommands = node.UnsafeTryGetAs<string[]>("ExternalLinks", out var links) ?
 				links
-				  .Select(l => _ContactRenderer.GetExternalLink(l))
+				  .Select(l => _ContactRenderer.GetExternalLink(l, hide: false))
 				  .Where(c => c != null)
 				  .ToArray()
 				: Array.Empty<IComponent>();
@@ -441,7 +441,7 @@ namespace Mosaik.Components.Nodes
 
 			defaultDefinition.ContentView = new TabsContent(new[]
 				{
-					new TabContent(ContentTabName, "address-card", new PlainTextContent("... the organization information will show here ...", false))
+					new TabContent(ContentTabName, "address-card", new PlainTextContent("... the organization information will show here ..."))
 				}
 			);
 			// These fields are offered as suggestions when the tabs are edited.
