@@ -109,13 +109,15 @@ test('desktop: the shell moves the main window (window-set-location), and a copy
   const app = await start();
   const { page } = app;
   try {
-    // The history is refreshed over the page's socket, which a timer opens after sign-in: the copy waits for it.
+    // The history is refreshed over the page's socket, which a timer opens after sign-in: the copy waits until
+    // it is made and has had time to connect (nothing is sent on it before the copy to wait for instead).
     const socket = page.waitForEvent('websocket', { predicate: ws => ws.url().includes('/api/ws'), timeout: 60000 });
     await openDesktop(app);
     await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/clipboard'));
     await page.getByText('CLIPBOARD', { exact: true }).first().waitFor({ timeout: 30000 });
 
     await socket;
+    await page.waitForTimeout(3000);
     await page.evaluate(() => desktopShell.reportCopy('Invoice 2291 for Halvorsen Ltd'));
     await page.locator('.app-content.is-shown').getByText('Invoice 2291 for Halvorsen Ltd').first().waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
