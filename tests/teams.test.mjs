@@ -15,10 +15,8 @@ test('teams: the hub lists the seeded team, New Team offers the new-team form, a
     await page.getByText('Team Admins').waitFor({ timeout: 30000 });
     await page.getByText('Ada Admin').first().waitFor({ timeout: 30000 });
     await page.getByText('Atlas crew').first().waitFor({ timeout: 30000 });
-    // A new team opens its "Add Users" at once; closed, it is opened again from the team page, where a member is
-    // added from the list of users, then removed from the Members tab.
-    await page.getByText('Done', { exact: true }).click({ timeout: 30000 });
-    await page.getByText('Add Users', { exact: true }).click();
+    // A new team opens its "Add Users" at once; a member is added there from the list of users, then removed from
+    // the Members tab.
     const modal = page.locator('.tss-tutorial-modal-content');
     const add = modal.locator('.rendered-search-result-custom', { hasText: 'Uma User' }).locator('button');
     await add.waitFor({ timeout: 30000 });

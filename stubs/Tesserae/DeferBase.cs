@@ -62,7 +62,7 @@ namespace Tesserae
         {
             if (_refreshQueued) return;
             _refreshQueued = true;
-            window.setTimeout(_ => { _refreshQueued = false; Refresh(); }, 0);
+            window.setTimeout(_ => { _refreshQueued = false; if (!_offPage) Refresh(); }, 0);
         }
 
         internal void Observe<T>(IObservable<T> observable)
@@ -71,15 +71,19 @@ namespace Tesserae
             _observed.Add((() => observable.ObserveFutureChanges(onChange), () => observable.StopObserving(onChange)));
         }
 
-        // Changes are followed while the component is on the page; when it comes back, it is rebuilt with the current values.
+        // Changes are followed while the component is on the page (a rebuild queued before it was taken off is
+        // dropped); when it comes back, it is rebuilt with the current values.
+        private bool _offPage;
         private void Follow()
         {
             foreach (var o in _observed) o.subscribe();
             TssDom.WhenRemoved(Container, () =>
             {
+                _offPage = true;
                 foreach (var o in _observed) o.unsubscribe();
                 TssDom.WhenMounted(Container, () =>
                 {
+                    _offPage = false;
                     Follow();
                     Refresh();
                 });

@@ -76,7 +76,9 @@ namespace Tesserae
             }
 
             SetAddress(url, push: !replace && pushOntoHistory && url != CurrentHash());
-            Match(url);
+            // As on a hash change, the route runs once the browser is back in its loop; a Replace to this
+            // same address before then (or another navigation) leaves the page as it is.
+            window.setTimeout(_ => { if (CurrentHash() == url && _currentUrl != url) Match(url); }, 0);
         }
 
         // Changes the address (same history entry) without running a route.

@@ -93,6 +93,7 @@ namespace Mosaik.Components.Nodes
                 Router.Navigate(DefaultRoutes.Node(node.UID), true);
             }))).ToArray();
 
+            titleCommands = titleCommands.Concat(FrontEnd.Components.Nodes.CustomRendererHelper.HeaderCommands(node, customRenderer)).ToArray();
             var container = UI.HubStack(T.t("People"), returnTo, "#/", new IComponent[] { CreateTitle(node, true).PL(10) }, titleCommands).S().Section(CreateView(node, customRenderer));
             return container;
         }

@@ -178,6 +178,7 @@ namespace Mosaik.Components.Nodes
 				  .ToArray()
 				: Array.Empty<IComponent>();
 
+			titleCommands = titleCommands.Concat(FrontEnd.Components.Nodes.CustomRendererHelper.HeaderCommands(node, customRenderer)).ToArray();
 			var container = UI.HubStack(t("People"), returnTo, "#/", new IComponent[] { CreateTitle(node, 32).PL(10) }, titleCommands).S();
 
 			return container.Section(CreateView(node, customRenderer));
