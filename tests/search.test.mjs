@@ -80,6 +80,15 @@ test('search: each facet shows once and a picked value narrows the hits; a saved
     await pick('Content Type', 'image/png');
     await page.waitForFunction(() => [...document.querySelectorAll('.app-content.is-shown .rendered-search-result-title')].map(t => t.innerText).join() === 'atlas-logo.png', null, { timeout: 30000 });
 
+    // A related organization is listed by its logo, named on hover; picked, it keeps the hits linked to it.
+    await page.reload();
+    await search('northwind');
+    await bar.getByText('Organization', { exact: true }).click();
+    await page.locator('.tss-tippy .facets-button:has([title="Northwind Traders"])').click();
+    await page.mouse.click(250, 8);
+    await page.waitForFunction(() => { const t = [...document.querySelectorAll('.app-content.is-shown .rendered-search-result-title')].map(t => t.innerText);
+      return t.includes('Northwind renewal') && !t.includes('Northwind Traders'); }, null, { timeout: 30000 });
+
     await page.reload();
     await search('northwind');
     await pick('Type', 'Organization');

@@ -100,6 +100,7 @@ namespace Mosaik.Helpers
             protected abstract bool IsSelected(SearchRequest request, FacetValue value);
             protected abstract void Select(SearchRequest request, FacetValue value, bool selected);
             protected virtual IComponent Label(FacetValue value) => Tesserae.UI.TextBlock(value.Label ?? value.Value);
+            protected virtual FacetToggle Toggle(FacetValue value, bool selected, Action<bool> onChange) => new FacetToggle(Label(value), value.Count, selected, onChange, null);
 
             public IComponent Render(SearchRequest request, Action<CancellationToken> onChanged)
             {
@@ -124,12 +125,12 @@ namespace Mosaik.Helpers
                     foreach (var value in Group.Facets)
                     {
                         var v = value;
-                        list.Add(new FacetToggle(Label(v), v.Count, IsSelected(request, v), on =>
+                        list.Add(Toggle(v, IsSelected(request, v), on =>
                         {
                             Select(request, v, on);
                             UpdateButton();
                             onChanged?.Invoke(closed.Token);
-                        }, null).WS());
+                        }).WS());
                     }
                     Tippy.ShowFor(button, list, out _, placement: TooltipPlacement.BottomStart, maxWidth: 400, onHidden: () => closed.Cancel());
                 });
@@ -194,13 +195,9 @@ namespace Mosaik.Helpers
                 request.RelatedFacets[Key] = related.ToArray();
             }
 
-            protected override IComponent Label(FacetValue value)
-            {
-                if (!string.IsNullOrEmpty(value.Label)) return Tesserae.UI.TextBlock(value.Label);
-                var text = Tesserae.UI.TextBlock("…");
-                API.Aggregated.GetNodeLabel(new UID128(value.Value), NodeRenderer.GetStyle(NodeType).LabelField, label => text.Text = label);
-                return text;
-            }
+            // A contact or organization shows as its small card (FacetToggle's node form), any other node as its label.
+            protected override FacetToggle Toggle(FacetValue value, bool selected, Action<bool> onChange)
+                => new FacetToggle(new UID128(value.Value), NodeType, NodeRenderer.GetStyle(NodeType).LabelField, value.Count, selected, false, onChange, null);
         }
 
         /// <summary>Time ranges of a time field; one range at a time goes to the request's TimeFacets.</summary>

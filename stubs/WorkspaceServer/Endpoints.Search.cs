@@ -167,6 +167,16 @@ public static partial class Endpoints
             (picked.Count > 0 ? active : groups)[key] = Group(counts.Concat(picked.Where(p => counts.All(c => c.Key != p)).Select(p => (p, 0))), picked);
         }
         var (all, _, _) = Filter(me, req, space, false, scope);
+        // The contacts and organizations linked to the hits, counted ("Related.<type>", values are their UIDs).
+        foreach (var type in new[] { "_Contact", "_Organization" })
+        {
+            var key = "Related." + type;
+            var picked = ((req["RelatedFacets"] as JsonObject)?[key] as JsonArray ?? new JsonArray()).Select(f => (string)f?["UID"]).ToHashSet();
+            List<(string, int)> counts;
+            lock (S.Gate) counts = all.SelectMany(h => S.Neighbors((string)h.Node["UID"]).Where(n => (string)n["Type"] == type).Select(n => (string)n["UID"]).Distinct())
+                .GroupBy(u => u).Select(g => (g.Key, g.Count())).ToList();
+            if (counts.Count > 0 || picked.Count > 0) (picked.Count > 0 ? active : groups)[key] = Group(counts, picked);
+        }
         var perType = new JsonObject();
         foreach (var g in all.GroupBy(h => (string)h.Node["Type"])) perType[g.Key] = g.Count();
         return new JsonObject
