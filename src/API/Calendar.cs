@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Mosaik.Helpers;
 using Mosaik.Schema;
@@ -37,6 +39,7 @@ namespace Mosaik.API
         public static Task ChangeAttendance(UID128 eventUID, CalendarEventRecurrentEventEditType editType, CalendarEventAttendanceTypes attendance)
             => REQ.New("calendar", "events", eventUID, "attendance").WithParameter("edit", editType.ToString()).WithParameter("attendance", attendance.ToString()).PostAsync();
 
-        public static async Task<TimeZoneInfoData[]> ListTimeZones() => await REQ.New("calendar", "timezones").GetAsync<TimeZoneInfoData[]>() ?? new TimeZoneInfoData[0];
+        /// <summary>The time zones, by their IANA identifier.</summary>
+        public static async Task<Dictionary<string, TimeZoneInfoData>> ListTimeZones() => (await REQ.New("calendar", "timezones").GetAsync<TimeZoneInfoData[]>() ?? new TimeZoneInfoData[0]).ToDictionary(tz => tz.IANATimeZoneIdentifier);
     }
 }

@@ -36,6 +36,7 @@ namespace Mosaik.API
 
         public Query Out(string targetLabel = null, string edgeType = null)
             => Add(new Step { Op = "Out", NodeTypes = targetLabel is null ? null : new[] { targetLabel }, EdgeTypes = edgeType is null ? null : new[] { edgeType } });
+        public Query Out(string[] targetLabels) => Out(targetLabels, null);
         public Query Out(string[] targetLabels, string[] edgeTypes, System.DateTime? addedSince = null) => Add(new Step { Op = "Out", NodeTypes = targetLabels, EdgeTypes = edgeTypes, AddedSince = addedSince });
         /// <summary>Like Out, over edges added since the given time only.</summary>
         public Query OutWhere(string targetNodeType = null, string[] edgeType = null, System.DateTime? addedSince = null)

@@ -6,6 +6,7 @@ using Mosaik.FrontEnd.Components;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Tesserae;
+using Icon = Tesserae.Icon;
 using TNT;
 using static System.String;
 using static Tesserae.UI;
@@ -56,7 +57,7 @@ namespace Mosaik.Components
             // The same command list feeds both the Tab command search and the quick buttons, which
             // show only commands marked ShowOnViewAndPreview.
             var commands = hit.GetCommands(null, _title, extra: _extraCommands).ToArray();
-            var back = Tesserae.UI.Button("").SetIcon(UIcons.Keyboard).Tooltip("",
+            var back = Tesserae.UI.Button("").SetIcon(Icon.BackKeyboardTab).Tooltip("",
                 VStack().W(80).AlignItemsCenter().Children(TextBlock(T.t("Commands")).PT(8).PB(12),
                     Mosaik.UI.Keys(Keys.Code.Tab).PB(8)), delay: 250,
                 allowOverflow: true, maxWidth: 350).OnClick(() =>

@@ -241,13 +241,14 @@ namespace Mosaik.Components
             }).FireAndForget();
         }
 
+        /// <summary>The preview modal opened with the route state preloaded.</summary>
+        public static Task<Modal> CreatePreviewModalForAsync(Schema.Node node, Parameters preloaded) => CreatePreviewModalForAsync(node, preloaded, null);
+
         /// <summary>
         /// Convert the given node to a preview modal...
         /// </summary>
-        public async static Task<Modal> CreatePreviewModalForAsync(Schema.Node node, Parameters preloaded = null, Action<Header> headerModifier = null)
+        public async static Task<Modal> CreatePreviewModalForAsync(Schema.Node node, Parameters state = null, Action<Header> headerModifier = null)
         {
-            // preloaded: the route state the preview opens with.
-            var state = preloaded;
             // Mark as viewed if needed
             var shouldMarkAsViewed = App.SaveViewsOf.Contains(node.Type);
             var shouldLogAuditViewed = App.AuditedNodeTypes.Contains(node.Type);

@@ -14,7 +14,6 @@ namespace Mosaik.Components.NodeRendering
         string Name { get; }
         INodeRendererItem Clone();
         IComponent Render(Node node, RenderingLocationOption renderingOn = RenderingLocationOption.Tab, Action<INodeRendererItem, IComponent> onCustomise = null);
-        IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions();
         bool CanContainChildContent(Type type, RenderingLocationOption renderingOn);
     }
 }

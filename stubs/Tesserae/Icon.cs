@@ -24,6 +24,7 @@ namespace Tesserae
         public const UIcons ArrowRight = UIcons.ArrowRight;
         public const UIcons TrashAlt = UIcons.Trash;
         public const UIcons IdCard = UIcons.NameBadgeSolid;
+        public const UIcons BackKeyboardTab = UIcons.Keyboard;
 
         public static string Transform(UIcons icon, UIconsWeight weight = UIconsWeight.Regular) => icon.ToClassName(weight);
 

@@ -60,7 +60,7 @@ namespace Mosaik.Components.NodeRendering
             return container;
         }
 
-        public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions() => DefaultWrapperOptionsForItems.Get(this);
+        public IEnumerable<(Type childType, Func<INodeRendererItem> createNew)> GetWrapperOptions() => DefaultWrapperOptionsForItems.Get(this);
 
         public bool CanContainChildContent(Type type, RenderingLocationOption renderingOn) => true;
     }

@@ -116,7 +116,7 @@ namespace Mosaik.Components.NodeRendering
 
 			return renderedItem;
 		}
-		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions() => DefaultWrapperOptionsForItems.Get(this);
+		public IEnumerable<(Type type, Func<INodeRendererItem> creator)> GetWrapperOptions() => DefaultWrapperOptionsForItems.Get(this);
 
 		/// <summary>
 		/// Header labels accept header-label items only; every other location accepts any

@@ -69,7 +69,7 @@ namespace Mosaik.Components.NodeRendering
 			return link;
 		}
 
-		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions()
+		public IEnumerable<(Type type, Func<INodeRendererItem> creator)> GetWrapperOptions()
 		{
 			foreach (var option in DefaultWrapperOptionsForItems.Get(this))
 				yield return option;

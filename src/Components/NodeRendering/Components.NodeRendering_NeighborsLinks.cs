@@ -68,7 +68,7 @@ namespace Mosaik.Components.NodeRendering
 			return renderedItem;
 		}
 
-		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions()
+		public IEnumerable<(Type type, Func<INodeRendererItem> creator)> GetWrapperOptions()
 		{
 			foreach (var option in DefaultWrapperOptionsForItems.Get(this))
 				yield return option;

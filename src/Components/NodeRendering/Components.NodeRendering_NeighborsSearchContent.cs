@@ -96,7 +96,7 @@ namespace Mosaik.Components.NodeRendering
 			return neighbors;
 		}
 
-		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions() => DefaultWrapperOptionsForItems.Get(this);
+		public IEnumerable<(Type type, Func<INodeRendererItem> creator)> GetWrapperOptions() => DefaultWrapperOptionsForItems.Get(this);
 
 		public bool CanContainChildContent(Type type, RenderingLocationOption renderingOn) => false;
 	}

@@ -222,6 +222,9 @@ namespace Mosaik.Components.NodeRendering
 		/// The content is cloned deeply so edits to the copy never reach the original tab.
 		/// </summary>
 		public TabContent Clone() => new TabContent(Title, Icon, Content?.Clone());
+
+		/// <summary>A single tab stands for the tabs that hold only it.</summary>
+		public static implicit operator TabContent[](TabContent tab) => new[] { tab };
 	}
 
 	[MessagePackObject()]
@@ -241,7 +244,7 @@ namespace Mosaik.Components.NodeRendering
 		}
 
 		[SerializationConstructor]
-		public TabsContent(params TabContent[] tabs) => this.Tabs = tabs;
+		public TabsContent(TabContent[] tabs) => this.Tabs = tabs;
 
 		/// <summary>
 		/// A null tab array clones to an empty array, so the copy never has null Tabs.

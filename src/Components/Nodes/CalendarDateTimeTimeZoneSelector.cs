@@ -62,7 +62,7 @@ namespace Mosaik.Components.Nodes
                 // edits across re-renders.
                 if (!_initialized)
                 {
-                    _timezones = (await Calendar.ListTimeZones()).ToDictionary(tz => tz.IANATimeZoneIdentifier);
+                    _timezones = await Calendar.ListTimeZones();
                     _initialized = true;
 
                     DateTime selectedDateTime;

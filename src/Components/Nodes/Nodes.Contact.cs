@@ -521,7 +521,7 @@ namespace Mosaik.Components.Nodes
                 .Renderer(r => r.WithSelection())
                 .OnSearch(sr => sr
                     .WithTargetQuery(
-                        Query.StartAt(node.UID).Out(["_Ticket", "_TicketComment"], null)
+                        Query.StartAt(node.UID).Out(["_Ticket", "_TicketComment"])
                     ));
 
             return results.S();
@@ -533,7 +533,7 @@ namespace Mosaik.Components.Nodes
                 .Renderer(r => r.WithoutRanking().WithSelection())
                 .OnSearch(sr => sr
                     .WithTargetQuery(
-                        Query.StartAt(node.UID).Out(["_Message"], null).TakeAll()
+                        Query.StartAt(node.UID).Out(["_Message"]).TakeAll()
                     )
                     .WithSortMode(SortModeEnum.Descending));
 

@@ -22,7 +22,7 @@ namespace Mosaik.Components.Nodes
         public const string Type = "_AccessGroup";
         public const string AccessGroupNodeTypeStatic = Type;
 
-        public string NodeType => Type;
+        public string NodeType => "_AccessGroup";
         public string DisplayName => ContentTabName.t();
         public string LabelField => "Name";
         /// <summary>
@@ -54,7 +54,7 @@ namespace Mosaik.Components.Nodes
         public static IComponent GetGroupProfilePic(UID128 uid, UnitSize width, UnitSize height)
         {
             var holder = UI.Raw().W(width).H(height);
-            holder.Content(UI.Icon(Helpers.JS.FontAwesome.AppendStyle(Icon), Color));
+            holder.Content(UI.Icon(JS.FontAwesome.AppendStyle(Icon), Color));
 
             Task.Run(async () =>
             {

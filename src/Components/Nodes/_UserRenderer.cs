@@ -19,7 +19,7 @@ namespace Mosaik.Components.Nodes
         public const string Type = "_User";
         public const string UserNodeTypeStatic = Type;
 
-        public string NodeType => Type;
+        public string NodeType => "_User";
 
         public string DisplayName => T.t("User");
 
