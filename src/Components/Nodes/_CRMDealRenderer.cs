@@ -14,7 +14,7 @@ namespace Mosaik.Components.Nodes
     /// <summary>
     /// Renders deal nodes: grouped raw properties on the left, linked records on the right.
     /// </summary>
-    internal sealed class _CRMDealRenderer : INodeRenderer
+    internal sealed class _CRMDealRenderer : Mosaik.Components.NodeRendering.INodeRenderer
     {
         const string LabelFieldStatic = "DisplayName|Url";
 
@@ -44,12 +44,12 @@ namespace Mosaik.Components.Nodes
                 .PreviewWidth(80.vw());
         }
 
-        public Task<IComponent> ViewAsync(Node node, Parameters parameters)
+        public Task<Component> ViewAsync(Node node, Parameters parameters)
         {
             return Task.FromResult(CreateView(node));
         }
 
-        IComponent CreateView(Node node)
+        Component CreateView(Node node)
         {
             var relatedStack = VStack();
 
@@ -82,7 +82,7 @@ namespace Mosaik.Components.Nodes
             );
         }
 
-        IComponent CreateProperties(Node node)
+        Component CreateProperties(Node node)
         {
             Stack stack = UI.VStack();
 

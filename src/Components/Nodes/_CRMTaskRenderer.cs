@@ -15,7 +15,7 @@ namespace Mosaik.Components.Nodes
     /// <summary>
     /// Renders task nodes the same way as deals, with the HTML body shown under the properties.
     /// </summary>
-    internal sealed class _CRMTaskRenderer : INodeRenderer
+    internal sealed class _CRMTaskRenderer : Mosaik.Components.NodeRendering.INodeRenderer
     {
         const string LabelFieldStatic = "DisplayName|Url";
 
@@ -45,12 +45,12 @@ namespace Mosaik.Components.Nodes
                 .PreviewWidth(80.vw());
         }
 
-        public Task<IComponent> ViewAsync(Node node, Parameters parameters)
+        public Task<Component> ViewAsync(Node node, Parameters parameters)
         {
             return Task.FromResult(CreateView(node));
         }
 
-        private IComponent CreateView(Node node)
+        private Component CreateView(Node node)
         {
             var relatedStack = VStack();
 
@@ -89,7 +89,7 @@ namespace Mosaik.Components.Nodes
             );
         }
 
-        static IComponent CreateBodyView(Node node)
+        static Component CreateBodyView(Node node)
         {
             var body = node.GetString("HTMLBody");
 
@@ -103,7 +103,7 @@ namespace Mosaik.Components.Nodes
             return content;
         }
 
-        static IComponent CreateProperties(Node node)
+        static Component CreateProperties(Node node)
         {
             Stack stack = UI.VStack();
 

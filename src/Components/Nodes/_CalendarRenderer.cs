@@ -12,7 +12,7 @@ namespace Mosaik.Components.Nodes
     /// Renders calendar nodes; the full view is the preview card merged into a single component, so
     /// both always show the same fields.
     /// </summary>
-    internal sealed class _CalendarRenderer : INodeRenderer
+    internal sealed class _CalendarRenderer : Mosaik.Components.NodeRendering.INodeRenderer
     {
         const string ContentTabName = "Content";
         static NodeRendering.NodeRendererDefinition _contactNodeRenderer;
@@ -42,7 +42,7 @@ namespace Mosaik.Components.Nodes
             return Mosaik.UI.CardContent(header);
         }
 
-        IComponent CreateFooter(Node node)
+        Component CreateFooter(Node node)
         {
             return Tesserae.UI.Empty();
         }
@@ -59,7 +59,7 @@ namespace Mosaik.Components.Nodes
         /// Every field is shown even when its value is null or empty, so the layout stays the same
         /// for every calendar.
         /// </summary>
-        static IComponent CreateView(Node node)
+        static Component CreateView(Node node)
         {
             string @identifierValue = node.GetString("Identifier");
             string @summaryValue = node.GetString("Summary");
@@ -113,12 +113,12 @@ namespace Mosaik.Components.Nodes
         /// Reuses the preview rather than building a separate page, so changes to PreviewAsync also
         /// change the full view.
         /// </summary>
-        public async Task<IComponent> ViewAsync(Node node, Parameters state)
+        public async Task<Component> ViewAsync(Node node, Parameters state)
         {
             return (await PreviewAsync(node, state)).Merge();
         }
 
-        internal static IComponent CreateTitle(Node node)
+        internal static Component CreateTitle(Node node)
         {
             var name = TextBlock(Mosaik.Helpers.Labels.Get(node, _labelField)).Primary().Ellipsis().PL(8);
             return HStack().AlignItemsCenter().Children(

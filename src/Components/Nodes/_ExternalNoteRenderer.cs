@@ -9,7 +9,7 @@ namespace Mosaik.Components.Nodes
     /// <summary>
     /// Renders note nodes as their HTML content beside the linked records.
     /// </summary>
-    internal sealed class _ExternalNoteRenderer : INodeRenderer
+    internal sealed class _ExternalNoteRenderer : Mosaik.Components.NodeRendering.INodeRenderer
     {
         const string LabelFieldStatic = "Title|Url";
 
@@ -39,12 +39,12 @@ namespace Mosaik.Components.Nodes
                 .PreviewWidth(80.vw());
         }
 
-        public Task<IComponent> ViewAsync(Node node, Parameters parameters)
+        public Task<Component> ViewAsync(Node node, Parameters parameters)
         {
             return Task.FromResult(CreateView(node));
         }
 
-        private IComponent CreateView(Node node)
+        private Component CreateView(Node node)
         {
             var relatedStack = VStack();
 
