@@ -986,6 +986,8 @@ namespace Mosaik
         public static Header Header(INodeStyle style, Node node, string links) => Header(renderer: style, node: node, href: links);
         public static Header Header(INodeStyle style, Node node, Action onActionClick) => Header(renderer: style, node: node, onClick: onActionClick);
         public static Header Header(INodeStyle style, Node node, IComponent title, Action onActionClick) => Header(renderer: style, node: node, customTitle: title, onClick: onActionClick);
+        /// <summary>As above, with getActionICan for onClick: the action the user can take on the node, if any.</summary>
+        public static Header Header(INodeStyle style, Node node, Action getActionICan, IComponent title = null) => Header(renderer: style, node: node, customTitle: title, onClick: getActionICan);
 
         public static Header Header(IComponent title)
         {

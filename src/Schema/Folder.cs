@@ -11,5 +11,8 @@ namespace Mosaik.Schema
         public bool HasSubfolders { get; set; }
         public UID128[] ToRoot { get; set; } = new UID128[0];
         public Folder[] Subfolders { get; set; }
+
+        /// <summary>The folders from the root (or from toRootFolderUID) down to the folder, as API.Folder.GetFolderPath.</summary>
+        public static System.Threading.Tasks.Task<Folder[]> GetFolderPath(UID128 folderUID, UID128 toRootFolderUID = default) => API.Folder.GetFolderPath(folderUID, toRootFolderUID);
     }
 }

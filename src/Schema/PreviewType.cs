@@ -11,4 +11,11 @@ namespace Mosaik.Schema
         PDF,
         HTML,
     }
+
+    /// <summary>The preview answers under the names the file renderer gives them.</summary>
+    public static class PreviewStatus
+    {
+        /// <summary>The server has no rendered copy of the file.</summary>
+        public const PreviewType NoLiveCopy = PreviewType.None;
+    }
 }

@@ -22,7 +22,9 @@ namespace Tesserae
         private readonly List<Tab> _tabs = new();
         private string _selected;
         private bool _hideIfSingle;
-        private event Action<Pivot, string> _onNavigate;
+        private event Action<Pivot, PivotNavigateEvent> _onNavigate;
+
+        public sealed class PivotNavigateEvent { public string TargetPivot { get; set; } }
 
         public Pivot()
         {
@@ -60,7 +62,7 @@ namespace Tesserae
 
         private void UpdateTitlesVisibility() => _titles.style.display = _hideIfSingle && _tabs.Count <= 1 ? "none" : "";
 
-        public Pivot OnNavigate(Action<Pivot, string> onNavigate) { _onNavigate += onNavigate; return this; }
+        public Pivot OnNavigate(Action<Pivot, PivotNavigateEvent> onNavigate) { _onNavigate += onNavigate; return this; }
 
         public Pivot Select(string id, bool refresh = false)
         {
@@ -78,7 +80,7 @@ namespace Tesserae
             }
             TssDom.ClearChildren(_content);
             if (content != null) _content.appendChild(content.Render());
-            _onNavigate?.Invoke(this, id);
+            _onNavigate?.Invoke(this, new PivotNavigateEvent { TargetPivot = id });
             return this;
         }
     }

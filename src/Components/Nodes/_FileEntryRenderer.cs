@@ -614,7 +614,7 @@ namespace Mosaik.Components.Nodes
             {
                 foreach (var c in tabs)
                 {
-                    if (e == c.ID)
+                    if (e.TargetPivot == c.ID)
                     {
                         // A tab's content is built the first time it is selected and kept
                         // afterwards.
@@ -724,7 +724,7 @@ namespace Mosaik.Components.Nodes
                     // either a live preview exists or the server reports a preview status other
                     // than NoLiveCopy. Otherwise CSV/TSV render as text, and everything else shows
                     // the download view.
-                    bool canRenderAsPdf = !CanRenderAsTextFile(fileInfo.ContentType) && (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None);
+                    bool canRenderAsPdf = !CanRenderAsTextFile(fileInfo.ContentType) && (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewStatus.NoLiveCopy);
                     return canRenderAsPdf
                             ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : (CanRenderAsTextFile(fileInfo.ContentType)
@@ -733,7 +733,7 @@ namespace Mosaik.Components.Nodes
                 case FilesType.Image:
                     // Images use the PDF viewer under the same preview condition and otherwise
                     // fall back to the plain image view.
-                    return (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewType.None) 
+                    return (hasLivePdfPreview || (await API.Files.NodeHasPdfOrHtmlPreview(node.UID)) is not PreviewStatus.NoLiveCopy) 
                             ? await Views.FileEntryRendererForPDF.CreateFullContentAsync(type, fileInfo, GetPageNumber(state), (pageNumber) => PageNumber.Value = pageNumber, isDedicatedPdf: false, initialSearchQuery, _enableHotkeys, _showDownloadOnPdf, livePdfPreviewUri)
                             : await Views.FileEntryRendererForImage.CreateFullContentAsync(fileInfo);
                 case FilesType.Json:

@@ -11,6 +11,8 @@ using System;
 using System.Collections.Generic;
 using Mosaik.FrontEnd.Components;
 using Element = H5.Core.dom.Element;
+using Folder = Mosaik.Schema.Folder;
+using Files = Mosaik.API.Files;
 using Mosaik.FrontEnd.Desktop;
 using static Mosaik.Helpers.REQ;
 using Mosaik.FrontEnd;
@@ -49,7 +51,7 @@ namespace Mosaik.Components.Nodes
                 return new FolderRenderDetails(uid, displayName, folderType, FolderRenderInfoType.EmojiAsUnicode, null, null, emojiAsUnicode);
             }
 
-            public static FolderRenderDetails FromFolder(Schema.Folder folder)
+            public static FolderRenderDetails FromFolder(Folder folder)
             {
                 return new FolderRenderDetails(folder.UID, folder.DisplayName, folder.FolderType, FolderRenderInfoType.Image, null, null, null);
             }
@@ -76,7 +78,7 @@ namespace Mosaik.Components.Nodes
 
 
         public CardContent CompactView(Node node) => CardContent(
-            Header(this, node, onClick: GetOpenFolderActionIfAny(node))
+            Header(this, node, getActionICan: GetOpenFolderActionIfAny(node))
         );
 
 
@@ -93,7 +95,7 @@ namespace Mosaik.Components.Nodes
                 }
                 else if (node.TryGetSource(out string tp) && tp == "Computer")
                 {
-                    return () => API.Files.TryOpenLocalFolder(node.UID);
+                    return () => Files.TryOpenLocalFolder(node.UID);
                 }
                 else if (node.GetString("Url") is string url && !string.IsNullOrEmpty(url))
                 {
@@ -115,7 +117,7 @@ namespace Mosaik.Components.Nodes
 
         public async Task<IComponent> ViewAsync(Node node, Parameters parameters)
         {
-            var tree = await API.Folder.GetFolderPath(node.UID);
+            var tree = await Folder.GetFolderPath(node.UID);
             return Mosaik.Views.SpaceView.OpenLocalFolderSpace(tree.First().UID, node.UID);
 
         }
@@ -146,7 +148,7 @@ namespace Mosaik.Components.Nodes
                 // Both Defers below observe this one value, so breadcrumbs and navigator always
                 // show the same path.
                 var folderPath = new SettableObservable<ReadOnlyArray<FolderRenderDetails>>(null);
-                var pathReversed = (await API.Folder.GetFolderPath(initialFolderUID, toRootFolderUID)); //Initial folder path
+                var pathReversed = (await Folder.GetFolderPath(initialFolderUID, toRootFolderUID)); //Initial folder path
                 // Path runs from the root towards the initial folder; Last() below relies on the
                 // initial folder being the final entry.
                 folderPath.Value = pathReversed.Select(FolderRenderDetails.FromFolder).ToArray();
@@ -194,7 +196,7 @@ namespace Mosaik.Components.Nodes
                 ReadOnlyArray<FolderRenderDetails> currentlySelectedFolderPath;
                 if (!UID.UID128.IsNull(initialFolderUID) && !UID.UID128.IsNull(initialRootFolderUID))
                 {
-                    var pathReversed = (await API.Folder.GetFolderPath(initialFolderUID, initialRootFolderUID)); //Initial folder path
+                    var pathReversed = (await Folder.GetFolderPath(initialFolderUID, initialRootFolderUID)); //Initial folder path
                     currentlySelectedFolderPath = pathReversed.Select(FolderRenderDetails.FromFolder).ToArray();
                 }
                 else
