@@ -138,7 +138,7 @@ namespace Mosaik.Components
             var actualLabel = this.GetLabelFields().FirstOrDefault(f => GetString(f) != null);
 
             var fields = UI.Stack();
-            foreach (var f in H5.Core.Object.getOwnPropertyNames(node))
+            foreach (var f in object.GetOwnPropertyNames(node))
             {
                 // Identity and bookkeeping properties are never listed as fields.
                 if (f == "UID" || f == "Type" || f == "Timestamp" || f == actualLabel)

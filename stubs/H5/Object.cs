@@ -34,3 +34,15 @@ namespace H5.Core
         public static string[] keys(object o) => getOwnPropertyNames(o);
     }
 }
+
+namespace H5
+{
+    // object.GetOwnPropertyNames(o): the toolchain's static member on object, the same as H5.Core.Object.getOwnPropertyNames.
+    public static class ObjectStaticExtensions
+    {
+        extension(object)
+        {
+            public static string[] GetOwnPropertyNames(object o) => H5.Core.Object.getOwnPropertyNames(o);
+        }
+    }
+}

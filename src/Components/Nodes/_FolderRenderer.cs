@@ -591,7 +591,7 @@ namespace Mosaik.Components.Nodes
                 }
             };
 
-            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).Icon, "", false);
+            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).icon, "", false);
             var defaultRankings = EmbeddedSearchArea.GetDefaultRankingModifiers(searchBox);
             fileSearchRenderer.WithRanking(rankingModifiers, defaultRankings);
 
@@ -683,7 +683,7 @@ namespace Mosaik.Components.Nodes
             };
 
 
-            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).Icon, "", false);
+            var rankingModifiers = Button("").W(36).H(36).SetIcon(SearchRenderer.GetTextAndIconFor(SortModeEnum.Relevance).icon, "", false);
             var defaultRankings = EmbeddedSearchArea.GetDefaultRankingModifiers(searchBox);
             fileSearchRenderer.WithRanking(rankingModifiers, defaultRankings);
 
