@@ -22,6 +22,8 @@ using UID;
 
 namespace Mosaik.Components.Nodes
 {
+	using static Mosaik.UI;
+
 	internal sealed class _OrganizationRenderer : INodeRenderer, INodeStyle
 	{
 		private const string LabelFieldStatic = "Name|Domain";
@@ -34,7 +36,7 @@ namespace Mosaik.Components.Nodes
 		public string Icon => "building";
 
 		public CardContent CompactView(Node node) =>
-			UI.CardContent(UI.Header(this, node, CreateTitle(node), null),
+			CardContent(Header(this, node, CreateTitle(node), null),
 				null);
 
 		public static async Task<string> GetCompanyNameAsync(Node node)
@@ -155,7 +157,7 @@ namespace Mosaik.Components.Nodes
 		{
 			NodeRendererDefinition customRenderer = GetCustomRenderer();
 
-			return UI.CardContent(UI.Header(this, node, CreateTitle(node), null),
+			return CardContent(Header(this, node, CreateTitle(node), null),
 				CreateView(node, customRenderer)).PreviewHeight(80.vh()).PreviewWidth(80.vw());
 		}
 
@@ -179,7 +181,7 @@ namespace Mosaik.Components.Nodes
 				: Array.Empty<IComponent>();
 
 			titleCommands = titleCommands.Concat(FrontEnd.Components.Nodes.CustomRendererHelper.HeaderCommands(node, customRenderer)).ToArray();
-			var container = UI.HubStack(t("People"), returnTo, "#/", new IComponent[] { CreateTitle(node, 32).PL(10) }, titleCommands).S();
+			var container = HubStack(t("People"), returnTo, "#/", new IComponent[] { CreateTitle(node, 32).PL(10) }, titleCommands).S();
 
 			return container.Section(CreateView(node, customRenderer));
 		}
@@ -188,14 +190,14 @@ namespace Mosaik.Components.Nodes
 		{
 			var pivots = Pivot()
 				.S()
-				.Pivot("info", UI.PivotTitle("Overview"), () => CreateOverview(node))
-				.Pivot("emails", UI.PivotTitle("Emails"), () => CreateEmails(node))
-				.Pivot("files", UI.PivotTitle("Files"), () => CreateFiles(node));
+				.Pivot("info", PivotTitle("Overview"), () => CreateOverview(node))
+				.Pivot("emails", PivotTitle("Emails"), () => CreateEmails(node))
+				.Pivot("files", PivotTitle("Files"), () => CreateFiles(node));
 			
             if (App.InterfaceSettings.HasTickets)
-				pivots.Pivot("tickets", UI.PivotTitle("Tickets"), () => CreateTickets(node));
+				pivots.Pivot("tickets", PivotTitle("Tickets"), () => CreateTickets(node));
 			
-            pivots.Pivot("events", UI.PivotTitle("Events"), () => CreateEvents(node));
+            pivots.Pivot("events", PivotTitle("Events"), () => CreateEvents(node));
 			
 			// GetCustomRenderer passes through Validate, which only returns a definition whose
 			// ContentView is TabsContent or else the default with one tab, so this cast is not
@@ -206,13 +208,13 @@ namespace Mosaik.Components.Nodes
 			// title, so two custom tabs with the same title share one key.
 			foreach (var tabContent in tabContents.Tabs.Skip(1))
 			{
-				pivots.Pivot(tabContent.Title, UI.PivotTitle(tabContent.Title), () => tabContent.Content.Render(node, RenderingLocationOption.UIBrowse), false);
+				pivots.Pivot(tabContent.Title, PivotTitle(tabContent.Title), () => tabContent.Content.Render(node, RenderingLocationOption.UIBrowse), false);
 			}
 
 			var relatedLabel = UI.Label(t("Related"));
 			
             var related =
-				UI.SearchArea()
+				SearchArea()
 				.NoFacets()
                 .NoSearchBox()
 				.Renderer(r => r.WithPosition(SearchAreaPosition.Right)
@@ -239,7 +241,7 @@ namespace Mosaik.Components.Nodes
 		{
 			// Four unions: files in the organization, their attachments, files linked to any
 			// employee, and attachments of employees' emails.
-			return UI.SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
+			return SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
 			{
 				sr.WithTargetQuery(
 					Query.StartAt(node.UID)                                                                 // Node query
@@ -258,7 +260,7 @@ namespace Mosaik.Components.Nodes
 
 		private IComponent CreateEmails(Node node)
 		{
-			return UI.SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
+			return SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
 			{
 				// Emails reuse the same direct and employee paths, without the attachment hops.
 				sr.WithTargetQuery(
@@ -275,7 +277,7 @@ namespace Mosaik.Components.Nodes
 
 		private IComponent CreateTickets(Node node)
 		{
-			return UI.SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
+			return SearchArea().SearchBox(sb => sb.SetSortMode(SortModeEnum.Descending)).OnSearch(sr =>
 			{
 				// Tickets are reached only through employees, never from the organization itself.
 				sr.WithTargetQuery(
@@ -357,7 +359,7 @@ namespace Mosaik.Components.Nodes
 					var isEmpty = IsEmpty(company);
 					var stack = VStack().S().Children(
 						If(!isEmpty, HorizontalSeparator(t("People"))),
-						UI.Neighbors(() => Query.StartAt(node.UID).Out("_Contact", "_OrganizationOf").TakeAll().GetUIDsAsync(),
+						Neighbors(() => Query.StartAt(node.UID).Out("_Contact", "_OrganizationOf").TakeAll().GetUIDsAsync(),
 									new[] { "_Contact" },
 									true,
 									FacetDisplayOptions.Collapsible,
@@ -519,7 +521,7 @@ namespace Mosaik.Components.Nodes
 				return HStack().WS().Children(TextBlock(t("No location information to display")));
 			}
 			// The map is centered on the address at zoom level 12.
-			return UI.EmbeddedMap(address, 12).WS().H(10).Grow(1);
+			return EmbeddedMap(address, 12).WS().H(10).Grow(1);
 		}
 	}
 }
