@@ -15,6 +15,9 @@ namespace Mosaik.Components
 	{
 		private IComponent _mainComponent;
 
+		/// <summary>The API's nodes, as the card names them (Nodes alone is the Mosaik.Components.Nodes namespace here).</summary>
+		private static class Nodes { public static System.Threading.Tasks.Task<Node> GetAsync(UID.UID128 uid) => API.Nodes.GetAsync(uid); }
+
 		public TinyNodeCard(Node node, INodeStyle nodeStyle, Action? onClick = null, string? href = null, bool doNotWrapInLink = false)
 		{
 			// Line breaks are turned into spaces so the label stays on a single ellipsised line. A
@@ -70,7 +73,7 @@ namespace Mosaik.Components
 			_mainComponent = UI.Defer(async () =>
 			{
 				var nodeStyle = NodeRenderer.GetStyle(nodeType);
-				var node = await API.Nodes.GetAsync(nodeUID);
+				var node = await Nodes.GetAsync(nodeUID);
 
 				return new TinyNodeCard(node, nodeStyle, onClick, href, doNotWrapInLink);
 			});
