@@ -38,6 +38,7 @@ namespace Mosaik
         public static global::Tesserae.DatePicker DatePicker(global::System.DateTime? @date = null) => global::Tesserae.UI.DatePicker(@date);
         public static global::Tesserae.DateTimePicker DateTimePicker(global::System.DateTime? @dateTime = null) => global::Tesserae.UI.DateTimePicker(@dateTime);
         public static global::Tesserae.IDefer Defer(global::System.Func<global::System.Threading.Tasks.Task<global::Tesserae.IComponent>> @generator, global::Tesserae.IComponent @loadMessage = null) => global::Tesserae.UI.Defer(@generator, @loadMessage);
+        public static global::Tesserae.IDefer Defer<T>(global::System.Func<global::System.Threading.Tasks.Task<global::System.Threading.Tasks.Task<T>>> @generator, global::Tesserae.IComponent @loadMessage = null) where T : global::Tesserae.IComponent => global::Tesserae.UI.Defer<T>(@generator, @loadMessage);
         public static global::Tesserae.IDefer Defer<T>(global::Tesserae.IObservable<T> @observable, global::System.Func<T, global::System.Threading.Tasks.Task<global::Tesserae.IComponent>> @generator, global::Tesserae.IComponent @loadMessage = null) => global::Tesserae.UI.Defer<T>(@observable, @generator, @loadMessage);
         public static global::Tesserae.IDefer Defer<T1, T2>(global::Tesserae.IObservable<T1> @o1, global::Tesserae.IObservable<T2> @o2, global::System.Func<T1, T2, global::System.Threading.Tasks.Task<global::Tesserae.IComponent>> @generator, global::Tesserae.IComponent @loadMessage = null) => global::Tesserae.UI.Defer<T1, T2>(@o1, @o2, @generator, @loadMessage);
         public static global::Tesserae.IDefer Defer(global::Tesserae.IObservable<global::Tesserae.IComponent> @observable) => global::Tesserae.UI.Defer(@observable);
@@ -142,7 +143,7 @@ namespace Mosaik
         public static T Secondary<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.Secondary<T>(@c);
         public static global::Tesserae.SectionStack SectionStack() => global::Tesserae.UI.SectionStack();
         public static T SemiBold<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.SemiBold<T>(@c);
-        public static void SetStyle(global::H5.Core.dom.HTMLElement @element, global::System.Action<global::H5.Core.dom.CSSStyleDeclaration> @style) => global::Tesserae.UI.SetStyle(@element, @style);
+        public static global::H5.Core.dom.HTMLElement SetStyle(global::H5.Core.dom.HTMLElement @element, global::System.Action<global::H5.Core.dom.CSSStyleDeclaration> @style) => global::Tesserae.UI.SetStyle(@element, @style);
         public static T SetStyle<T>(T @c, global::System.Action<global::H5.Core.dom.CSSStyleDeclaration> @style) where T : global::Tesserae.IComponent => global::Tesserae.UI.SetStyle<T>(@c, @style);
         public static T Show<T>(T @c) where T : global::Tesserae.IComponent => global::Tesserae.UI.Show<T>(@c);
         public static global::Tesserae.Sidebar Sidebar(global::System.Boolean @sortable = false) => global::Tesserae.UI.Sidebar(@sortable);

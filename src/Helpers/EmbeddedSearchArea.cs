@@ -145,7 +145,9 @@ namespace Mosaik.Helpers
             }
         }
 
-        internal static Dictionary<SortModeEnum, Action> GetDefaultRankingModifiers(Mosaik.FrontEnd.Desktop.SearchBoxComponent searchBox, SearchRenderer search = null) {
+        internal static Dictionary<SortModeEnum, Action> GetDefaultRankingModifiers(Mosaik.FrontEnd.Desktop.SearchBoxComponent searchBox) => GetDefaultRankingModifiers(searchBox, null);
+
+        internal static Dictionary<SortModeEnum, Action> GetDefaultRankingModifiers(Mosaik.FrontEnd.Desktop.SearchBoxComponent searchBox, SearchRenderer search) {
             Dictionary<SortModeEnum, Action> rankingModifiers = new Dictionary<SortModeEnum, Action>();
             // Sort query ranking is offered only when the renderer supports it; the other three
             // sort modes are always present.

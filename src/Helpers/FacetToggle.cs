@@ -30,7 +30,9 @@ namespace Mosaik.Helpers {
 			IsChecked = InitialValue;
 		}
 		
-		public FacetToggle(IComponent label, int count, bool initialValue, Action<bool> onChange, Action<FacetToggle> onExcept = null) {
+		public FacetToggle(IComponent label, int count, bool initialValue, Action<bool> onChange) : this(label, count, initialValue, onChange, null) { }
+
+		public FacetToggle(IComponent label, int count, bool initialValue, Action<bool> onChange, Action<FacetToggle> onExcept) {
 			_overrideText = label;
 			Count = count;
 			_onChange = onChange;

@@ -583,7 +583,7 @@ namespace Mosaik.Helpers
 			var txtName = UI.TextBox("").SetPlaceholder("Give the filters a name");
 			var response = await UI.Dialog(txtName, UI.TextBlock("Save filter"))
 				.OkCancelAsync(
-					transformOk: b => b.SetText(T.t("Save")).SetIcon(UIcons.Disk)
+					ok: b => b.SetText(T.t("Save")).SetIcon(UIcons.Disk)
 				);
 
 			if (response == Dialog.Response.Ok && !string.IsNullOrWhiteSpace(txtName.Text))
@@ -829,7 +829,7 @@ namespace Mosaik.Helpers
 				foreach (var key in facetKeys)
 				{
 					var (name, icon, color) = Facets.GetFacetStyle(key);
-					var iconComponent = !String.IsNullOrWhiteSpace(icon) ? (IComponent)UI.Icon(icon, color) : UI.Empty();
+					var iconComponent = !String.IsNullOrWhiteSpace(icon) ? UI.Icon(icon, color) : UI.Empty();
 
 					var inner = UI.HStack().Children(iconComponent, UI.TextBlock(name));
 					var hidden = new SettableObservable<bool>(_hiddenFacets.Contains(key));
@@ -886,7 +886,7 @@ namespace Mosaik.Helpers
 					foreach (var (key, relatedFacetGroup) in savedFacets.RelatedFacets)
 					{
 						var (name, icon, color) = Facets.GetFacetStyle(key.StartsWith("Related.") ? key : "Related." + key);
-						var iconComponent = !String.IsNullOrWhiteSpace(icon) ? (IComponent)UI.Icon(icon, color) : UI.Empty();
+						var iconComponent = !String.IsNullOrWhiteSpace(icon) ? UI.Icon(icon, color) : UI.Empty();
 
 						var label = UI.Label(UI.HStack().WS().Children(iconComponent, UI.TextBlock(name).SemiBold()));
 						// Keys with a dot are used as they are, and bare route keys get the
@@ -917,7 +917,7 @@ namespace Mosaik.Helpers
 					foreach (var (key, valueFacetGroup) in savedFacets.ValueFacets)
 					{
 						var (name, icon, color) = Facets.GetFacetStyle(key);
-						var iconComponent = !String.IsNullOrWhiteSpace(icon) ? (IComponent)UI.Icon(icon, color) : UI.Empty();
+						var iconComponent = !String.IsNullOrWhiteSpace(icon) ? UI.Icon(icon, color) : UI.Empty();
 
 						var label = UI.Label(UI.HStack().WS().Children(iconComponent, UI.TextBlock(name).SemiBold()));
 						var hasValueFacet = TryGetExistingFacet(key, out _);

@@ -131,7 +131,7 @@ namespace Mosaik.Helpers
 			var comment = Defer(async () =>
 			{
 				var commentDetails = await Mosaik.API.Comments.GetComment(userCommentedAt.Comment);
-				return Mosaik.Components.CommentsRenderer.RenderComment(userCommentedAt.Target, commentDetails, false, null).S();
+				return Mosaik.Components.CommentsRenderer.RenderComment(userCommentedAt.Target, commentDetails).S();
 			});
 
 			var content = VStack().WS().Children(

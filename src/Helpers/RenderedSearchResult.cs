@@ -1301,7 +1301,7 @@ namespace Mosaik.Helpers
                         }
 
                         new EmailComposerView(emailAccountUID, null,
-                            calendarEvent.Attendees.Select(a => a.ContactUID).ToArray(), null, null, null, calendarEvent, Schema.EmailAction.Forward, false, null)
+                            calendarEvent.Attendees.Select(a => a.ContactUID).ToArray(), null, null, null, calendarEvent, Schema.EmailAction.Forward)
                          .ShowAsModal();
                     }).FireAndForget();
                 })

@@ -1643,7 +1643,7 @@ namespace Mosaik.Helpers
 
         private static HTMLElement HighlightToHTML(string value, bool small)
         {
-            return UI.Span(UI._(small ? "tss-fontsize-small" : ""), UI.Raw(value, false).Render());
+            return UI.Span(UI._(small ? "tss-fontsize-small" : ""), UI.Raw(value, false));
         }
         private static void RaiseOnFacets(SearchRequest sr, int count, SearchStats stats)
         {
@@ -1727,7 +1727,9 @@ namespace Mosaik.Helpers
         /// Masking happens only once the element is mounted and measured taller than the limit, so
         /// short content gets no fade. A zero or negative limit turns this off.
         /// </summary>
-        internal static void CreateGradientOverlay(HTMLElement container, int maxHeightPx = 100)
+        internal static void CreateGradientOverlay(HTMLElement container) => CreateGradientOverlay(container, 100);
+
+        internal static void CreateGradientOverlay(HTMLElement container, int maxHeightPx)
         {
             if (maxHeightPx > 0)
             {
@@ -2703,7 +2705,7 @@ namespace Mosaik.Helpers
         /// Returns the menu priority (0 means hidden), the label, the icon classes and the mode
         /// itself.
         /// </summary>
-        public static (int, string, string Icon, SortModeEnum) GetTextAndIconFor(SortModeEnum modifier)
+        public static (int, string, string, SortModeEnum) GetTextAndIconFor(SortModeEnum modifier)
         {
             return modifier switch
             {
@@ -2739,6 +2741,16 @@ namespace Mosaik.Helpers
                                                       .SetIcon(UIcons.ArrowUpRightFromSquare)
                                                       .LinkOnHover(), true)
                                                           .OpenInNewTab();
+        }
+    }
+
+    public static class SortModeTextAndIconExtensions
+    {
+        extension((int, string, string, SortModeEnum) textAndIcon)
+        {
+            /// <summary>The icon classes of SearchRenderer.GetTextAndIconFor's answer.</summary>
+            public string Icon => textAndIcon.Item3;
+            public string icon => textAndIcon.Item3;
         }
     }
 }

@@ -207,8 +207,7 @@ namespace Mosaik.Helpers
 
         public void ShowNoResults(int proCount)
         {
-            var noResultsMessage = _noResultsMessage(proCount).Render();
-            UI.SetStyle(noResultsMessage, s => s.userSelect = "none");
+            var noResultsMessage = UI.SetStyle(_noResultsMessage(proCount).Render(), s => s.userSelect = "none");
             UI.ClearChildren(_noResultsDiv);
             _noResultsDiv.appendChild(noResultsMessage);
             _pageDiv.classList.remove("has-results");
@@ -356,7 +355,7 @@ namespace Mosaik.Helpers
                 clearTimeout(timerID);
                 timerID = setTimeout(_ =>
                 {
-                    InitiateRequestForDataIfTargetIsStillVisible(OpenAllPages?.Invoke() == true);
+                    InitiateRequestForDataIfTargetIsStillVisible();
                 }, 500);
 
                 DomObserver.WhenRemoved(target, () => observer.disconnect());
@@ -398,6 +397,7 @@ namespace Mosaik.Helpers
 
                 // Pressing "Load more" sets force, which skips the viewport and hidden-tab checks
                 // but not the once-per-watcher guard.
+                force |= OpenAllPages?.Invoke() == true; // a renderer that opens all pages forces each next page
                 if (!haveInitiatedDataRequestForCurrentView && (force || (IsPartiallyInViewPort(target) && !document.hidden)))
                 {
                     haveInitiatedDataRequestForCurrentView = true;

@@ -22,6 +22,9 @@ namespace Mosaik.Schema
         public DateTimeOffset? LastFinishTime { get; set; }
         public TaskSetting[] Settings { get; set; }
 
+        /// <summary>Opens the connect flow for this connector.</summary>
+        public System.Threading.Tasks.Task ShowConnectAsync() => Mosaik.Components.UserDataConnectorTaskHelper.ShowConnectAsync(this);
+
         public static ScheduledTaskType? MaybeGetTaskType(string taskTypeName)
             => Enum.TryParse<ScheduledTaskType>(taskTypeName, out var type) ? type : null;
 

@@ -9,7 +9,7 @@ namespace H5
     public static partial class Script
     {
         /// <summary>Runs a JS snippet; {0}, {1}... are the arguments.</summary>
-        public static void Write(string code, params object[] args) => Interop.Write(code, args, typeof(object));
+        public static object Write(string code, params object[] args) => Interop.Write(code, args, typeof(object));
         public static T Write<T>(string code, params object[] args) => (T)Interop.Write(code, args, typeof(T));
 
         public static object Get(object o, string name) => Get<object>(o, name);

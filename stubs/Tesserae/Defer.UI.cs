@@ -8,6 +8,9 @@ namespace Tesserae
     {
         public static IDefer Defer(Func<Task<IComponent>> generator, IComponent loadMessage = null) => new DeferredComponent(generator, loadMessage);
 
+        // An async generator that returns its component as a task (return c.AsTask()).
+        public static IDefer Defer<T>(Func<Task<Task<T>>> generator, IComponent loadMessage = null) where T : IComponent => Defer(async () => (IComponent) await await generator(), loadMessage);
+
         public static IDefer Defer<T>(IObservable<T> observable, Func<T, Task<IComponent>> generator, IComponent loadMessage = null)
             => Follow(new DeferredComponent(() => generator(observable.Value), loadMessage), observable);
 

@@ -66,8 +66,8 @@ namespace Tesserae
         public Task<Response> OkAsync(Func<Button, Button> transformOk = null)
             => Ask(tcs => new[] { Make("Ok", true, transformOk, () => tcs.TrySetResult(Response.Ok)) });
 
-        public Task<Response> OkCancelAsync(Func<Button, Button> transformOk = null, Func<Button, Button> transformCancel = null)
-            => Ask(tcs => new[] { Make("Cancel", false, transformCancel, () => tcs.TrySetResult(Response.Cancel)), Make("Ok", true, transformOk, () => tcs.TrySetResult(Response.Ok)) });
+        public Task<Response> OkCancelAsync(Func<Button, Button> ok = null, Func<Button, Button> transformCancel = null)
+            => Ask(tcs => new[] { Make("Cancel", false, transformCancel, () => tcs.TrySetResult(Response.Cancel)), Make("Ok", true, ok, () => tcs.TrySetResult(Response.Ok)) });
 
         public Task<Response> YesNoAsync(Func<Button, Button> transformYes = null, Func<Button, Button> transformNo = null)
             => Ask(tcs => new[] { Make("No", false, transformNo, () => tcs.TrySetResult(Response.No)), Make("Yes", true, transformYes, () => tcs.TrySetResult(Response.Yes)) });

@@ -245,7 +245,7 @@ namespace Tesserae
         public static T WhenRemoved<T>(this T c, Action action) where T : IComponent { TssDom.WhenRemoved(c.Render(), action); return c; }
         public static bool IsUnmountedOrRemoving(this IComponent c) => !TssDom.IsMounted(c.Render());
         public static bool IsMounted(this IComponent c) => TssDom.IsMounted(c.Render());
-        public static bool IsMounted(this HTMLElement el) => TssDom.IsMounted(el);
+        public static bool IsMounted(HTMLElement el) => TssDom.IsMounted(el);
         public static void WhenMounted(this HTMLElement el, Action action) => TssDom.WhenMounted(el, action);
         public static void WhenRemoved(this HTMLElement el, Action action) => TssDom.WhenRemoved(el, action);
 

@@ -30,6 +30,7 @@ namespace Tesserae
 
         public static HTMLDivElement Div(Attributes a, params HTMLElement[] children) => Make<HTMLDivElement>("div", a, children);
         public static HTMLSpanElement Span(Attributes a, params HTMLElement[] children) => Make<HTMLSpanElement>("span", a, children);
+        public static HTMLSpanElement Span(Attributes a, IComponent content) => Span(a, content.Render());
         public static HTMLElement I(Attributes a, params HTMLElement[] children) => Make<HTMLElement>("i", a, children);
         public static HTMLParagraphElement P(Attributes a, params HTMLElement[] children) => Make<HTMLParagraphElement>("p", a, children);
         public static HTMLAnchorElement A(Attributes a, params HTMLElement[] children) => Make<HTMLAnchorElement>("a", a, children);
@@ -48,11 +49,18 @@ namespace Tesserae
         public static void ClearChildren(HTMLElement element) => TssDom.ClearChildren(element);
         public static void RemoveChildElements(HTMLElement element) => TssDom.ClearChildren(element);
 
-        public static void StopEvent(this Event e)
+        public static void StopEvent(Event e)
         {
             if (e == null) return;
             e.preventDefault();
             e.stopPropagation();
         }
+    }
+
+    // The UI helpers that are also called on the value itself: e.StopEvent(), element.IsMounted().
+    public static class DomExtensions
+    {
+        public static void StopEvent(this Event e) => UI.StopEvent(e);
+        public static bool IsMounted(this HTMLElement el) => UI.IsMounted(el);
     }
 }

@@ -16,7 +16,7 @@ namespace Tesserae
 
         public static HTMLDivElement DIV(params HTMLElement[] children) => Div(_(), children);
         public static HTMLSpanElement SPAN(params HTMLElement[] children) => Span(_(), children);
-        public static void SetStyle(this HTMLElement element, Action<CSSStyleDeclaration> style) => style(element.style);
+        public static HTMLElement SetStyle(this HTMLElement element, Action<CSSStyleDeclaration> style) { style(element.style); return element; }
 
         public static IComponent Empty() => new Raw();
         public static Raw Raw(HTMLElement element = null) => new Raw(element);

@@ -21,12 +21,12 @@ namespace Mosaik.FrontEnd.Admin
         /// </summary>
         public static Action<Action> ShowAbbreviationTeachModal;
         public static Action<GroupNode> ShowNotifyGroupModal;
-        public static Func<ScheduledTaskType, Func<Task>, Mosaik.API.Scheduling.ScheduledTask, SettingsHolder, Task> TaskEditor;
+        public static Func<ScheduledTaskType, Func<Task>, ScheduledTask, SettingsHolder, Task> TaskEditor;
         public static Action<Node, Action> ShowNodeEditorModal;
         public static Action<Node, HashSet<string>, bool> ShowSuggestionModal;
         public static Action<bool, Func<SchemaDefinition, Task>> ShowNewSchema;
         public static Func<Validator, SettingsHolder, string, string[], Action<Stack>, IComponent> CreateSettingsHolderEditor;
-        public static Func<string, IReadOnlyList<Mosaik.API.Scheduling.ScheduledTask>, UID128, ScheduledTaskType?, Func<Task>, Task<IComponent>> RenderTasksList;
+        public static Func<string, IReadOnlyList<ScheduledTask>, UID128, ScheduledTaskType?, Func<Task>, Task<IComponent>> RenderTasksList;
         /// <summary>
         /// Maps each route pattern to its handler. The values start out null and must be filled in
         /// by the loaded admin package.

@@ -243,14 +243,19 @@ public class DataTaskStatus : IComponent
                                             }
                                   );
 
-                if (anyNeverRan && renderOnlyCompleted)
+                if (anyNeverRan)
                 {
-                    _isHidden = true;
-                    _container.Collapse();
-                }
-                else if (anyNeverRan)
-                {
-                    ShowContainer(animateSize);
+                    if (renderOnlyCompleted)
+                    {
+                        // Running: nothing is shown until the tasks finish.
+                        _isHidden = true;
+                        _container.Collapse();
+                        return UI.Empty().AsTask();
+                    }
+
+                    AnimateIn(animateSize);
+                    _container.Show();
+                    _onShow?.Invoke();
 
                     progressBar.Indeterminated();
 
@@ -275,8 +280,13 @@ public class DataTaskStatus : IComponent
                                       .JustifyContent(ItemJustify.Start)
                                       .Children(
                                           label,
-                                          UI.Icon("fal fa-check", color: "var(--tss-success-background-color)").MT(renderContainableOnly ? 0 : -22).PR(2)
+                                          UI.Icon("fal fa-check", color: "var(--tss-success-background-color)").MT(-22).PR(2)
                                       );
+                    if (renderContainableOnly)
+                    {
+                        // The check sits inside the row instead of above it.
+                        checkmark.Render().lastElementChild.As<HTMLElement>().style.marginTop = "0px";
+                    }
                     if (iconSize.HasValue)
                     {
                         checkmark.Render().style.fontSize = iconSize.Value + "px";
@@ -311,7 +321,9 @@ public class DataTaskStatus : IComponent
                     }
                     else
                     {
-                        ShowContainer(animateSize);
+                        AnimateIn(animateSize);
+                        _container.Show();
+                        _onShow?.Invoke();
                         // The view re-renders after five seconds so that an expired ShowAsFinished
                         // turns Idle and the widget hides. Nothing is rendered while the app is
                         // hidden.
@@ -323,7 +335,7 @@ public class DataTaskStatus : IComponent
                             }
                         }, 5000);
 
-                        return checkmark;
+                        return checkmark.AsTask();
                     }
                 }
             }
@@ -336,7 +348,9 @@ public class DataTaskStatus : IComponent
             }
             else
             {
-                ShowContainer(animateSize);
+                AnimateIn(animateSize);
+                _container.Show();
+                _onShow?.Invoke();
             }
 
             return UI.VStack().Children(
@@ -346,7 +360,7 @@ public class DataTaskStatus : IComponent
                       progressBar
                   ),
                 label
-            );
+            ).AsTask();
         }).WS();
 
         // Each location keeps one weak reference per task, so a second widget at the same location
@@ -361,7 +375,9 @@ public class DataTaskStatus : IComponent
         }
     }
 
-    internal static void RegisterTaskStatusEventHandler(IComponent component, UID128 taskUID, Func<StatusEventHandler> onUpdate = null)
+    internal static void RegisterTaskStatusEventHandler(IComponent component, UID128 taskUID) => RegisterTaskStatusEventHandler(component, taskUID, null);
+
+    internal static void RegisterTaskStatusEventHandler(IComponent component, UID128 taskUID, Func<StatusEventHandler> onUpdate)
     {
         Mosaik.API.Websocket.Subscribe(component, SocketMsgType.RefreshTaskStatus, taskUID,
             (msg) =>
@@ -468,13 +484,10 @@ public class DataTaskStatus : IComponent
     {
     }
 
-    /// <summary>Shows the widget; with animate, a widget that was not on view grows into it.</summary>
-    private void ShowContainer(bool animate)
+    /// <summary>With animate, a widget that is not on view grows into it as it is shown next.</summary>
+    private void AnimateIn(bool animate)
     {
-        var wasShown = _container.Render().style.display != "none";
-        _container.Show();
-        _onShow?.Invoke();
-        if (animate && !wasShown)
+        if (animate && _container.Render().style.display == "none")
         {
             Script.Write("{0}.animate([{ transform: 'scaleY(0)', opacity: 0 }, { transform: 'scaleY(1)', opacity: 1 }], { duration: 200, easing: 'ease-out' })", _container.Render());
         }
@@ -693,7 +706,7 @@ public class DataTaskStatus : IComponent
                                        .Class("btn-get-started")
                                        .OnClickSpinWhile(async () =>
                                        {
-                                           await UserDataConnectorTaskHelper.ShowConnectAsync(task);
+                                           await task.ShowConnectAsync();
 
                                            md.Hide();
                                        });

@@ -241,7 +241,7 @@ namespace Mosaik.FrontEnd.Components
                 _key.classList.add("key-hover");
                 _key.onclick += e =>
                 {
-                    Tesserae.UI.StopEvent(e);
+                    StopEvent(e);
                     click();
                 };
             }
@@ -297,7 +297,7 @@ namespace Mosaik.FrontEnd.Components
                 bool wasDown = false;
                 // Rescheduling happens only while the element is mounted, so the loop ends on the
                 // first tick after removal.
-                if (Tesserae.UI.IsMounted(_key))
+                if (IsMounted(_key))
                 {
                     foreach (var key in _key.children)
                     {

@@ -48,9 +48,9 @@ namespace Mosaik.FrontEnd.Components
       // Keeps every component registered on this DOM element as a JS array stored on the element
       // itself, appending on repeat registrations instead of replacing.
       if (Script.IsUndefined(el["TUTORIAL_HOST"]))
-        el["TUTORIAL_HOST"] = Script.Write<object>("[{0}]", host);
+        el["TUTORIAL_HOST"] = Script.Write("[{0}]", host);
       else
-        el["TUTORIAL_HOST"] = Script.Write<object>("[...{0}, {1}]", el["TUTORIAL_HOST"], host);
+        el["TUTORIAL_HOST"] = Script.Write("[...{0}, {1}]", el["TUTORIAL_HOST"], host);
 
       // A later registration for the same tip replaces the earlier item and host. The host is held
       // weakly so the registry does not keep unmounted components alive.
@@ -344,8 +344,9 @@ namespace Mosaik.FrontEnd.Components
         // index is the captured parameter, so incrementing it moves this closure's position. The
         // next tip gets its own ShowNext frame and its own closures.
         index++;
-        if (!triggeredDebug && !_repeatableTips.Contains(tip) && !_viewedOnShowTips.Contains(tip))
-          API.UI.MarkUserTipAsViewed(tip).FireAndForget();
+        if (!triggeredDebug)
+          if (!_repeatableTips.Contains(tip) && !_viewedOnShowTips.Contains(tip))
+            API.UI.MarkUserTipAsViewed(tip).FireAndForget();
 
         if (index >= tutorialItemsToShow.Count)
         {
@@ -516,11 +517,12 @@ namespace Mosaik.FrontEnd.Components
                 .AlignItemsCenter()
                 .JustifyContent(ItemJustify.End)
                 .Padding("12px 18px 12px 18px")
-                .Children((_actions ?? Array.Empty<IComponent>()).Append(
+                .Children(
+                  UI.HStack().AlignItemsCenter().Children(_actions ?? Array.Empty<IComponent>()),
                   UI.Button(Index < Total - 1 ? t("Next") : t("Got it"))
-                    .OnClick(onNextOrDone)).Append(
+                    .OnClick(onNextOrDone),
                   UI.If(Total > 1, UI.TextBlock(t($"{Index + 1} of {Total}")).Small())
-                ))
+                )
             ), onXClick);
         tipContent.WhenMounted(() =>
         {

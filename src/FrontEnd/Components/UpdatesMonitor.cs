@@ -11,6 +11,7 @@ namespace Mosaik.FrontEnd.Components
 	using System.Threading.Tasks;
 	using Tesserae;
 	using TNT;
+	using UI = Tesserae.UI; // Mosaik.API.UI is imported too
 
 	/// <summary>
 	/// Keeps the latest update notice and mirrors it onto whichever sidebar button and preferences
@@ -174,7 +175,7 @@ namespace Mosaik.FrontEnd.Components
 			{
 				// Only a manual check that found nothing confirms the current version, and the
 				// manual flag is then cleared on the backend.
-				Tesserae.UI.Toast().Success("You're already on the latest version ✨");
+				UI.Toast().Success("You're already on the latest version ✨");
 				UpdatesMonitor.HasUpdates = false;
 				if (UpdatesMonitor.HasUpdates != hasUpdates)
 				{
@@ -195,7 +196,7 @@ namespace Mosaik.FrontEnd.Components
 					version = UpdatesMonitor._readyToInstallInfo?.Version ?? "n/a"
 				});
 				Mosaik.API.Desktop.UpdateNow().FireAndForget();
-				Tesserae.UI.Toast().Success(T.t("Preparing to update..."));
+				UI.Toast().Success(T.t("Preparing to update..."));
 				UpdatesMonitor.HasUpdates = false;
 				App.Sidebar.Rebuild(true);
 			}

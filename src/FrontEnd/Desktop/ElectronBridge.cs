@@ -16,7 +16,7 @@ namespace Mosaik.FrontEnd.Desktop
 {
 	public enum OS { Windows, MacOS, Linux }
 
-    public static partial class ElectronBridge
+    public static class ElectronBridge
     {
         public static OS OS
 		{
@@ -346,6 +346,22 @@ namespace Mosaik.FrontEnd.Desktop
             }
         }
 
+        /// <summary>
+        /// Opens a link, by default in the browser. Without forceRefresh a link opened before reuses its
+        /// tab (one tab per link) instead of adding another; forceRefresh always opens it anew.
+        /// </summary>
+        public static void OpenNewWindow(string url, bool openInBrowser = true, bool forceRefresh = false)
+        {
+            if (forceRefresh || IsRunningOnElectron())
+            {
+                OpenNewWindow(url, openInBrowser);
+            }
+            else
+            {
+                window.open(url, "link:" + url);
+            }
+        }
+
        
         static HTMLSpanElement Title;
         static HTMLDivElement _windowTitle;
@@ -659,6 +675,32 @@ namespace Mosaik.FrontEnd.Desktop
             {
                 return fallback;
             }
+        }
+
+        /// <summary>Hides the mouse pointer while the keyboard moves through a list; it comes back with ShowCursor.</summary>
+        public static void HideCursor()
+        {
+            if (document.body != null) document.body.style.cursor = "none";
+        }
+
+        public static void ShowCursor()
+        {
+            if (document.body != null) document.body.style.cursor = "";
+        }
+
+        /// <summary>Hands a payload over to the desktop shell (e.g. open its preferences, or that a dialog was closed); in the browser there is no shell.</summary>
+        public static void SIPCall(HandOverPayload payload)
+        {
+            if (IsRunningOnElectron())
+                Script.Write("window.ipcRenderer.send('sip-call', {0});", payload.Data);
+        }
+
+        /// <summary>Captures the main window or the command bar window.</summary>
+        internal static void CaptureWindow(bool captureMain, bool copyAfter = true)
+        {
+            if (IsRunningOnElectron())
+                Script.Write("window.ipcRenderer.send({0} ? 'capture-window' : 'capture-command-bar-window', {1});", captureMain, copyAfter);
+            else throw new System.NotSupportedException();
         }
     }
 }

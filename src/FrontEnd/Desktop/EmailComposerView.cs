@@ -109,6 +109,11 @@ namespace Mosaik.FrontEnd.Desktop
             public LocalFile LocalFile { get; set; }
         }
 
+        public EmailComposerView(UID128 taskUID, UID128[] toUIDs, UID128[] ccUIDs, UID128 sourceEmail, UID128 draftEmailUID, UID128[] attachments, CalendarEventImported calendarEvent, EmailAction action)
+            : this(taskUID, toUIDs, ccUIDs, sourceEmail, draftEmailUID, attachments, calendarEvent, action, false, null)
+        {
+        }
+
         public EmailComposerView(UID128 taskUID, UID128[] toUIDs, UID128[] ccUIDs, UID128 sourceEmail, UID128 draftEmailUID, UID128[] attachments, CalendarEventImported calendarEvent, EmailAction action, bool ownWindow, string chataitrigger)
         {
             _taskUID = taskUID;

@@ -14,8 +14,6 @@ using dom = H5.Core.dom;
 
 namespace Mosaik.FrontEnd.Desktop
 {
-    using UI = Tesserae.UI;
-
     public partial class SearchBoxComponent : IComponent
     {
         private AutocompleteItem RenderResult(IComponent title, Node node, float score, bool pinned, SettableObservable<string> image, Action onEnter, Action onTab,  string enterText = null, string icon = null, string color = null, string emojiAsUnicode = null, IComponent body = null, IComponent subTitle = null, string groupKey = null, string tabText = null, bool unlockHeight = false, Emoji? emoji = null)
@@ -38,7 +36,7 @@ namespace Mosaik.FrontEnd.Desktop
             IComponent shortcutLabel = null;
             if (node != null && _knownFiltersShortcutKeys.TryGetValue(node.UID, out var shortcutKey))
             {
-                shortcutLabel = UI.Class(Mosaik.UI.Keys(shortcutKey).Hover(), "rendered-search-result-key");
+                shortcutLabel = UI.Class(UI.Keys(shortcutKey).Hover(), "rendered-search-result-key");
             }
             
 
@@ -252,7 +250,7 @@ namespace Mosaik.FrontEnd.Desktop
                 var itemsLowerDown = _orderedAutocompleteEntries.Take(indexOfItemToAdd).Where(a => a.Node != null).Select(a => a.Node.UID).ToArray();
                 // This fires without awaiting, so selection is never held up by the boost call and
                 // its failures do not reach here.
-                Mosaik.API.Desktop.ChangeBoost(new ChangeBoost { IncreaseFor = node.UID, DecreaseFor = itemsLowerDown }).FireAndForget();
+                API.Desktop.ChangeBoost(new ChangeBoost { IncreaseFor = node.UID, DecreaseFor = itemsLowerDown }).FireAndForget();
             }
         }
 
@@ -307,7 +305,7 @@ namespace Mosaik.FrontEnd.Desktop
 
             var detailComponent = UI.HStack().AlignItemsCenter().PL(6)
                                   .Children(UI.Class(UI.TextBlock(enterText != null ? enterText : T.t("Shift+Enter to search")).PR(8), "rendered-search-result-tip"),
-                                  UI.Class(Mosaik.UI.Keys(Keys.Code.Shift, Keys.Code.Enter).Hover(), "rendered-search-result-key"));
+                                  UI.Class(UI.Keys(Keys.Code.Shift, Keys.Code.Enter).Hover(), "rendered-search-result-key"));
             // The title echoes the current text box content, so it reflects the text at the time
             // of rendering.
             var title = GetTitle(T.t($"Search for {_textBox.Text}"));

@@ -21,6 +21,8 @@ using static Tesserae.UI;
 
 namespace Mosaik.FrontEnd.Desktop;
 
+using Helpers = Mosaik.Helpers; // namespace Mosaik.FrontEnd.Helpers would hide Mosaik.Helpers here
+
 public partial class SearchBoxComponent : IComponent
 {
 	/// <summary>
@@ -96,7 +98,7 @@ public partial class SearchBoxComponent : IComponent
 	private List<CalendarEventImported> _futureEvents = new ();
 	private List<Node> _pinned = new ();
 
-	private Mosaik.Helpers.SearchRenderer _parentSearchRenderer;
+	private Helpers.SearchRenderer _parentSearchRenderer;
 	private Func<int, string> _formater;
 	private Action<KeyboardEvent> _hijackKeyDown = null;
 	private Action<KeyboardEvent> _hijackKeyUp = null;
@@ -615,7 +617,7 @@ public partial class SearchBoxComponent : IComponent
 
 			if (!_isAppCommandBar)
 			{
-				UpdateCommandBarHeightAndPosition((int) (63 + (_hasAutocompleteItems ? 10 : 4) + _resultsContainer.Render().clientHeight - 5), () =>
+				UpdateCommandBarHeightAndPosition(63 + (_hasAutocompleteItems ? 10 : 4) + _resultsContainer.Render().clientHeight - 5, () =>
 				{
 					// The results container is re-attached to the body when its seventh ancestor
 					// is the body or its sixth ancestor is missing, meaning it is no longer nested
@@ -1048,6 +1050,8 @@ public partial class SearchBoxComponent : IComponent
 			        _activeSearchTemplate.Value.KnownProvider == KnownSearchProviders.Emoji) ||
 			        _activeSearchTemplate.Value.KnownProvider == KnownSearchProviders.IconFinder));
 	}
+
+	private void UpdateCommandBarHeightAndPosition(double containerSize, Action refreshHeight) => UpdateCommandBarHeightAndPosition((int) containerSize, refreshHeight);
 
 	private void UpdateCommandBarHeightAndPosition(int containerSize, Action refreshHeight)
 	{

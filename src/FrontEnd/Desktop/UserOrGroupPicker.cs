@@ -20,6 +20,7 @@ using static Mosaik.UI;
 namespace Mosaik.FrontEnd.Desktop
 {
     using API = Mosaik.API; // namespace Mosaik.FrontEnd.API would hide Mosaik.API here
+    using Keys = Mosaik.FrontEnd.Components.Keys; // the static Mosaik.UI.Keys would hide the type here
     /// <summary>
     /// Text box with chips plus a floating suggestion list. Chosen entries live in _selectedUsers;
     /// the search box is rebuilt from that list on every change, so chips always sit before the
@@ -873,9 +874,9 @@ namespace Mosaik.FrontEnd.Desktop
                                              .PR(8)
                                              .Class("rendered-search-result-tip"),
 
-                                           UI.Keys(Mosaik.FrontEnd.Components.Keys.Code.Enter).Hover()
+                                           UI.Keys(Keys.Code.Enter).Hover()
                                              .Class("rendered-search-result-key"),
-                                           UI.Keys(Mosaik.FrontEnd.Components.Keys.Code.Tab).Hover()
+                                           UI.Keys(Keys.Code.Tab).Hover()
                                              .Class("rendered-search-result-key")
                                        );
 

@@ -25,7 +25,11 @@ namespace Mosaik.FrontEnd.Helpers
             /// <summary>
             /// Index 0 of the match object holds the full matched text.
             /// </summary>
-            [Name("0")] public string MatchedText { get; set; }
+            public string MatchedText => this["0"].As<string>();
+            /// <summary>
+            /// A member of the match object by its JavaScript name.
+            /// </summary>
+            public object this[string name] { get => Script.Get(this, name); set => Script.Set(this, name, value); }
             public object groups { get; set; }
             public int index { get; set; }
             public string input { get; set; }
