@@ -12,7 +12,8 @@ namespace Mosaik.Helpers
         [Enum(Emit.StringName)]
         public enum FindOptions
         {
-            First, Next, Previous, Again
+            First, Next, Previous
+            , Again
         }
 
         [External]

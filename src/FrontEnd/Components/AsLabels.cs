@@ -234,11 +234,15 @@ namespace Mosaik.FrontEnd.Components
             return set;
         }
 
+        /// <summary>With DefaultRenderer's text size and width.</summary>
+        internal static IComponent DefaultRendererWithCustomStyle(INodeCustomStyle nodeCustomStyle, INodeImageStyle nodeImageStyle, LabelData data, Action onClick = null)
+            => DefaultRendererWithCustomStyle(nodeCustomStyle, nodeImageStyle, data, TextSize.XS, null, onClick);
+
         /// <summary>
         /// Same layout as DefaultRenderer, but label, icon and colour come from the custom style;
         /// image and node are read inside a Defer, so this returns before they load.
         /// </summary>
-        internal static IComponent DefaultRendererWithCustomStyle(INodeCustomStyle nodeCustomStyle, INodeImageStyle nodeImageStyle, LabelData data, TextSize textSize = TextSize.XS, UnitSize maxWidth = null, Action onClick = null)
+        internal static IComponent DefaultRendererWithCustomStyle(INodeCustomStyle nodeCustomStyle, INodeImageStyle nodeImageStyle, LabelData data, TextSize textSize, UnitSize maxWidth, Action onClick = null)
         {
             // A null width falls back to 200px, so the null test further down is always true.
             if (maxWidth == null)

@@ -1001,6 +1001,7 @@ public partial class SearchBoxComponent : IComponent
 
 		#endregion
 
+		DomObserver.WhenMounted(_container.Render(), () => { });
 		DomObserver.WhenMounted(_container.Render(), () =>
 		{
 			if (_isAppCommandBar || _isAppCommandBarOnModal) HookOnTextBox();
@@ -1117,10 +1118,11 @@ public partial class SearchBoxComponent : IComponent
 
 		// Esc means "close" only when there is no text, no filter and no template; otherwise it
 		// clears.
-		if (_escapeMessage != null) _escapeMessage.textContent =
-			string.IsNullOrEmpty(_textBox.Text) && _activeFilters.Count == 0 && _activeSearchTemplate.Value == null
-				? T.t("to close")
-				: T.t("to clear");
+		if (_escapeMessage != null) // only the command bars have the message
+			_escapeMessage.textContent =
+				string.IsNullOrEmpty(_textBox.Text) && _activeFilters.Count == 0 && _activeSearchTemplate.Value == null
+					? T.t("to close")
+					: T.t("to clear");
 	}
 
 	private static void HookWorkspacesTooltip(Button searchButton)
