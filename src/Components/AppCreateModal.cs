@@ -144,7 +144,7 @@ namespace Mosaik.Components
 
             md.SetFooterCommands(HStack().WS().JustifyContent(ItemJustify.End).Children(
                     UI.If(!string.IsNullOrEmpty(DocsUrl), UI.Button(t("Documentation")).SetIcon(UIcons.Book)
-                        .OnClick(delegate () { FrontEnd.Desktop.ElectronBridge.OpenNewWindow(DocsUrl); })),
+                        .OnClick(delegate { FrontEnd.Desktop.ElectronBridge.OpenNewWindow(DocsUrl); })),
 
                     Button(t("Save")).Primary().SetIcon(UIcons.Disk).OnClickSpinWhile(async () =>
                     {

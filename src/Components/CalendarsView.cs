@@ -58,7 +58,7 @@ namespace Mosaik.Components
                 // The app filter only applies when that app actually owns a calendar task;
                 // otherwise every task UID stays in the sync list.
                 if (!UID128.IsNull(onlyThisApp) && calendarTaskUIDs.Contains(onlyThisApp))
-                    calendarTaskUIDs = new[] { onlyThisApp };
+                    calendarTaskUIDs = new ReadOnlyArray<UID128>(onlyThisApp);
                 calendarTaskUIDsLazy.Value = calendarTaskUIDs;
             }).FireAndForget();
 

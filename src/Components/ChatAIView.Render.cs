@@ -392,7 +392,7 @@ namespace Mosaik.Components
                 if (e.key == "Enter" && !e.shiftKey && _btnSend.IsEnabled)
                 {
                     _btnSend.RaiseOnClick(e.As<MouseEvent>());
-                    e.StopEvent();
+                    StopEvent(e);
                 }
             });
             _horzView = HorizontalSplitView().S();

@@ -12,6 +12,7 @@ namespace Mosaik.Components
     using Tesserae;
     using UI = Tesserae.UI;
     using UID;
+    using API;
     using static FrontEnd.Helpers.DateTimeHelpers;
 
     public class ContactsEventsView : IComponent
@@ -42,7 +43,7 @@ namespace Mosaik.Components
         {
             // The preference is shifted by one before being passed to FullCalendar as its first
             // day of the week, so the two numbering schemes differ by one.
-            var firstDay = (await API.User.GetPreferences()).FirstDayOfWeek + 1;
+            var firstDay = (await User.GetPreferences()).FirstDayOfWeek + 1;
 
             var calendarContainer = UI.Raw().S().PT(16);
 
@@ -67,7 +68,7 @@ namespace Mosaik.Components
                                 {
                                     // The calendar's visible range is sent to the server in UTC;
                                     // events outside it are fetched again when the user navigates.
-                                    var events = await API.Calendar.ListCalendarEventsForContactOrOrganization(
+                                    var events = await Calendar.ListCalendarEventsForContactOrOrganization(
                                         contactOrOrganizationUID,
                                         fetchInfo.start.ToUTCDateTimeOffset(),
                                         fetchInfo.end.ToUTCDateTimeOffset());
@@ -281,7 +282,7 @@ namespace Mosaik.Components
 
             // Tied to the container so the subscription follows its lifetime; every contact
             // calendar update refetches all events, whichever contact it concerns.
-            API.Websocket.Subscribe(container, SocketMsgType.ContactCalendarEventsUpdate,
+            Websocket.Subscribe(container, SocketMsgType.ContactCalendarEventsUpdate,
                 _ => fullCalendar.RefetchEvents());
 
             // The first title refresh waits until the container is in the document, when the

@@ -941,9 +941,9 @@ namespace Mosaik.Components
                 // The bottom margins follow a half sine, so the icons form an arc. With 5 icons
                 // the angles are 0, π/4, π/2, 3π/4 and π, which give margins of 0, 11.3, 16, 11.3
                 // and 0 px.
-                var angle = System.Math.PI * i / (images.Length - 1);
+                var angle = Math.PI * i / (images.Length - 1);
                 var img = images[i];
-                img.MB((16 * System.Math.Sin(angle)).px());
+                img.MB((16 * Math.Sin(angle)).px());
             }
 
             return UI.Class(UI.VStack(), "home-view-app-icons").WS().AlignItemsCenter()

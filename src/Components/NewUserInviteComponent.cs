@@ -59,7 +59,7 @@ namespace Mosaik.Components
                     {
                         // Multi-line pastes are stopped and only the first line goes into this
                         // box; a single line pastes normally.
-                        e.StopEvent();
+                        StopEvent(e);
                         H5.Core.dom.document.execCommand("insertText", false, lines[0]);
                         var index = 1;
                         // Later lines fill rows after this one, reusing blank rows before
@@ -136,7 +136,7 @@ namespace Mosaik.Components
                 // remains, else wrapping to the first.
                 if (!ke.shiftKey && (ke.key == "Enter" || ke.key == "Tab"))
                 {
-                    ke.StopEvent();
+                    StopEvent(ke);
                     var thisIndex = usersToAdd.IndexOf(this);
                     if (thisIndex < usersToAdd.Count - 1)
                     {
@@ -156,7 +156,7 @@ namespace Mosaik.Components
                 }
                 else if (ke.shiftKey && ke.key == "Tab")
                 {
-                    ke.StopEvent();
+                    StopEvent(ke);
                     var thisIndex = usersToAdd.IndexOf(this);
                     if (thisIndex > 0)
                     {

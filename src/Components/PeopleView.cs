@@ -21,7 +21,7 @@ namespace Mosaik.Components
 		public PeopleView()
 		{
 			var btnSelectSources = UI.Class(UI.Button("")
-				.SetIcon(UIcons.Filter)
+				.SetIcon(IconNames.Filter)
 				, "space-command-icon-only")
 				.NoMinSize();
 

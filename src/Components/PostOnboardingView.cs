@@ -839,8 +839,8 @@ namespace Mosaik.Components
 				.OnClick(Next);
 
 			var altOrOption = ElectronBridge.OS == OS.MacOS
-				? Code.Option
-				: Code.Alt;
+				? Code.LeftOption
+				: Code.LeftAlt;
 
 			var stack = UI.VStack()
 				.S()
@@ -944,8 +944,8 @@ namespace Mosaik.Components
 			Confetti.FirePride(_title);
 
 			var altOrOption = ElectronBridge.OS == OS.MacOS
-				? Code.Option
-				: Code.Alt;
+				? Code.LeftOption
+				: Code.LeftAlt;
 
 			// On the final step the modal turns light and can be dismissed by clicking outside it.
 			// Earlier steps keep NoLightDismiss so the flow cannot be skipped by accident.

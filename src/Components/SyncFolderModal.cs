@@ -42,7 +42,7 @@ namespace Mosaik.Components
             // The constructor does not wait for loading. The content and footer are attached to
             // the modal once LoadExistingAsync reaches SetContent, which may happen after Show has
             // been called.
-            Tesserae.TaskExtensions.FireAndForget(LoadExistingAsync());
+            TaskExtensions.FireAndForget(LoadExistingAsync());
         }
 
         async Task LoadExistingAsync()
@@ -80,7 +80,7 @@ namespace Mosaik.Components
                                     {
                                         H5.Core.dom.window.setTimeout((res) =>
                                         {
-                                            Tesserae.TaskExtensions.FireAndForget(Views.SpacesView.LoadDataAsync());
+                                            TaskExtensions.FireAndForget(Views.SpacesView.LoadDataAsync());
                                         }, 1000);
 
                                     }
@@ -391,7 +391,7 @@ namespace Mosaik.Components
                 }
             }
 
-            Tesserae.TaskExtensions.FireAndForget(LoadDefaultsAsync());
+            TaskExtensions.FireAndForget(LoadDefaultsAsync());
 
             return stack;
         }

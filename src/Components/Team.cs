@@ -239,7 +239,7 @@ namespace Mosaik.Components
                 UI.HStack()
                     .WS()
                     .AlignItemsCenter()
-                    .JustifyContent(ItemJustify.Between)
+                    .JustifyContent(ItemJustify.Space)
                     .S<Stack>()
                     .Children(
                         customArea,

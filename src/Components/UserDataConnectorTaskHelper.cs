@@ -29,7 +29,7 @@ namespace Mosaik.Components
         /// This method helps determine the difference
         /// </summary>
         /// <param name="type">task type to inspect</param>
-        public static bool IsSimpleConnect(this ScheduledTaskType type)
+        public static bool IsSimpleConnect(ScheduledTaskType type)
         {
             switch(type)
             {

@@ -115,6 +115,9 @@ namespace Mosaik.Settings
     /// </summary>
     public static void NewToken(string tokenType, TokenCreator tokenCreator, Action onAdded) => NewToken(tokenType, new NonCustomisedForm(tokenCreator), onAdded);
 
+    /// <summary>As above, for a caller that has no list to refresh once the token is added.</summary>
+    public static void NewToken(string tokenType, TokenCreator tokenCreator) => NewToken(tokenType, tokenCreator, null);
+
     static void NewToken(string tokenType, IFormDetails formDetails, Action onAdded)
     {
       var modal = UI.Modal(T.t($"New {tokenType} Token")).Width(400.px()).LightDismiss().ShowCloseButton();

@@ -196,6 +196,8 @@ namespace Tesserae
             return this;
         }
 
+        public new Button OnClick(Action action, bool clearPrevious = true, bool preventDefault = false) => base.OnClick(action, clearPrevious, preventDefault);
+
         public Button OnClickSpinWhile(Func<Task> action, string text = null, Action<Button, Exception> onError = null, string busyLabel = null)
         {
             OnClick((s, e) => { _ = SpinWhile(action, busyLabel ?? text, onError); });

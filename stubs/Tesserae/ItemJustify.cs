@@ -1,5 +1,5 @@
 // Stand-in for the Tesserae UI library: flex main-axis justification.
 namespace Tesserae
 {
-    public enum ItemJustify { Normal, Start, End, Left, Right, Center, Between, SpaceBetween = Between, Around, Evenly, Stretch }
+    public enum ItemJustify { Normal, Start, End, Left, Right, Center, Between, SpaceBetween = Between, Space = Between, Around, Evenly, Stretch }
 }

@@ -48,7 +48,7 @@ namespace Tesserae
         public static void ClearChildren(HTMLElement element) => TssDom.ClearChildren(element);
         public static void RemoveChildElements(HTMLElement element) => TssDom.ClearChildren(element);
 
-        public static void StopEvent(this Event e)
+        public static void StopEvent(Event e)
         {
             if (e == null) return;
             e.preventDefault();

@@ -747,6 +747,10 @@ namespace Mosaik.FrontEnd.Components
             /// Alt key.
             /// </summary>
             Alt = 98,
+            /// <summary>
+            /// Left Alt key.
+            /// </summary>
+            LeftAlt = Alt,
 
             /// <summary>
             /// Ctrl key.
@@ -807,6 +811,10 @@ namespace Mosaik.FrontEnd.Components
             /// Alt key or option key.
             /// </summary>
             Option = 111,
+            /// <summary>
+            /// Left option key.
+            /// </summary>
+            LeftOption = Option,
             /// <summary>
             /// NumLock key.
             /// </summary>
