@@ -31,10 +31,13 @@ namespace Mosaik.Components
 		private readonly SidebarButton _privacy;
 		private readonly SidebarButton _allowedApps;
 
-		public AppsPreferences(Mode mode, UID.UID128 selectedDataSourceUID = null, string trigger = null, bool limitReached = false)
+		/// <summary>trigger names the app type whose connection starts at once.</summary>
+		public AppsPreferences(Mode mode, string trigger, bool limitReached = false) : this(mode, null, trigger, limitReached)
 		{
-			// trigger names the app type whose connection starts at once.
-			var triggerConnect = trigger;
+		}
+
+		public AppsPreferences(Mode mode, UID.UID128 selectedDataSourceUID = null, string triggerConnect = null, bool limitReached = false)
+		{
 			// When an earlier instance is still mounted and visible, it switches page in place and
 			// returns early, leaving this instance's fields unset, so Show, Hide or OnClose on it
 			// must not be called.

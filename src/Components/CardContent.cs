@@ -13,7 +13,12 @@ namespace Mosaik.Components
     {
         internal IComponent LastRendered { get; set; }
 
-        public CardContent(Header header, IComponent body = null)
+        /// <summary>A card with only a header; the body is empty.</summary>
+        public CardContent(Header header) : this(header, null)
+        {
+        }
+
+        public CardContent(Header header, IComponent body)
         {
             // Null header or body is replaced by an empty raw component, so renderers never
             // receive null.

@@ -352,7 +352,7 @@ namespace Mosaik.Components
             return UI.Card(UI.HStack().WS()
                 .AlignItemsCenter()
                 .Children(
-                    UI.Button("").SetIcon(UIcons.CrossSmall, "var(--tss-danger-background-color)")
+                    UI.Button("").SetIcon(Glyphs.Generic.remove, "var(--tss-danger-background-color)")
                         .OnClick(() =>
                         {
                             RemoveFolder(f);
@@ -385,14 +385,14 @@ namespace Mosaik.Components
             var f2S = await _getFolders(folder.FullPath);
 
             return new Nav.NavLink[] { 
-                new Nav.NavLink(UI.HStack().Children(
+                new Nav.ComponentInNavLink(UI.HStack().Children(
                         UI.Defer(_selected, (selected) =>
                             {
                                 var addBtn = UI.Button(T.t($"Add {folder.DisplayName}"))
                                     .Compact()
                                     .Tooltip(T.t($"Sync {folder.FullPath} and all sub-folders."))
                                     .Primary()
-                                    .SetIcon(UIcons.Check, size: TextSize.Small);
+                                    .SetIcon(Glyphs.Generic.check, iconSize: TextSize.Small);
 
                                 // Disables Add when the folder already sits at or below any
                                 // selected folder. For example, selecting C:\Data blocks
@@ -427,7 +427,7 @@ namespace Mosaik.Components
                                                         folder.Source = string.IsNullOrEmpty(txtName.Text) ? "Disk" : txtName.Text.Trim();
                                                         SelectFolder(folder);
                                                     },
-                                                    transformOk: (b) => b.SetText("Add").Primary().SetIcon(UIcons.Check, size: TextSize.Small));
+                                                    primaryAction: (b) => b.SetText("Add").Primary().SetIcon(Glyphs.Generic.check, iconSize: TextSize.Small));
                                             }
                                             else
                                             {
@@ -442,7 +442,7 @@ namespace Mosaik.Components
                 ).PL(16)
                 
                 
-                ) }
+                , isDisabled: false) }
                 .Concat(
                 from f in f2S
                 select

@@ -911,7 +911,11 @@ namespace Mosaik.Components
             _timeoutShow = window.setTimeout(o => _grid.Show(), 150);
         }
 
-        public static IComponent CreateConnectAppsMessage(IComponent connectButton, IComponent hideButton, string message, params string[] sourceSamples)
+        /// <summary>The same message with the sample sources listed one by one.</summary>
+        public static IComponent CreateConnectAppsMessage(IComponent connectButton, IComponent hideButton, string message, string sourceSample, params string[] moreSourceSamples)
+            => CreateConnectAppsMessage(connectButton, hideButton, message, new[] { sourceSample }.Concat(moreSourceSamples).ToArray());
+
+        public static IComponent CreateConnectAppsMessage(IComponent connectButton, IComponent hideButton, string message, string[] sourceSamples)
         {
             var sourcesImage = BuildSourcesImage(sourceSamples);
 

@@ -26,21 +26,24 @@ namespace Mosaik.Components {
         /// around it.
         /// </summary>
         public IComponent IconOrImageCompoinent(bool contain = false, bool cover = false, bool inSpaceCommand = false, bool showProfileImage = true, bool onBackground = true, bool colorNonIcons = false) {
-            var image = showProfileImage ? Image : SourceImage;
-            if (string.IsNullOrWhiteSpace(image) ) {
+            if (!showProfileImage) {
+                return new SourceDisplayData { Image = SourceImage, Icon = Icon }.IconOrImageCompoinent(contain, cover, inSpaceCommand, true, onBackground, colorNonIcons);
+            }
+            if (string.IsNullOrWhiteSpace(Image) ) {
                 return string.IsNullOrWhiteSpace(Icon) ? Tesserae.UI.Empty() : Tesserae.UI.Icon(Icon);
             }
 
             if (colorNonIcons) {
                 var painted = H5.Core.dom.document.createElement("div");
-                painted.style.setProperty("-webkit-mask", $"url(\"{image}\") center / contain no-repeat");
-                painted.style.setProperty("mask", $"url(\"{image}\") center / contain no-repeat");
+                painted.style.setProperty("-webkit-mask", $"url(\"{Image}\") center / contain no-repeat");
+                painted.style.setProperty("mask", $"url(\"{Image}\") center / contain no-repeat");
                 painted.style.backgroundColor = onBackground ? "var(--tss-primary-foreground-color)" : "currentColor";
                 return Tesserae.UI.Raw(painted);
             }
 
-            var img = Tesserae.UI.Image(image);
-            if (contain || inSpaceCommand) img.Contain();
+            var img = Tesserae.UI.Image(Image);
+            if (contain) img.Contain();
+            if (inSpaceCommand) img.Contain();
             if (cover) img.Cover();
             return img;
         }

@@ -23,7 +23,8 @@ namespace Mosaik.Components
         {
             // A null source returns early, before any cache access, because a null dictionary key
             // would throw.
-            if (source == null || (includeEmpty && string.IsNullOrWhiteSpace(source))) {
+            if (includeEmpty && string.IsNullOrWhiteSpace(source)) source = null;
+            if (source == null) {
                 return new SourceDisplayData { DisplayName = "Unknown DataSource Type", Image = "", Icon = "" };
             }
             string img = null;
@@ -75,7 +76,8 @@ namespace Mosaik.Components
             if (ignoreComputer && source.Contains("Computer")) {
                 img = "";
             }
-            var res = new SourceDisplayData { DisplayName = customDisplayName, Image = img, Icon = icon, SourceImage = string.IsNullOrWhiteSpace(img) ? img : GetSourceImage(source) };
+            var res = new SourceDisplayData { DisplayName = customDisplayName, Image = img, Icon = icon };
+            res.SourceImage = string.IsNullOrWhiteSpace(img) ? img : GetSourceImage(source);
             // The cache is written on every call, even when img is empty or null, and with
             // whatever custom image won this time. A later call with withCustom false still picks
             // up that cached image, because the cache is read before the built-in lookup.

@@ -103,6 +103,7 @@ namespace Tesserae
         }
 
         public Button SetIcon(UIcons icon, UIconsWeight iconWeight) => SetIcon(icon, "", TextSize.Small, iconWeight);
+        public Button SetIcon(UIcons icon, TextSize iconSize) => SetIcon(icon, "", iconSize);
         public Button SetIcon(Emoji emoji, bool afterText = false) => SetIcon("ec " + emoji, "", afterText);
 
         public TextSize Size

@@ -52,6 +52,8 @@ namespace Tesserae
         public void OkCancel(Action ok, Action cancel, Func<Button, Button> convertOkBtn, Func<Button, Button> convertCancelBtn, bool focusOk = false)
             => OkCancel(ok, cancel, convertOkBtn, convertCancelBtn);
 
+        public void OkCancel(Action onOk, Func<Button, Button> primaryAction) => OkCancel(onOk, null, primaryAction);
+
         public void YesNo(Action onYes = null, Action onNo = null, Func<Button, Button> transformYes = null, Func<Button, Button> transformNo = null)
             => Show(Make("No", false, transformNo, onNo), Make("Yes", true, transformYes, onYes));
 

@@ -135,5 +135,14 @@ namespace Tesserae
 
             public NavLink OnSelected(ComponentEventHandler<NavLink> handler) { _onSelected += handler; return this; }
         }
+
+        /// <summary>A link that shows a component; a disabled one is greyed and takes no clicks.</summary>
+        public class ComponentInNavLink : NavLink
+        {
+            public ComponentInNavLink(IComponent content, bool isDisabled = false) : base(content)
+            {
+                if (isDisabled) InnerElement.classList.add("tss-disabled");
+            }
+        }
     }
 }
