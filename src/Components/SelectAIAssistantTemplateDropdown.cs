@@ -102,7 +102,7 @@ namespace Mosaik.Components
 						), null).SetData(a).SelectedIf(a.UID.Equals(assistantForThisChat.UID))
 					.OnSelected(i =>
 					{
-						AIAssistantTemplate? selectedAssistant = (AIAssistantTemplate)i.Data;
+						AIAssistantTemplate? selectedAssistant = i.Data;
 						// Set before any server call, so this flag follows the pick even when no
 						// chat exists yet or the change fails.
 						_disableAISearch.Value = selectedAssistant.HasKnowledgeSources;

@@ -197,7 +197,7 @@ namespace Tesserae
             public string Text { get; private set; }
             private string _selectedText;
             public string SelectedText { get => string.IsNullOrEmpty(_selectedText) ? Text : _selectedText; private set => _selectedText = value; }
-            public object Data { get; private set; }
+            public dynamic Data { get; private set; }
             public bool IsEnabled { get; private set; } = true;
 
             public bool IsSelected

@@ -151,7 +151,7 @@ namespace Mosaik.Components.Data
                 {
                     // Data is read back as the space metadata set on each item, and its TaskUIDs
                     // are collected as the new source list.
-                    var spacesToBeAdded = dd.SelectedItems.Select(i => (UserDefinedSpaceMetadata)i.Data).Select(s => s.TaskUID).ToArray().As<UID128[]>();
+                    var spacesToBeAdded = dd.SelectedItems.Select(i => i.Data).Select(s => s.TaskUID).ToArray().As<UID128[]>();
 
                     // For an existing assistant, a dropdown change is saved to the server at once,
                     // not when Update is clicked. Cancel does not undo it.
