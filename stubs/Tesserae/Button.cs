@@ -103,6 +103,7 @@ namespace Tesserae
         }
 
         public Button SetIcon(UIcons icon, UIconsWeight iconWeight) => SetIcon(icon, "", TextSize.Small, iconWeight);
+        public Button SetIcon(UIcons icon, TextSize iconSize) => SetIcon(icon, "", iconSize);
         public Button SetIcon(Emoji emoji, bool afterText = false) => SetIcon("ec " + emoji, "", afterText);
 
         public TextSize Size
@@ -195,6 +196,8 @@ namespace Tesserae
             InnerElement.classList.remove("tss-btn-spinning");
             return this;
         }
+
+        public new Button OnClick(Action action, bool clearPrevious = true, bool preventDefault = false) => base.OnClick(action, clearPrevious, preventDefault);
 
         public Button OnClickSpinWhile(Func<Task> action, string text = null, Action<Button, Exception> onError = null, string busyLabel = null)
         {
