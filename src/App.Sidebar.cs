@@ -14,6 +14,9 @@ namespace Mosaik
 {
     public static partial class App
     {
+        internal static void GoBack() => Sidebar.GoBack();
+        internal static void GoForward() => Sidebar.GoForward();
+
         public static partial class Sidebar
         {
             internal static void Rebuild(bool force = false)
@@ -77,8 +80,8 @@ namespace Mosaik
                         break;
                 }
 
-                _goBackButton = new SidebarCommand(UIcons.Aw).Tooltip("Go Back").OnClick(GoBack);
-                _goForwardButton = new SidebarCommand(UIcons.Ar).Tooltip("Go Forward").OnClick(GoForward).LightFade();
+                _goBackButton = new SidebarCommand(UIcons.Aw).Tooltip("Go Back").OnClick(App.GoBack);
+                _goForwardButton = new SidebarCommand(UIcons.Ar).Tooltip("Go Forward").OnClick(App.GoForward).LightFade();
 
                 var navigationCommands = new SidebarCommands("NAVIGATION_COMMANDS",
                     openClose,

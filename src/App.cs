@@ -635,7 +635,7 @@ namespace Mosaik
                         return ElectronBridge.HandleBeforeNavigate(url);
                     });
 
-                    if (ElectronBridge.OS == Mosaik.FrontEnd.Desktop.OS.MacOS) {
+                    if (ElectronBridge.OS == OS.MacOS) {
                         Websocket.SubscribeForever(SocketMsgType.FullDiskAccessEventMessage, json => {
                             ShowMacOSFullDiskAccessTutorial(json);
                         });
