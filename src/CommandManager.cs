@@ -924,7 +924,7 @@ namespace Mosaik
                 // a 320 px margin from the right edge.
                 if (px + 320 > window.innerWidth)
                 {
-                    px = (int)window.innerWidth - 320;
+                    px = window.innerWidth - 320;
                 }
                 menu.ShowAt(px, py, 300);
                 UI.StopEvent(sourceEvent);

@@ -16,7 +16,7 @@ namespace H5.Core
             public Navigator navigator => Get<Navigator>("navigator");
             public Storage localStorage => Get<Storage>("localStorage");
             public Storage sessionStorage => Get<Storage>("sessionStorage");
-            public double innerWidth => Get<double>("innerWidth");
+            public int innerWidth => Get<int>("innerWidth");
             public double innerHeight => Get<double>("innerHeight");
             public double outerWidth => Get<double>("outerWidth");
             public double outerHeight => Get<double>("outerHeight");
