@@ -26,7 +26,7 @@ namespace Mosaik
         }
     }
 
-    public static partial class DefaultRoutes
+    public static class DefaultRoutes
     {
         /// <summary>
         /// Home and Home2 both lead to the home view, so route matching should accept either.
@@ -312,6 +312,13 @@ namespace Mosaik
             /// Holds a query already; adding query params to it would produce a second '?'.
             /// </summary>
             public const string ConnectAppEnterToken = "#/workspaces/connect-app?step=token";
+        }
+
+        /// <summary>Routes inside the app itself (the main views, as opposed to preferences and admin pages).</summary>
+        public static class App
+        {
+            /// <summary>The app route for a path, e.g. Open("/") is the home view "#/".</summary>
+            public static string Open(string path) => "#" + (string.IsNullOrEmpty(path) ? "/" : path.StartsWith("/") ? path : "/" + path);
         }
 
         /// <summary>
