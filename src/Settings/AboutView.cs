@@ -48,7 +48,7 @@ namespace Mosaik.Settings
                                                                       "disable-pointer-events" )
                                                             : Button("")
                                                                .SetText(T.t("Enable Storage Encryption"))
-                                                               .SetIcon(UIcons.ShieldCheck, "", TextSize.Small, UIconsWeight.Regular, true)
+                                                               .SetIcon(T.far.shield_check, "", TextSize.Small, UIconsWeight.Regular, true)
                                                                .Tooltip(T.t("Click to open the documentation on how to enable storage encryption"))
                                                                .OnClick(() => ElectronBridge.OpenNewWindow("https://docs.example/security/encryption", true))
                 )
@@ -87,7 +87,7 @@ namespace Mosaik.Settings
 
             var aboutContent = UI.SplitView().NotResizable().LeftIsSmaller(160.px())
                 .Left(
-                   UI.Stack(Tesserae.Stack.Orientation.Vertical).MinHeight(160.px()).AlignItemsCenter().S().JustifyContent(ItemJustify.Center)
+                   UI.Stack(Stack.Orientation.Vertical).MinHeight(160.px()).AlignItemsCenter().S().JustifyContent(ItemJustify.Center)
                       .Children(
                           new Mosaik.Components.Logo(128, true)
                       ),
@@ -138,17 +138,17 @@ namespace Mosaik.Settings
                 return UI.Empty();
 
             var btnShutdown = UI.Class(UI.Button(T.t("Shutdown Workspace")), "maintenance-button")
-                                    .SetIcon(UIcons.Leave)
+                                    .SetIcon(T.far.door_open)
                                     .NoWrap()
                                     .Danger()
                                     .OnClick(() => ShowShutdownConfirm());
             var btnSnapshot = UI.Class(UI.Button(T.t("Snapshot Workspace")), "maintenance-button")
-                                    .SetIcon(UIcons.Disk)
+                                    .SetIcon(T.far.hard_drive)
                                     .NoWrap()
                                     .Primary()
                                     .OnClick(() => ShowSnapshotConfirm());
             var btnDumpThreads = UI.Class(UI.Button(T.t("View Thread Stacks")), "maintenance-button")
-                                    .SetIcon(UIcons.Layers)
+                                    .SetIcon(T.far.layer_group)
                                     .NoWrap()
                                     .Primary()
                                     .OnClickSpinWhile(async () =>
@@ -176,11 +176,11 @@ namespace Mosaik.Settings
             // Shows a pause icon on the shutdown button while hovering it
             ((Button)btnShutdown).Render().onmouseenter += (MouseEvent e) =>
             {
-                btnShutdown.SetIcon(UIcons.Pause);
+                btnShutdown.SetIcon(T.far.pause);
             };
             ((Button)btnShutdown).Render().onmouseleave += (MouseEvent e) =>
             {
-                btnShutdown.SetIcon(UIcons.Leave);
+                btnShutdown.SetIcon(T.far.door_open);
             };
 
             var maintenanceContent = UI.Grid(1.fr(), 1.fr(), 1.fr()).WS().PT(8).PB(16)

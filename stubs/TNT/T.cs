@@ -1,5 +1,5 @@
 // Stand-in for the TNT translation library: there are no translation tables here, so text passes
-// through unchanged, with its format arguments put in.
+// through unchanged, with its format arguments put in. T.far names a few icons as the about page does.
 using System.Threading.Tasks;
 
 namespace TNT
@@ -12,6 +12,13 @@ namespace TNT
         public static string t(System.FormattableString text) => string.Format(text.Format, text.GetArguments());
         public static string tFormat(this string text, params object[] args) => t(text, args);
         public static string tf(this string text, params object[] args) => t(text, args);
+
+        /// <summary>Icons by their regular-weight names, as the about page gives them (T.far.door_open).</summary>
+        public static class far
+        {
+            public const Tesserae.UIcons shield_check = Tesserae.UIcons.ShieldCheck, door_open = Tesserae.UIcons.Leave, hard_drive = Tesserae.UIcons.Disk,
+                layer_group = Tesserae.UIcons.Layers, pause = Tesserae.UIcons.Pause;
+        }
     }
 
     public static class Terms { }
