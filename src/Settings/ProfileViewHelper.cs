@@ -205,7 +205,7 @@ namespace Mosaik.Settings
                                     // The QR code is fetched by device name, so it depends on step
                                     // 0 having set the name first.
                                     var blob = await UserManagement.GetTwoFactorAuthenticationQrCode(uid, name);
-                                    var url = H5.Core.dom.URL.createObjectURL(blob);
+                                    var url = H5.Core.dom.window.URL.createObjectURL(blob);
                                     stack.Add(UI.Image(url).Width(256.px()).Height(256.px()));
 
                                     stack.Add(UI.Label(t("Recovery Key")).SetContent(textArea));

@@ -33,7 +33,7 @@ internal class SearchableNodeTypeAndFieldWithToggle : ISearchableItem
         _container = HStack().PL(8).WS().AlignItemsCenter().Children(
             HStack().MinWidth(50.percent()).AlignItemsCenter().Children(
                 Icon(nodeStyle.Icon.AppendStyle(), nodeStyle.Color).PR(8),
-                TextBlock(nodeStyle.DisplayName).SetTitle( nodeStyle.NodeType ).PR(8),
+                TextBlock(nodeStyle.DisplayName).Title( nodeStyle.NodeType ).PR(8),
                 If(fieldName != null, TextBlock(FieldName), Raw())
             ),
             Toggle

@@ -53,6 +53,14 @@ namespace H5.Core
             public URLSearchParams searchParams => Get<URLSearchParams>("searchParams");
         }
 
+        /// <summary>A window's URL constructor (window.URL), for its own functions.</summary>
+        public sealed class URLConstructor
+        {
+            private readonly JSObject _url;
+            internal URLConstructor(JSObject url) { _url = url; }
+            public string createObjectURL(object obj) => Interop.Call<string>(_url, "createObjectURL", obj);
+        }
+
         public partial class URLSearchParams : JSWrapper
         {
             public URLSearchParams(string init) : base(Interop.New("URLSearchParams", init)) { }

@@ -29,6 +29,7 @@ namespace H5.Core
             public Window top => Get<Window>("top");
             public Window self => Get<Window>("self");
             public Screen screen => Get<Screen>("screen");
+            public URLConstructor URL => new URLConstructor(Get<JSObject>("URL"));
             public JsConsole console => Get<JsConsole>("console");
             public string name { get => Get<string>("name"); set => Set("name", value); }
             public double setTimeout(Action<object[]> handler) => dom.setTimeout(handler);

@@ -254,6 +254,9 @@ namespace Tesserae
         public static T GridRow<T>(this T c, int start, int end) where T : IComponent => Css(c, "grid-row", start + "/" + end);
         public static T GridColumnStretch<T>(this T c) where T : IComponent => Css(c, "grid-column", "1 / -1");
 
+        /// <summary>The text block's title (its hover text), as SetTitle.</summary>
+        public static TextBlock Title(this TextBlock textBlock, string title) => textBlock.SetTitle(title);
+
         // Tooltips
         public static T Tooltip<T>(this T c, string text, TooltipAnimation animation = TooltipAnimation.None, TooltipPlacement placement = TooltipPlacement.Top, int delayShow = 0, int delayHide = 0, int maxWidth = 350, bool arrow = false, string theme = null) where T : IComponent
         {
