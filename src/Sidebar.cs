@@ -139,7 +139,7 @@ namespace Mosaik
             static void FixHeaderWidth()
             {
                 //fix Electron header drag region to accomodate the sidebar
-                if (Mosaik.FrontEnd.Desktop.ElectronBridge.OS == Mosaik.FrontEnd.Desktop.OS.Windows)
+                if (Mosaik.FrontEnd.Desktop.ElectronBridge.OS == Mosaik.FrontEnd.Desktop.eOS.Windows)
                 {
                     // The header can be null; its left margin is set to match the sidebar's
                     // rendered width.
@@ -177,7 +177,7 @@ namespace Mosaik
                 void onDrag(Event e)
                 {
                     e.preventDefault();
-                    var x = (int)e.As<MouseEvent>().movementX;
+                    var x = e.As<MouseEvent>().movementX;
                     // Strips the trailing "px"; with no style width yet the drawn width is taken, for
                     // example "260px" becomes 260.
                     var parsedWidth = Current.Render().style.width.Length < 2 ? (int)Current.Render().offsetWidth : Current.Render().style.width.Remove(Current.Render().style.width.Length - 2).As<int>();
@@ -204,7 +204,7 @@ namespace Mosaik
                 render.onmousedown += e =>
                 {
                     e.preventDefault();
-                    width = (int)Current.Render().offsetWidth;
+                    width = Current.Render().offsetWidth;
                     document.onmouseup = onDragStop;
                     document.onmousemove = onDrag;
                 };

@@ -1308,7 +1308,7 @@ namespace Mosaik
                 // the check guards against that.
                 if (iframe.contentDocument?.body != null && iframe.contentDocument.body.scrollHeight > lastHeight)
                 {
-                    lastHeight = (int)iframe.contentDocument.body.scrollHeight;
+                    lastHeight = iframe.contentDocument.body.scrollHeight;
                     iframe.style.height = lastHeight + "px";
                 }
             }

@@ -25,7 +25,7 @@ namespace H5.Core
             public double scrollTop { get => Get<double>("scrollTop"); set => Set("scrollTop", value); }
             public double scrollLeft { get => Get<double>("scrollLeft"); set => Set("scrollLeft", value); }
             public double scrollWidth => Get<double>("scrollWidth");
-            public double scrollHeight => Get<double>("scrollHeight");
+            public int scrollHeight => Get<int>("scrollHeight");
             public double clientWidth => Get<double>("clientWidth");
             public double clientHeight => Get<double>("clientHeight");
             public double clientTop => Get<double>("clientTop");

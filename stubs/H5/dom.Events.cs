@@ -52,7 +52,7 @@ namespace H5.Core
             public double pageY => Get<double>("pageY");
             public double offsetX => Get<double>("offsetX");
             public double offsetY => Get<double>("offsetY");
-            public double movementX => Get<double>("movementX");
+            public int movementX => Get<int>("movementX");
             public double movementY => Get<double>("movementY");
             public double x => Get<double>("x");
             public double y => Get<double>("y");

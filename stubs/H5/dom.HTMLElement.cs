@@ -20,7 +20,7 @@ namespace H5.Core
             public bool draggable { get => Get<bool>("draggable"); set => Set("draggable", value); }
             public string contentEditable { get => Get<string>("contentEditable"); set => Set("contentEditable", value); }
             public bool isContentEditable => Get<bool>("isContentEditable");
-            public double offsetWidth => Get<double>("offsetWidth");
+            public int offsetWidth => Get<int>("offsetWidth");
             public double offsetHeight => Get<double>("offsetHeight");
             public double offsetTop => Get<double>("offsetTop");
             public double offsetLeft => Get<double>("offsetLeft");

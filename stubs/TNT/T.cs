@@ -14,11 +14,13 @@ namespace TNT
         public static string tf(this string text, params object[] args) => t(text, args);
 
         /// <summary>Icons by their regular-weight names, as the about page gives them (T.far.door_open).</summary>
+#pragma warning disable CS8981 // the lower-case name is the one the caller gives
         public static class far
         {
             public const Tesserae.UIcons shield_check = Tesserae.UIcons.ShieldCheck, door_open = Tesserae.UIcons.Leave, hard_drive = Tesserae.UIcons.Disk,
                 layer_group = Tesserae.UIcons.Layers, pause = Tesserae.UIcons.Pause;
         }
+#pragma warning restore CS8981
     }
 
     public static class Terms { }
