@@ -168,7 +168,7 @@ namespace Mosaik
         /// <returns></returns>
         public static IComponent TextAndIcon(string text, UIcons icon, string labelColor = null, string iconColor = null)
         {
-            return Tesserae.UI.HStack().Children(Tesserae.UI.Icon(icon, color: iconColor).PR(8), Tesserae.UI.TextBlock(text).Foreground(labelColor ?? "")).NoWrap();
+            return Tesserae.UI.HStack().Children(Tesserae.UI.Icon(icon, iconColor: iconColor).PR(8), Tesserae.UI.TextBlock(text).Foreground(labelColor ?? "")).NoWrap();
         }
 
         /// <summary>
@@ -923,14 +923,14 @@ namespace Mosaik
                 maxWidth: maxWidth, loadMessage: loadMessage, wrap: wrap, maxItemsToShow: maxItemsToShow);
         }
 
-        public static Neighbors Neighbors(Func<Task<UIDResults>> query, string[] limitToOntologyKeys = null,
+        public static Neighbors Neighbors(Func<Task<UIDResults>> query, string[] targetNodeTypes = null,
             bool showSearchBox = false,
             FacetDisplayOptions facetDisplay = FacetDisplayOptions.Nothing,
             Func<IComponent> noResultsMessage = null,
             Action<SearchRenderer> renderer = null, Action<FrontEnd.Desktop.SearchBoxComponent> searchBox = null,
             SortModeEnum defaultSortMode = SortModeEnum.MostRecentFirst)
         {
-            return new Neighbors(query, limitToOntologyKeys, showSearchBox,
+            return new Neighbors(query, targetNodeTypes, showSearchBox,
                 facetDisplay, noResultsMessage, renderer, searchBox, defaultSortMode);
         }
 
@@ -1587,15 +1587,11 @@ namespace Mosaik
                 .OnClick(() => new ConfigRssFeedModal().Show());
         }
 
-        public static IComponent EmptyBenefits(string headline, string image, string bullet1, string bullet2, string bullet3, string bullet4,
-            IComponent btn1, UIcons icon1 = UIcons.Speedometer, UIcons icon2 = UIcons.Speedometer, UIcons icon3 = UIcons.Speedometer, UIcons icon4 = UIcons.Speedometer,
-            string color1 = "var(--tss-success-background-color)", string color2 = "var(--tss-success-background-color)", string color3 = "var(--tss-success-background-color)",
-            string color4 = "var(--tss-success-background-color)")
+        public static IComponent EmptyBenefits(string title, string image, string b1, string b2, string b3, string b4,
+            IComponent action, UIcons i1 = UIcons.Speedometer, UIcons i2 = UIcons.Speedometer, UIcons i3 = UIcons.Speedometer, UIcons i4 = UIcons.Speedometer,
+            string c1 = "var(--tss-success-background-color)", string c2 = "var(--tss-success-background-color)", string c3 = "var(--tss-success-background-color)",
+            string c4 = "var(--tss-success-background-color)")
         {
-            // The names the callers give, under the shorter ones used below.
-            string title = headline, b1 = bullet1, b2 = bullet2, b3 = bullet3, b4 = bullet4, c1 = color1, c2 = color2, c3 = color3, c4 = color4;
-            UIcons i1 = icon1, i2 = icon2, i3 = icon3, i4 = icon4;
-            var action = btn1;
             var content = Tesserae.UI.VStack().WS().PB(10).JustifyContent(ItemJustify.Center).Children(
                 Tesserae.UI.Image(image).Contain().H(32),
                 Tesserae.UI.TextBlock(title).Medium().SemiBold().PT(20).NoWrap(),

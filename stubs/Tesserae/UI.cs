@@ -110,4 +110,13 @@ namespace Tesserae
         public static Panel Panel(IComponent title = null) => new Panel(title);
         public static GridPicker GridPicker(string[] columnNames, string[] rowNames, int slots, int[][] initialState, Action<Button, int, int> formatState, UnitSize[] columns = null, UnitSize rowHeight = null) => new GridPicker(columnNames, rowNames, slots, initialState, formatState, columns, rowHeight);
     }
+
+    // UI.Icon(icon, iconColor: ...): an extension of UI, as Icon(UIcons, string) is taken under another parameter name.
+    public static class UIIconExtensions
+    {
+        extension(UI)
+        {
+            public static Icon Icon(UIcons icon, string iconColor) => UI.Icon(icon, foregroundColor: iconColor);
+        }
+    }
 }
