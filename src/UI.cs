@@ -1301,7 +1301,8 @@ namespace Mosaik
             // The frame starts at 10px and only ever grows: adjustNewIframeHeight raises the
             // height when scrollHeight exceeds the last value and never shrinks it.
             iframe.style.height = "10px";
-            iframe.setAttribute("scrolling", scrollable ? "yes" : "no");
+            iframe.setAttribute("scrolling", "no");
+            if (scrollable) iframe.setAttribute("scrolling", "yes");
             void adjustNewIframeHeight()
             {
                 // contentDocument or its body can be null before the document has been written, so
