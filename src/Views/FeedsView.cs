@@ -23,14 +23,14 @@ namespace Mosaik.Views
         {
             // The header links to "#/spaces/feeds" with "#/" as its back route; the icon opens the
             // feed configuration modal.
-            _content = SectionStackExtensions.Section(HubStack(
+            _content = Section(HubStack(
                 T.t("Feeds"), 
                 "#/spaces/feeds", 
                 "#/", 
                 null, 
                 new IComponent[] { SpaceCommandIcon(UIcons.Rss, null,  T.t("Manage Feeds"), () => new ConfigRssFeedModal().Show() ) }
             ),
-                Tesserae.UI.Defer(
+                Defer(
                     SpacesView.Spaces,
                     spaces =>
                     {

@@ -47,6 +47,9 @@ namespace Tesserae
 
     public static class SectionStackExtensions
     {
+        /// <summary>Section(stack, content) as a plain call (through using static): the same as stack.Section(content).</summary>
+        public static SectionStack Section(SectionStack stack, IComponent content) => stack.Section(content);
+
         // nav: the stand-in draws no section navigation, so only nav: false (as called) is honoured.
         public static SectionStack Section(this SectionStack stack, IComponent content, bool grow = false, bool customPadding = false, bool snap = false, bool nav = false, string gap = null)
         {
