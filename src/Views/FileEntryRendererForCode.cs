@@ -26,7 +26,7 @@ static class FileEntryRendererForCode
             .SetText(content);
 
         // Removes the loading placeholder before the viewer is appended.
-        UI.ClearChildren(container);
+        container.ClearChildren();
         container.appendChild(viewer.Build(cv => {
                 // Highlighting language comes from the original file name extension, not the
                 // content type.

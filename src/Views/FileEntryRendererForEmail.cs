@@ -35,8 +35,8 @@ namespace Mosaik.Views
                 {
                     contactImage = Raw(Tesserae.UI.Div(_("rendered-search-result-image-with-source"), 
                         contactImage.Render(), 
-                        Tesserae.UI.Image(_("result-source-image", src: display.Image,
-                            styles: s => s.right = "-4px"))));
+                        Tesserae.UI.Image(_("result-source-image", null, display.Image, null, null, null, null, null, null, null, null, null, null,
+                            null, s => s.right = "-4px"))));
                 }
             }
 

@@ -20,6 +20,11 @@ namespace Tesserae
             };
         }
 
+        /// <summary>All fifteen given in order, as one caller does: here the aria label comes before the styles.</summary>
+        public static Attributes _(string className, string id, string src, string href, string rel, string target, string text, string type, string role,
+            string alt, string name, string value, string title, string ariaLabel, Action<CSSStyleDeclaration> styles)
+            => _(className, id, src, href, rel, target, text, type, role, alt, name, value, title, styles: styles, ariaLabel: ariaLabel);
+
         private static T Make<T>(string tag, Attributes a, HTMLElement[] children) where T : HTMLElement
         {
             var el = (T)document.createElement(tag);
@@ -54,5 +59,11 @@ namespace Tesserae
             e.preventDefault();
             e.stopPropagation();
         }
+    }
+
+    public static class HTMLElementExtensions
+    {
+        /// <summary>element.ClearChildren(), as UI.ClearChildren(element).</summary>
+        public static void ClearChildren(this HTMLElement element) => TssDom.ClearChildren(element);
     }
 }
