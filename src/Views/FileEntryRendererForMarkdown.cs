@@ -41,7 +41,7 @@ namespace Mosaik.Views
             string markdownText = await API.Files.DownloadString(uid, -1, true);
 
             UI.ClearChildren(container);
-            container.appendChild(UI.Raw(Script.Write<string>("new markdownit().render({0})", markdownText), true).Render());
+            container.appendChild(UI.Raw(Script.Write<string>("new markdownit().render({0})", markdownText), true));
         }
     }
 }

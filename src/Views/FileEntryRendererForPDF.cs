@@ -16,14 +16,12 @@ namespace Mosaik.Views
     {
         public static async Task<IComponent> CreateFullContentAsync(FilesType actualType, FileInfo fileInfo,
             int pageNumber, Action<int> onPageNumberUpdate,
-            bool isDedicatedPdf = true,
+            bool isPDF = true,
             string initialSearchQuery = null,
             bool enableHotkeys = true,
             bool showDownload = false,
             string livePdfPreviewUri = null)
         {
-            // A dedicated PDF is the file itself; otherwise the server's rendered PDF of it is shown.
-            var isPDF = isDedicatedPdf;
             await ExternalLibraries.LoadPdfAsync();
 
             // Non-PDF files start out using the rendered PDF endpoint, whether or not a preview
@@ -269,7 +267,7 @@ namespace Mosaik.Views
                     Hotkeys.Bind("Control+f, Control+s", new Hotkeys.Option { scope = "pdf" },
                         (e, hh) =>
                         {
-                            e.StopEvent();
+                            StopEvent(e);
                             searchBox.Focus();
                         });
 
@@ -382,7 +380,7 @@ namespace Mosaik.Views
                 a.onclick = e =>
                 {
                     // StopEvent keeps the "#" href from navigating, so only JumpTo moves the view.
-                    e.StopEvent();
+                    StopEvent(e);
 
                     item.JumpTo();
                 };

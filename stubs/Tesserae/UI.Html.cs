@@ -53,7 +53,7 @@ namespace Tesserae
         public static void ClearChildren(HTMLElement element) => TssDom.ClearChildren(element);
         public static void RemoveChildElements(HTMLElement element) => TssDom.ClearChildren(element);
 
-        public static void StopEvent(this Event e)
+        public static void StopEvent(Event e)
         {
             if (e == null) return;
             e.preventDefault();
@@ -61,9 +61,22 @@ namespace Tesserae
         }
     }
 
+    public static class EventExtensions
+    {
+        /// <summary>e.StopEvent(), as UI.StopEvent(e) (a plain static there, so that StopEvent(e) also resolves through using static).</summary>
+        public static void StopEvent(this Event e) => UI.StopEvent(e);
+    }
+
     public static class HTMLElementExtensions
     {
         /// <summary>element.ClearChildren(), as UI.ClearChildren(element).</summary>
         public static void ClearChildren(this HTMLElement element) => TssDom.ClearChildren(element);
+
+        /// <summary>element.appendChild(component): appends the component's rendered element.</summary>
+        public static T appendChild<T>(this HTMLElement element, T component) where T : IComponent
+        {
+            element.appendChild(component.Render());
+            return component;
+        }
     }
 }
