@@ -22,5 +22,10 @@ namespace Mosaik.Views {
 			AutoLogin = autoLogin;
 			Title = title;
 		}
+
+		/// <summary>
+		/// A provider with a form and no automatic sign-in.
+		/// </summary>
+		public LoginProvider(Func<Button> iconGenerator, Func<IComponent> renderForm) : this(iconGenerator, renderForm, null) { }
 	}
 }

@@ -111,7 +111,7 @@ namespace Mosaik.Views
                     converted += "==";
                 if (padding == 3)
                     converted += "=";
-                return JSON.parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(converted)));
+                return JSON.parse(Encoding.UTF8.GetString(Convert.FromBase64String(converted)));
             }
             catch
             {
@@ -201,7 +201,7 @@ namespace Mosaik.Views
                     LocalStorage.Set("token", CurrentUser.AuthToken);
 
                     CurrentUser.onLogout += (_,__) => Logout();
-                    App.Sidebar.Rebuild(true);
+                    Sidebar.Rebuild(true);
 
                     return true;
                 }
@@ -360,10 +360,10 @@ namespace Mosaik.Views
                     if(window.location.href.Contains("#/login") || window.location.href.Contains("#/sign-in"))
                     {
                         Router.Navigate("#/", true);
-                        App.Sidebar.Rebuild();
+                        Sidebar.Rebuild();
                     }
                     window.location.reload();
-                    return Tesserae.TaskExtensions.Completed;
+                    return TaskExtensions.Completed;
                 };
             }
 
@@ -1102,9 +1102,9 @@ namespace Mosaik.Views
             {
                 continueAsyncAction = () =>
                 {
-                    App.Sidebar.Rebuild();
+                    Sidebar.Rebuild();
                     NavigateHome();
-                    return Tesserae.TaskExtensions.Completed;
+                    return TaskExtensions.Completed;
                 };
             }
 
@@ -1140,7 +1140,7 @@ namespace Mosaik.Views
             var enabledProviders = await API.Login.GetEnabledSsoProviders();
             // Email sign-in is always added. When the server reports NoEmail, it is only hidden,
             // so it can still be revealed from the title.
-            LoginProvider emailLogin = new LoginProvider(About(t("Sign in with email"), "./assets/img/icons/email.svg", true), () => CreateSignInForm(errorText, continueAsyncAction), null);
+            LoginProvider emailLogin = new LoginProvider(About(t("Sign in with email"), "./assets/img/icons/email.svg", true), () => CreateSignInForm(errorText, continueAsyncAction));
             if (enabledProviders.NoEmail)
             {
                 emailLogin.Hidden = true;
@@ -1194,7 +1194,7 @@ namespace Mosaik.Views
             }
 
 
-            if (App.Settings.SignIn.ShowSignUp)
+            if (Settings.SignIn.ShowSignUp)
             {
                 loginProviders.Add(new LoginProvider(About(t("Sign up"), "", false), () => CreateSignUpForm(errorText, continueAsyncAction), null, t("Create an account")));
             }
@@ -1247,7 +1247,7 @@ namespace Mosaik.Views
                                     el.Show();
                                 }
                             });
-                            txtSignIn.Cursor("");
+                            txtSignIn.Cursor = "";
                         }
                         return el.WS().PB(16) as IComponent;
                     }).Append(errorContainer).ToArray()).S().AsTask();
@@ -1568,7 +1568,7 @@ namespace Mosaik.Views
                     EnableRenewTask();
                     RenewToken();
 
-                    App.Sidebar.Rebuild();
+                    Sidebar.Rebuild();
 
                     return true;
                 }

@@ -41,6 +41,12 @@ namespace Tesserae
             set => InnerElement.title = value ?? "";
         }
 
+        public string Cursor
+        {
+            get => InnerElement.style.cursor;
+            set => InnerElement.style.cursor = value ?? "";
+        }
+
         public TextBlock SetText(string text) { Text = text; return this; }
         public TextBlock SetTitle(string title) { Title = title; return this; }
         public TextBlock SetHTML(string html) { HTML = html; return this; }
