@@ -51,10 +51,8 @@ namespace Mosaik.Views
         /// root folder when no folder is given. If the app is not in the dictionary, it navigates
         /// home and renders nothing.
         /// </summary>
-        internal static IComponent OpenApp(UID.UID128 uid, UID.UID128 folderTarget = null)
+        internal static IComponent OpenApp(UID.UID128 appUID, UID.UID128 folderUID = null)
         {
-            // The route's names: uid is the app, folderTarget the folder.
-            UID.UID128 appUID = uid, folderUID = folderTarget;
             return UI.Defer(
                 SpacesView.Spaces,
                 async spacesDict =>
@@ -248,9 +246,8 @@ namespace Mosaik.Views
         /// Opens a saved-search space and renders the not-found page if the server has no such
         /// space.
         /// </summary>
-        internal static IComponent OpenSavedSearchSpace(UID.UID128 uid)
+        internal static IComponent OpenSavedSearchSpace(UID.UID128 spaceUID)
         {
-            var spaceUID = uid;
             // A null UID navigates away and shows a toast, but rendering still continues below.
             if (UID.UID128.IsNull(spaceUID))
             {
@@ -293,9 +290,8 @@ namespace Mosaik.Views
         /// channels, repositories) get a folder navigator with breadcrumbs. Other spaces get a
         /// plain search view.
         /// </summary>
-        internal static IComponent OpenSpace(UID.UID128 uid, UID.UID128 rootFolder = null, UID.UID128 folderTarget = null)
+        internal static IComponent OpenSpace(UID.UID128 spaceUID, UID.UID128 rootFolderUID = null, UID.UID128 folderUID = null)
         {
-            UID.UID128 spaceUID = uid, rootFolderUID = rootFolder, folderUID = folderTarget;
             if (UID.UID128.IsNull(spaceUID))
             {
                 Router.Navigate("#/spaces");
@@ -458,10 +454,8 @@ namespace Mosaik.Views
         /// Opens a folder inside a mail archive. While the folder is not available yet, it
         /// re-renders on a timer until the waiting budget is used up.
         /// </summary>
-        internal static IComponent OpenEmailArchiveSpace(UID.UID128 uid, UID.UID128 root, UID.UID128 folderTarget = null)
+        internal static IComponent OpenEmailArchiveSpace(UID.UID128 taskNodeUID, UID.UID128 localFolderUID, UID.UID128 folderUID = null)
         {
-            // uid is the archive's task node, root its local folder.
-            UID.UID128 taskNodeUID = uid, localFolderUID = root, folderUID = folderTarget;
             IDefer container = null;
 
             // Accumulated waiting time in milliseconds across the timer refreshes. It lives
@@ -547,9 +541,8 @@ namespace Mosaik.Views
         /// Opens a synced computer folder. It defaults to the root folder and uses the folder tasks
         /// listed in the spaces dictionary for the sync status.
         /// </summary>
-        internal static IComponent OpenLocalFolderSpace(UID.UID128 uid, UID.UID128 folderTarget = null)
+        internal static IComponent OpenLocalFolderSpace(UID.UID128 localFolderUID, UID.UID128 folderUID = null)
         {
-            UID.UID128 localFolderUID = uid, folderUID = folderTarget;
             IDefer container = null;
 
             container = UI.Defer(
