@@ -1714,7 +1714,7 @@ public class SpacesView : IComponent
                             {
                                 sidebarItem.OnOpenIconClick((icon, ev) =>
                                 {
-                                    EmojiSelector.ShowAsTooltip(icon.Render(), selected =>
+                                    EmojiSelector.ShowAsTooltip(icon, selected =>
                                     {
                                         Task.Run(async () =>
                                         {
@@ -1763,7 +1763,7 @@ public class SpacesView : IComponent
                             {
                                 sidebarItem.OnOpenIconClick((icon, ev) =>
                                 {
-                                    EmojiSelector.ShowAsTooltip(icon.Render(), selected =>
+                                    EmojiSelector.ShowAsTooltip(icon, selected =>
                                     {
                                         Task.Run(async () =>
                                         {

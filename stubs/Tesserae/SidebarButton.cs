@@ -74,9 +74,10 @@ namespace Tesserae
         public SidebarButton OnClick(Action action) { _onClick += (s, e) => action(); _container.classList.add("tss-clickable"); return this; }
         public SidebarButton OnClick(ComponentEventHandler<SidebarButton, MouseEvent> handler) { _onClick += handler; _container.classList.add("tss-clickable"); return this; }
         public SidebarButton OnContextMenu(ComponentEventHandler<SidebarButton, MouseEvent> handler) { _onContextMenu += handler; return this; }
-        public SidebarButton OnOpenIconClick(ComponentEventHandler<SidebarButton, MouseEvent> handler)
+        /// <summary>A click on the item's icon: the handler gets the icon's element and the click.</summary>
+        public SidebarButton OnOpenIconClick(Action<HTMLElement, MouseEvent> handler)
         {
-            TssDom.On(_iconHolder, "click", e => { UI.StopEvent(e); handler(this, (MouseEvent)e); });
+            TssDom.On(_iconHolder, "click", e => { UI.StopEvent(e); handler(_iconHolder, (MouseEvent)e); });
             return this;
         }
         public SidebarButton OnRendered(Action action) { TssDom.WhenMounted(_container, action); return this; }
