@@ -18,6 +18,7 @@ using TNT;
 
 namespace Mosaik.Views;
 using Tesserae;
+using UI = Mosaik.UI;
 
 public class SpacesView : IComponent
 {
@@ -64,7 +65,7 @@ public class SpacesView : IComponent
                 .WS()
                 .MaxHeight(100.percent())
                 .ScrollY();
-        _container = Mosaik.UI.HubStack(
+        _container = UI.HubStack(
                 _forApps ? T.t("Apps") : T.t("Spaces"),
                 _forApps ? DefaultRoutes.Spaces.Apps : DefaultRoutes.Spaces.Root,
                 DefaultRoutes.Root,
@@ -274,7 +275,7 @@ public class SpacesView : IComponent
         {
             // Built only when nothing above produced a card, offering the first-space creation
             // flow instead.
-            IComponent emptyInboxes = Mosaik.UI.EmptyBenefits(
+            IComponent emptyInboxes = UI.EmptyBenefits(
                 T.t("Organize your data in spaces"),
                 "./assets/img/icons/spaces.svg",
                 T.t("Quicky drag and drop results to add to a space"),
@@ -1171,7 +1172,7 @@ public class SpacesView : IComponent
             UI.Modal(T.t($"Files uploaded to space '{space.DisplayName}'"))
                 .W(80.vw())
                 .H(80.vh())
-                .Content(Mosaik.UI.SearchArea(true).OnSearch(sr => sr.WithTargetQuery(
+                .Content(UI.SearchArea(true).OnSearch(sr => sr.WithTargetQuery(
                     API.Query.StartAt(new[] { space.TaskUID })
                         .Out("_AccessGroup", "_OwnedBy")
                         .Out("_FileEntry", "_Owns")
