@@ -16,7 +16,7 @@ namespace H5.Core
             public Navigator navigator => Get<Navigator>("navigator");
             public Storage localStorage => Get<Storage>("localStorage");
             public Storage sessionStorage => Get<Storage>("sessionStorage");
-            public double innerWidth => Get<double>("innerWidth");
+            public int innerWidth => Get<int>("innerWidth");
             public double innerHeight => Get<double>("innerHeight");
             public double outerWidth => Get<double>("outerWidth");
             public double outerHeight => Get<double>("outerHeight");
@@ -29,6 +29,7 @@ namespace H5.Core
             public Window top => Get<Window>("top");
             public Window self => Get<Window>("self");
             public Screen screen => Get<Screen>("screen");
+            public URLConstructor URL => new URLConstructor(Get<JSObject>("URL"));
             public JsConsole console => Get<JsConsole>("console");
             public string name { get => Get<string>("name"); set => Set("name", value); }
             public double setTimeout(Action<object[]> handler) => dom.setTimeout(handler);

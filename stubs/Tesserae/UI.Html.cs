@@ -20,6 +20,11 @@ namespace Tesserae
             };
         }
 
+        /// <summary>All fifteen given in order, as one caller does: here the aria label comes before the styles.</summary>
+        public static Attributes _(string className, string id, string src, string href, string rel, string target, string text, string type, string role,
+            string alt, string name, string value, string title, string ariaLabel, Action<CSSStyleDeclaration> styles)
+            => _(className, id, src, href, rel, target, text, type, role, alt, name, value, title, styles: styles, ariaLabel: ariaLabel);
+
         private static T Make<T>(string tag, Attributes a, HTMLElement[] children) where T : HTMLElement
         {
             var el = (T)document.createElement(tag);
@@ -57,10 +62,18 @@ namespace Tesserae
         }
     }
 
-    // The UI helpers that are also called on the value itself: e.StopEvent(), element.IsMounted().
+    // The UI helpers that are also called on the value itself: e.StopEvent(), element.IsMounted(), element.ClearChildren().
     public static class DomExtensions
     {
         public static void StopEvent(this Event e) => UI.StopEvent(e);
         public static bool IsMounted(this HTMLElement el) => UI.IsMounted(el);
+        public static void ClearChildren(this HTMLElement element) => TssDom.ClearChildren(element);
+
+        /// <summary>element.appendChild(component): appends the component's rendered element.</summary>
+        public static T appendChild<T>(this HTMLElement element, T component) where T : IComponent
+        {
+            element.appendChild(component.Render());
+            return component;
+        }
     }
 }
