@@ -20,7 +20,7 @@ namespace Mosaik.Components
         public ObsoletePage(Parameters state = null)
         {
 
-            _container = Stack(Tesserae.Stack.Orientation.Vertical)
+            _container = Stack(Stack.Orientation.Vertical)
                 .S()
                 .Background("var(--tss-secondary-background-color)")
                 .P(32)

@@ -429,7 +429,7 @@ namespace Mosaik.Components
                     var (TeamHeaderArea, TabsArea) = CreateView(gn);
 
                     return UI
-                        .Stack(Tesserae.Stack.Orientation.Vertical)
+                        .Stack(Stack.Orientation.Vertical)
                         .S<Stack>()
                         .P(16)
                         .Children(

@@ -110,7 +110,7 @@ namespace Mosaik.Components
                 .Multiple().OnFileDropped((da, f) => _uploadAction(f));
             
             _split.Left(_dropArea);
-            _stackQueue = UI.Stack(Tesserae.Stack.Orientation.Vertical);
+            _stackQueue = UI.Stack(Stack.Orientation.Vertical);
             _split.Right(_stackQueue.S().ScrollY());
             // The queue pane starts collapsed at 0% and is widened in ChangeToUploading once the
             // first upload starts.
@@ -213,7 +213,7 @@ namespace Mosaik.Components
                 sizeText,
                 btnCancel
                 );
-            var outerStack = UI.Stack(Tesserae.Stack.Orientation.Vertical).Children(
+            var outerStack = UI.Stack(Stack.Orientation.Vertical).Children(
                 innerStack,
                 pi.WS()).PL(8).PB(4).PR(8);
 
