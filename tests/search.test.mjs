@@ -30,6 +30,8 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await box.fill('images');
     await page.locator('.search-box-results-container-parent').getByText('Images', { exact: true }).first().click({ timeout: 30000 });
     await box.fill('atlas');
+    // As a user sees the box's own list before asking for the search.
+    await page.locator('.search-box-results-container-parent .rendered-search-result-title', { hasText: 'atlas-logo.png' }).first().waitFor({ timeout: 30000 });
     await box.press('Shift+Enter');
     const shown = page.locator('.app-content.is-shown .rendered-search-result-title');
     await shown.filter({ hasText: 'atlas-logo.png' }).waitFor({ timeout: 30000 });
