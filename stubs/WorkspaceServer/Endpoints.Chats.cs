@@ -223,15 +223,13 @@ public static partial class Endpoints
     }
 
     /// <summary>
-    /// Stores the reply with its references and streams it on the socket a line a part, then DONE. As a model would, it starts
-    /// after a wait: the client's send (its button's 300 ms fade, then Stop) runs before the first part.
+    /// Streams the reply on the socket a line a part, then stores it with its references and sends DONE. As a model would, it starts
+    /// after a wait: the client's send (its button's 300 ms fade, then Stop) runs before the first part; and the chat's messages
+    /// hold the reply only once it is written.
     /// </summary>
     static void Reply(JsonObject chat, string text, bool store, JsonObject references)
     {
         var chatUID = (string)chat["UID"];
-        if (store)
-            lock (S.Gate)
-                ((JsonArray)chat["Messages"]).Add(new JsonObject { ["UID"] = Store.NewUID(), ["Author"] = AssistantAuthor, ["Text"] = text, ["Time"] = Store.Now(), ["ChattingAbout"] = null, ["References"] = references });
         var owner = (string)chat["Owner"];
         var parts = Regex.Split(text, @"(?<=\n)");
         _ = Task.Run(async () =>
@@ -242,6 +240,9 @@ public static partial class Endpoints
                 Socket.Send("ChatAI", $"{chatUID}§{i}§{parts[i]}", owner);
                 await Task.Delay(50);
             }
+            if (store)
+                lock (S.Gate)
+                    ((JsonArray)chat["Messages"]).Add(new JsonObject { ["UID"] = Store.NewUID(), ["Author"] = AssistantAuthor, ["Text"] = text, ["Time"] = Store.Now(), ["ChattingAbout"] = null, ["References"] = references });
             Socket.Send("ChatAI", $"{chatUID}§{parts.Length}§<DONE>", owner);
         });
     }
