@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('calendar: the week of the seeded events shows them', async () => {
+test('calendar: the week of the seeded events shows them, and a seeded event opens in the editor with its attendees and time zone', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -15,6 +15,13 @@ test('calendar: the week of the seeded events shows them', async () => {
     await event.first().waitFor({ timeout: 30000 });
     assert.match(await event.first().innerText(), /10:00 - 11:00/);
     assert.ok(await page.locator('.fc-event', { hasText: 'Parser review' }).count() > 0);
+    // A seeded event's editor shows its attendees, users among them, and its time zone.
+    await event.first().click();
+    await page.locator('.tss-modal-header-commands button:has(.fi-rr-calendar)').click();
+    for (const name of ['Jane Doe', 'Ada Admin'])
+      await page.locator('.tss-modal .contacts-picker-contact', { hasText: name }).waitFor({ timeout: 15000 });
+    await page.locator('.tss-modal button:has(.fi-rr-map-marker)').click();
+    await page.locator('.tss-modal .tss-dropdown', { hasText: 'Coordinated Universal Time' }).first().waitFor({ timeout: 15000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

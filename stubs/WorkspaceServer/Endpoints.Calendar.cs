@@ -106,7 +106,7 @@ public static partial class Endpoints
             return Results.Ok();
         });
         auth.MapGet("/calendar/timezones", () => Json(new JsonArray(TimeZoneInfo.GetSystemTimeZones()
-            .Select(z => (JsonNode)new JsonObject { ["IANATimeZoneIdentifier"] = TimeZoneInfo.TryConvertWindowsIdToIanaId(z.Id, out var iana) ? iana : z.Id, ["DisplayName"] = z.DisplayName, ["UTCOffset"] = z.BaseUtcOffset.ToString() }).ToArray())));
+            .Select(z => (JsonNode)new JsonObject { ["IANATimeZoneIdentifier"] = !z.HasIanaId && TimeZoneInfo.TryConvertWindowsIdToIanaId(z.Id, out var iana) ? iana : z.Id, ["DisplayName"] = z.DisplayName, ["UTCOffset"] = z.BaseUtcOffset.ToString() }).ToArray())));
     }
 
     static List<JsonObject> Attendees(JsonObject e) => (e["Attendees"] as JsonArray)?.OfType<JsonObject>().ToList() ?? new();
