@@ -32,3 +32,30 @@ test('settings: the account page saves a changed name, and signing out returns t
     await app.stop();
   }
 });
+
+test('settings: the preferences show the available and connected apps, and the chat\'s assistant button opens the assistants, where one is renamed', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.goto(app.url + '#/preferences');
+    const shown = page.locator('.app-content.is-shown');
+    await page.getByText('Available Apps', { exact: true }).first().click({ timeout: 30000 });
+    await shown.getByText('Notion', { exact: true }).first().waitFor({ timeout: 30000 });
+    await page.getByText('Connected Apps', { exact: true }).first().click();
+    await shown.getByText('Configure', { exact: true }).first().waitFor({ timeout: 30000 });
+
+    await page.goto(app.url + '#/');
+    await page.locator('.tss-sidebar-command:has(.chat-profile-on-sidebar)').click({ timeout: 30000 });
+    await page.locator('.chat-box-container button:has(.fi-rr-settings)').click({ timeout: 30000 });
+    const card = shown.locator('.tss-card', { hasText: 'Writing assistant' });
+    await card.locator('button:has(.fi-rr-pencil)').click({ timeout: 30000 });
+    await page.locator('.tss-modal input').first().fill('Writing helper');
+    await page.getByText('Update', { exact: true }).click();
+    await page.reload();
+    await shown.locator('.tss-card', { hasText: 'Writing helper' }).waitFor({ timeout: 60000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.InteropServices.JavaScript;
 using System.Threading.Tasks;
 using Mosaik.Components;
+using Mosaik.Components.Data;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Mosaik.Settings;
@@ -62,7 +63,8 @@ namespace Mosaik.FrontEnd.Admin
         }
 
         /// <summary>
-        /// Shows the page named by the "id" parameter; an id with no page here shows the general one.
+        /// Shows the page named by the "id" parameter (the apps pages and the assistant's are the front end's own); an id with
+        /// no page here shows the general one.
         /// </summary>
         static async Task ShowPreferencesAsync(Parameters state)
         {
@@ -71,6 +73,9 @@ namespace Mosaik.FrontEnd.Admin
             {
                 case ID_Account: App.ShowDefault(Account(), T.t("Account")); break;
                 case ID_About: App.ShowDefault(new AboutView(), T.t("About")); break;
+                case ID_ConnectedApps: App.ShowDefault(new AppsPreferences(AppsPreferences.Mode.ConfigureApps).GetContent(), T.t("Connected Apps")); break;
+                case ID_AvailableApps: App.ShowDefault(new AppsPreferences(AppsPreferences.Mode.ConnectApps).GetContent(), T.t("Available Apps")); break;
+                case ID_AIAssistant: App.ShowDefault(new AIAssistantSettings(state), T.t("AI Assistant")); break;
                 default: App.ShowDefault(await PreferencesView.OtherSettings(false), T.t("General")); break;
             }
         }
