@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('calendar: the week of the seeded events shows them, and a seeded event opens in the editor with its attendees and time zone', async () => {
+test('calendar: the week of the seeded events shows them, and a seeded event opens in the editor with its attendees, description and time zone', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -20,6 +20,7 @@ test('calendar: the week of the seeded events shows them, and a seeded event ope
     await page.locator('.tss-modal-header-commands button:has(.fi-rr-calendar)').click();
     for (const name of ['Jane Doe', 'Ada Admin'])
       await page.locator('.tss-modal .contacts-picker-contact', { hasText: name }).waitFor({ timeout: 15000 });
+    await page.frameLocator('.tss-modal iframe.squire-editor').first().getByText('Kick-off with Northwind Traders.').waitFor({ timeout: 15000 });
     await page.locator('.tss-modal button:has(.fi-rr-map-marker)').click();
     await page.locator('.tss-modal .tss-dropdown', { hasText: 'Coordinated Universal Time' }).first().waitFor({ timeout: 15000 });
     assert.deepEqual(app.errors, []);

@@ -21,6 +21,23 @@ test('spaces: the seeded spaces are listed, and opening one shows its content', 
   }
 });
 
+test('spaces: a feed opened from the sidebar\'s Feeds shows its items under the Feeds title', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'admin', 'admin-password');
+    await page.locator(".tss-sidebar-nav > .tss-sidebar-btn:has-text('Feeds') .tss-sidebar-nav-chevron").click();
+    await page.locator('.tss-sidebar-btn', { hasText: 'Docs blog' }).click({ timeout: 30000 });
+    const content = page.locator('.app-content.is-shown');
+    await content.getByText('Release notes 2.0').first().waitFor({ timeout: 30000 });
+    assert.ok(await content.getByText('FEEDS', { exact: true }).count() > 0);
+    assert.equal(await content.getByText('APPS', { exact: true }).count(), 0);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
 test('spaces: a space renamed from its card menu shows its new name in the list and the sidebar at once', async () => {
   const app = await start();
   const { page } = app;

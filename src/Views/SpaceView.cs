@@ -70,7 +70,7 @@ namespace Mosaik.Views
                             folderUID ??= task.RootFolderUID;
 
                             ScheduledTaskType? taskType = UserDataConnectorTask.MaybeGetTaskType(task.TaskTypeName);
-                            bool isRss = taskType == ScheduledTaskType.RssScraping;
+                            bool isRss = taskType == ScheduledTaskType.RssTask;
 
                             // Declared before assignment so the callbacks inside the deferred body
                             // can refresh their own container.

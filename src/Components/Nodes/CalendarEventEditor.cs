@@ -409,6 +409,7 @@ namespace Mosaik.Components.Nodes
             attendeesAndDescGrid.Add(recurrenceStringyfied.GridColumn(4, 5));
 
             var descriptionEditorSquire = new SquireEditor(false).TabIndex(3);
+            descriptionEditorSquire.HTML = eventData.DescriptionHTML ?? "";
             descriptionEditorSquire.MinHeight(200.px()).MaxHeight(400.px()).PL(8).PR(8).Changed += (SquireEditor changedEditor) =>
             {
                 eventData.DescriptionHTML = changedEditor.HTML;
