@@ -39,13 +39,15 @@ test('calendar: events created on the grid are edited and deleted from their pre
     await page.clock.setFixedTime(new Date('2026-12-16T09:00:00Z'));
     await openSignedIn(app, 'user', 'user-password');
     await page.goto(app.url + '#/calendar');
-    await page.locator('.fc-event', { hasText: 'Atlas kick-off' }).first().waitFor({ timeout: 30000 });
+    // The calendar on screen (a page being replaced can stay in the DOM for a moment, hidden).
+    const cal = page.locator('.app-content.is-shown');
+    await cal.locator('.fc-event', { hasText: 'Atlas kick-off' }).first().waitFor({ timeout: 30000 });
 
     // Dragging over 09:00-10:00 of a day opens the editor for a new event.
     async function create(date, name) {
-      const col = await page.locator(`.fc-timegrid-col[data-date="${date}"]`).boundingBox();
-      const from = await page.locator('.fc-timegrid-slot-lane[data-time="09:00:00"]').boundingBox();
-      const to = await page.locator('.fc-timegrid-slot-lane[data-time="10:00:00"]').boundingBox();
+      const col = await cal.locator(`.fc-timegrid-col[data-date="${date}"]`).boundingBox();
+      const from = await cal.locator('.fc-timegrid-slot-lane[data-time="09:00:00"]').boundingBox();
+      const to = await cal.locator('.fc-timegrid-slot-lane[data-time="10:00:00"]').boundingBox();
       const x = col.x + col.width / 2;
       await page.mouse.move(x, from.y + 3);
       await page.mouse.down();
@@ -53,29 +55,29 @@ test('calendar: events created on the grid are edited and deleted from their pre
       await page.mouse.up();
       await page.getByPlaceholder('Enter an event title...').fill(name);
       await page.getByText('Create Event', { exact: true }).click();
-      await page.locator('.fc-event', { hasText: name }).first().waitFor({ timeout: 15000 });
+      await cal.locator('.fc-event', { hasText: name }).first().waitFor({ timeout: 15000 });
     }
     await create('2026-12-15', 'Budget sync');
     await create('2026-12-16', 'Vendor call');
 
     // Edit from the preview: rename and send the update.
     await socket;
-    await page.locator('.fc-event', { hasText: 'Budget sync' }).first().click();
+    await cal.locator('.fc-event', { hasText: 'Budget sync' }).first().click();
     await page.locator('.tss-modal-header-commands button:has(.fi-rr-calendar)').click();
     const title = page.locator('.tss-modal input').first();
     await page.getByText('Send Update', { exact: true }).waitFor();
     assert.equal(await title.inputValue(), 'Budget sync');
     await title.fill('Budget review');
     await page.getByText('Send Update', { exact: true }).click();
-    await page.locator('.fc-event', { hasText: 'Budget review' }).first().waitFor({ timeout: 15000 });
+    await cal.locator('.fc-event', { hasText: 'Budget review' }).first().waitFor({ timeout: 15000 });
 
     // Delete from the preview: the trash command, then "Delete event".
-    await page.locator('.fc-event', { hasText: 'Vendor call' }).first().click();
+    await cal.locator('.fc-event', { hasText: 'Vendor call' }).first().click();
     await page.locator('.tss-modal-header-commands button:has(.fi-rr-trash)').click();
     await page.getByText('Delete event', { exact: true }).last().click();
-    await page.locator('.fc-event', { hasText: 'Vendor call' }).first().waitFor({ state: 'detached', timeout: 15000 });
-    assert.equal(await page.locator('.fc-event', { hasText: 'Budget sync' }).count(), 0);
-    assert.ok(await page.locator('.fc-event', { hasText: 'Budget review' }).count() > 0);
+    await cal.locator('.fc-event', { hasText: 'Vendor call' }).first().waitFor({ state: 'detached', timeout: 15000 });
+    assert.equal(await cal.locator('.fc-event', { hasText: 'Budget sync' }).count(), 0);
+    assert.ok(await cal.locator('.fc-event', { hasText: 'Budget review' }).count() > 0);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
