@@ -45,6 +45,16 @@ test('admin: a field edited from a search result\'s menu is saved and shown afte
   assert.deepEqual(app.errors, []);
 });
 
+test('admin: #/edit/:uid opens the node editor on that node; a save shows the node as saved', async () => {
+  const { page } = app;
+  await page.goto(app.url + '#/edit/0rgN0rthw1ndTr4d3rs001');
+  await page.locator('.tss-modal .tss-label', { hasText: 'Name' }).locator('input').fill('Northwind Trading Company', { timeout: 30000 });
+  await page.getByText('Save', { exact: true }).click();
+  await page.waitForURL(/#\/node\/0rgN0rthw1ndTr4d3rs001/, { timeout: 30000 });
+  await page.getByText('Northwind Trading Company').first().waitFor({ timeout: 30000 });
+  assert.deepEqual(app.errors, []);
+});
+
 test('admin: a token created in the tokens view is listed and revoked', async () => {
   const { page } = app;
   await page.goto(app.url + '#/admin/settings/tokens');
@@ -54,11 +64,16 @@ test('admin: a token created in the tokens view is listed and revoked', async ()
   await page.locator('.tss-modal input').first().fill('Report exporter');
   await page.getByText('Create', { exact: true }).click();
   await page.getByText('Token Created').waitFor({ timeout: 10000 });
+  // The value shown signs requests in as the admin, until the token is revoked.
+  const token = await page.locator('.tss-modal input').last().inputValue();
+  const asToken = () => page.evaluate(t => fetch('/api/tokens', { headers: { Authorization: 'Bearer ' + t } }).then(r => r.status), token);
+  assert.equal(await asToken(), 200);
   await page.keyboard.press('Escape');
   const card = page.locator('.tss-card', { hasText: 'Report exporter' });
   await card.locator('button').click({ timeout: 10000 });
   await page.getByText('Yes', { exact: true }).click();
   await card.waitFor({ state: 'detached', timeout: 10000 });
+  assert.equal(await asToken(), 401);
   assert.equal(await page.locator('.tss-card', { hasText: 'Nightly import script' }).count(), 1);
   assert.deepEqual(app.errors, []);
 });

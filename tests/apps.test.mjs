@@ -13,6 +13,10 @@ test('apps: Connect on an available app ends at the free plan\'s upgrade prompt;
     await card.getByText('Connect', { exact: true }).first().click({ timeout: 30000 });
     await page.getByText(/^Get \w+ Pro$/).first().waitFor({ timeout: 30000 });
     assert.equal(await page.getByText("It's great to have you as a customer", { exact: false }).count(), 0);
+    // Continue lists the plans with their prices.
+    await page.getByText('Continue', { exact: false }).first().click();
+    await page.getByText('Choose your plan').waitFor({ timeout: 30000 });
+    await page.getByText('€ 16.00').waitFor({ timeout: 30000 });
 
     await page.goto(app.url + '#/inboxes');
     const content = page.locator('.app-content.is-shown');

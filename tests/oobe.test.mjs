@@ -29,10 +29,11 @@ test('first-run setup: an admin of a workspace not set up yet goes through the s
     await page.getByText('Go to my workspace').click();
     await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
 
+    // The reload keeps the admin signed in, under the new workspace name.
     await page.reload();
-    await page.locator('.signin-email').first().waitFor({ timeout: 60000 });
-    await signIn(page, 'admin', 'admin-password');
-    await page.getByText('Favorites').first().waitFor({ timeout: 30000 });
+    await page.getByText('Favorites').first().waitFor({ timeout: 60000 });
+    await page.locator('.tss-sidebar').getByText('Atlas', { exact: true }).first().waitFor({ timeout: 30000 });
+    assert.equal(await page.locator('.signin-email').count(), 0);
     await page.waitForTimeout(2000);
     assert.match(page.url(), /#\/home/);
     assert.deepEqual(app.errors, []);

@@ -22,6 +22,15 @@ test('settings: the account page saves a changed name, and signing out returns t
     await page.getByText('Sign out', { exact: true }).waitFor({ timeout: 60000 });
     assert.equal(await first.inputValue(), 'Ursula');
 
+    // A wrong current password is refused with the server's text as it is.
+    await page.getByText('Change password', { exact: true }).click();
+    await page.getByPlaceholder('Current password').fill('not-my-password');
+    for (const box of await page.getByPlaceholder('New password').all()) await box.fill('Fresh-Passw0rd!');
+    await page.getByText('Confirm', { exact: true }).click();
+    await page.getByText('Unable to change password - The previous password does not match.', { exact: true }).waitFor({ timeout: 30000 });
+    await page.reload();
+    await page.getByText('Sign out', { exact: true }).waitFor({ timeout: 60000 });
+
     await page.getByText('Sign out', { exact: true }).click();
     await page.locator('.signin-email').first().waitFor({ timeout: 30000 });
     await page.reload();

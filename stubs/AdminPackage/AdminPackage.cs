@@ -7,6 +7,7 @@ using Mosaik.Components.Data;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using Mosaik.Settings;
+using Mosaik.Views;
 using Tesserae;
 using static Mosaik.DefaultRoutes.Preferences;
 using T = TNT.T;
@@ -32,7 +33,6 @@ namespace Mosaik.FrontEnd.Admin
             ["#/admin/shell"] = "Shell", ["#/admin/code"] = "Code", ["#/admin/languages"] = "Languages", ["#/admin/sso"] = "Single sign-on",
             ["#/admin/audit"] = "Audit", ["#/admin/access-control"] = "Access control", ["#/admin/data"] = "Data", ["#/data"] = "Data",
             ["#/admin/logs"] = "Logs", ["#/data/import/csv/nodes"] = "Import nodes from CSV", ["#/data/import/csv/edges"] = "Import edges from CSV",
-            ["#/edit/:uid"] = "Node editor page",
         };
 
         [JSExport]
@@ -44,6 +44,7 @@ namespace Mosaik.FrontEnd.Admin
             AdminBridge.AdminRoutes["#/admin/initial-setup"] = state => Shown(() => { App.HideNavigation(); App.Show(new OOBEView(state), T.t("Initial Setup")); });
             AdminBridge.AdminRoutes["#/admin/settings/tokens"] = state => Shown(() => App.ShowDefault(new TokensView(), T.t("Tokens")));
             AdminBridge.AdminRoutes["#/admin/obsolete"] = state => Shown(() => App.ShowDefault(new ObsoletePage(state), T.t("Obsolete")));
+            AdminBridge.AdminRoutes["#/edit/:uid"] = EditNodeAsync;
             LoadEntryPoints();
         }
 
@@ -51,6 +52,14 @@ namespace Mosaik.FrontEnd.Admin
         {
             show();
             return Task.CompletedTask;
+        }
+
+        /// <summary>The node's view, with the node editor open on it; a save shows the node as saved.</summary>
+        static async Task EditNodeAsync(Parameters state)
+        {
+            var uid = App.DefaultRouting.UID128FromParameters(state);
+            await NodeResolver.ResolveAsync(uid, state);
+            ShowNodeEditorModal(await API.Nodes.GetAsync(uid), () => Router.Navigate($"#/node/{uid}"));
         }
 
         static Task ShowLeftOut(string route)

@@ -82,6 +82,8 @@ public static class Auth
         User u = null;
         if (sid != null && Sessions.TryGetValue(sid, out var uid)) lock (store.Gate) store.Users.TryGetValue(uid, out u);
         else if (token != null && FileTokens.TryGetValue(token, out var ft) && ft.Until > DateTimeOffset.UtcNow) lock (store.Gate) store.Users.TryGetValue(ft.UserUID, out u);
+        // An API token made on the tokens page (Endpoints.Groups.cs) signs in as the user who made it.
+        else if (token != null) lock (store.Gate) if ((store.Settings["Tokens"] as JsonObject)?.FirstOrDefault(t => (string)t.Value["Value"] == token).Value?["Owner"] is { } owner) store.Users.TryGetValue((string)owner, out u);
         if (u is { Disabled: true }) u = null;
         ctx.Items["user"] = u;
         ctx.Items["session"] = sid;

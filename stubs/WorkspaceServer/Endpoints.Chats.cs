@@ -119,7 +119,7 @@ public static partial class Endpoints
         auth.MapPost("/chatai/model/download", () => Results.BadRequest("No AI model can be downloaded on this stand-in server."));
     }
 
-    static RouteGroupBuilder admin(RouteGroupBuilder auth) => auth.MapGroup("").AddEndpointFilter(async (c, next) => Me(c.HttpContext).IsAdmin ? await next(c) : Results.StatusCode(403));
+    static RouteGroupBuilder admin(RouteGroupBuilder auth) => auth.MapGroup("").AddEndpointFilter(async (c, next) => Me(c.HttpContext).IsAdmin ? await next(c) : Results.Text("Only the workspace's admins can change the assistants.", "text/plain", statusCode: 403));
 
     static List<string> Uids(JsonNode n) => (n as JsonArray)?.Select(x => (string)x).Where(x => x != null).ToList() ?? new();
 

@@ -11,10 +11,18 @@ public static partial class Endpoints
     static void MapDesktop(RouteGroupBuilder auth)
     {
         auth.MapGet("/desktop/plan", () => Json(new JsonObject { ["Active"] = false, ["PlanType"] = "Free" }));
-        auth.MapGet("/desktop/plan/prices/{type}", () => Json(new JsonObject
+        // The plans' prices, in minor units, from the settings' PlanPrices; a type with none there is not offered.
+        auth.MapGet("/desktop/plan/prices/{type}", (string type) =>
         {
-            ["Monthly"] = null, ["MonthlyOffer"] = null, ["Yearly"] = null, ["YearlyOffer"] = null, ["IsOfferAvailable"] = false, ["IsStudent"] = false, ["IsHidden"] = true
-        }));
+            JsonObject prices, amounts;
+            lock (S.Gate) { prices = S.Settings["PlanPrices"]?.DeepClone().AsObject(); amounts = prices?[type]?.AsObject(); }
+            JsonObject Price(string k) => amounts?[k] is { } v ? new JsonObject { ["Price"] = (float)v, ["Currency"] = (string)prices["Currency"] } : null;
+            return Json(new JsonObject
+            {
+                ["Monthly"] = Price("Monthly"), ["MonthlyOffer"] = Price("MonthlyOffer"), ["Yearly"] = Price("Yearly"), ["YearlyOffer"] = Price("YearlyOffer"),
+                ["IsOfferAvailable"] = amounts != null && (float)amounts["MonthlyOffer"] < (float)amounts["Monthly"], ["IsStudent"] = false, ["IsHidden"] = amounts == null
+            });
+        });
         auth.MapPost("/desktop/plan/checkout", () => Results.BadRequest("Billing is not available on this stand-in server; the workspace stays on the free plan."));
         auth.MapGet("/desktop/referral-url", () => Json(""));
         // This server has no release history: every changelog is empty.

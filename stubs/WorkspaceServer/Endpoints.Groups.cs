@@ -84,13 +84,14 @@ public static partial class Endpoints
             }
             return Results.Ok();
         });
-        // A token is shown once; only its purpose is kept beside its id.
+        // A token's value is shown once; kept beside its id, it signs requests in as its owner (Auth.UserOf) until revoked.
         Delegate create = (HttpContext ctx, string purpose, string path) =>
         {
             var kind = ctx.Request.Path.Value!.Split('/')[3];
             var uid = Store.NewUID();
-            lock (S.Gate) Tokens()[uid] = new JsonObject { ["Owner"] = Me(ctx).UID, ["Purpose"] = purpose ?? "", ["Kind"] = kind, ["Path"] = path, ["Created"] = Store.Now(), ["ValidUntilUtc"] = DateTimeOffset.UtcNow.AddYears(1).ToString("o") };
-            return Json(uid);
+            var value = Store.NewUID() + Store.NewUID();
+            lock (S.Gate) Tokens()[uid] = new JsonObject { ["Owner"] = Me(ctx).UID, ["Value"] = value, ["Purpose"] = purpose ?? "", ["Kind"] = kind, ["Path"] = path, ["Created"] = Store.Now(), ["ValidUntilUtc"] = DateTimeOffset.UtcNow.AddYears(1).ToString("o") };
+            return Json(value);
         };
         auth.MapPost("/tokens/{kind}", create);
         auth.MapPost("/tokens/upload/{user}", create);

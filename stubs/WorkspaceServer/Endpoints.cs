@@ -15,6 +15,12 @@ public static partial class Endpoints
             Auth.UserOf(c.HttpContext, S) == null ? Results.Unauthorized() : await next(c));
         var admin = api.MapGroup("").AddEndpointFilter(async (c, next) =>
             Auth.UserOf(c.HttpContext, S) is not { } u ? Results.Unauthorized() : !u.IsAdmin ? Results.StatusCode(403) : await next(c));
+        // Error texts go out as plain text, as the client reads them (src/API/Endpoints.md), not as JSON strings.
+        api.AddEndpointFilter(async (c, next) =>
+        {
+            var result = await next(c);
+            return result is IValueHttpResult { Value: string text } and IStatusCodeHttpResult { StatusCode: >= 400 and var code } ? Results.Text(text, "text/plain", statusCode: code) : result;
+        });
         MapLogin(open, auth);
         MapUser(open, auth, admin);
         MapGraph(open, auth);

@@ -57,15 +57,19 @@ IResult SendFile(HttpContext ctx, string path)
 }
 
 var wwwroot = Resolve(Path.Combine(repo, "src/wwwroot"));
-app.MapGet("/", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
-app.MapGet("/index.html", (HttpContext ctx) => SendFile(ctx, Path.Combine(wwwroot, "index.html")));
-// The desktop app: the same page with the desktop shell stand-in's preload script ahead of the front end.
-app.MapGet("/desktop.html", (HttpContext ctx) =>
+// The page, with MSKNAME set to the workspace's name once one is stored (the front end keeps its storage under it).
+IResult Page(HttpContext ctx, string before = "")
 {
     NoCache(ctx.Response);
     var html = File.ReadAllText(Path.Combine(wwwroot, "index.html"));
-    return Results.Content(html.Replace("<script src=\"./h5.js\"></script>", "<script src=\"./desktop-shell.js\"></script>\n    <script src=\"./h5.js\"></script>"), "text/html");
-});
+    string name; lock (store.Gate) name = (string)store.Settings["AppName"];
+    if (name != null) before = $"<script>var MSKNAME = {System.Text.Json.JsonSerializer.Serialize(name)};</script>\n    " + before;
+    return Results.Content(html.Replace("<script src=\"./h5.js\"></script>", before + "<script src=\"./h5.js\"></script>"), "text/html");
+}
+app.MapGet("/", (HttpContext ctx) => Page(ctx));
+app.MapGet("/index.html", (HttpContext ctx) => Page(ctx));
+// The desktop app: the same page with the desktop shell stand-in's preload script ahead of the front end.
+app.MapGet("/desktop.html", (HttpContext ctx) => Page(ctx, "<script src=\"./desktop-shell.js\"></script>\n    "));
 app.MapGet("/desktop-shell.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/DesktopShell/desktop-shell.js")));
 app.MapGet("/h5.js", (HttpContext ctx) => SendFile(ctx, Path.Combine(repo, "stubs/H5/h5.js")));
 // The admin package stand-in's scripts, at the address AdminBridge loads them from.
