@@ -225,12 +225,15 @@ public static partial class Endpoints
     static JsonObject NewDraft(HttpContext ctx, JsonObject account, string action, string source, string subject, string[] to, string[] cc)
     {
         var uid = Store.NewUID();
+        // A forward carries the mail's attachments: the draft lists them and has them as its attachments in the graph.
+        var attachments = action == nameof(MailAction.Forward) ? S.Neighbors(source, null, new[] { "_HasAttachment" }).Select(a => (string)a["UID"]).ToArray() : Array.Empty<string>();
+        foreach (var a in attachments) S.Link(uid, a, "_HasAttachment");
         var d = new JsonObject
         {
             ["DraftMessageUID"] = uid, ["TaskUID"] = (string)account["TaskUID"], ["Action"] = action, ["SourceEmail"] = source,
             ["TO"] = Strs(to), ["CC"] = Strs(cc), ["BCC"] = new JsonArray(),
             ["ToUIDs"] = Strs(to.Select(ContactOf).Where(c => c != null).Distinct()), ["CcUIDs"] = Strs(cc.Select(ContactOf).Where(c => c != null).Distinct()), ["BccUIDs"] = new JsonArray(),
-            ["Subject"] = subject, ["HTMLBody"] = "", ["TextBody"] = "", ["Attachments"] = new JsonArray(), ["Owner"] = Me(ctx).UID
+            ["Subject"] = subject, ["HTMLBody"] = "", ["TextBody"] = "", ["Attachments"] = Strs(attachments), ["Owner"] = Me(ctx).UID
         };
         lock (S.Gate) Drafts()[uid] = d;
         return DraftOut(d);

@@ -167,10 +167,10 @@ public sealed class Store
                 .Where(n => nodeTypes == null || nodeTypes.Count == 0 || nodeTypes.Contains((string)n["Type"])).Distinct().ToList();
     }
 
-    /// <summary>Runs a graph walk as the client's Query sends it: StartUIDs, then Steps of Out / Take / TakeAll / Union.</summary>
+    /// <summary>Runs a graph walk as the client's Query sends it: StartUIDs (nodes, or ids with edges such as a mail draft's), then Steps of Out / Take / TakeAll / Union.</summary>
     public List<string> Walk(JsonNode query)
     {
-        var current = (query?["StartUIDs"] as JsonArray ?? new JsonArray()).Select(u => (string)u).Where(u => u != null && Nodes.ContainsKey(u)).Distinct().ToList();
+        var current = (query?["StartUIDs"] as JsonArray ?? new JsonArray()).Select(u => (string)u).Where(u => u != null && (Nodes.ContainsKey(u) || Edges.Any(e => e.From == u))).Distinct().ToList();
         foreach (var step in query?["Steps"] as JsonArray ?? new JsonArray())
         {
             switch ((string)step["Op"])
