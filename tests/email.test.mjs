@@ -62,6 +62,13 @@ test('email: Reply opens the composer with the quoted mail; Move and Archive put
     assert.equal(await subject.inputValue(), 'RE: Kick-off meeting');
     await page.keyboard.press('Escape');
     await composer.waitFor({ state: 'detached', timeout: 15000 });
+    // Forward carries the mail's attachment; the composer stays within the window.
+    await page.getByText('Forward', { exact: true }).first().click();
+    await composer.getByText('quarterly-report.pdf').waitFor({ timeout: 30000 });
+    const { x, width } = await composer.boundingBox();
+    assert.ok(x + width <= page.viewportSize().width, 'the composer fits the window');
+    await page.keyboard.press('Escape');
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
 
     // Move... on the search hit offers the account's other folders.
     await page.evaluate(() => { location.hash = '#/'; });

@@ -191,6 +191,8 @@ namespace Tesserae
             _modal.style.left = left?.ToString() ?? "";
             _modal.style.right = right?.ToString() ?? "";
             _modal.style.bottom = bottom?.ToString() ?? "";
+            // Placed by both its sides (neither auto), the modal spans between them rather than keeping its own width.
+            if (left != null && right != null && left.Kind != UnitSize.Unit.Auto && right.Kind != UnitSize.Unit.Auto) _modal.style.width = "";
             return Show();
         }
 
