@@ -17,6 +17,12 @@ test('clipboard: the history lists the user\'s own entries, and the images and t
     };
     assert.equal(await count('#/clipboard'), '3 results');
     await shown.getByText('Northwind contract: twelve months', { exact: false }).first().waitFor();
+    // An entry's menu offers Copy and Delete once each.
+    await shown.getByText('Northwind contract: twelve months', { exact: false }).first().click({ button: 'right' });
+    await page.getByText('Copy Text', { exact: true }).waitFor({ timeout: 15000 });
+    assert.equal(await page.getByText('Copy', { exact: true }).count(), 1);
+    assert.equal(await page.getByText('Delete', { exact: true }).count(), 1);
+    await page.keyboard.press('Escape');
     assert.equal(await shown.getByText('Parser review moved to Friday, 14:00.').count(), 0);
     assert.equal(await count('#/clipboard?filter=images'), '1 result');
     assert.equal(await count('#/clipboard?filter=text'), '2 results');

@@ -683,7 +683,7 @@ namespace Mosaik.Helpers
 
             if (onEnter != null)
             {
-                if (searchHit.Node.Type == "_ClipboardEntry")
+                if (searchHit.Node.Type == "_ClipbardEntry")
                 {
                     yield return new CommandDefinition(T.t("Copy"), "c", UIcons.Copy, () => {
                         onEnter();
