@@ -16,6 +16,8 @@ test('contacts: the hub shows the seeded organizations and people, the people an
     await page.evaluate(() => { location.hash = '#/contacts/people'; });
     await shown.locator('.contact-card', { hasText: 'Jane Doe' }).first().waitFor({ timeout: 30000 });
     assert.equal(await shown.locator('.contact-card', { hasText: 'Raj Patel' }).count(), 1);
+    // "Hide contacts with no related data" (the default) leaves out the contacts nothing is linked to.
+    assert.equal(await shown.locator('.contact-card', { hasText: 'Ada Admin' }).count(), 0);
 
     await page.evaluate(() => { location.hash = '#/contacts/organizations'; });
     await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
@@ -25,6 +27,12 @@ test('contacts: the hub shows the seeded organizations and people, the people an
     await shown.locator('.organization-card', { hasText: 'Northwind Traders' }).waitFor({ state: 'detached', timeout: 30000 });
     await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
     assert.equal(await shown.locator('.organization-card', { hasText: 'Northwind Traders' }).count(), 0);
+    // With every source left out, none is listed.
+    const searched = page.waitForResponse(r => r.url().includes('/api/search'));
+    await page.locator('.tss-tippy').getByText('Gmail', { exact: true }).last().click();
+    await searched;
+    await page.waitForTimeout(1000);
+    assert.equal(await shown.locator('.organization-card').count(), 0);
 
     // A person's Emails tab lists the emails, and Files the documents.
     await page.evaluate(() => { location.hash = '#/node/C0ntJ4n3D0e00000000001'; });
@@ -34,6 +42,14 @@ test('contacts: the hub shows the seeded organizations and people, the people an
     await shown.getByText('Files', { exact: true }).first().click();
     await titles.filter({ hasText: 'meeting-notes.txt' }).first().waitFor({ timeout: 30000 });
     assert.equal(await titles.filter({ hasText: 'Kick-off meeting' }).count(), 0);
+
+    // "Show all contacts" in the preferences lists them.
+    await page.evaluate(() => { location.hash = '#/preferences'; });
+    await page.getByText('Hide contacts with no related data').first().click({ timeout: 30000 });
+    await page.getByText('Show all contacts', { exact: true }).last().click();
+    await page.waitForTimeout(1000);
+    await page.evaluate(() => { location.hash = '#/contacts/people'; });
+    await shown.locator('.contact-card', { hasText: 'Ada Admin' }).waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

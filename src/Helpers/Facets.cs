@@ -174,7 +174,8 @@ namespace Mosaik.Helpers
             {
                 var values = request.ValueFacets.TryGetValue(Key, out var existing) ? existing.Where(f => f.Value != value.Value).ToList() : new List<ValueFacet>();
                 if (selected) values.Add(new ValueFacet { Value = value.Value });
-                request.ValueFacets[Key] = values.ToArray();
+                // The last value unticked drops the facet: an empty list would keep none of the values.
+                if (values.Count > 0) request.ValueFacets[Key] = values.ToArray(); else request.ValueFacets.Remove(Key);
             }
         }
 

@@ -197,6 +197,8 @@ namespace Mosaik.Schema
                 if (TimeFacets.TryGetValue(key, out var tf) && !tf.ApplyBefore) TimeFacets.Remove(key);
                 if (RelatedFacets.TryGetValue(key, out var rf)) RelatedFacets[key] = rf.Where(f => f.ApplyBefore).ToArray();
                 if (ValueFacets.TryGetValue(key, out var vf)) ValueFacets[key] = vf.Where(f => f.ApplyBefore).ToArray();
+                // A facet whose values were all chosen ones is dropped: an empty list keeps none.
+                if (vf?.Length > 0 && ValueFacets[key].Length == 0) ValueFacets.Remove(key);
             }
         }
 

@@ -11,8 +11,8 @@ public static partial class Endpoints
     {
         auth.MapGet("/contacts/sources", () => Json(Strs(S.OfType("_Contact").Concat(S.OfType("_Organization")).Select(n => (string)n["Source"] ?? "Manual").Distinct().OrderBy(x => x))));
         // The most popular are the most connected.
-        auth.MapGet("/contacts/popular", () => Json(Arr(Popular("_Contact"))));
-        auth.MapGet("/contacts/organizations/popular", () => Json(Arr(Popular("_Organization"))));
+        auth.MapGet("/contacts/popular", (HttpContext ctx) => Json(Arr(Popular(Me(ctx), "_Contact"))));
+        auth.MapGet("/contacts/organizations/popular", (HttpContext ctx) => Json(Arr(Popular(Me(ctx), "_Organization"))));
         auth.MapGet("/contacts/from-email", (string email) =>
             S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], email?.Trim(), StringComparison.OrdinalIgnoreCase)) is { } c ? Json((string)c["UID"]) : Results.NotFound());
 
@@ -101,9 +101,14 @@ public static partial class Endpoints
         });
     }
 
-    static List<JsonObject> Popular(string type) =>
-        S.OfType(type).OrderByDescending(n => S.EdgesOf((string)n["UID"]).Count).ThenBy(Store.Label).Take(20)
+    static List<JsonObject> Popular(User me, string type) =>
+        S.OfType(type).Where(n => Listed(me, n)).OrderByDescending(n => S.EdgesOf((string)n["UID"]).Count).ThenBy(Store.Label).Take(20)
          .Select(n => type == "_Organization" ? OrganizationData(n) : WithSources(n)).ToList();
+
+    /// <summary>Whether the user's lists show the node: a contact or organization with no related data (nothing linked to it) only when
+    /// the user's "Contacts" preference shows all contacts (ShowEmptyContactsAndOrganizations).</summary>
+    static bool Listed(User me, JsonObject n) => (string)n["Type"] is not ("_Contact" or "_Organization")
+        || ((bool?)me.Preferences["ShowEmptyContactsAndOrganizations"] ?? false) || S.EdgesOf((string)n["UID"]).Count > 0;
 
     static JsonObject WithSources(JsonObject n) { var o = Out(n); o["Sources"] = new JsonArray((string)n["Source"] ?? "Manual"); return o; }
 

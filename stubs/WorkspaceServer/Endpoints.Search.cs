@@ -159,7 +159,9 @@ public static partial class Endpoints
         {
             // The values applied before (the page's own filters, not shown) stay applied.
             var without = req.DeepClone().AsObject();
-            without["ValueFacets"]![key] = new JsonArray((values as JsonArray ?? new JsonArray()).Where(v => (bool?)v?["ApplyBefore"] ?? false).Select(v => v.DeepClone()).ToArray());
+            var before = (values as JsonArray ?? new JsonArray()).Where(v => (bool?)v?["ApplyBefore"] ?? false).Select(v => v.DeepClone()).ToArray();
+            // With none applied before the facet is left out (an empty list keeps none).
+            if (before.Length > 0) without["ValueFacets"]![key] = new JsonArray(before); else without["ValueFacets"]!.AsObject().Remove(key);
             var (hits, _, _) = Filter(me, without, space, false, scope);
             var field = key.Contains('.') ? key[(key.LastIndexOf('.') + 1)..] : key;
             var picked = (values as JsonArray ?? new JsonArray()).Where(v => !((bool?)v?["ApplyBefore"] ?? false)).Select(v => (string)v?["Value"]).ToHashSet();
@@ -205,7 +207,7 @@ public static partial class Endpoints
         {
             // Past searches are found only when asked for by type, and only the user's own; blobs (contents of other nodes) are not results.
             IEnumerable<JsonObject> pool = S.Nodes.Values.Where(n => !me.Hidden.Contains((string)n["UID"]))
-                .Where(n => Mine(n, me) && (string)n["Type"] != "_Blob" && ((string)n["Type"] != "_SearchQuery" || types.Contains("_SearchQuery")));
+                .Where(n => Mine(n, me) && Listed(me, n) && (string)n["Type"] != "_Blob" && ((string)n["Type"] != "_SearchQuery" || types.Contains("_SearchQuery")));
             if (!string.IsNullOrEmpty(space)) pool = SpaceContent(space).Select(S.Node).Where(n => n != null);
             if (scope != null) pool = pool.Where(n => scope.Contains((string)n["UID"]));
             if (req["TargetQuery"] is JsonObject tq) target = target.Count > 0 ? target.Intersect(S.Walk(tq)).ToList() : S.Walk(tq).DefaultIfEmpty("-").ToList();
@@ -225,7 +227,6 @@ public static partial class Endpoints
             foreach (var (key, facets) in req["ValueFacets"] as JsonObject ?? new JsonObject())
             {
                 var list = (facets as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
-                if (list.Count == 0) continue;
                 int dot = key.LastIndexOf('.');
                 string type = dot > 0 ? key[..dot] : null, field = dot > 0 ? key[(dot + 1)..] : key;
                 bool keepOthers = list.All(f => (bool?)f["KeepOtherTypes"] ?? false);
@@ -235,7 +236,8 @@ public static partial class Endpoints
                 {
                     if (type != null && (string)n["Type"] != type) return keepOthers;
                     var values = n[field] is JsonArray a ? a.Select(x => x?.ToString()).ToList() : new List<string> { n[field]?.ToString() };
-                    return (yes.Count == 0 || values.Any(yes.Contains)) && !values.Any(no.Contains);
+                    // An empty list keeps none of the values (the page's sources all left out): no node of the type is left.
+                    return (yes.Count == 0 && list.Count > 0 || values.Any(yes.Contains)) && !values.Any(no.Contains);
                 }).ToList();
             }
             foreach (var (field, f) in req["TimeFacets"] as JsonObject ?? new JsonObject())
