@@ -46,6 +46,8 @@ test('settings: the preferences show the available and connected apps, and the c
     await shown.getByText('Configure', { exact: true }).first().waitFor({ timeout: 30000 });
 
     await page.goto(app.url + '#/');
+    // The assistant's picture (none set) is the placeholder, not a broken image.
+    await page.waitForFunction(() => document.querySelector('img.chat-profile-on-sidebar')?.naturalWidth > 0, null, { timeout: 30000 });
     await page.locator('.tss-sidebar-command:has(.chat-profile-on-sidebar)').click({ timeout: 30000 });
     await page.locator('.chat-box-container button:has(.fi-rr-settings)').click({ timeout: 30000 });
     const card = shown.locator('.tss-card', { hasText: 'Writing assistant' });

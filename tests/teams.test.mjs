@@ -15,6 +15,8 @@ test('teams: the hub lists the seeded team, New Team offers the new-team form, a
     await page.getByText('Team Admins').waitFor({ timeout: 30000 });
     await page.getByText('Ada Admin').first().waitFor({ timeout: 30000 });
     await page.getByText('Atlas crew').first().waitFor({ timeout: 30000 });
+    // The "Admin" badge shows its icon's glyph.
+    assert.notEqual(await page.locator('button', { hasText: /^Admin$/ }).locator('i').first().evaluate(i => getComputedStyle(i, '::before').content), 'none');
     // A new team opens its "Add Users" at once; a member is added there from the list of users, then removed from
     // the Members tab.
     const modal = page.locator('.tss-tutorial-modal-content');

@@ -35,7 +35,7 @@ namespace Tesserae
             ["sidebar-left"] = "sidebar", ["sidebar-left-all"] = "sidebar", ["square-rounded"] = "square", ["square-close"] = "square-x",
             ["ticket-simple"] = "ticket-alt", ["unlink"] = "link-slash", ["wrap-text"] = "text-width", ["xmark-small-light"] = "cross-small",
             ["block-search"] = "search", ["subfolder-search"] = "search", ["user-add-head-2"] = "user-add", ["lock-minus-design"] = "lock-alt",
-            ["check-design-tick"] = "check-double", ["aw"] = "arrow-small-left", ["ar"] = "arrow-small-right", ["calendar-circle"] = "calendar-clock", ["frequency"] = "hourglass", ["keybinds"] = "keyboard-brightness",
+            ["check-design-tick"] = "check-double", ["aw"] = "arrow-small-left", ["ar"] = "arrow-small-right", ["calendar-circle"] = "calendar-clock", ["frequency"] = "hourglass", ["keybinds"] = "keyboard-brightness", ["px"] = "admin",
         };
 
         // Pascal or snake names become the font's kebab names ("AngleLeft" -> "angle-left"); a leading
