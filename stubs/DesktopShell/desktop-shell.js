@@ -18,6 +18,10 @@
   };
 
   window.MSKAPP = true;
+  // The OS of the machine the shell runs on, as its platform setting names it (navigator.platform's values: Win32, MacIntel,
+  // Linux x86_64); the page reads it from navigator.platform. Windows unless the setting says otherwise.
+  var platform = store.getItem('desktop-shell:platform') || 'Win32';
+  Object.defineProperty(navigator, 'platform', { get: function () { return platform; } });
   // The workspace the app is connected to (the page is not at the workspace's root, so the front end can't take it from there).
   window.MSKURL = api;
 
@@ -112,7 +116,9 @@
   // A copy made on the machine, as the shell reports it to the workspace's clipboard history.
   function reportCopy(text) {
     store.setItem('desktop-shell:clipboard', text);
-    return post('/desktop/clipboard/entries', { Text: text }, signedInToken());
+    // A copy the workspace refuses (nothing copied) is listed in the panel, as what came back.
+    return post('/desktop/clipboard/entries', { Text: text }, signedInToken())
+      .catch(function (e) { sent.push({ channel: 'clipboard-report-refused', args: [e.message] }); render(); });
   }
 
   function record(channel, args) {

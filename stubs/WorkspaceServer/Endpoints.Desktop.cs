@@ -8,7 +8,7 @@ public static partial class Endpoints
 {
     const string NoDesktop = "This needs the desktop app, which can't connect to this stand-in server.";
 
-    static void MapDesktop(RouteGroupBuilder auth)
+    static void MapDesktop(RouteGroupBuilder open, RouteGroupBuilder auth)
     {
         auth.MapGet("/desktop/plan", () => Json(new JsonObject { ["Active"] = false, ["PlanType"] = "Free" }));
         auth.MapGet("/desktop/plan/prices/{type}", () => Json(new JsonObject
@@ -17,9 +17,10 @@ public static partial class Endpoints
         }));
         auth.MapPost("/desktop/plan/checkout", () => Results.BadRequest("Billing is not available on this stand-in server; the workspace stays on the free plan."));
         auth.MapGet("/desktop/referral-url", () => Json(""));
-        // This server has no release history: every changelog is empty.
-        auth.MapGet("/desktop/changelog", () => Json(new JsonObject { ["Version"] = "stand-in", ["Present"] = new JsonArray() }));
-        auth.MapGet("/changelog/{version}", (string version) => Json(new JsonObject { ["Version"] = version, ["Present"] = new JsonArray() }));
+        // The release notes of the seed's version (other versions have none), and the index of the versions (no token: it is a plain download).
+        auth.MapGet("/desktop/changelog", () => { lock (S.Gate) return Json(S.Changelog.DeepClone()); });
+        auth.MapGet("/changelog/{version}", (string version) => { lock (S.Gate) return Json(version == (string)S.Changelog["Version"] ? S.Changelog.DeepClone() : new JsonObject { ["Version"] = version, ["Present"] = new JsonArray() }); });
+        open.MapPost("/changelog/index.json", () => { lock (S.Gate) return Json(new JsonObject { ["files"] = new JsonArray(new JsonObject { ["name"] = (string)S.Changelog["Version"] }) }); });
         auth.MapGet("/desktop/update", () => Json(new JsonObject()));
         auth.MapPost("/desktop/update/check", () => Results.Ok());
         auth.MapPost("/desktop/update/now", () => Results.BadRequest(NoDesktop));
@@ -28,7 +29,8 @@ public static partial class Endpoints
         auth.MapGet("/desktop/account/oauth/{provider}", () => Results.BadRequest(NoDesktop));
         auth.MapPost("/desktop/select/{what}/{type}", () => Results.BadRequest(NoDesktop));
         auth.MapGet("/desktop/outlook/stores", () => Json(new JsonObject()));
-        auth.MapGet("/desktop/extension-image/{extension}", () => Results.Bytes(Placeholder.Png, "image/png"));
+        // The icon of a file type, as the shell of a Windows machine shows it (a page's image, asked for without a token).
+        open.MapGet("/desktop/extension-image/{extension}", () => Results.Bytes(Placeholder.Png, "image/png"));
 
         // Which apps the user connected, the recommended ones (those not connected yet: none are offered here).
         auth.MapPost("/desktop/apps/connected/{type}", (HttpContext ctx, string type) => { lock (S.Gate) Me(ctx).Storage["app-connected:" + type] = Store.Now(); return Results.Ok(); });

@@ -49,16 +49,18 @@ public static partial class Endpoints
 
         auth.MapGet("/desktop/token", (HttpContext ctx) => Json(NewDesktopToken(Me(ctx).UID)));
 
-        // Accounts made from the welcome page, with the machine's desktop token.
+        // Accounts made from the welcome page, with the machine's desktop token, and sign-ins of known addresses from there.
         open.MapPost("/desktop/account", async (HttpContext ctx) =>
         {
             var b = await Body(ctx);
             string first = Str(b, "FirstName")?.Trim(), last = Str(b, "LastName")?.Trim(), email = Str(b, "Email")?.Trim(), t = Str(b, "DesktopToken");
             if (!IsDesktopToken(t)) return Results.Unauthorized();
-            if (string.IsNullOrEmpty(first) || string.IsNullOrEmpty(last) || string.IsNullOrEmpty(email) || !email.Contains('@')) return Json(false);
-            lock (S.Gate) if (S.FindUser(email) != null) return Json(false);
+            // A known address gets a new code that signs its account in (names aren't asked for then).
+            User known;
+            lock (S.Gate) known = S.FindUser(email);
+            if (known == null && (string.IsNullOrEmpty(first) || string.IsNullOrEmpty(last)) || string.IsNullOrEmpty(email) || !email.Contains('@')) return Json(false);
             var code = System.Security.Cryptography.RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
-            lock (S.Gate) PendingAccounts()[t] = new JsonObject { ["Email"] = email, ["FirstName"] = first, ["LastName"] = last, ["Code"] = code };
+            lock (S.Gate) PendingAccounts()[t] = new JsonObject { ["Email"] = email, ["FirstName"] = first, ["LastName"] = last, ["Code"] = code, ["UserUID"] = known?.UID };
             Console.WriteLine($"Account code for {email}: {code}");
             return Json(true);
         });
@@ -72,7 +74,7 @@ public static partial class Endpoints
             {
                 if (PendingAccounts()[t] is not JsonObject p || (string)p["Email"] != Str(b, "Email")?.Trim()) return Json("No account was asked for with this address.");
                 if ((string)p["Code"] != Str(b, "OtpCode")) return Json("This code is not the one we sent.");
-                var u = AddUser((string)p["Email"], (string)p["FirstName"], (string)p["LastName"], (string)p["Email"], null, false);
+                var u = (string)p["UserUID"] is { } known ? S.Users[known] : AddUser((string)p["Email"], (string)p["FirstName"], (string)p["LastName"], (string)p["Email"], null, false);
                 DesktopTokens()[t] = u.UID;
                 PendingAccounts().Remove(t);
                 return Json("");

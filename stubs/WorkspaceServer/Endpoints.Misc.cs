@@ -20,10 +20,12 @@ public static partial class Endpoints
                     ["UserGuideLink"] = "", ["UserContactUID"] = S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], me.Email, StringComparison.OrdinalIgnoreCase))?["UID"]?.ToString(),
                     ["UserLanguage"] = (string)me.Preferences["Language"], ["Features"] = new JsonObject { ["FileContentExtraction"] = false },
                     ["EnableCalendar"] = true, ["EnableComments"] = true, ["EnableContacts"] = true, ["EnableGraph"] = true, ["EnableNotes"] = true, ["EnableObsolete"] = true,
-                    ["EnableSharing"] = true, ["EnableTeams"] = true, ["EnableInbox"] = true, ["EnableApps"] = false, ["EnableClipboard"] = false, ["EnableGuestAccount"] = false,
+                    ["EnableSharing"] = true, ["EnableTeams"] = true, ["EnableInbox"] = true, ["EnableApps"] = false, ["EnableClipboard"] = true, ["EnableGuestAccount"] = false,
                     ["HasChatAI"] = true, ["HasSchemas"] = true, ["HasVectorSearch"] = false, ["HasMessages"] = S.OfType("_Message").Count > 0, ["HasTickets"] = S.OfType("_Ticket").Count > 0,
                     ["SelectedAIAssistantTemplate"] = S.Assistants.TryGetValue((string)S.Settings["DefaultAssistant"] ?? "", out var a) ? AssistantOut(a) : S.Assistants.Values.Select(AssistantOut).FirstOrDefault(),
-                    ["RecentHomeViewPreferences"] = me.Preferences["desktop-recent-home-view"]?.DeepClone() ?? new JsonArray()
+                    // Until the user arranges them, the home view shows every panel (the members of HomeViewElementType).
+                    ["RecentHomeViewPreferences"] = me.Preferences["desktop-recent-home-view"]?.DeepClone()
+                        ?? new JsonArray(new[] { "RecentProjectFiles", "RecentActivityInbox", "RecentActivityFeeds", "RecentActivityCalendar" }.Select(t => (JsonNode)new JsonObject { ["Type"] = t }).ToArray())
                 };
                 foreach (var (k, v) in S.Settings["UI"] as JsonObject ?? new JsonObject()) o[k] = v?.DeepClone();
                 // Admin options named like a setting switch it (e.g. EnableComments = false).

@@ -25,7 +25,7 @@ public static partial class Endpoints
         MapChats(auth);
         MapContacts(auth);
         MapGroups(auth);
-        MapDesktop(auth);
+        MapDesktop(open, auth);
         MapDesktopShell(open, auth);
         MapFiles(open, auth);
         MapMisc(open, auth, admin);

@@ -40,6 +40,8 @@ public sealed class Store
     public readonly Dictionary<string, JsonObject> Chats = new();
     public readonly Dictionary<string, JsonObject> Assistants = new();
     public JsonObject Settings = new();
+    /// <summary>The release notes: the latest version and the entries it presents.</summary>
+    public JsonObject Changelog = new();
     public StoredFile Logo;
 
     public static Store Load(string path)
@@ -82,6 +84,7 @@ public sealed class Store
         foreach (var c in seed["chats"]?.AsArray() ?? new JsonArray()) s.Chats[(string)c["UID"]] = c.DeepClone().AsObject();
         foreach (var a in seed["assistants"]?.AsArray() ?? new JsonArray()) s.Assistants[(string)a["UID"]] = a.DeepClone().AsObject();
         s.Settings = seed["settings"]?.DeepClone().AsObject() ?? new JsonObject();
+        s.Changelog = seed["changelog"]?.DeepClone().AsObject() ?? new JsonObject();
         return s;
     }
 
