@@ -454,6 +454,34 @@ namespace Mosaik
                 current.Observe((v) =>
                 {
                     LoadChangelog();
+
+                    // The entry at v, with arrows to the ones before and after it (out of range, nothing changes).
+                    if (v < 0 || v >= items.Count) return;
+                    var changelog = items[v];
+                    if (changelog.Date.HasValue && (maxSeen is null || changelog.Date > maxSeen)) maxSeen = changelog.Date.Value;
+
+                    var previous = UI.Button("").SetIcon(UIcons.AngleLeft).H(60);
+                    var next = UI.Button("").SetIcon(UIcons.AngleRight).H(60);
+                    var rendered = UI.VStack().NoShrink().W(700).AlignItemsCenter().PB(32).PT(32).Children(
+                        UI.HStack().PB(16).WS().AlignItemsCenter().Children(
+                            previous,
+                            UI.HStack().AlignItemsCenter().Children(
+                                UI.TextBlock(changelog.Title).Medium().SemiBold().NoWrap(),
+                                UI.TextBlock(string.IsNullOrWhiteSpace(changelog.Tag) ? T.t("New") : changelog.Tag).Class("changelog-tag"),
+                                UI.Empty().W(10).Grow(),
+                                UI.Button(T.t("Learn more")).SetIcon(UIcons.ArrowUpRightFromSquare).OnClick(() => ElectronBridge.OpenNewWindow(changelog.Link, true))
+                            ).W(10).Grow(),
+                            next),
+                        UI.TextBlock(FixLineBreaks(changelog.Body ?? "")).PT(16).Secondary().Ellipsis().BreakSpaces().PL(48).PR(48));
+
+                    if (v == items.Count - 1) next.Fade(); else next.Show();
+                    if (v == 0) previous.Fade(); else previous.Show();
+
+                    showing.Value = rendered.Fade();
+                    window.setTimeout((e) => rendered.Show(), 250);
+
+                    previous.OnClick(() => current.Value = v - 1);
+                    next.OnClick(() => current.Value = v + 1);
                 });
 
 

@@ -8,5 +8,8 @@ namespace Mosaik.Schema
         public DateTimeOffset? Date { get; set; }
         public string Title { get; set; }
         public string Body { get; set; }
+        /// <summary>A label shown beside the title ("New" when empty) and the page that tells more.</summary>
+        public string Tag { get; set; }
+        public string Link { get; set; }
     }
 }
