@@ -24,12 +24,14 @@ async function shellWindow(app, what) {
   return win;
 }
 
-test('desktop: the shell signs in and hands its token over; a revoked session signs in again through the shell', async () => {
+test('desktop: the shell signs in and hands its token over, the home shows its panels; a revoked session signs in again through the shell', async () => {
   const app = await start();
   const { page } = app;
   try {
     await openDesktop(app);
     assert.ok((await sent(page)).includes('log-me-in'));
+    // The home shows its panels: recent files, inbox, feeds and the calendar.
+    for (const p of ['files', 'inbox', 'feeds', 'calendar']) await page.locator('.home-view-recent-' + p).first().waitFor({ timeout: 30000 });
 
     await page.evaluate(() => fetch('/api/login/logout', { method: 'POST', headers: { Authorization: 'Bearer ' + localStorage.getItem('desktop-shell:token') } }));
     await page.reload();
@@ -74,6 +76,51 @@ test('desktop welcome: an empty field is refused; an account is made, confirmed 
   }
 });
 
+test('desktop welcome: a known address signs in with email, confirmed with the mailed code', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await page.goto(app.url + 'desktop.html#/desktop/welcome');
+    await page.getByText('I already have an account').first().click({ timeout: 60000 });
+    await page.getByText('Sign in with email').first().click();
+    await page.getByPlaceholder('Your email').fill('user@atlas.example');
+    await page.locator('button', { hasText: 'Continue' }).first().click();
+    await page.getByText('We just sent a confirmation code to user@atlas.example').waitFor({ timeout: 20000 });
+    const code = /Account code for user@atlas\.example: (\d{6})/.exec(app.serverOutput())[1];
+    await page.locator('.otp-digit input, input.otp-digit').first().click();
+    await page.keyboard.type(code);
+    await page.locator('button', { hasText: 'Continue' }).first().click();
+    await page.getByText('Account confirmed').first().waitFor({ timeout: 20000 });
+
+    await page.goto(app.url + 'desktop.html#/');
+    await page.reload();
+    await page.getByText('Good', { exact: false }).filter({ hasText: 'Uma' }).first().waitFor({ timeout: 60000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('desktop changelog: the help menu\'s Changelog shows the entries, one after the other', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    const failed = [];
+    page.on('response', r => { if (r.status() >= 400) failed.push(r.url()); });
+    await openDesktop(app);
+    await page.locator('#app-sidebar .fi-rr-info').last().click();
+    await page.getByText('Changelog', { exact: true }).first().click({ timeout: 10000 });
+    const modal = page.locator('.tss-modal').last();
+    await modal.getByText('Clipboard history').waitFor({ timeout: 20000 });
+    await modal.locator('button').last().click();
+    await modal.getByText('Home panels').waitFor({ timeout: 10000 });
+    assert.deepEqual(failed.filter(u => u.includes('changelog')), []);
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
 test('desktop search box: the frameless window shows its box, takes the shell\'s command, and Enter opens the search in the main window; typing lists the hits and the one picked opens there', async () => {
   const app = await start();
   const { page } = app;
@@ -96,6 +143,10 @@ test('desktop search box: the frameless window shows its box, takes the shell\'s
     await list.getByText('Search for parser', { exact: true }).waitFor({ timeout: 20000 });
     await list.locator('.rendered-search-result-title').filter({ hasText: 'parser.py' }).first().waitFor({ timeout: 20000 });
     for (let i = 0; i < 10 && !/^parser\.py/.test(await list.locator('.rendered-search-result-active').first().innerText()); i++) await input.press('ArrowDown');
+    // The picked result is marked; the key hints are one line in the window.
+    assert.notEqual(await list.locator('.rendered-search-result-active').first().evaluate(e => getComputedStyle(e).backgroundColor), 'rgba(0, 0, 0, 0)');
+    const hints = await box.locator('.search-box-info-line').boundingBox();
+    assert.ok(hints.height < 40 && hints.y + hints.height <= await box.evaluate(() => innerHeight), JSON.stringify(hints));
     await input.press('Enter');
     await page.waitForURL(/#\/node\/F1l3P4rs3rPy000000001a/, { timeout: 20000 });
     await page.getByText('def parse(line)').first().waitFor({ timeout: 20000 });
@@ -105,7 +156,7 @@ test('desktop search box: the frameless window shows its box, takes the shell\'s
   }
 });
 
-test('desktop: the shell moves the main window (window-set-location), and a copy it reports is listed in the clipboard history', async () => {
+test('desktop: the sidebar opens the clipboard history; an empty copy from the shell\'s panel is refused, and a copy it reports is listed', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -113,12 +164,15 @@ test('desktop: the shell moves the main window (window-set-location), and a copy
     // it is made and has had time to connect (nothing is sent on it before the copy to wait for instead).
     const socket = page.waitForEvent('websocket', { predicate: ws => ws.url().includes('/api/ws'), timeout: 60000 });
     await openDesktop(app);
-    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/clipboard'));
+    await page.locator('#app-sidebar').getByText('Clipboard', { exact: true }).click({ timeout: 30000 });
     await page.getByText('CLIPBOARD', { exact: true }).first().waitFor({ timeout: 30000 });
 
     await socket;
     await page.waitForTimeout(3000);
-    await page.evaluate(() => desktopShell.reportCopy('Invoice 2291 for Halvorsen Ltd'));
+    await page.getByText('Desktop shell', { exact: true }).click();
+    await page.locator('.desktop-shell-report').click();
+    await page.locator('.desktop-shell-copy').fill('Invoice 2291 for Halvorsen Ltd');
+    await page.locator('.desktop-shell-report').click();
     await page.locator('.app-content.is-shown').getByText('Invoice 2291 for Halvorsen Ltd').first().waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
