@@ -175,8 +175,10 @@ blockquote{border-left: 2px solid blue; margin: 0; padding: 0 10px;}
                 );
 
             // Images picked through AskForImage arrive here asynchronously as HTML and are
-            // inserted at the editor's current selection.
-            ElectronBridge.OnImageWasReceived((imgAsHtml) => H5.Script.Write("{0}.insertHTML({1})", _squire, imgAsHtml));
+            // inserted at the editor's current selection, while the editor is on the page.
+            Action<string> onImage = (imgAsHtml) => H5.Script.Write("{0}.insertHTML({1})", _squire, imgAsHtml);
+            ElectronBridge.OnImageWasReceived(onImage);
+            _container.WhenRemoved(() => ElectronBridge.OffImageWasReceived(onImage));
         }
         /// <summary>
         /// This stylesheet is appended after the one in srcdoc, so its rules win over the base

@@ -344,7 +344,15 @@ namespace Mosaik.FrontEnd.Desktop
         {
             if (IsRunningOnElectron())
             {
-                Script.Write("window.ipcRenderer.on('image-selected', (e, arg) => { {0}(arg); });", onImageReceived);
+                Script.Write("window.ipcRenderer.on('image-selected', {0}.imageListener = (e, arg) => { {0}(arg); });", onImageReceived);
+            }
+        }
+
+        internal static void OffImageWasReceived(Action<string> onImageReceived)
+        {
+            if (IsRunningOnElectron())
+            {
+                Script.Write("window.ipcRenderer.removeListener('image-selected', {0}.imageListener);", onImageReceived);
             }
         }
 
