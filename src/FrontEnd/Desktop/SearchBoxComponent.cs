@@ -149,6 +149,8 @@ public partial class SearchBoxComponent : IComponent
 				.PR(16).Class("search-box-no-drag");
 			_clearBtn = null;
 			_saveBtn = null;
+			// This box has no clear button: clearing it empties the text and drops its filters.
+			_clearBtnFunc = (tb) => { _textBox.Text = ""; RemoveAllFiltersAndSetPlaceholder(_defaultPlaceholder); CloseAutocomplete(); };
 
 			if (isAppCommandBar && ElectronBridge.IsRunningOnElectron())
 			{
