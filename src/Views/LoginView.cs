@@ -517,6 +517,8 @@ namespace Mosaik.Views
                         App.HideNavigation();
                         var state = GetStateAndPreloadAuth();
                         await RefreshUISettings(false, false, false);
+                        // The composer's From row names the mail account from the spaces' data.
+                        await SpacesView.LoadDataAsync();
 
                         App.Show(EmailComposerView.FromState(state, true), t("Compose Email"));
                         AutoDiscoverViews();
