@@ -14,7 +14,8 @@
   var canSetLocation = false;
   var kind = function () {
     var h = location.hash;
-    return h.indexOf('#/desktop/search-box') === 0 ? 'search-box' : h.indexOf('#/desktop/welcome') === 0 ? 'welcome' : 'main';
+    return h.indexOf('#/desktop/search-box') === 0 ? 'search-box' : h.indexOf('#/desktop/welcome') === 0 ? 'welcome' :
+      h.indexOf('#/desktop/send-email') === 0 ? 'email' : 'main';
   };
 
   window.MSKAPP = true;
@@ -67,22 +68,27 @@
     });
   }
 
-  // A window that needs a sign-in again: the shell forgets the token it held and signs in anew, then starts the window again.
+  // A window that needs a sign-in again: the shell forgets the token it held and signs in anew, then starts the window again
+  // (the main window at home, not at the page's own sign-in it was sent to).
   // The welcome window is where a machine without an account signs up, so it stays as it is.
   function needLogin() {
     if (kind() === 'welcome') return;
     store.removeItem('desktop-shell:token');
-    showSignIn(function () { location.reload(); });
+    showSignIn(function () { if (kind() === 'main') history.replaceState(null, '', '#/'); location.reload(); });
   }
 
-  function openWindow(what) {
+  var mailWindow = null;
+  function openWindow(what, route) {
     var t = signedInToken() || '';
+    // A mail window on a draft (route: #/desktop/send-email?...), in place of the one open.
+    if (what === 'email') { if (mailWindow) mailWindow.close(); return (mailWindow = window.open(location.pathname + route + '&auth=' + encodeURIComponent(t))); }
     if (what === 'search-box') return window.open(location.pathname + '#/desktop/search-box?auth=' + encodeURIComponent(t), 'desktop-search-box');
     if (what === 'welcome' || what === 'onboarding') return window.open(location.pathname + '#/desktop/welcome', 'desktop-welcome');
     return window.open(location.pathname + '#/', 'desktop-main');
   }
 
-  // What the workspace asks of the shell (open the dashboard at a route, open the search box ...), fetched as it comes.
+  // What the workspace asks of the shell (open the dashboard at a route, the search box, a mail window, its image picker ...),
+  // fetched as it comes.
   var refusedToken = null;
   function takeRequests() {
     var t = signedInToken();
@@ -96,7 +102,9 @@
           push('window-is-focused');
         } else if (r.What === 'clipboard') {
           store.setItem('desktop-shell:clipboard', r.Text || '');
-        } else openWindow(r.What);
+        } else if (r.What === 'image') panel.querySelector('.desktop-shell-image').click();
+        else if (r.What === 'close-email') { if (mailWindow) mailWindow.close(); }
+        else openWindow(r.What, r.Route);
       });
     }, function () { refusedToken = t; });
   }

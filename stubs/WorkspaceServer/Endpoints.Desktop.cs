@@ -26,6 +26,8 @@ public static partial class Endpoints
         auth.MapDelete("/desktop/update/manual-flag", () => Results.Ok());
         // Desktop tokens, accounts, workspace connections and requests to the shell: Endpoints.DesktopShell.cs.
         auth.MapGet("/desktop/account/oauth/{provider}", () => Results.BadRequest(NoDesktop));
+        // The image picker is the shell's: it hands the image picked to the page (image-selected).
+        auth.MapPost("/desktop/select/file/Image", (HttpContext ctx) => { AskShell(Me(ctx), new JsonObject { ["What"] = "image" }); return Results.Ok(); });
         auth.MapPost("/desktop/select/{what}/{type}", () => Results.BadRequest(NoDesktop));
         auth.MapGet("/desktop/outlook/stores", () => Json(new JsonObject()));
         auth.MapGet("/desktop/extension-image/{extension}", () => Results.Bytes(Placeholder.Png, "image/png"));
@@ -41,7 +43,7 @@ public static partial class Endpoints
             auth.MapGet("/desktop/preferences/" + name, (HttpContext ctx) => { lock (S.Gate) return Json(Me(ctx).Preferences[key]?.DeepClone() ?? new JsonObject()); });
             auth.MapPost("/desktop/preferences/" + name, async (HttpContext ctx) => { var b = await Body(ctx); lock (S.Gate) Me(ctx).Preferences[key] = b?.DeepClone(); return Results.Ok(); });
         }
-        auth.MapGet("/desktop/hotkeys", (HttpContext ctx) => { lock (S.Gate) return Json(Me(ctx).Preferences["desktop-hotkeys"]?.DeepClone() ?? new JsonObject()); });
+        auth.MapGet("/desktop/hotkeys", (HttpContext ctx) => { lock (S.Gate) return Json(Me(ctx).Preferences["desktop-hotkeys"]?.DeepClone() ?? S.Settings["Hotkeys"]?.DeepClone() ?? new JsonObject()); });
         auth.MapPost("/desktop/boost", async (HttpContext ctx) => { var b = await Body(ctx); lock (S.Gate) Me(ctx).Preferences["desktop-boost"] = b?.DeepClone(); return Results.Ok(); });
         auth.MapGet("/desktop/clipboard/options", (HttpContext ctx) => { lock (S.Gate) return Json(Me(ctx).Preferences["desktop-clipboard"]?.DeepClone() ?? new JsonObject()); });
         auth.MapPost("/desktop/clipboard/options", async (HttpContext ctx) => { var b = await Body(ctx); lock (S.Gate) Me(ctx).Preferences["desktop-clipboard"] = b?.DeepClone(); return Results.Ok(); });
@@ -120,8 +122,8 @@ public static partial class Endpoints
             return Results.Ok();
         });
         auth.MapPost("/desktop/email/forward-attachment/{uid}", () => Results.BadRequest(NoDesktop));
-        // No mail window opens here: the composer is part of the page.
-        auth.MapPost("/desktop/email/window/close", () => Results.Ok());
+        // The desktop app's mail window is closed by the shell.
+        auth.MapPost("/desktop/email/window/close", (HttpContext ctx) => { AskShell(Me(ctx), new JsonObject { ["What"] = "close-email" }); return Results.Ok(); });
         // A new mail from the account, to a contact when one is given.
         auth.MapPost("/desktop/email/new", (HttpContext ctx, string to, string task) =>
         {
@@ -159,7 +161,10 @@ public static partial class Endpoints
                 _ => (Array.Empty<string>(), Array.Empty<string>())
             };
             var subject = (act == MailAction.Forward ? "FW: " : "RE: ") + Thread(h.GetValueOrDefault("Subject"));
-            return Json(NewDraft(ctx, account, act.ToString(), uid, subject, to, cc));
+            var draft = NewDraft(ctx, account, act.ToString(), uid, subject, to, cc);
+            // The desktop app's mail window is the shell's to open, on the draft.
+            AskShell(me, new JsonObject { ["What"] = "email", ["Route"] = $"#/desktop/send-email?taskUID={draft["TaskUID"]}&action={act}&draftUID={draft["DraftMessageUID"]}&sourceEmail={uid}{ctx.Request.Query["extra"]}" });
+            return Json(draft);
         });
         auth.MapPost("/desktop/email/{uid}/move/{folder}", (string uid, string folder) =>
         {
