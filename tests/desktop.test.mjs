@@ -24,7 +24,7 @@ async function shellWindow(app, what) {
   return win;
 }
 
-test('desktop: the shell signs in and hands its token over; a revoked session signs in again through the shell', async () => {
+test('desktop: the shell signs in and hands its token over; a revoked session, and a sign-out, sign in again through the shell', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -35,6 +35,14 @@ test('desktop: the shell signs in and hands its token over; a revoked session si
     await page.reload();
     await shellSignIn(page, 'user', 'user-password');
     await page.getByText('Favorites').first().waitFor({ timeout: 60000 });
+
+    // Sign out: one sign-in through the shell lands on home.
+    await page.locator('.tss-sidebar-command:not(.tss-sidebar-command-primary):has(.fi-rr-settings)').click();
+    await page.getByText('Account', { exact: true }).first().click();
+    await page.getByText('Sign out', { exact: true }).click({ timeout: 30000 });
+    await shellSignIn(page, 'user', 'user-password');
+    await page.getByText('Good', { exact: false }).filter({ hasText: 'Uma' }).first().waitFor({ timeout: 60000 });
+    assert.equal(await page.locator('.signin-email').count(), 0);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
@@ -68,13 +76,18 @@ test('desktop welcome: an empty field is refused; an account is made, confirmed 
     await page.goto(app.url + 'desktop.html#/');
     await page.reload();
     await page.getByText('Good', { exact: false }).filter({ hasText: 'Ines' }).first().waitFor({ timeout: 60000 });
+
+    // The intro the first-run wizard ends on shows the search box's key, the one the wizard shows.
+    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/home?show-intro=true'));
+    await page.getByText('Start using Curiosity').first().waitFor({ timeout: 30000 });
+    assert.match(await page.getByText('You also get a quick access').locator('xpath=following-sibling::*[1]').innerText(), /ALT\s*\+\s*space/);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
   }
 });
 
-test('desktop search box: the frameless window shows its box, takes the shell\'s command, and Enter opens the search in the main window; typing lists the hits and the one picked opens there', async () => {
+test('desktop search box: the frameless window shows its box, takes the shell\'s command, and Enter opens the search in the main window; typing lists the hits and the one picked opens there; the shell clears and resets it', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -99,6 +112,14 @@ test('desktop search box: the frameless window shows its box, takes the shell\'s
     await input.press('Enter');
     await page.waitForURL(/#\/node\/F1l3P4rs3rPy000000001a/, { timeout: 20000 });
     await page.getByText('def parse(line)').first().waitFor({ timeout: 20000 });
+
+    // The shell's clear-search-box, and its command to reset the settings, empty the box.
+    const value = () => box.evaluate(() => document.querySelector('.search-box-input input, input.search-box-input').value);
+    await box.evaluate(() => desktopShell.push('clear-search-box'));
+    assert.equal(await value(), '');
+    await input.pressSequentially('Kick-off');
+    await box.evaluate(() => desktopShell.push('set-commands', 'Set search settings to default values'));
+    assert.equal(await value(), '');
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
@@ -126,7 +147,7 @@ test('desktop: the shell moves the main window (window-set-location), and a copy
   }
 });
 
-test('desktop notes: an image picked in the shell goes into the open note and stays there', async () => {
+test('desktop notes: an image picked in the shell goes into the open note and stays there; a second note takes one from its Insert image button', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -146,6 +167,42 @@ test('desktop notes: an image picked in the shell goes into the open note and st
     await page.goto(noteUrl);
     await page.reload();
     await editor.locator('img[alt="whiteboard"]').waitFor({ timeout: 60000 });
+
+    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/notes'));
+    await page.getByText('New Note', { exact: true }).first().click({ timeout: 30000 });
+    await page.waitForURL(u => u.href !== noteUrl, { timeout: 30000 });
+    const shown = page.locator('.app-content.is-shown');
+    const [chooser] = await Promise.all([page.waitForEvent('filechooser'), shown.locator('button:has(.fi-rr-picture)').click({ timeout: 30000 })]);
+    await chooser.setFiles({ name: 'floor-plan.png', mimeType: 'image/png', buffer: Buffer.from(png.split(',')[1], 'base64') });
+    await shown.frameLocator('iframe.squire-editor').locator('img').waitFor({ timeout: 10000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
+
+test('desktop mail: a reply and a forward each open in a mail window from the account, are sent, and are found in the sent mail', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openDesktop(app);
+    for (const action of ['Reply', 'Forward']) {
+      await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/node/F1l3M33t1ngEml0000001a'));
+      const [win] = await Promise.all([page.context().waitForEvent('page'), page.locator('.app-content.is-shown').getByText(action, { exact: true }).first().click({ timeout: 30000 })]);
+      win.on('pageerror', e => app.errors.push(String(e)));
+      await win.getByText('Atlas mail').first().waitFor({ timeout: 60000 });
+      if (action === 'Forward') {
+        await win.locator('.embedded-contact-picker input').first().pressSequentially('Raj');
+        await win.locator('.rendered-search-result', { hasText: 'Raj Patel' }).first().waitFor({ timeout: 20000 });
+        await win.keyboard.press('Enter');
+      }
+      await win.locator('.contacts-picker-contact').first().waitFor({ timeout: 20000 });
+      await win.getByText('Send', { exact: true }).click();
+      await win.waitForEvent('close', { timeout: 20000 });
+    }
+    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/node/M41lS3ntF0ld3r0000001a'));
+    for (const subject of ['RE: Kick-off meeting', 'FW: Kick-off meeting'])
+      await page.locator('.app-content.is-shown').getByText(subject).first().waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
