@@ -71,7 +71,7 @@ public static partial class Endpoints
         auth.MapPost("/chatai/chats/{uid}/draft-email", async (HttpContext ctx, string uid) =>
         {
             if (Chat(ctx, uid) is not { } c) return Results.NotFound();
-            Reply(c, DraftEmail(Me(ctx), await Body(ctx)), true, null);
+            Reply(c, DraftEmail(Me(ctx), await Body(ctx)), true, null, "Chat");
             return Results.Ok();
         });
 
@@ -225,9 +225,9 @@ public static partial class Endpoints
     /// <summary>
     /// Streams the reply on the socket a line a part, then stores it with its references and sends DONE. As a model would, it starts
     /// after a wait: the client's send (its button's 300 ms fade, then Stop) runs before the first part; and the chat's messages
-    /// hold the reply only once it is written.
+    /// hold the reply only once it is written. An email draft goes out as "Chat" messages, which the email composer listens for.
     /// </summary>
-    static void Reply(JsonObject chat, string text, bool store, JsonObject references)
+    static void Reply(JsonObject chat, string text, bool store, JsonObject references, string type = "ChatAI")
     {
         var chatUID = (string)chat["UID"];
         var owner = (string)chat["Owner"];
@@ -237,13 +237,13 @@ public static partial class Endpoints
             await Task.Delay(1000);
             for (var i = 0; i < parts.Length; i++)
             {
-                Socket.Send("ChatAI", $"{chatUID}§{i}§{parts[i]}", owner);
+                Socket.Send(type, $"{chatUID}§{i}§{parts[i]}", owner);
                 await Task.Delay(50);
             }
             if (store)
                 lock (S.Gate)
                     ((JsonArray)chat["Messages"]).Add(new JsonObject { ["UID"] = Store.NewUID(), ["Author"] = AssistantAuthor, ["Text"] = text, ["Time"] = Store.Now(), ["ChattingAbout"] = null, ["References"] = references });
-            Socket.Send("ChatAI", $"{chatUID}§{parts.Length}§<DONE>", owner);
+            Socket.Send(type, $"{chatUID}§{parts.Length}§<DONE>", owner);
         });
     }
 
