@@ -21,7 +21,12 @@ test('AI chat: each question sent from the chat view gets its own answer naming 
       assert.ok(await send.isVisible(), `Send is shown after the answer to "${question}"`);
       assert.ok(!(await stop.isVisible()), `Stop is hidden after the answer to "${question}"`);
     };
+    // The assistant picked for a new chat is the one it is chatting with once it has messages.
+    const assistant = page.locator('.chat-box-assistant-dropdown:visible');
+    await assistant.click();
+    await page.getByText('Writing assistant', { exact: true }).last().click();
     await ask('Who is Jane Doe?', 'mention "Jane", "Doe"');
+    assert.match(await assistant.innerText(), /Chatting with\s+Writing assistant/);
     // An empty message sends nothing.
     const bubbles = await page.locator('.chat-bubble').count();
     await box.fill('   ');

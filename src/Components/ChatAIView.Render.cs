@@ -148,7 +148,7 @@ namespace Mosaik.Components
             var streamingMessage = new ObservableDictionary<int, string>();
             var streamingProcesses = new Dictionary<int, ChatAI_Process>();
 
-            _dropdownAIAssistantTemplate = new SelectAIAssistantTemplateDropdown(App.InterfaceSettings?.SelectedAIAssistantTemplate, () => _selectedChat?.Value?.UID, obsMessages);
+            _dropdownAIAssistantTemplate = new SelectAIAssistantTemplateDropdown(activeChat?.AIAssistantTemplate ?? App.InterfaceSettings?.SelectedAIAssistantTemplate, () => _selectedChat?.Value?.UID, obsMessages);
             _dropdownAIAssistantTemplate.ReloadOptions();
             _btnSearchAndChat = Button("").SetIcon(UIcons.Target).H(32);
             _btnSend = Button("").SetIcon(UIcons.Note_Sticky).H(32);
