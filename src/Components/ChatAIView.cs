@@ -97,6 +97,8 @@ namespace Mosaik.Components
             if (embeddedChat)
             {
                 _container = _deferedChat;
+                // With no preview pane here, a reference opens its item's page, as the item's label does.
+                _viewingNode.Observe(v => { if (v != null) Router.Navigate(DefaultRoutes.Node(v.UID)); });
             }
             else
             {

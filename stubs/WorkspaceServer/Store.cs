@@ -222,7 +222,7 @@ public sealed class Store
     /// <summary>The text a node is shown by: the first of the usual label fields that is set.</summary>
     public static string Label(JsonObject n)
     {
-        foreach (var f in new[] { "Name", "Title", "Summary", "Subject", "FullName", "OriginalName", "Query", "Text", "UserName" })
+        foreach (var f in new[] { "Name", "Title", "Summary", "Subject", "FullName", "OriginalName", "Query", "Text", "UserName", "DisplayName" })
             if (n[f] is JsonValue v && v.GetValueKind() == JsonValueKind.String && !string.IsNullOrWhiteSpace((string)v)) return (string)v;
         return (string)n["UID"];
     }
