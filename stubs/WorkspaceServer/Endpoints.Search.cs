@@ -11,14 +11,15 @@ public static partial class Endpoints
 
     static void MapSearch(RouteGroupBuilder auth)
     {
-        // POST search[/space[/{uid}] | /folders/{uid}/is-recursive/{bool}/content/{bool} | /abbreviations ...][/facets]: the hits, or with /facets the counts per facet value.
+        // POST search[/space[/{uid}] | /folders/{uid[|uid...]}/is-recursive/{bool}/content/{bool} | /abbreviations ...][/facets]: the hits, or with /facets the counts per facet value.
         Delegate search = async (HttpContext ctx, string rest, int? page, int? pageSize) =>
         {
             var request = await Body(ctx);
             var cached = ctx.Request.Headers["X-Cached-Query"].ToString();
             if (request is not JsonObject && !string.IsNullOrEmpty(cached) && CachedQueries.TryGetValue(cached, out var c)) request = c.DeepClone();
             var req = request as JsonObject ?? new JsonObject();
-            var parts = (rest ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries).ToList();
+            // The page may send the path as one encoded segment (folders%2F...), and several folders as one part "a|b".
+            var parts = Uri.UnescapeDataString(rest ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries).ToList();
             bool facets = parts.Count > 0 && parts[^1] == "facets";
             if (facets) parts.RemoveAt(parts.Count - 1);
             string space = parts.Count >= 2 && parts[0] == "space" ? parts[1] : null;
@@ -29,12 +30,13 @@ public static partial class Endpoints
             HashSet<string> scope = null;
             if (parts.Count >= 2 && parts[0] == "folders")
             {
-                if (S.Node(parts[1]) is not { } folder || (string)folder["Type"] != "_Folder") return Results.NotFound("No such folder.");
+                var folders = parts[1].Split('|');
+                if (folders.Any(f => S.Node(f) is not { } folder || (string)folder["Type"] != "_Folder")) return Results.NotFound("No such folder.");
                 string Flag(string name) { int i = parts.IndexOf(name); return i >= 0 && i + 1 < parts.Count ? parts[i + 1] : null; }
                 bool recursive = string.Equals(Flag("is-recursive"), "true", StringComparison.OrdinalIgnoreCase);
                 bool content = !string.Equals(Flag("content"), "false", StringComparison.OrdinalIgnoreCase);
                 lock (S.Gate)
-                    scope = FolderContent(parts[1], recursive).Where(u => S.Nodes.TryGetValue(u, out var n) && ((string)n["Type"] == "_Folder") != content).ToHashSet();
+                    scope = folders.SelectMany(f => FolderContent(f, recursive)).Where(u => S.Nodes.TryGetValue(u, out var n) && ((string)n["Type"] == "_Folder") != content).ToHashSet();
             }
             return Json(facets ? Facets(Me(ctx), req, space, scope) : RunSearch(Me(ctx), req, space, Math.Max(1, page ?? 1), Math.Clamp(pageSize ?? 20, 1, 500), scope));
         };
