@@ -59,6 +59,9 @@ test('email: Reply opens the composer with the quoted mail; Move and Archive put
     const body = composer.frameLocator('iframe').first().locator('body');
     await body.getByText('Looking forward to the kick-off on Thursday.', { exact: false }).waitFor({ timeout: 15000 });
     assert.match(await body.innerText(), /Jane Doe <jane@northwind\.example> wrote:/);
+    // "Draft with AI", Positive: the draft fills the editor.
+    await composer.locator('button:has(.Nerd)').click();
+    await body.getByText("I agree with it, let's go ahead.").waitFor({ timeout: 15000 });
     assert.equal(await subject.inputValue(), 'RE: Kick-off meeting');
     await page.keyboard.press('Escape');
     await composer.waitFor({ state: 'detached', timeout: 15000 });
@@ -86,6 +89,10 @@ test('email: Reply opens the composer with the quoted mail; Move and Archive put
     await shown.getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
     await page.evaluate(() => { location.hash = '#/node/M41lN0rthw1ndF0ld3r01a'; });
     await shown.getByText('0 results', { exact: false }).first().waitFor({ timeout: 30000 });
+    // The Inbox lists only the mail still in the inboxes.
+    await page.getByText('Mail', { exact: true }).first().click();
+    await shown.getByText('Contract dates').first().waitFor({ timeout: 30000 });
+    assert.equal(await shown.getByText('Kick-off meeting', { exact: false }).count(), 0);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -668,6 +668,23 @@ namespace Mosaik.Components
             return closedAny;
         }
 
+        /// <summary>
+        /// Closes the cards open for uid as the card of another node opens next in their place: the list of open cards is
+        /// redrawn by that card, so the search box does not take the focus in between.
+        /// </summary>
+        public static void CloseBeforeNext(UID.UID128 uid)
+        {
+            _inhibitRefreshOpenList = true;
+            try
+            {
+                CloseAny(uid);
+            }
+            finally
+            {
+                _inhibitRefreshOpenList = false;
+            }
+        }
+
         private static void RefreshOpenList()
         {
             if (_inhibitRefreshOpenList)

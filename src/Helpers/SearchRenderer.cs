@@ -212,6 +212,9 @@ namespace Mosaik.Helpers
             if (_allSearchHitsRenderedSoFar.Any())
             {
                 var activeIndex = _allSearchHitsRenderedSoFar.FindIndex(r => r.IsActive != ActivatedBy.NotActive);
+                // With a preview open, the keys move from the hit it shows (one opened by a click is not the active hit).
+                if (hasModalOpen && NodePreview.TryGetCurrent(out var openUID) && _allSearchHitsRenderedSoFar.FindIndex(r => r.SearchHit.Node.UID == openUID) is var openIndex && openIndex >= 0)
+                    activeIndex = openIndex;
                 bool noActiveHits = activeIndex == -1;
                 if (_caUsesRelativeIndex && activeIndex == -1)
                 {
@@ -351,6 +354,7 @@ namespace Mosaik.Helpers
                                     _allSearchHitsRenderedSoFar[Math.Max(0, activeIndex - jump)].Activate(ActivatedBy.Keyboard);
                                     if (hasModalOpen && Header.IsEmail(_allSearchHitsRenderedSoFar[activeIndex - 1].SearchHit.Node))
                                     {
+                                        NodePreview.CloseBeforeNext(_allSearchHitsRenderedSoFar[activeIndex].SearchHit.Node.UID);
                                         _allSearchHitsRenderedSoFar[activeIndex - 1].OnEnter?.Invoke();
                                     }
 
@@ -377,6 +381,7 @@ namespace Mosaik.Helpers
                                         .Activate(ActivatedBy.Keyboard);
                                     if (hasModalOpen && Header.IsEmail(_allSearchHitsRenderedSoFar[activeIndex + 1].SearchHit.Node))
                                     {
+                                        NodePreview.CloseBeforeNext(_allSearchHitsRenderedSoFar[activeIndex].SearchHit.Node.UID);
                                         _allSearchHitsRenderedSoFar[activeIndex + 1].OnEnter?.Invoke();
                                     }
 
@@ -399,6 +404,7 @@ namespace Mosaik.Helpers
                                 _allSearchHitsRenderedSoFar[activeIndex - 1].Activate(ActivatedBy.Keyboard);
                                 if (hasModalOpen && Header.IsEmail(_allSearchHitsRenderedSoFar[activeIndex - 1].SearchHit.Node))
                                 {
+                                    NodePreview.CloseBeforeNext(_allSearchHitsRenderedSoFar[activeIndex].SearchHit.Node.UID);
                                     _allSearchHitsRenderedSoFar[activeIndex - 1].OnEnter?.Invoke();
                                 }
                                 if (_allSearchHitsRenderedSoFar.Count == activeIndex + 1) TryLoadNextPage().FireAndForget(); // If we're on the last element in the renderer, try to load more
@@ -412,6 +418,7 @@ namespace Mosaik.Helpers
                                 _allSearchHitsRenderedSoFar[activeIndex + 1].Activate(ActivatedBy.Keyboard);
                                 if (hasModalOpen && Header.IsEmail(_allSearchHitsRenderedSoFar[activeIndex + 1].SearchHit.Node))
                                 {
+                                    NodePreview.CloseBeforeNext(_allSearchHitsRenderedSoFar[activeIndex].SearchHit.Node.UID);
                                     _allSearchHitsRenderedSoFar[activeIndex + 1].OnEnter?.Invoke();
                                 }
                                 if (_allSearchHitsRenderedSoFar.Count == activeIndex + 1) TryLoadNextPage().FireAndForget(); // If we're on the last element in the renderer, try to load more
