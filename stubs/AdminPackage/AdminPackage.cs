@@ -85,7 +85,12 @@ namespace Mosaik.FrontEnd.Admin
                 case ID_ConnectedApps: App.ShowDefault(new AppsPreferences(AppsPreferences.Mode.ConfigureApps).GetContent(), T.t("Connected Apps")); break;
                 case ID_AvailableApps: App.ShowDefault(new AppsPreferences(AppsPreferences.Mode.ConnectApps).GetContent(), T.t("Available Apps")); break;
                 case ID_AIAssistant: App.ShowDefault(new AIAssistantSettings(state), T.t("AI Assistant")); break;
-                default: App.ShowDefault(await PreferencesView.OtherSettings(false), T.t("General")); break;
+                default:
+                    // Shown only if no other page was asked for while it was built (a quick click on Account, say).
+                    var hash = H5.Core.dom.window.location.hash;
+                    var general = await PreferencesView.OtherSettings(false);
+                    if (H5.Core.dom.window.location.hash == hash) App.ShowDefault(general, T.t("General"));
+                    break;
             }
         }
 

@@ -36,7 +36,11 @@ public static partial class Endpoints
                 bool recursive = string.Equals(Flag("is-recursive"), "true", StringComparison.OrdinalIgnoreCase);
                 bool content = !string.Equals(Flag("content"), "false", StringComparison.OrdinalIgnoreCase);
                 lock (S.Gate)
+                {
                     scope = folders.SelectMany(f => FolderContent(f, recursive)).Where(u => S.Nodes.TryGetValue(u, out var n) && ((string)n["Type"] == "_Folder") != content).ToHashSet();
+                    // A folder's files take in their attachments (a mail's, in an inbox).
+                    if (content) scope.UnionWith(scope.SelectMany(u => S.Neighbors(u, null, new[] { "_HasAttachment" })).Select(n => (string)n["UID"]).ToList());
+                }
             }
             return Json(facets ? Facets(Me(ctx), req, space, scope) : RunSearch(Me(ctx), req, space, Math.Max(1, page ?? 1), Math.Clamp(pageSize ?? 20, 1, 500), scope));
         };
