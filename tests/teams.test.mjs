@@ -9,6 +9,12 @@ test('teams: the hub lists the seeded team, New Team offers the new-team form, a
     await openSignedIn(app, 'admin', 'admin-password');
     await page.goto(app.url + '#/teams');
     await page.getByText('Atlas reviewers').first().waitFor({ timeout: 30000 });
+    // The list fills its column: the team's name is in sight, not cut off under New Team (the list was 100 px).
+    const seen = await page.getByText('Atlas reviewers').first().evaluate(e => {
+      const r = e.getBoundingClientRect();
+      return document.elementFromPoint(r.x + r.width / 2, r.y + r.height / 2) === e;
+    });
+    assert.ok(seen, 'the team name is in sight');
     await page.getByText('New Team', { exact: true }).click();
     await page.locator('input[placeholder="Give your team a name"]').fill('Atlas crew', { timeout: 30000 });
     await page.getByText('Create', { exact: true }).click();
