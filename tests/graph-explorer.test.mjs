@@ -23,6 +23,18 @@ test('graph explorer: opened for seeded nodes, it draws them in its view', async
     let n = 0;
     for (let i = 0; i < 120 && n < 200; i++) { await page.waitForTimeout(250); n = await painted(); }
     assert.ok(n >= 200, `painted pixels: ${n}`);
+    // The canvas fills the pane under the toolbar (it was 300 px of it).
+    const fill = await page.evaluate(() => document.querySelector('.force-graph-container canvas').clientHeight / document.querySelector('.tss-splitview-left').clientHeight);
+    assert.ok(fill > 0.9, `canvas height / pane height: ${fill}`);
+    // Collapse on a node with no link on screen (it threw KeyNotFound): the one node, fitted at the centre.
+    await page.evaluate(() => { document.querySelector('.force-graph-container canvas').id = 'old'; location.hash = '#/graph?uids=0rgN0rthw1ndTr4d3rs001'; });
+    await page.waitForFunction(() => document.querySelector('.force-graph-container canvas')?.id === '', null, { timeout: 30000 });
+    for (let i = 0, n = 0; i < 120 && n < 200; i++) { await page.waitForTimeout(250); n = await painted(); }
+    await page.waitForTimeout(1000);
+    const c = await page.locator('.force-graph-container canvas').boundingBox();
+    await page.mouse.click(c.x + c.width / 2, c.y + c.height / 2, { button: 'right' });
+    await page.getByText('Collapse', { exact: true }).click();
+    await page.getByText('No nodes to collapse!').waitFor({ timeout: 10000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -110,7 +110,12 @@ namespace Mosaik.Components
             (ReadOnlyArray<GraphExplorerNode> existingNodes, ReadOnlyArray<GraphExplorerEdge> existingLinks) = _forceGraph.GetData();
             // The neighbours of every collapsed node are candidates. The collapsed nodes
             // themselves are never removed. Indexing LinksIn and LinksOut directly requires every
-            // passed node to have entries in both, or it throws KeyNotFoundException.
+            // passed node to have entries in both: one with no links there on screen gets an empty one.
+            foreach (var nodeUID in collapseNodeIds)
+            {
+                LinksIn.GetOrAdd(nodeUID, (s) => new Dictionary<string, List<GraphExplorerEdge>>());
+                LinksOut.GetOrAdd(nodeUID, (s) => new Dictionary<string, List<GraphExplorerEdge>>());
+            }
             IEnumerable<string> nodeIdsToRemove = nodes.SelectMany(nodeUID => LinksIn[(string)nodeUID]
                 .Keys
                 .Union(LinksOut[(string)nodeUID].Keys))
@@ -146,7 +151,10 @@ namespace Mosaik.Components
             List<string> removedNodeIds = new List<string>();
             (ReadOnlyArray<GraphExplorerNode> existingNodes, ReadOnlyArray<GraphExplorerEdge> existingLinks) = _forceGraph.GetData();
             // The single-node form: a neighbour is removed only if its only links are to nodeUID.
-            // This also requires entries for nodeUID in both maps.
+            // This also requires entries for nodeUID in both maps: an empty one where it has no
+            // links there on screen.
+            LinksIn.GetOrAdd(nodeUID, (s) => new Dictionary<string, List<GraphExplorerEdge>>());
+            LinksOut.GetOrAdd(nodeUID, (s) => new Dictionary<string, List<GraphExplorerEdge>>());
             var nodeIds = LinksIn[nodeUID].Keys.Union(LinksOut[nodeUID].Keys).Distinct();
             var nodeIdsToRemove = nodeIds
                 .Where(nodeId =>
