@@ -120,14 +120,15 @@ namespace Mosaik.Helpers
             return FilesType.None;
         }
 
-        /// <summary>The MIME types of a kind of file; File/Files give all, Documents the office, PDF and text kinds.</summary>
+        /// <summary>The MIME types of a kind of file; File gives all, Files the mail files (an organization's Emails tab keeps them, its
+        /// Files tab leaves them out with the calendar types, as home's Recent Files does), Documents the office, PDF and text kinds.</summary>
         public static string[] FileTypeToContentType(FilesType type)
         {
             Func<FilesType, bool> match;
             switch (type)
             {
-                case FilesType.File:
-                case FilesType.Files: match = t => true; break;
+                case FilesType.File: match = t => true; break;
+                case FilesType.Files: match = t => t == FilesType.Email; break;
                 case FilesType.Documents: match = t => t is FilesType.Document or FilesType.PDF or FilesType.PowerPoint or FilesType.Spreadsheet or FilesType.Text or FilesType.Markdown or FilesType.ePub; break;
                 case FilesType.Presentations: match = t => t == FilesType.PowerPoint; break;
                 default: match = t => t == type; break;

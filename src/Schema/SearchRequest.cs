@@ -184,8 +184,9 @@ namespace Mosaik.Schema
         public SearchRequest SetValueFacet(string key, bool? allowMultiple, bool updateHits, bool updateFacetCounts, params string[] values)
             => SetValueFacet(key, allowMultiple ?? false, false, !updateFacetCounts, values);
 
+        // or: the hits may have other values, these left out (an organization's Files tab leaves out the mail and calendar types); false: only these (its Emails tab).
         public SearchRequest SetValueFacet(string key, bool? show, bool? or, bool collapsed, params string[] values)
-            => SetValueFacet(key, or ?? false, false, !(show ?? true), values);
+            => SetValueFacet(key, or ?? false, or ?? false, !(show ?? true), values);
 
         /// <summary>Drops the chosen (not the applied-before) facets whose keys are hidden.</summary>
         public void ClearHiddenFacets(ISet<string> hiddenKeys)
