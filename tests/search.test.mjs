@@ -11,7 +11,14 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await box.waitFor({ timeout: 30000 });
     // Home is drawn twice at start, and a replaced page stays in the DOM for a moment: type once it has gone.
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1);
-    await box.fill('parser');
+    // A key typed while the box's list is drawn counts too: the list and Enter take the whole text.
+    await box.click();
+    const drawn = page.waitForResponse(r => r.url().includes('/api/search') && r.request().postData().includes('"Value":"parse"'));
+    await box.pressSequentially('parse');
+    await drawn;
+    await page.waitForTimeout(150);
+    await page.keyboard.press('r');
+    await page.locator('.search-box-results-container-parent').getByText('Search for parser', { exact: true }).waitFor({ timeout: 30000 });
     await box.press('Enter');
     const titles = page.locator('.rendered-search-result-title');
     for (const t of ['parser.py', 'Parser review'])

@@ -34,7 +34,7 @@ namespace Mosaik.FrontEnd.Desktop
             public Action AfterRenderedAfterSearching { get; set; }
             /// <summary>The row shows no icon or image.</summary>
             public bool WithoutIcon { get; set; }
-            /// <summary>Called when the row's hover text is hidden: once the row is built, and when the mouse leaves it.</summary>
+            /// <summary>Called when the row's hover text goes away (the mouse left it).</summary>
             public Action OnHideTooltip { get; set; }
         }
 
@@ -130,9 +130,6 @@ namespace Mosaik.FrontEnd.Desktop
                 e.stopPropagation();
                 _onClick?.Invoke();
             };
-
-            // A row starts with its hover text hidden, as when the mouse leaves it.
-            State.OnHideTooltip?.Invoke();
 
             var after = State.AfterRenderedAfterSearching;
             if (after != null) DomObserver.WhenMounted(_element, after);

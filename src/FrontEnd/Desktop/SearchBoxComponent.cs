@@ -633,6 +633,11 @@ public partial class SearchBoxComponent : IComponent
 					}
 				});
 			}
+			else
+			{
+				// The command bar's list is placed (and mounted) with its rows.
+				UpdateCommandBarHeightAndPosition(76 + _resultsContainer.Render().scrollHeight, Do.Nothing);
+			}
 
 			if (_undoCommandsList != null && snapshot.Length > 0 && snapshot[0].UndoText != null)
 			{
