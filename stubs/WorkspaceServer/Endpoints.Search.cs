@@ -89,7 +89,8 @@ public static partial class Endpoints
         var watch = Stopwatch.StartNew();
         var (hits, words, query) = Filter(me, req, space, false, scope);
         // The workspace is on the free plan: hits found only through a file's text are counted (ProCount) and left out.
-        var proCount = Filter(me, req, space, true, scope).Hits.Count - hits.Count;
+        // They are counted with the first page (the page shows the count once); later pages answer none.
+        var proCount = page > 1 ? 0 : Filter(me, req, space, true, scope).Hits.Count - hits.Count;
         Happened("search/queries");
         var sort = (string)req["SortMode"] ?? "Relevance";
         hits = sort == "ByCreationTimeOldestFirst" ? hits.OrderBy(h => (string)h.Node["Timestamp"]).ToList()
