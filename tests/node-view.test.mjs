@@ -74,8 +74,9 @@ test('node view: one seeded node of each renderer opens with its name and conten
       await page.evaluate(u => { location.hash = '#/node/' + u; }, uid);
       for (const text of [name, content]) await shown.getByText(text).first().waitFor({ timeout: 30000 });
     }
-    // The email's sender is named from the contact the email was sent by.
+    // The email's sender is named from the contact the email was sent by, the name drawn whole.
     await page.waitForFunction(() => /From:\s*Jane Doe/.test(document.querySelector('.app-content.is-shown').innerText), null, { timeout: 30000 });
+    assert.ok(await shown.locator('.contact-card-small').getByText('Jane Doe').evaluate(e => e.scrollWidth <= e.clientWidth));
 
     await page.evaluate(() => { location.hash = '#/node/F1l3W3lc0m3Html00001a0'; });
     await shown.frameLocator('iframe').getByText('Welcome to Atlas').first().waitFor({ timeout: 30000 });

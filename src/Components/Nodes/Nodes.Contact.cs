@@ -260,9 +260,10 @@ namespace Mosaik.Components.Nodes
             return holder;
         }
 
-        /// <summary>The contact's photo and name, without a photo URL, the name cut to the width it has; secondaryLabel is shown under it.</summary>
+        /// <summary>The contact's photo and name, without a photo URL; secondaryLabel is shown under it, and the two are cut to
+        /// the width they have. A name alone takes its own width (a button around it has no room to give), cut only where it meets less.</summary>
         internal static IComponent CreateTitle(UID128 contactUID, UnitSize imageSize, string label = null, string secondaryLabel = null)
-            => CreateTitle(contactUID, imageSize, null, true, label, secondaryLabel);
+            => CreateTitle(contactUID, imageSize, null, !string.IsNullOrEmpty(secondaryLabel), label, secondaryLabel);
 
         internal static IComponent CreateTitle(UID128 contactUID, UnitSize imageSize, string imageUrl, bool overflowText, string label = null, string subtitle = null)
         {
