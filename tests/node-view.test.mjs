@@ -12,12 +12,16 @@ test('node view: a seeded markdown file shows its name and rendered content; a P
     await page.locator('h1', { hasText: 'Project Atlas' }).first().waitFor({ timeout: 30000 });
     assert.ok(await page.getByText('A small project shared with Northwind Traders.').first().isVisible());
 
-    // A PDF goes through the page's pdf.js viewer: its text is drawn, and finding in it counts matches.
+    // A PDF goes through the page's pdf.js viewer: its text is drawn, and finding in it counts matches, or says there are none.
     await page.goto(app.url + '#/node/F1l3R3p0rtPdf00000001a');
     await page.locator('.pdfViewer .textLayer', { hasText: 'Northwind revenue' }).first().waitFor({ timeout: 30000 });
-    await page.locator('input[placeholder="Find in document..."]').fill('revenue');
+    const find = page.locator('input[placeholder="Find in document..."]');
+    await find.fill('revenue');
     await page.keyboard.press('Enter');
     await page.getByText('1 match', { exact: true }).waitFor({ timeout: 10000 });
+    await find.fill('zebra');
+    await page.keyboard.press('Enter');
+    await page.getByText('no matches', { exact: true }).waitFor({ timeout: 10000 });
 
     // A collection lists what it holds; the filter button of its search box hides the filters and shows them again.
     await page.goto(app.url + '#/node/C0ll3ct10nK1ck0ff0001a');

@@ -5,13 +5,15 @@ window.pdf_util_LoadDocumentFunc = function (url, rangeChunkSize, container, rea
   let viewer = null, linkService = null, eventBus = null, doc = null, task = null, destroyed = false, query = '';
   const whenShown = f => (...args) => { if (viewer) f(...args); };
   (async () => {
-    const { EventBus, PDFViewer, PDFLinkService, PDFFindController } = await import(new URL('./node_modules/pdfjs-dist/web/pdf_viewer.mjs', document.baseURI).href);
+    const { EventBus, PDFViewer, PDFLinkService, PDFFindController, FindState } = await import(new URL('./node_modules/pdfjs-dist/web/pdf_viewer.mjs', document.baseURI).href);
     eventBus = new EventBus();
     linkService = new PDFLinkService({ eventBus });
     const findController = new PDFFindController({ eventBus, linkService });
     eventBus.on('pagesinit', () => ready());
     eventBus.on('pagechanging', e => pageChanged(e.pageNumber, viewer.pagesCount));
     eventBus.on('updatefindmatchescount', e => searchCountChanged(query, e.matchesCount.current, e.matchesCount.total));
+    // pdf.js counts only the matches it finds: a search that finds none says so through its state.
+    eventBus.on('updatefindcontrolstate', e => { if (e.state === FindState.NOT_FOUND) searchCountChanged(query, 0, 0); });
     task = window.pdfjsLib.getDocument({ url, rangeChunkSize });
     task.onProgress = p => { if (p.total) progress(p.loaded / p.total); };
     doc = await task.promise;
