@@ -36,6 +36,8 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
     await box.fill('images');
     await page.locator('.search-box-results-container-parent').getByText('Images', { exact: true }).first().click({ timeout: 30000 });
+    // The pointer leaves the list (rows drawn under it pause the box's keys as it hovers them).
+    await page.mouse.move(0, 0);
     await box.fill('atlas');
     // As a user sees the box's own list before asking for the search.
     await page.locator('.search-box-results-container-parent .rendered-search-result-title', { hasText: 'atlas-logo.png' }).first().waitFor({ timeout: 30000 });
