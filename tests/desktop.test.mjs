@@ -235,11 +235,12 @@ test('desktop notes: an image picked in the shell goes into the open note and st
   }
 });
 
-test('desktop mail: a reply and a forward each open in a mail window from the account, are sent, and are found in the sent mail', async () => {
+test('desktop mail: a reply and a forward each open in a mail window from the account, are sent, and are found in the sent mail; the mail then shows its thread, the forward its attachment; a reply made in the browser opens no mail window', async () => {
   const app = await start();
   const { page } = app;
   try {
     await openDesktop(app);
+    const shown = page.locator('.app-content.is-shown');
     for (const action of ['Reply', 'Forward']) {
       await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/node/F1l3M33t1ngEml0000001a'));
       const [win] = await Promise.all([page.context().waitForEvent('page'), page.locator('.app-content.is-shown').getByText(action, { exact: true }).first().click({ timeout: 30000 })]);
@@ -256,7 +257,34 @@ test('desktop mail: a reply and a forward each open in a mail window from the ac
     }
     await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/node/M41lS3ntF0ld3r0000001a'));
     for (const subject of ['RE: Kick-off meeting', 'FW: Kick-off meeting'])
-      await page.locator('.app-content.is-shown').getByText(subject).first().waitFor({ timeout: 30000 });
+      await shown.getByText(subject).first().waitFor({ timeout: 30000 });
+    // The forward sent has the mail's attachment.
+    await shown.getByText('FW: Kick-off meeting').first().click();
+    const preview = page.locator('.tss-modal', { hasText: 'From:' });
+    await preview.getByText('Attachments:').waitFor({ timeout: 30000 });
+    await preview.getByText('quarterly-report.pdf').waitFor();
+    await page.keyboard.press('Escape');
+    // The mail, answered twice, shows both answers in its thread (drawing it used to end the runtime), also on a new load.
+    await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/node/F1l3M33t1ngEml0000001a'));
+    await page.reload();
+    for (const subject of ['RE: Kick-off meeting', 'FW: Kick-off meeting'])
+      await shown.locator('.email-in-thread', { hasText: subject }).waitFor({ timeout: 60000 });
+
+    // The same user replies in the browser: the browser's composer opens, the desktop app opens no mail window.
+    const mailRequests = () => page.evaluate(() => desktopShell.sent.filter(s => s.channel === 'workspace-request' && s.args[0].What === 'email').length);
+    const asked = await mailRequests();
+    const web = await (await page.context().browser().newContext()).newPage();
+    web.on('pageerror', e => app.errors.push(String(e)));
+    await openSignedIn({ ...app, page: web }, 'user', 'user-password');
+    await web.evaluate(() => { location.hash = '#/node/F1l3M33t1ngEml0000001a'; });
+    await web.locator('.app-content.is-shown').getByText('Reply', { exact: true }).first().click({ timeout: 30000 });
+    const composer = web.locator('.tss-modal', { hasText: 'Subject' });
+    await composer.locator('.contacts-picker-contact', { hasText: 'Jane Doe' }).waitFor({ timeout: 30000 });
+    await composer.getByText('Send', { exact: true }).click();
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
+    await page.waitForTimeout(2000);
+    assert.equal(await mailRequests(), asked);
+    assert.equal(page.context().pages().length, 1);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

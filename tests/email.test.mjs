@@ -105,3 +105,57 @@ test('email: Reply opens the composer with the quoted mail; Move and Archive put
     await app.stop();
   }
 });
+
+test('email: a mail with a forward shows its thread in its view and preview and is forwarded again from there; the sent forward has the attachment; a mail of the Outlook archive is forwarded from the sender account into Sent Items', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    await openSignedIn(app, 'user', 'user-password');
+    const shown = page.locator('.app-content.is-shown');
+    const composer = page.locator('.tss-modal', { hasText: 'Subject' });
+    const forwardTo = async (name, subject) => {
+      await shown.getByText('Forward', { exact: true }).first().click({ timeout: 30000 });
+      await composer.getByText('Atlas mail').waitFor({ timeout: 30000 });
+      await page.waitForFunction(s => document.querySelector('.email-subject input, input.email-subject')?.value === s, subject, { timeout: 15000 });
+      await composer.locator('.embedded-contact-picker input').first().pressSequentially(name.split(' ')[0]);
+      await page.locator('.rendered-search-result', { hasText: name }).first().waitFor({ timeout: 20000 });
+      await page.keyboard.press('Enter');
+      await composer.locator('.contacts-picker-contact', { hasText: name }).waitFor({ timeout: 20000 });
+    };
+    await page.evaluate(() => { location.hash = '#/node/F1l3M33t1ngEml0000001a'; });
+    await forwardTo('Raj Patel', 'FW: Kick-off meeting');
+    await composer.getByText('quarterly-report.pdf').waitFor();
+    await composer.getByText('Send', { exact: true }).click();
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
+
+    // The mail now shares its subject with the forward: its view draws the thread (it used to end the runtime), also on a
+    // new load, and it is forwarded again from there.
+    await page.reload();
+    await shown.getByText('Email Thread').first().waitFor({ timeout: 60000 });
+    await shown.locator('.email-in-thread', { hasText: 'FW: Kick-off meeting' }).waitFor({ timeout: 30000 });
+    await shown.getByText('Forward', { exact: true }).first().click();
+    await composer.getByText('quarterly-report.pdf').waitFor({ timeout: 30000 });
+    await page.keyboard.press('Escape');
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
+
+    // The sent forward's preview lists the attachment, beside the thread.
+    await page.evaluate(() => { location.hash = '#/node/M41lS3ntF0ld3r0000001a'; });
+    await shown.getByText('FW: Kick-off meeting').first().click({ timeout: 30000 });
+    const preview = page.locator('.tss-modal', { hasText: 'From:' });
+    await preview.locator('.email-in-thread', { hasText: /^Kick-off meeting/ }).waitFor({ timeout: 30000 });
+    await preview.getByText('Attachments:').waitFor({ timeout: 30000 });
+    await preview.getByText('quarterly-report.pdf').waitFor();
+    await page.keyboard.press('Escape');
+
+    // A mail of the Outlook archive (an account that doesn't send) is forwarded from Atlas mail, and lands in its Sent Items.
+    await page.evaluate(() => { location.hash = '#/node/F1l3C0ntr4ctD4t3sEml1a'; });
+    await forwardTo('Jane Doe', 'FW: Contract dates');
+    await composer.getByText('Send', { exact: true }).click();
+    await composer.waitFor({ state: 'detached', timeout: 15000 });
+    await page.evaluate(() => { location.hash = '#/node/M41lS3ntF0ld3r0000001a'; });
+    await shown.getByText('FW: Contract dates').first().waitFor({ timeout: 30000 });
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});

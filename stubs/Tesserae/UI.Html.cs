@@ -20,10 +20,15 @@ namespace Tesserae
             };
         }
 
-        /// <summary>All fifteen given in order, as one caller does: here the aria label comes before the styles.</summary>
+        /// <summary>All fifteen given in order, as one caller does: here the aria label comes before the styles. It builds the attributes
+        /// itself: a call to the general overload with these fifteen arguments would pick this overload again.</summary>
         public static Attributes _(string className, string id, string src, string href, string rel, string target, string text, string type, string role,
             string alt, string name, string value, string title, string ariaLabel, Action<CSSStyleDeclaration> styles)
-            => _(className, id, src, href, rel, target, text, type, role, alt, name, value, title, styles: styles, ariaLabel: ariaLabel);
+            => new Attributes
+            {
+                ClassName = className, Id = id, Src = src, Href = href, Rel = rel, Target = target, Text = text, Type = type, Role = role, Alt = alt,
+                Name = name, Value = value, Title = title, Styles = styles, AriaLabel = ariaLabel
+            };
 
         private static T Make<T>(string tag, Attributes a, HTMLElement[] children) where T : HTMLElement
         {

@@ -78,7 +78,8 @@ public static partial class Endpoints
         auth.MapDelete("/desktop/clipboard/items/{uid}", dropClip);
 
         // E-mail: drafts are kept per user; the workspace's mail account (a task with a root folder of mail folders) sends,
-        // replies, moves and flags mail on the stored data. The browser opens the composer on the draft answered.
+        // replies, moves and flags mail on the stored data. The browser opens the composer on the draft answered; the desktop app's shell its
+        // mail window (InMailWindow).
         auth.MapPost("/desktop/email/drafts", async (HttpContext ctx) =>
         {
             var b = await Body(ctx) as JsonObject ?? new JsonObject();
@@ -94,14 +95,15 @@ public static partial class Endpoints
         });
         auth.MapDelete("/desktop/email/drafts/{uid}", (HttpContext ctx, string uid) => { lock (S.Gate) return MyDraft(ctx, uid) != null && Drafts().Remove(uid) ? Results.Ok() : Results.NotFound(); });
         auth.MapPost("/desktop/email/drafts/{uid}/open", (HttpContext ctx, string uid) => { lock (S.Gate) return MyDraft(ctx, uid) is { } d ? Json(DraftOut(d)) : Results.NotFound(); });
-        // Sending stores the mail as a sent email of the account (in its "Sent Items" folder, linked to the contacts written to) and drops the draft.
+        // Sending stores the mail as a sent email of the account (in its "Sent Items" folder, linked to the contacts written to, with the draft's
+        // attachments that are nodes as its attachments, linked as a seeded mail's are) and drops the draft.
         auth.MapPost("/desktop/email/drafts/{uid}/send", (HttpContext ctx, string uid) =>
         {
             var me = Me(ctx);
             JsonObject d;
             lock (S.Gate) d = MyDraft(ctx, uid);
             if (d == null) return Results.NotFound();
-            var task = S.Tasks.GetValueOrDefault(Str(d, "TaskUID") ?? "") ?? SenderTask(me);
+            var task = Sender(S.Tasks.GetValueOrDefault(Str(d, "TaskUID") ?? ""), me);
             if (task == null) return Results.BadRequest("No mail account to send from.");
             string[] List(string key) => (d[key] as JsonArray)?.Select(x => (string)x).Where(x => !string.IsNullOrWhiteSpace(x)).ToArray() ?? Array.Empty<string>();
             var (to, cc, bcc) = (List("TO"), List("CC"), List("BCC"));
@@ -128,6 +130,7 @@ public static partial class Endpoints
             if (ContactOf(me.Email) is { } self) S.Link(sent, self, "_EmailSentBy", "_SentEmail");
             foreach (var (list, edge, back) in new[] { (to, "_EmailSentTo", "_ReceivedEmail"), (cc, "_EmailSentCC", "_ReceivedEmailCC"), (bcc, "_EmailSentBCC", "_ReceivedEmailBCC") })
                 foreach (var c in list.Select(ContactOf).Where(c => c != null).Distinct()) S.Link(sent, c, edge, back);
+            foreach (var a in List("Attachments").Where(a => S.Node(a) != null)) { S.Link(sent, a, "_HasAttachment", "_AttachmentOf"); S.Link(sent, a, "_Owns", "_OwnedBy"); }
             NodeChanged(sent, "Add");
             return Results.Ok();
         });
@@ -137,10 +140,10 @@ public static partial class Endpoints
         // A new mail from the account, to a contact when one is given.
         auth.MapPost("/desktop/email/new", (HttpContext ctx, string to, string task) =>
         {
-            var account = S.Tasks.GetValueOrDefault(task ?? "") ?? SenderTask(Me(ctx));
+            var account = Sender(S.Tasks.GetValueOrDefault(task ?? ""), Me(ctx));
             if (account == null) return Results.BadRequest("No mail account to send from.");
             var contact = S.Node(to);
-            return Json(NewDraft(ctx, account, "Compose", null, "", contact?["Email"] is { } e ? new[] { (string)e } : Array.Empty<string>(), Array.Empty<string>()));
+            return Json(InMailWindow(ctx, NewDraft(ctx, account, "Compose", null, "", contact?["Email"] is { } e ? new[] { (string)e } : Array.Empty<string>(), Array.Empty<string>())));
         });
         // Reply, reply all and forward make a draft answering the email; archive and read move or flag it.
         auth.MapPost("/desktop/email/{uid}/{action}", (HttpContext ctx, string uid, string action) =>
@@ -159,7 +162,7 @@ public static partial class Endpoints
                     return Results.Ok();
             }
             if (!Enum.TryParse<MailAction>(action, out var act)) return Results.NotFound();
-            var account = MailTask(uid) ?? SenderTask(me);
+            var account = Sender(MailTask(uid), me);
             if (account == null) return Results.BadRequest("No mail account to send from.");
             var h = ParseEmail(uid).Headers;
             string[] Addresses(string header) => (h.GetValueOrDefault(header) ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -171,10 +174,7 @@ public static partial class Endpoints
                 _ => (Array.Empty<string>(), Array.Empty<string>())
             };
             var subject = (act == MailAction.Forward ? "FW: " : "RE: ") + Thread(h.GetValueOrDefault("Subject"));
-            var draft = NewDraft(ctx, account, act.ToString(), uid, subject, to, cc);
-            // The desktop app's mail window is the shell's to open, on the draft.
-            AskShell(me, new JsonObject { ["What"] = "email", ["Route"] = $"#/desktop/send-email?taskUID={draft["TaskUID"]}&action={act}&draftUID={draft["DraftMessageUID"]}&sourceEmail={uid}{ctx.Request.Query["extra"]}" });
-            return Json(draft);
+            return Json(InMailWindow(ctx, NewDraft(ctx, account, act.ToString(), uid, subject, to, cc)));
         });
         auth.MapPost("/desktop/email/{uid}/move/{folder}", (string uid, string folder) =>
         {
@@ -296,6 +296,25 @@ public static partial class Endpoints
             var senders = (S.Settings["UI"]?["EmailSenderTasks"] as JsonArray)?.Select(x => (string)x).ToList() ?? new();
             return senders.Select(t => S.Tasks.GetValueOrDefault(t ?? "")).FirstOrDefault(sp => sp != null);
         }
+    }
+
+    /// <summary>The account to send from: the task when it is one of the workspace's EmailSenderTasks, else the user's sender account
+    /// (a mail of an account that only imports, like an archive, is answered from it).</summary>
+    static JsonObject Sender(JsonObject task, User me)
+    {
+        lock (S.Gate)
+            if (task != null && (S.Settings["UI"]?["EmailSenderTasks"] as JsonArray)?.Any(x => (string)x == (string)task["TaskUID"]) == true) return task;
+        return SenderTask(me);
+    }
+
+    /// <summary>The desktop app's mail window is the shell's to open, on the draft, when the desktop app's page asked (the page the request
+    /// came from is /desktop.html, inside the shell); the browser's page opens its own composer on the draft it is answered.</summary>
+    static JsonObject InMailWindow(HttpContext ctx, JsonObject draft)
+    {
+        if (Uri.TryCreate(ctx.Request.Headers.Referer.ToString(), UriKind.Absolute, out var from) && from.AbsolutePath.EndsWith("/desktop.html"))
+            AskShell(Me(ctx), new JsonObject { ["What"] = "email", ["Route"] = $"#/desktop/send-email?taskUID={draft["TaskUID"]}&action={draft["Action"]}&draftUID={draft["DraftMessageUID"]}"
+                + (draft["SourceEmail"] is { } source ? $"&sourceEmail={source}" : "") + ctx.Request.Query["extra"] });
+        return draft;
     }
 
     static void MoveMail(string uid, string folder)
