@@ -13,6 +13,8 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1);
     // A key typed while the box's list is drawn counts too: the list and Enter take the whole text.
     await box.click();
+    // The pointer rests where the list is drawn: a row drawn under it is not picked, and keys typed fast still count.
+    await page.mouse.move(600, 120);
     const drawn = page.waitForResponse(r => r.url().includes('/api/search') && r.request().postData().includes('"Value":"parse"'));
     await box.pressSequentially('parse');
     await drawn;
@@ -36,8 +38,6 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
     await box.fill('images');
     await page.locator('.search-box-results-container-parent').getByText('Images', { exact: true }).first().click({ timeout: 30000 });
-    // The pointer leaves the list (rows drawn under it pause the box's keys as it hovers them).
-    await page.mouse.move(0, 0);
     await box.fill('atlas');
     // As a user sees the box's own list before asking for the search.
     await page.locator('.search-box-results-container-parent .rendered-search-result-title', { hasText: 'atlas-logo.png' }).first().waitFor({ timeout: 30000 });

@@ -10,7 +10,7 @@ namespace Mosaik.FrontEnd.Desktop
 {
     /// <summary>
     /// One node as a small row of a search box list: the row the page built for the node (from the
-    /// graph), or its type's icon and name when there is none. The mouse over it prioritizes it, a
+    /// graph), or its type's icon and name when there is none. The mouse moving over it prioritizes it, a
     /// click acts on it; its state says how it shows.
     /// </summary>
     public sealed class ResultSmallComponent : IComponent
@@ -123,7 +123,8 @@ namespace Mosaik.FrontEnd.Desktop
 
             // Mousedown must not take the focus from the text box (its blur closes the list).
             _element.onmousedown += e => e.preventDefault();
-            _element.onmouseenter += e => _onPrioritized?.Invoke();
+            // A pointer moving onto the row picks it; one resting where the row is drawn does not.
+            _element.onmousemove += e => { if (!row.classList.contains("rendered-search-result-active")) _onPrioritized?.Invoke(); };
             _element.onmouseleave += e => State.OnHideTooltip?.Invoke();
             _element.onclick += e =>
             {
