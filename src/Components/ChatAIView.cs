@@ -97,8 +97,9 @@ namespace Mosaik.Components
             if (embeddedChat)
             {
                 _container = _deferedChat;
-                // With no preview pane here, a reference opens its item's page, as the item's label does.
-                _viewingNode.Observe(v => { if (v != null) Router.Navigate(DefaultRoutes.Node(v.UID)); });
+                // With no preview pane here, a reference opens its item in the node preview, as the item's label does, and the chat
+                // stays; the reference is let go, so that it opens again.
+                _viewingNode.Observe(v => { if (v != null) { NodePreview.For(v.UID, v.Page > 0 ? new Parameters().With("PageNumber", v.Page.ToString()) : null); _viewingNode.Value = null; } });
             }
             else
             {
