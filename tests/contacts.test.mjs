@@ -20,6 +20,7 @@ test('contacts: the hub shows the seeded organizations and people, the people an
     // contacts are listed, as attendees of the seeded events.
     for (const name of ['Ada Admin', 'Uma User'])
       assert.equal(await shown.locator('.contact-card', { hasText: name }).count(), 1);
+    assert.equal(await shown.locator('.contact-card', { hasText: 'Lena Fischer' }).count(), 0);
 
     await page.evaluate(() => { location.hash = '#/contacts/organizations'; });
     await shown.locator('.organization-card', { hasText: 'Contoso Labs' }).waitFor({ timeout: 30000 });
@@ -44,6 +45,14 @@ test('contacts: the hub shows the seeded organizations and people, the people an
     await shown.getByText('Files', { exact: true }).first().click();
     await titles.filter({ hasText: 'meeting-notes.txt' }).first().waitFor({ timeout: 30000 });
     assert.equal(await titles.filter({ hasText: 'Kick-off meeting' }).count(), 0);
+
+    // "Show all contacts" in the preferences lists them.
+    await page.evaluate(() => { location.hash = '#/preferences'; });
+    await page.getByText('Hide contacts with no related data').first().click({ timeout: 30000 });
+    await page.getByText('Show all contacts', { exact: true }).last().click();
+    await page.waitForTimeout(1000);
+    await page.evaluate(() => { location.hash = '#/contacts/people'; });
+    await shown.locator('.contact-card', { hasText: 'Lena Fischer' }).waitFor({ timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
