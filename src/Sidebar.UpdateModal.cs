@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Threading.Tasks;
 using Tesserae;
 
 namespace Mosaik
@@ -11,13 +13,19 @@ namespace Mosaik
             {
                 private static string _shownForVersion;
 
-                /// <summary>Shows the changelog once per version; forced, it shows again even for a version already shown.</summary>
+                /// <summary>Shows the changelog once per version when an entry is newer than the last one the user saw; forced, it shows again even for a version already shown.</summary>
                 public static void ShowPopout(bool forceReload = false)
                 {
                     var version = _cachedChangeLog?.Version;
                     if (!forceReload && version != null && version == _shownForVersion) return;
                     _shownForVersion = version;
-                    ShowWhatsNew().FireAndForget();
+                    ShowIfUnseen().FireAndForget();
+                }
+
+                private static async Task ShowIfUnseen()
+                {
+                    var lastSeen = (await API.User.GetPreferences()).LastSeenChangelog;
+                    if (_cachedChangeLog.Present.Any(e => lastSeen is null || e.Date > lastSeen)) await ShowWhatsNew();
                 }
             }
         }
