@@ -19,7 +19,7 @@ namespace Tesserae
             ["earth"] = "earth-americas", ["edit-pencil"] = "pencil", ["email-at"] = "at", ["face-meh"] = "meh",
             ["face-smile"] = "smile", ["file-add"] = "add-document", ["chevron-down"] = "angle-small-down",
             ["gear"] = "settings", ["global"] = "globe", ["login"] = "sign-in-alt", ["sign-in"] = "sign-in-alt",
-            ["long-arrow-right"] = "arrow-right", ["magnifier"] = "search", ["maximize"] = "expand", ["minimize"] = "compress",
+            ["long-arrow-right"] = "arrow-right", ["magnifier"] = "search", ["maximize"] = "expand", ["angle-square-expand"] = "expand", ["minimize"] = "compress",
             ["merge"] = "code-merge", ["new-mail"] = "envelope-plus", ["open-in-new"] = "arrow-up-right-from-square",
             ["paperclip"] = "clip", ["phone"] = "phone-call", ["plus-circle"] = "add", ["quote"] = "quote-right",
             ["remove"] = "cross-small", ["send"] = "paper-plane", ["share-alt"] = "share", ["sync"] = "refresh",
