@@ -121,7 +121,7 @@ namespace Mosaik.Helpers
                 button.OnClick(() =>
                 {
                     var closed = new CancellationTokenSource();
-                    var list = Tesserae.UI.VStack().Class("facet-values").MaxHeight(400.px()).ScrollY();
+                    var list = Tesserae.UI.VStack().Class("facet-values").W(300).MaxHeight(400.px()).ScrollY();
                     foreach (var value in Group.Facets)
                     {
                         var v = value;
