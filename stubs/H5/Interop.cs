@@ -420,7 +420,8 @@ namespace H5
             return double.TryParse(s, out var d) ? Enum.ToObject(t, (long)d) : Activator.CreateInstance(t);
         }
 
-        // A plain JS object read into a C# data class, member by member (respecting [Name]).
+        // A plain JS object read into a C# data class, member by member (respecting [Name]); the properties it has no
+        // member for go through its by-name indexer when it has one to set (a node's fields), as the JS object held them.
         private static object FromPlainObject(JSObject jo, Type t)
         {
             var o = Activator.CreateInstance(t);
@@ -431,6 +432,9 @@ namespace H5
                 if (m is FieldInfo f) { if (!f.IsInitOnly) f.SetValue(o, Get(jo, name, f.FieldType)); }
                 else if (m is PropertyInfo p) SetProperty(o, p, Get(jo, name, p.PropertyType));
             }
+            var byName = t.GetProperty("Item", new[] { typeof(string) });
+            if (byName?.CanWrite == true)
+                foreach (var k in Keys(jo).Except(DataMembers(t).Select(JsName))) byName.SetValue(o, Get(jo, k, byName.PropertyType), new object[] { k });
             return o;
         }
 
