@@ -7,7 +7,13 @@ test('graph explorer: opened for seeded nodes, it draws them in its view', async
   const { page } = app;
   try {
     await openSignedIn(app, 'admin', 'admin-password');
-    await page.evaluate(() => { location.hash = '#/graph?uids=C0ntJ4n3D0e00000000001;0rgN0rthw1ndTr4d3rs001'; });
+    // The texts drawn on the canvas (the nodes' labels among them).
+    await page.evaluate(() => {
+      const fillText = CanvasRenderingContext2D.prototype.fillText;
+      window.drawnTexts = new Set();
+      CanvasRenderingContext2D.prototype.fillText = function (text, ...rest) { drawnTexts.add(text); return fillText.call(this, text, ...rest); };
+      location.hash = '#/graph?uids=C0ntJ4n3D0e00000000001;0rgN0rthw1ndTr4d3rs001;F1l3R3p0rtPdf00000001a';
+    });
     // Painted pixels inside the visible part of the graph's canvas.
     const painted = () => page.evaluate(() => {
       const c = document.querySelector('.force-graph-container canvas');
@@ -23,6 +29,9 @@ test('graph explorer: opened for seeded nodes, it draws them in its view', async
     let n = 0;
     for (let i = 0; i < 120 && n < 200; i++) { await page.waitForTimeout(250); n = await painted(); }
     assert.ok(n >= 200, `painted pixels: ${n}`);
+    // A file node is labelled with its name (it was the type's, "File").
+    await page.waitForFunction(() => drawnTexts.has('Jane Doe'), null, { timeout: 30000 });
+    assert.ok(await page.evaluate(() => drawnTexts.has('quarterly-report.pdf')), JSON.stringify(await page.evaluate(() => [...drawnTexts])));
     // The canvas fills the pane under the toolbar (it was 300 px of it).
     const fill = await page.evaluate(() => document.querySelector('.force-graph-container canvas').clientHeight / document.querySelector('.tss-splitview-left').clientHeight);
     assert.ok(fill > 0.9, `canvas height / pane height: ${fill}`);

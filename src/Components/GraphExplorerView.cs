@@ -323,7 +323,7 @@ namespace Mosaik.Components
 
 				if (customStyle is _FileEntryRenderer)
 				{
-					node = new { Label = label, Type = "_FileEntry", ContentType = label.GetMimeType() }.As<Node>();
+					node = new { OriginalName = label, Type = "_FileEntry", ContentType = label.GetMimeType() }.As<Node>();
 				}
 				else
 				{
