@@ -7,6 +7,12 @@ test('apps: Connect on an available app ends at the free plan\'s upgrade prompt;
   const { page } = app;
   try {
     await openSignedIn(app, 'user', 'user-password');
+    // With an app listed, the sidebar's Apps header folds the list open and stays on the page (it also opened Available Apps).
+    const sidebar = page.locator('#app-sidebar');
+    await sidebar.getByText('Google Drive', { exact: true }).waitFor({ state: 'attached', timeout: 30000 });
+    await sidebar.getByText('Apps', { exact: true }).click();
+    await sidebar.getByText('Google Drive', { exact: true }).waitFor({ timeout: 10000 });
+    assert.equal(await page.evaluate(() => location.hash.includes('connect-apps')), false);
 
     await page.goto(app.url + '#/spaces/connect-apps');
     const card = page.locator('button:visible', { has: page.getByText('Google Drive', { exact: true }) });

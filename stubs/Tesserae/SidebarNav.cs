@@ -17,6 +17,7 @@ namespace Tesserae
         private readonly List<ISidebarItem> _items = new();
         private bool _collapsed;
         private bool _showDotIfEmpty;
+        private Action _onClick;
         private readonly SettableObservable<bool> _collapsedStatus = new SettableObservable<bool>(false);
 
         public static void WithCollapseStatePersist(Func<string, string> get, Action<string, string> set)
@@ -94,7 +95,8 @@ namespace Tesserae
         public SidebarNav Show() { _container.style.display = ""; return this; }
         public SidebarNav Hide() { _container.style.display = "none"; return this; }
         public SidebarNav SetText(string text) { _header.SetText(text); return this; }
-        public SidebarNav OnClick(Action action) { _header.OnClick(action); return this; }
+        /// <summary>The header's click: a later handler replaces the one set before.</summary>
+        public SidebarNav OnClick(Action action) { if (_onClick == null) _header.OnClick(() => _onClick()); _onClick = action; return this; }
         public SidebarNav OnRendered(Action action) { TssDom.WhenMounted(_container, action); return this; }
         public SidebarNav OnRendered(Action<HTMLElement> action) { TssDom.WhenMounted(_container, () => action(_container)); return this; }
         public SidebarNav ShowDotIfEmpty() { _showDotIfEmpty = true; UpdateDot(); return this; }
