@@ -13,6 +13,15 @@ test('apps: Connect on an available app ends at the free plan\'s upgrade prompt;
     await sidebar.getByText('Apps', { exact: true }).click();
     await sidebar.getByText('Google Drive', { exact: true }).waitFor({ timeout: 10000 });
     assert.equal(await page.evaluate(() => location.hash.includes('connect-apps')), false);
+    // Mail's + › Other email providers, as the providers beside it, ends at the upgrade prompt.
+    const mail = sidebar.locator('.tss-sidebar-nav', { hasText: 'Mail' }).first();
+    await mail.locator('.tss-sidebar-btn').first().hover();
+    await mail.locator('.tss-sidebar-command:has(.fi-rr-plus)').first().click();
+    await page.getByText('Other email providers', { exact: true }).click();
+    const upgrade = page.getByText(/^Get \w+ Pro$/).first();
+    await upgrade.waitFor({ timeout: 30000 });
+    await page.getByText('Not now', { exact: true }).click();
+    await upgrade.waitFor({ state: 'detached', timeout: 10000 });
 
     await page.goto(app.url + '#/spaces/connect-apps');
     const card = page.locator('button:visible', { has: page.getByText('Google Drive', { exact: true }) });

@@ -44,7 +44,7 @@ test('calendar: events created on the grid are edited and deleted from their pre
     await cal.locator('.fc-event', { hasText: 'Atlas kick-off' }).first().waitFor({ timeout: 30000 });
 
     // Dragging over 09:00-10:00 of a day opens the editor for a new event.
-    async function create(date, name) {
+    async function create(date, name, attendees = []) {
       const col = await cal.locator(`.fc-timegrid-col[data-date="${date}"]`).boundingBox();
       const from = await cal.locator('.fc-timegrid-slot-lane[data-time="09:00:00"]').boundingBox();
       const to = await cal.locator('.fc-timegrid-slot-lane[data-time="10:00:00"]').boundingBox();
@@ -54,15 +54,24 @@ test('calendar: events created on the grid are edited and deleted from their pre
       await page.mouse.move(x, to.y - 3, { steps: 5 });
       await page.mouse.up();
       await page.getByPlaceholder('Enter an event title...').fill(name);
+      for (const who of attendees) {
+        await page.locator('.tss-modal .embedded-contact-picker input').first().pressSequentially(who.split(' ')[0].toLowerCase());
+        await page.locator('.rendered-search-result', { hasText: who }).first().waitFor({ timeout: 20000 });
+        await page.keyboard.press('Enter');
+        await page.locator('.tss-modal .contacts-picker-contact', { hasText: who }).waitFor({ timeout: 15000 });
+      }
       await page.getByText('Create Event', { exact: true }).click();
       await cal.locator('.fc-event', { hasText: name }).first().waitFor({ timeout: 15000 });
     }
-    await create('2026-12-15', 'Budget sync');
+    await create('2026-12-15', 'Budget sync', ['Ada Admin', 'Uma User']);
     await create('2026-12-16', 'Vendor call');
 
     // Edit from the preview: rename and send the update.
     await socket;
     await cal.locator('.fc-event', { hasText: 'Budget sync' }).first().click();
+    // The attendees picked have not answered yet.
+    await page.locator('.tss-modal').getByText('Uma User').waitFor({ timeout: 15000 });
+    assert.match(await page.locator('.tss-modal').innerText(), /Not Answered\s+Ada Admin\s+Required\s+Uma User/);
     await page.locator('.tss-modal-header-commands button:has(.fi-rr-calendar)').click();
     const title = page.locator('.tss-modal input').first();
     await page.getByText('Send Update', { exact: true }).waitFor();

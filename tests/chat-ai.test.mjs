@@ -40,6 +40,11 @@ test('AI chat: each question sent from the chat view gets its own answer naming 
     assert.match(answers[0], /Jane Doe/);
     assert.doesNotMatch(answers[0], /parser\.py/);
     assert.match(answers[1], /parser\.py/);
+    // An item named under an answer opens beside the chat, which stays.
+    await page.locator('.chat-bubble-assistant').first().locator('.as-labels a', { hasText: 'Jane Doe' }).click();
+    await page.getByText('Jane Doe - Kick-off meeting').first().waitFor({ timeout: 30000 });
+    assert.equal(await page.evaluate(() => location.hash), '#/chat-ai');
+    assert.equal(await page.locator('.chat-bubble-assistant').count(), 3);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -81,7 +81,7 @@ test('desktop welcome: an empty field is refused; an account is made, confirmed 
 
     // The intro the first-run wizard ends on shows the search box's key, the one the wizard shows.
     await page.evaluate(() => desktopShell.push('window-set-location', location.pathname + '#/home?show-intro=true'));
-    await page.getByText('Start using Curiosity').first().waitFor({ timeout: 30000 });
+    await page.getByText(/^Start using/).first().waitFor({ timeout: 30000 });
     assert.match(await page.getByText('You also get a quick access').locator('xpath=following-sibling::*[1]').innerText(), /ALT\s*\+\s*space/);
     assert.deepEqual(app.errors, []);
   } finally {

@@ -29,13 +29,29 @@ test('search: a query typed in the home search box lists the matching seeded nod
     await page.getByText('Unlock 3 more results when you upgrade to Pro').first().waitFor({ timeout: 30000 });
     for (const t of ['atlas-logo.png', 'README.md', 'meeting-notes.txt'])
       assert.equal(await titles.filter({ hasText: t }).count(), 0);
+    // Home is drawn again once the settings are loaded: the box is used after that.
+    const reload = async () => {
+      await page.reload();
+      await page.waitForLoadState('networkidle');
+      await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
+    };
+
+    // A row lit by the pointer belongs to the text it was drawn for: a new word entered at once is searched.
+    await reload();
+    await box.click();
+    await box.pressSequentially('parse');
+    const list = page.locator('.search-box-results-container-parent');
+    await list.locator('.rendered-search-result', { hasText: 'Parser review' }).first().hover({ timeout: 30000 });
+    await list.locator('.rendered-search-result-active', { hasText: 'Parser review' }).waitFor({ timeout: 10000 });
+    await box.press('Control+a');
+    await box.pressSequentially('northwind');
+    await box.press('Enter');
+    await page.locator('.app-content.is-shown .rendered-search-result-title', { hasText: 'Northwind call notes' }).first().waitFor({ timeout: 30000 });
+    assert.equal(await page.locator('.tss-modal').count(), 0);
 
 
     // A filter picked from the box's suggestions narrows the search: Images keeps only the image.
-    await page.reload();
-    // Home is drawn again once the settings are loaded: the filter is picked after that.
-    await page.waitForLoadState('networkidle');
-    await page.waitForFunction(() => document.querySelectorAll('input[placeholder="Type a filter or search..."]').length === 1, null, { timeout: 60000 });
+    await reload();
     await box.fill('images');
     await page.locator('.search-box-results-container-parent').getByText('Images', { exact: true }).first().click({ timeout: 30000 });
     await box.fill('atlas');
@@ -50,7 +66,6 @@ test('search: a query typed in the home search box lists the matching seeded nod
     // The box's own list: a result picked with the keyboard (Down selects the last row, Enter opens it) opens the node.
     await box.fill('');
     await box.pressSequentially('atlas', { delay: 100 });
-    const list = page.locator('.search-box-results-container-parent');
     await list.locator('.rendered-search-result-title', { hasText: 'atlas-logo.png' }).waitFor({ timeout: 30000 });
     await box.press('ArrowDown');
     const picked = list.locator('.rendered-search-result-active .rendered-search-result-title');

@@ -82,6 +82,7 @@ namespace Mosaik.Components
                 case ScheduledTaskType.LinkCollectionTask:
                 case ScheduledTaskType.GenericOAuth2Task:
                 case ScheduledTaskType.GenericBasicAuthTask:
+                case ScheduledTaskType.ImapTask:
                 case ScheduledTaskType.RssFeedTask:
                 case ScheduledTaskType.IFTTT:
                 case ScheduledTaskType.SoundCloudTask:

@@ -28,6 +28,13 @@ namespace Tesserae
             return this;
         }
 
+        /// <summary>A link given a click handler runs it instead of following its address.</summary>
+        public override void RaiseOnClick(MouseEvent e)
+        {
+            if (HasClickHandler) e?.preventDefault();
+            base.RaiseOnClick(e);
+        }
+
         public Link ReplaceContent(IComponent content)
         {
             TssDom.ClearChildren(InnerElement);

@@ -180,7 +180,9 @@ public static partial class Endpoints
         foreach (var a in Attendees(e))
         {
             var contact = (string)a["ContactUID"] ?? S.OfType("_Contact").FirstOrDefault(c => string.Equals((string)c["Email"], (string)a["Email"], StringComparison.OrdinalIgnoreCase))?["UID"]?.ToString();
-            if (contact != null && S.Node(contact) != null) S.Link(uid, contact, "HasAttendee", "AttendeeOf");
+            // As a calendar server does: an attendee who has not answered is None, one picked as a contact has its Email.
+            a["State"] ??= "None";
+            if (contact != null && S.Node(contact) is { } c) { a["Email"] ??= (string)c["Email"]; S.Link(uid, contact, "HasAttendee", "AttendeeOf"); }
         }
     }
 

@@ -686,7 +686,7 @@ public partial class SearchBoxComponent
 		return true;
 	}
 
-	/// <summary>Enter in the box: Shift+Enter searches; otherwise the selected entry acts, or the box searches.</summary>
+	/// <summary>Enter in the box: Shift+Enter searches; otherwise the selected entry of the list drawn for the box's text acts, or the box searches.</summary>
 	private void HandleEnter(KeyboardEvent e)
 	{
 		e.preventDefault();
@@ -697,7 +697,7 @@ public partial class SearchBoxComponent
 		}
 
 		var selected = _orderedAutocompleteEntries.FirstOrDefault(a => a.IsSelected);
-		if (selected != null && _autocompleteIsVisible && (selected.OnEnter != null || selected.OnTab != null))
+		if (selected != null && _autocompleteIsVisible && _lastAutocomplete == (_textBox.Text ?? "") && (selected.OnEnter != null || selected.OnTab != null))
 		{
 			InterpretCommand(selected);
 		}
