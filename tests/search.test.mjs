@@ -43,6 +43,8 @@ test('search: a query typed in the home search box lists the matching seeded nod
     const list = page.locator('.search-box-results-container-parent');
     await list.locator('.rendered-search-result', { hasText: 'Parser review' }).first().hover({ timeout: 30000 });
     await list.locator('.rendered-search-result-active', { hasText: 'Parser review' }).waitFor({ timeout: 10000 });
+    // The box lets keys go by for 50 ms after a row is picked, while the list is resized; a hand takes longer.
+    await page.waitForTimeout(200);
     await box.press('Control+a');
     await box.pressSequentially('northwind');
     await box.press('Enter');
