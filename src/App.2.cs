@@ -538,10 +538,10 @@ namespace Mosaik
             }
             _previousContent = rendered;
             // is-shown is added on the next frame, after the element is in the DOM, so the show
-            // transition actually plays.
+            // transition actually plays; content replaced before then is not shown.
             window.requestAnimationFrame(_ =>
             {
-                rendered.classList.add("is-shown");
+                if (_previousContent == rendered) rendered.classList.add("is-shown");
             });
 
             SetPageTitle(title);

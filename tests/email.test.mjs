@@ -86,16 +86,18 @@ test('email: Reply opens the composer with the quoted mail; Move and Archive put
     await page.waitForTimeout(1000);
     await page.evaluate(() => { location.hash = '#/node/M41lN0rthw1ndF0ld3r01a'; });
     const shown = page.locator('.app-content.is-shown');
-    await shown.getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
+    // The folder's own page (its path ends in its name), not the page before it.
+    const folder = name => page.locator('.app-content.is-shown', { hasText: new RegExp(`›\\s*${name}`, 'i') });
+    await folder('Northwind').getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
 
     // Archive from the mail's own view moves it to the account's Archive folder.
     await page.evaluate(() => { location.hash = '#/node/F1l3M33t1ngEml0000001a'; });
     await shown.locator('button:has(.fi-rr-archive)').first().click({ timeout: 30000 });
     await page.waitForTimeout(1000);
     await page.evaluate(() => { location.hash = '#/node/M41lArch1v3F0ld3r0001a'; });
-    await shown.getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
+    await folder('Archive').getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
     await page.evaluate(() => { location.hash = '#/node/M41lN0rthw1ndF0ld3r01a'; });
-    await shown.getByText('0 results', { exact: false }).first().waitFor({ timeout: 30000 });
+    await folder('Northwind').getByText('0 results', { exact: false }).first().waitFor({ timeout: 30000 });
     // The Inbox lists only the mail still in the inboxes.
     await page.getByText('Mail', { exact: true }).first().click();
     await shown.getByText('Contract dates').first().waitFor({ timeout: 30000 });

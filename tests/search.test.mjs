@@ -67,7 +67,11 @@ test('search: a query typed in the home search box lists the matching seeded nod
 
     // The box's own list: a result picked with the keyboard (Down selects the last row, Enter opens it) opens the node.
     await box.fill('');
+    // Enter acts on the list drawn for the whole word, so the row is picked once that list is there.
+    const drawnAtlas = page.waitForResponse(r => r.url().includes('/api/search') && (r.request().postData() ?? '').includes('"Value":"atlas"'));
     await box.pressSequentially('atlas', { delay: 100 });
+    await drawnAtlas;
+    await page.waitForTimeout(150);
     await list.locator('.rendered-search-result-title', { hasText: 'atlas-logo.png' }).waitFor({ timeout: 30000 });
     await box.press('ArrowDown');
     const picked = list.locator('.rendered-search-result-active .rendered-search-result-title');
