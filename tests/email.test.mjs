@@ -87,7 +87,7 @@ test('email: Reply opens the composer with the quoted mail; Move and Archive put
     await page.evaluate(() => { location.hash = '#/node/M41lN0rthw1ndF0ld3r01a'; });
     const shown = page.locator('.app-content.is-shown');
     // The folder's own page (its path ends in its name), not the page before it.
-    const folder = name => page.locator('.app-content.is-shown', { hasText: new RegExp(`›\\s*${name}`, 'i') });
+    const folder = name => shown.filter({ hasText: new RegExp(`›\\s*${name}`, 'i') });
     await folder('Northwind').getByText('Kick-off meeting', { exact: false }).first().waitFor({ timeout: 30000 });
 
     // Archive from the mail's own view moves it to the account's Archive folder.
