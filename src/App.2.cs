@@ -529,7 +529,7 @@ namespace Mosaik
             {
                 var pc = _previousContent;
                 pc.classList.remove("is-shown");
-                pc.classList.remove("is-removing");
+                pc.classList.add("is-removing");
                 window.setTimeout(_ =>
                 {
                     if (pc.parentNode != null)
@@ -615,11 +615,11 @@ namespace Mosaik
                                 UI.Spinner()
             );
             var rendered = spinner.Render();
-            // Unlike Show, this leaves is-removing on the old content while it fades out.
             if (_previousContent != null)
             {
                 var pc = _previousContent;
                 pc.classList.remove("is-shown");
+                pc.classList.add("is-removing");
                 window.setTimeout(_ =>
                 {
                     if (pc.parentNode != null)
