@@ -896,6 +896,7 @@ namespace Mosaik
                     // Each command closes the palette after it runs. AfterClick is set on the
                     // shared command objects, so it stays set after this palette is gone.
                     command.AfterClick = closeModal;
+                    command.IsActive = false;
                     commandsStack.Add(command);
                     orderedCommands.Add(command);
                 }
