@@ -39,10 +39,11 @@ namespace Mosaik.Components
 		public AppsPreferences(Mode mode, UID.UID128 selectedDataSourceUID = null, string triggerConnect = null, bool limitReached = false)
 		{
 			// When an earlier instance is still mounted and visible, it switches page in place and
-			// returns early, leaving this instance's fields unset, so Show, Hide or OnClose on it
-			// must not be called.
+			// returns early; this instance shares only the open modal, so Show, Hide or OnClose on
+			// it act on that modal.
 			if (_opened != null && _opened.IsVisible())
 			{
+				_modal = _opened._modal;
 				_opened.SwitchTo(mode, selectedDataSourceUID, triggerConnect, limitReached);
 				return;
 			}
