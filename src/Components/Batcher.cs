@@ -24,9 +24,9 @@ namespace Mosaik.Components
 			foreach (var item in items)
 			{
                 batch.Add(item);
-                // Flushes only once the batch exceeds batchSize, so each call gets batchSize + 1
-                // items; with 250 items and size 100 that is 101, 101, 48.
-                if (batch.Count > batchSize)
+                // Flushes once the batch reaches batchSize, so each call gets at most batchSize
+                // items; with 250 items and size 100 that is 100, 100, 50.
+                if (batch.Count >= batchSize)
                 {
 					await PerformBatch();
 				}
