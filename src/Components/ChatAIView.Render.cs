@@ -491,6 +491,7 @@ namespace Mosaik.Components
                     {
                         if (Tesserae.UI.IsMounted(preview) 
                             && PdfViewer.Current != null 
+                            && v != null
                             && PdfViewer.Current.UID == v.UID)
                         {
                             PdfViewer.Current.GoToPage(v.Page);
