@@ -13,6 +13,9 @@ namespace Mosaik.Components
         private readonly Stack _containerVisible;
 
         private readonly Stack _containerHidden;
+        private readonly IComponent _content;
+        private readonly IComponent _collapseButton;
+        private readonly IComponent _expandButton;
         /// <summary>
         /// A null content yields an empty stack; the buttons then have nothing to toggle.
         /// </summary>
@@ -20,26 +23,32 @@ namespace Mosaik.Components
         {
             if (content != null)
             {
+                _content = content;
+                _collapseButton = UI.Button("").Compact().NoMinSize().SetIcon(UIcons.Minus, "", TextSize.Small).OnClick(() => Collapse());
+                _expandButton = UI.Button("").Compact().NoMinSize().SetIcon(UIcons.PlusSmall, "", TextSize.Small).OnClick(() => Expand());
+
                 _containerVisible = UI.HStack().PB(8).AlignItemsCenter().Children(
                     content,
-                    UI.Button("").Compact().NoMinSize().SetIcon(UIcons.Minus, "", TextSize.Small).OnClick(() => Collapse())
+                    _collapseButton
                 );
 
                 _containerHidden = UI.HStack().AlignItemsCenter().Children(
                     content,
-                    UI.Button("").Compact().NoMinSize().SetIcon(UIcons.PlusSmall, "", TextSize.Small).OnClick(() => Expand())
+                    _expandButton
                 );
 
                 // Starts expanded only when the window is taller than 800 pixels, otherwise
                 // collapsed; the height is read once at construction.
+                var expanded = H5.Core.dom.window.innerHeight > 800;
                 _container = UI.Stack().Children(
                     UI.If
                     (
-                        H5.Core.dom.window.innerHeight > 800, 
+                        expanded,
                         _containerVisible,
                         _containerHidden
                     )
                 );
+                if (expanded) Expand();
             }
             else
             {
@@ -81,8 +90,17 @@ namespace Mosaik.Components
         /// Replaces the container's children with the chosen row, so only one row is shown at a
         /// time.
         /// </summary>
-        private void Expand() => _container.Children(_containerVisible);
-        private void Collapse() => _container.Children(_containerHidden);
+        private void Expand()
+        {
+            if (_content != null) _containerVisible.Children(_content, _collapseButton);
+            _container.Children(_containerVisible);
+        }
+
+        private void Collapse()
+        {
+            if (_content != null) _containerHidden.Children(_content, _expandButton);
+            _container.Children(_containerHidden);
+        }
 
         public H5.Core.dom.HTMLElement Render() => _container.Render();
     }
