@@ -625,11 +625,23 @@ namespace Mosaik.Components
 						{
 							// Stops the newline from being inserted into the text being posted.
 							Tesserae.UI.StopEvent(e);
+							// Enter follows the save button: nothing is posted while it is disabled,
+							// and it stays disabled until the post completes.
+							if (!saveBtn.IsEnabled)
+								return;
+							saveBtn.IsEnabled = false;
 							/* TaskExtensions allows us to start a task and let it run without the need to await it's completion.
 							 * To avoid nesting the "Defer" callback's on actions, which gets quite lengthy for all the updates there,
 							 * we use this extension to ensure no "Future not awaited messages" will show up at compile time
 							 */
 							MarkupComment(commentArea.Text, CommentType.Comment)
+								.ContinueWith(t =>
+								{
+									if (t.IsFaulted)
+										saveBtn.IsEnabled = true;
+									return t;
+								})
+								.Unwrap()
 								.FireAndForget();
 						}
 					}
