@@ -16,7 +16,7 @@ namespace Mosaik.Components
             document.body.appendChild(elem);
             // The glyph is read from the icon font's ::before content, so the element must be in
             // the document for computed styles to resolve; it is appended and never removed here.
-            CSSStyleDeclaration styles = window.getComputedStyle(elem, "before");
+            CSSStyleDeclaration styles = window.getComputedStyle(elem, "::before");
             // The CSS content value comes back quoted, so the quotes are trimmed before it becomes
             // the SVG text.
             return $"<?xml version='1.0' encoding='UTF-8'?><svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' viewBox='0 0 32 32' width='128' height='128'><style>.emoji {{font: bold 32px sans-serif;vertical-align: middle;text-anchor: middle;dominant-baseline: central;}}</style><text x='50%' y='50%' width='100%' class='emoji {emoji}'>{styles.content.Trim('\"', '\'')}</text></svg>"
