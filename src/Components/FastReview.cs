@@ -222,8 +222,8 @@ namespace Mosaik.Components
         internal void ShouldClose(Action onClose)
         {
             // Before reviewing starts there is nothing to lose, so the confirmation dialog is
-            // skipped and onClose is not called here.
-            if (_status.Value == Status.Start) return;
+            // skipped and onClose is called directly.
+            if (_status.Value == Status.Start) { onClose?.Invoke(); return; }
             UI.Dialog(
                   description: UI.TextBlock(t("Close and lose progress?")))
               .OkCancel(onClose, null, b
