@@ -817,15 +817,13 @@ namespace Mosaik.Components
         void RefreshGrid()
         {
             var classes = _container.Render().classList;
-            // These are read in a fixed order: inbox, files, feeds, calendar. The sizes array,
-            // however, follows the order of the preference elements.
-            var full = new[]
+            // These are read in the order of the preference elements, the same order as the
+            // sizes array.
+            var full = _elements.Select(e =>
             {
-                classes.contains("home-view-has-connect-inbox"),
-                classes.contains("home-view-has-connect-files"),
-                classes.contains("home-view-has-connect-feeds"),
-                classes.contains("home-view-has-connect-calendar"),
-            };
+                var name = ConnectClassFor(e.Type);
+                return name != null && classes.contains(name);
+            }).ToArray();
 
             var sizes = _gridSizes.ToArray();
 
@@ -909,6 +907,18 @@ namespace Mosaik.Components
 
             window.clearTimeout(_timeoutShow);
             _timeoutShow = window.setTimeout(o => _grid.Show(), 150);
+        }
+
+        private static string ConnectClassFor(HomeViewElementType type)
+        {
+            switch (type)
+            {
+                case HomeViewElementType.RecentActivityInbox: return "home-view-has-connect-inbox";
+                case HomeViewElementType.RecentProjectFiles: return "home-view-has-connect-files";
+                case HomeViewElementType.RecentActivityFeeds: return "home-view-has-connect-feeds";
+                case HomeViewElementType.RecentActivityCalendar: return "home-view-has-connect-calendar";
+                default: return null;
+            }
         }
 
         /// <summary>The same message with the sample sources listed one by one.</summary>
