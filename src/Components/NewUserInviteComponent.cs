@@ -126,8 +126,15 @@ namespace Mosaik.Components
                     usersToAdd.Count < limit)
                 {
                     usersToAdd.Add(new UserToInvite(usersToAdd, limit, onUserChanged));
-                    // delay so focus doesn't bubble
-                    H5.Core.dom.window.setTimeout(_ => _email.Focus(), 1);
+                    // delay so focus doesn't bubble; only refocus when focus went nowhere else
+                    H5.Core.dom.window.setTimeout(_ =>
+                    {
+                        var active = H5.Core.dom.document.activeElement;
+                        if (active == null || active == H5.Core.dom.document.body)
+                        {
+                            _email.Focus();
+                        }
+                    }, 1);
                 }
             });
             _email.OnKeyDown((tb, ke) =>
