@@ -43,9 +43,9 @@ namespace Mosaik.Components.NodeRendering
 		public string Name => "Label";
 
 		/// <summary>
-		/// Clone is shallow: the copy shares the same Content instance rather than cloning it.
+		/// Clone is deep: the copy gets its own clone of the Content instance.
 		/// </summary>
-		public INodeRendererItem Clone() => new LabelAndContent(Text, IsInline, IsAlignRight, Content);
+		public INodeRendererItem Clone() => new LabelAndContent(Text, IsInline, IsAlignRight, Content?.Clone());
 		IHeaderItem IHeaderItem.Clone() => (IHeaderItem)Clone();
 		IFooterItem IFooterItem.Clone() => (IFooterItem)Clone();
 
