@@ -78,7 +78,7 @@ namespace Mosaik.Components.NodeRendering
 							break;
 
 						case DefinitionType.Boolean:
-							var formatOptions = StringFormat.Split('/').Select(format => format.Trim()).ToArray();
+							var formatOptions = (StringFormat ?? "True/False").Split('/').Select(format => format.Trim()).ToArray();
 							var boolVal = node.GetBool(FieldName);
 							renderedItem = Helpers.GetTextBlock(renderingOn, (boolVal ? formatOptions[0] : formatOptions[1]));
 							break;
@@ -98,7 +98,7 @@ namespace Mosaik.Components.NodeRendering
 			onCustomise?.Invoke(this, renderedItem);
 			return renderedItem;
 		}
-		private string GetFieldFormatted(object field) => string.Format(StringFormat, field);
+		private string GetFieldFormatted(object field) => string.Format(StringFormat ?? "{0}", field);
 
 		public IEnumerable<(Type, Func<INodeRendererItem>)> GetWrapperOptions()
 		{
