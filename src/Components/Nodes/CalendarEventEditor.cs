@@ -134,7 +134,7 @@ namespace Mosaik.Components.Nodes
                 || (!string.IsNullOrEmpty(eventData.IANAStartTimeZone) && eventData.IANAStartTimeZone != DateTimeHelpers.LOCAL_TIMEZONE_IANA_CODE)
                 || (!string.IsNullOrEmpty(eventData.IANAEndTimeZone) && eventData.IANAEndTimeZone != DateTimeHelpers.LOCAL_TIMEZONE_IANA_CODE));
 
-            var titleTextBox = UI.TextBox(eventData.Name).SetPlaceholder(TNT.T.t("Enter an event title...")).Medium().SemiBold().OnChange((tb, _) => eventData.Name = tb.Text).TabIndex(0).Focus();
+            var titleTextBox = UI.TextBox(eventData.Name).SetPlaceholder(TNT.T.t("Enter an event title...")).Medium().SemiBold().OnChange((tb, _) => eventData.Name = tb.Text).OnInput((tb, _) => TryToDisableOutsideClickToggle()).TabIndex(0).Focus();
             grid.Add(titleTextBox.GridColumn(1, 4));
 
             // CalendarSelectorSync invokes this callback synchronously for the preselected
@@ -178,7 +178,7 @@ namespace Mosaik.Components.Nodes
                         DisplayName = ta.Text,
                     }
                 };
-            });
+            }).OnInput((ta, _) => TryToDisableOutsideClickToggle());
 
             attendeesAndDescGrid.Add(more(UI.Label(TNT.T.t("Location")).SetContent(locationTextBox).GridColumn(1, 5)));
 
@@ -753,7 +753,7 @@ namespace Mosaik.Components.Nodes
             {
                 return pattern.RepeatInterval == 1 &&
                        pattern.EndType == RecurrenceEndType.No &&
-                       pattern.WeekDays.SequenceEqual(Enum.GetValues(typeof(DayOfWeek)).Cast<DayOfWeek>().Select(d => start.DayOfWeek == d).ToArray());
+                       pattern.WeekDays != null && pattern.WeekDays.SequenceEqual(Enum.GetValues(typeof(DayOfWeek)).Cast<DayOfWeek>().Select(d => start.DayOfWeek == d).ToArray());
             }
 
             switch (patterType)
@@ -1052,6 +1052,9 @@ namespace Mosaik.Components.Nodes
                         return btn;
                     };
                 }
+
+                if (currentPattern.WeekDays == null && (currentPattern.PatternType == RecurrencePatternType.Daily || currentPattern.PatternType == RecurrencePatternType.Weekly))
+                    currentPattern.WeekDays = Enum.GetNames(typeof(DayOfWeek)).Select(_ => true).ToArray();
 
                 switch (currentPattern.PatternType)
                 {
