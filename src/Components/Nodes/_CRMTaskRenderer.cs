@@ -97,10 +97,8 @@ namespace Mosaik.Components.Nodes
             if (String.IsNullOrWhiteSpace(body))
                 return UI.Empty();
 
-            // The body is rendered as HTML with line breaks preserved.
-            var content = UI.TextBlock(body, breakHTML: true, breakLines: true).WS().BreakSpaces().H(100);
-
-            return content;
+            // The body is sanitized, then rendered as HTML with line breaks preserved.
+            return Defer(async () => UI.TextBlock(await FrontEnd.DOMPurify.Sanitize(body), breakHTML: true, breakLines: true).WS().BreakSpaces().H(100)).WS().H(100);
         }
 
         static Component CreateProperties(Node node)

@@ -75,8 +75,8 @@ namespace Mosaik.Components.Nodes
             // of stretching it; the related column stays between 300 and 600 px.
             return HStack().Children(
                 ScrollBar.Scroll(
-                    UI.TextBlock(node.GetString("HTML"), breakHTML: true, breakLines: true).WS()
-                        .BreakSpaces()
+                    Defer(async () => UI.TextBlock(await FrontEnd.DOMPurify.Sanitize(node.GetString("HTML")), breakHTML: true, breakLines: true).WS()
+                        .BreakSpaces()).WS()
                         .Height(100.px()).Grow()),
                 relatedStack.HS().MaxWidth(600.px()).MinWidth(300.px()));
         }

@@ -56,7 +56,7 @@ namespace Mosaik.Components.Nodes
       return ScrollBar.Scroll(VStack().Children(
                 Var(Label(T.t("From:")), out lblFrom).Inline().AutoWidth(1, true).SetContent(Mosaik.UI.NeighborsLinks(node.UID, new string[] { "_Contact", "_EmailAddress" }, "_TicketCommentFrom", () => lblFrom.Collapse())),
                 Var(Label(T.t("Attachments:")), out lblATT).Inline().AutoWidth(1, true).SetContent(Mosaik.UI.NeighborsLinks(node.UID, "_FileEntry", "_HasAttachment", () => lblATT.Collapse())),
-                TextBlock(node.GetString("HTML"), true).WS()
+                Defer(async () => TextBlock(await FrontEnd.DOMPurify.Sanitize(node.GetString("HTML")), true).WS()).WS()
       ).S());
     }
   }
