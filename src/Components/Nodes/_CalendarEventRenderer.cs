@@ -130,6 +130,9 @@ namespace Mosaik.Components.Nodes
                         .Class( "facepile" ) );
             }
 
+            var start = eventImported.StartUtc.ToOffset( -TimeSpan.FromMinutes( TIMEZONE_OFFSET_MINUTES ) );
+            var end   = eventImported.EndUtc.ToOffset( -TimeSpan.FromMinutes( TIMEZONE_OFFSET_MINUTES ) );
+
             var title =
                 UI.HStack()
                     .AlignItemsCenter()
@@ -145,7 +148,7 @@ namespace Mosaik.Components.Nodes
                         HStack()
                             .JustifyContent( ItemJustify.Between )
                             .Children(
-                                UI.TextBlock( $"{eventImported.StartUtc:MMM dd, yyyy}, {eventImported.StartUtc:t} - {eventImported.EndUtc:t}" )
+                                UI.TextBlock( $"{start:MMM dd, yyyy}, {start:t} - {end:t}" )
                                     .AlignCenter(),
                                 relatedFacepile
                             )
