@@ -52,9 +52,9 @@ namespace Mosaik.Components.Nodes
 
                     if (blobs.TryGetFirst((n) => n.type == "image/png", out var png))
                     {
-                        // The image URL is built from the first blob node, not from the blob that
-                        // matched image/png, so it assumes that blob comes first.
-                        var reqBlobRaw = Helpers.REQ.New("blob", "get", (string)blobNodes[0]);
+                        // The image URL is built from the blob node whose blob matched image/png,
+                        // relying on blobs keeping the order of blobNodes.
+                        var reqBlobRaw = Helpers.REQ.New("blob", "get", (string)blobNodes[System.Array.IndexOf(blobs, png)]);
                         // The desktop token is added only when one is set, so the image request
                         // also works without the desktop app.
                         if (!string.IsNullOrEmpty(API.Desktop.DesktopToken))
