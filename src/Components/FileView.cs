@@ -49,6 +49,7 @@ namespace Mosaik.Components
                     // same observable across re-renders.
                     _viewer.PageNumber.Observe(p => _pageObservable.Value = p);
                     var preview = await _viewer.PreviewAsync(node, initialSearchTerms: _initialSearchTerms);
+                    if (preview is null) return Empty();
                     var rendered = preview.Merge();
                     rendered.GrowBody();
 

@@ -158,7 +158,8 @@ namespace Mosaik.Components.Nodes
         public async Task<IComponent> ViewAsync(Node node, Parameters state)
         {
             var card = await PreviewAsync(node, state);
-            // Assumes PreviewAsync returned a card, which is not the case for drafts.
+            // Drafts open in the desktop draft editor and return no card, so an empty view is shown.
+            if (card is null) return UI.Empty();
             return card.Merge().S<NodeCard>();
         }
 
