@@ -66,7 +66,11 @@ namespace Mosaik.Components.Nodes
         }
 
         public async Task<IComponent> ViewAsync(Node node, Tesserae.Parameters state)
-            => (await PreviewAsync(node, state)).Merge();
+        {
+            var preview = await PreviewAsync(node, state);
+            if (preview is null) return UI.Empty();
+            return preview.Merge();
+        }
 
         #endregion
 
