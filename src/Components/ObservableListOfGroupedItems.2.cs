@@ -57,7 +57,7 @@ namespace Mosaik.Components
 		/// made. Call <see cref="StopObserving"/> when done.
 		/// </summary>
 		public void Observe(ObservableEvent.ValueChanged<Task<ReadOnlyArray<GroupedValues<TItem>>>> valueGetter) => Observe(valueGetter, callbackImmediately: true);
-		public void ObserveFutureChanges(ObservableEvent.ValueChanged<Task<ReadOnlyArray<GroupedValues<TItem>>>> valueGetter) => Observe(valueGetter, callbackImmediately: true);
+		public void ObserveFutureChanges(ObservableEvent.ValueChanged<Task<ReadOnlyArray<GroupedValues<TItem>>>> valueGetter) => Observe(valueGetter, callbackImmediately: false);
 
 		private void Observe(ObservableEvent.ValueChanged<Task<ReadOnlyArray<GroupedValues<TItem>>>> valueGetter, bool callbackImmediately = true)
 		{
