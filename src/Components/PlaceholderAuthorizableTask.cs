@@ -97,7 +97,7 @@ namespace Mosaik.Components
 			DisplayName = displayName;
 			var voteButton = Button("").NoWrap().Success().NoBorder().Class("app-card-btn").Class("app-card-connect");
 			action(voteButton);
-			voteButton.OnClick(onClick);
+			voteButton.OnClick((s, e) => { e.stopPropagation(); onClick(); });
 
 			var c =
 				HStack()
@@ -139,8 +139,7 @@ namespace Mosaik.Components
 				.TextLeft()
 				.Class("app-card")
 				.ReplaceContent(c);
-			// A click on the inner button may also reach this outer handler, so onClick can run
-			// twice for one click.
+			// A click on the inner button stops at that button, so onClick runs once per click.
 			button.OnClick(onClick);
 
 			_container = button;
