@@ -76,14 +76,16 @@ namespace Mosaik.Components
 			{
 				if (l.Any())
 				{
+					AIAssistantTemplate? shownAssistant = _dropdownAIAssistantTemplate.SelectedItems
+						.Select(i => (AIAssistantTemplate)i.Data).FirstOrDefault() ?? _currentAIAssistantTemplate;
 					_content.Clear();
 					_content.Add(UI.HStack().AlignItemsCenter().Children(
 						UI.TextBlock("Chatting with ").Secondary().PL(6),
 						UI.Raw().W(8),
-						UI.Image(_currentAIAssistantTemplate?.Image ?? "./assets/img/icons/ai.svg").H(24).W(24)
+						UI.Image(shownAssistant?.Image ?? "./assets/img/icons/ai.svg").H(24).W(24)
 							.Contain().Circle(),
 						UI.Raw().W(6),
-						UI.TextBlock(_currentAIAssistantTemplate?.Name ?? "AI Assistant")
+						UI.TextBlock(shownAssistant?.Name ?? "AI Assistant")
 					));
 				}
 				else
