@@ -29,6 +29,7 @@ namespace Mosaik.Components
         private Action<SearchBoxComponent> _customizeSearchBox = null;
         private Action<SearchRenderer> _customizeSearchRenderer = null;
         private List<IComponent> _headerExtraElements = new List<IComponent>();
+        private SearchRequest _pendingSearchRequest = null;
 
         /// <summary>
         /// The number of results of the current search
@@ -142,7 +143,12 @@ namespace Mosaik.Components
         public SimilarSearchArea SearchFor(SearchRequest searchRequest)
         {
             // Needs the search box, which exists only after CreateSearchAreaAsync has finished;
-            // before that this call fails on null.
+            // before that the request is kept and applied once the box exists.
+            if (_searchBox == null)
+            {
+                _pendingSearchRequest = searchRequest;
+                return this;
+            }
             _searchBox.SetRequest(searchRequest, triggerSearch: true);
             return this;
         }
@@ -259,7 +265,12 @@ namespace Mosaik.Components
             // Trigger search if requested
             _searchBox = searchBox;
             // Both the constructor flag and a TriggerSearch call made before rendering lead here.
-            if (_triggerOnRender)
+            if (_pendingSearchRequest != null)
+            {
+                _searchBox.SetRequest(_pendingSearchRequest, triggerSearch: true);
+                _pendingSearchRequest = null;
+            }
+            else if (_triggerOnRender)
             {
                 _searchBox.TriggerSearch();
             }
