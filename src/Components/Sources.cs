@@ -71,17 +71,16 @@ namespace Mosaik.Components
                 customDisplayName = FormatDisplayName(source);
             }
             // Substring match, so any source whose identifier contains "Computer" loses its image
-            // here, including a custom image from settings; the blank value is also what gets
-            // cached below.
+            // here, including a custom image from settings; the blank value is not cached below.
             if (ignoreComputer && source.Contains("Computer")) {
                 img = "";
             }
             var res = new SourceDisplayData { DisplayName = customDisplayName, Image = img, Icon = icon };
             res.SourceImage = string.IsNullOrWhiteSpace(img) ? img : GetSourceImage(source);
-            // The cache is written on every call, even when img is empty or null, and with
-            // whatever custom image won this time. A later call with withCustom false still picks
-            // up that cached image, because the cache is read before the built-in lookup.
-            _cachedSourceImages[source] = img;
+            // Only the built-in image of a non-AI source is cached, so a custom image or an
+            // assistant template image never outlives a change to settings or the selected template.
+            if (!ChatAIView.IsAISource(source) && img == GetSourceImage(source))
+                _cachedSourceImages[source] = img;
             return res;
         }
         internal static string FormatDisplayName(string displayName)
