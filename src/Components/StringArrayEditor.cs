@@ -198,6 +198,7 @@ namespace Mosaik.Components
                 // and the dropdown.
                 var val = getText();
                 if (string.IsNullOrWhiteSpace(val)) return;
+                if (_validate is object && !string.IsNullOrEmpty(_validate(val))) return;
                 // _newRowValue is cleared before re-rendering, so the new input row starts empty.
                 _newRowValue = "";
                 _values.Add(new ReferenceEqualityString(val));
