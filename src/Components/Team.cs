@@ -844,7 +844,7 @@ namespace Mosaik.Components
                         StartAt(groupUID)
                             .Out("_FileEntry", "_Owns")                            
                             .TakeAll())
-                    .SetValueFacet("_FileEntry.ContentType", allowMultiple: false, updateHits: false, updateFacetCounts: true, FileExtensions.FileTypeToContentType(FilesType.File));
+                    .SetValueFacet("_FileEntry.ContentType", allowMultiple: false, updateHits: true, updateFacetCounts: true, FileExtensions.FileTypeToContentType(FilesType.Email));
                 });
         }
 
