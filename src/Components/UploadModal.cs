@@ -57,6 +57,8 @@ namespace Mosaik.Components
             // Resets the content for a general upload before showing.
             _content.Init();
 
+            _modal.SetTitle(_content.Title).SetHelpText(_content.HelpText);
+
             this._modal.Show();
         }
 
@@ -64,8 +66,8 @@ namespace Mosaik.Components
         {
             _content.InitForGroup(group);
 
-            // Title and help text are replaced here, so later displays carry the last target's
-            // wording.
+            // Title and help text are replaced here; Show restores the general wording for later
+            // displays.
             _modal.SetTitle(t($"Upload files to team {Team.ToTeamDisplayName(group.Name)}")).
                 SetHelpText(t("Files uploaded to a team can only be seen by you and other team members."));
 
