@@ -91,7 +91,7 @@ namespace Mosaik
 
                     var changelog = items[c];
 
-                    if (changelog.Date.HasValue && changelog.Date > maxSeen)
+                    if (changelog.Date.HasValue && (maxSeen is null || changelog.Date > maxSeen))
                     {
                         maxSeen = changelog.Date.Value;
                     }
@@ -145,9 +145,9 @@ namespace Mosaik
 
                 UI.Modal().Content(UI.DeferSync(showing, s => s)).OnHide(m =>
                 {
-                    // Closing the dialog marks everything as seen and clears the highlight on the
+                    // Closing the dialog marks the viewed entries as seen and clears the highlight on the
                     // buttons.
-                    preferences.LastSeenChangelog = DateTimeOffset.UtcNow;
+                    preferences.LastSeenChangelog = maxSeen;
                     API.User.SetPreferences(preferences).FireAndForget();
                     _helpButton?.Default();
                     _helpButton?.Tooltip(T.t("Help"));
