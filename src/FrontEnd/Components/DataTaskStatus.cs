@@ -407,10 +407,9 @@ public class DataTaskStatus : IComponent
 
                             // A task that was active in any way moves to ShowAsFinished with a
                             // timestamp so the check mark can be shown; a task that was never seen
-                            // running goes straight to Idle. The indexer throws
-                            // KeyNotFoundException if no state exists yet, and the catch below
-                            // then logs it as a failed deserialisation.
-                            switch (_stateDict[taskUID])
+                            // running goes straight to Idle. A task with no recorded state yet is
+                            // treated as never seen running.
+                            switch (_stateDict.TryGetValue(taskUID, out var previousState) ? previousState : DataTaskState.Idle)
                             {
                                 case DataTaskState.FrontendStarted:
                                 case DataTaskState.RunningScheduledTaskWithoutProgress:
