@@ -28,6 +28,7 @@ namespace Mosaik.FrontEnd.Components
 				// ChannelSelectorComponent keeps only those, so the two selectors split the root's
 				// children between them.
 				rootFolder.Subfolders = rootFolder.Subfolders.Where(f => !IsChannelSource(f.DisplayName)).ToArray();
+				rootFolder.HasSubfolders = rootFolder.Subfolders.Any();
 				folderStructureSettable.Value = FolderDetails.FromFolder(rootFolder);
 				selectedFolderChainUIDsTreeView.Value = response.Path;
 				return;
@@ -46,6 +47,7 @@ namespace Mosaik.FrontEnd.Components
 				var response = await API.Folder.GetFolderTree(RootFolder);
 				var rootFolder = response.Folder;
 				rootFolder.Subfolders = rootFolder.Subfolders.Where(f => IsChannelSource(f.DisplayName)).ToArray();
+				rootFolder.HasSubfolders = rootFolder.Subfolders.Any();
 				folderStructureSettable.Value = FolderDetails.FromFolder(rootFolder);
 				selectedFolderChainUIDsTreeView.Value = response.Path;
 				return;
