@@ -37,7 +37,7 @@ namespace Mosaik.FrontEnd.Components
             }
             else
             {
-                Button("").SetIcon(UIcons.NameBadgeSolid, "", TextSize.Small);
+                iconPickerBtn.SetIcon(UIcons.NameBadgeSolid, "", TextSize.Small);
             }
             iconPickerBtn.OnClick(() =>
               {
