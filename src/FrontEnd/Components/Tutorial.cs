@@ -580,7 +580,8 @@ namespace Mosaik.FrontEnd.Components
         var modal = new Modal()
           .W(700)
           .NoContentPadding()
-          .LightDismiss();
+          .LightDismiss()
+          .OnHide(_ => onPassivelyHidden());
         modal.Content(
           WrapInClosingX(UI.VStack().Children(
             UI.Image(_imgUrl)
