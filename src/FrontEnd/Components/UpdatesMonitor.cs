@@ -132,6 +132,8 @@ namespace Mosaik.FrontEnd.Components
 							App.Sidebar.Rebuild(true);
 							return;
 						}
+						UpdatesMonitor.UpdateAt(UpdatesMonitor._lastUpdateStatus);
+						UpdatesMonitor.UpdateAt(UpdatesMonitor._lastUpdateStatusFromPreferences);
 					}
 					else if (!UpdatesMonitor._isAvailableAndFinished)
 					{
