@@ -32,6 +32,7 @@ namespace Mosaik.FrontEnd.Desktop
 			public Node Node { get; }
 			public string Email { get; }
 			public string DisplayName { get; }
+			internal ContactPicker Owner;
 
 			public SelectedContact(IComponent content, Node node, string email, string displayName)
 			{
@@ -835,16 +836,17 @@ namespace Mosaik.FrontEnd.Desktop
 
 			var email = node.GetString("Email");
 			var displayName = Labels.Get(node, _ContactRenderer.LabelFieldStatic);
+			SelectedContact sc = null;
 
 			var c = Tesserae.UI.Button("").Class("contacts-picker-contact").ReplaceContent(Tesserae.UI.HStack().Children(@addIcon.W(24).H(24), nameOrEmpty))
 				.OnClick(() => Mosaik.Components.NodePreview.For(node))
-				.OnContextMenu(() => _selectedContacts.RemoveAll(f=>f.Node != null && f.Node.UID == node.UID));
+				.OnContextMenu(() => sc.Owner._selectedContacts.RemoveAll(f=>f.Node != null && f.Node.UID == node.UID));
 			c.SkipTab();
 			c.Tooltip(Tesserae.UI.VStack().Children(
 				Tesserae.UI.TextBlock(email),
 				Tesserae.UI.TextBlock(t("Click to open, Right Click to remove."))
 				));
-			var sc = new SelectedContact(c, node, email, displayName);
+			sc = new SelectedContact(c, node, email, displayName) { Owner = this };
 			MakeDraggable(sc);
 			_selectedContacts.Add(sc);
 			if (triggerAutocompleteSearch)
@@ -867,15 +869,16 @@ namespace Mosaik.FrontEnd.Desktop
 
 			IComponent addIcon;
 			addIcon = Tesserae.UI.Icon("fal fa-user");
+			SelectedContact sc = null;
 
 			var c = Tesserae.UI.Button("").Class("contacts-picker-contact").ReplaceContent(Tesserae.UI.HStack().Children(@addIcon.W(24).H(24), Tesserae.UI.TextBlock(email).Ellipsis().SemiBold().PL(8)))
-				.OnContextMenu(() => _selectedContacts.RemoveAll(f => f.Email == email));
+				.OnContextMenu(() => sc.Owner._selectedContacts.RemoveAll(f => f.Email == email));
 			c.SkipTab();
 			c.Tooltip(Tesserae.UI.VStack().Children(
 				Tesserae.UI.TextBlock(email),
 				Tesserae.UI.TextBlock(t("Right Click to remove."))
 				));
-			var sc = new SelectedContact(c, null, email, "");
+			sc = new SelectedContact(c, null, email, "") { Owner = this };
 			MakeDraggable(sc);
 			_selectedContacts.Add(sc);
 		}
@@ -889,7 +892,7 @@ namespace Mosaik.FrontEnd.Desktop
 			{
 				Dom.document.body.classList.add("contact-user-is-dragging");
 				_dragging = newItem;
-				_wasDragged = () => _selectedContacts.Remove(newItem);
+				_wasDragged = () => newItem.Owner._selectedContacts.Remove(newItem);
 				_.As<Dom.DragEvent>().dataTransfer.effectAllowed = "move";				
 				_.As<Dom.DragEvent>().dataTransfer.setDragImage(element, -10, -10);
 				element.classList.add("search-hit-dragging");
@@ -938,6 +941,7 @@ namespace Mosaik.FrontEnd.Desktop
 					// Set in ondragstart together with _dragging, so it is non-null whenever
 					// _dragging is.
 					_wasDragged();
+					_dragging.Owner = this;
 					_selectedContacts.Add(_dragging);
 					_dragging = null;
 					_wasDragged = null;
