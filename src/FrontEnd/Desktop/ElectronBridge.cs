@@ -437,13 +437,21 @@ namespace Mosaik.FrontEnd.Desktop
             }
         }
 
+        private static TaskCompletionSource<string> _authTcs;
+        private static bool _authListening;
+
         internal static Task<string> GetAuthToken()
         {
-            // Each call adds another 'here-is-your-auth' listener; a later reply calls SetResult
-            // on an already completed source as well.
-            var tcs = new TaskCompletionSource<string>();
-            Action<string> callback = (t) => tcs.SetResult(t);
-            Script.Write("window.ipcRenderer.on('here-is-your-auth', (e, arg) => { {0}(arg); });", callback);
+            // A single 'here-is-your-auth' listener is kept and completes the pending request.
+            if (_authTcs == null || _authTcs.Task.IsCompleted)
+                _authTcs = new TaskCompletionSource<string>();
+            var tcs = _authTcs;
+            if (!_authListening)
+            {
+                _authListening = true;
+                Action<string> callback = (t) => _authTcs?.TrySetResult(t);
+                Script.Write("window.ipcRenderer.on('here-is-your-auth', (e, arg) => { {0}(arg); });", callback);
+            }
 
             Script.Write("window.ipcRenderer.send('log-me-in');");
             return tcs.Task;
