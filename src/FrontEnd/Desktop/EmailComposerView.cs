@@ -30,6 +30,7 @@ namespace Mosaik.FrontEnd.Desktop
         // Draft Saving
         private readonly SaveDraftButton _savingDraft;
         private bool _currentlySavingDraft = false;
+        private bool _lastDraftSaveFailed = false;
         private double _saveDraftDebounce = 0;
 
         private readonly CalendarEventImported _sourceCalendarEvent;
@@ -1176,9 +1177,9 @@ namespace Mosaik.FrontEnd.Desktop
             // Save draft & ready email for send
             await SaveEmailDraftEmailAsync();
 
-            if (_draftEmailUID is null)
+            if (_draftEmailUID is null || _lastDraftSaveFailed)
             {
-                // This shouldn't happen (if it did then our edge-case to prevent concurrent saving failed)
+                // A null UID shouldn't happen (if it did then our edge-case to prevent concurrent saving failed); a failed save also stops the send
                 UI.Toast().Error("Failed to send email.");
                 return;
             }
@@ -1259,6 +1260,7 @@ namespace Mosaik.FrontEnd.Desktop
             // Set before the request is built so a debounce timer that fires during the save
             // reschedules itself rather than starting a parallel save.
             _currentlySavingDraft = true;
+            _lastDraftSaveFailed = true;
 
             var emailToSend = new DraftEmail()
             {
@@ -1282,6 +1284,7 @@ namespace Mosaik.FrontEnd.Desktop
 
                 // Save email draft & get UID
                 _draftEmailUID = await API.Desktop.SaveDraft(emailToSend);
+                _lastDraftSaveFailed = false;
 
                 _savingDraft.SuccessfulSave();
 
