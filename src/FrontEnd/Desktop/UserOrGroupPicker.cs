@@ -78,6 +78,7 @@ namespace Mosaik.FrontEnd.Desktop
         {
             public Node Node { get; }
             public string DisplayName { get; }
+            internal ObservableList<SelectedItem> Owner { get; set; }
 
             private IComponent _content;
 
@@ -996,17 +997,18 @@ namespace Mosaik.FrontEnd.Desktop
         {
             var icon = _AccessGroupRenderer.GetGroupProfilePic(node.UID, 24.px(), 24.px());
             var group = node.GetString("Name");
+            SelectedItem selectedGroup = null;
             var contact = UI.Button("")
                             .SkipTab()
                             .Class("contacts-picker-contact")
                             .ReplaceContent(UI.HStack().Children(icon.W(24).H(24),
                                 nameOrEmpty))
-                            .OnContextMenu(() => _selectedUsers.RemoveAll(f => f.Node != null && f.Node.UID == node.UID));
+                            .OnContextMenu(() => (selectedGroup.Owner ?? _selectedUsers).RemoveAll(f => f.Node != null && f.Node.UID == node.UID));
             contact.Tooltip(
                 UI.TextBlock(TNT.T.t("Right Click to remove.")),
                 placement: TooltipPlacement.Top);
 
-            var selectedGroup = new SelectedItem(contact, node, group);
+            selectedGroup = new SelectedItem(contact, node, group);
             MakeDraggable(selectedGroup);
             _selectedUsers.Add(selectedGroup);
             if (triggerAutocompleteSearch)
@@ -1025,17 +1027,18 @@ namespace Mosaik.FrontEnd.Desktop
             var img = UI.Image(imgUrl);
             var name = Labels.Get(node, _UserRenderer.LabelFieldStatic);
             var email = node.GetString("Email");
+            SelectedUserItem selectedUser = null;
             var contact = UI.Button("")
                             .SkipTab()
                             .Class("contacts-picker-contact")
                             .ReplaceContent(UI.HStack().Children((img.W(24).H(24)), nameOrEmpty))
-                            .OnContextMenu(() => _selectedUsers.RemoveAll(f => f.Node != null && f.Node.UID == node.UID));
+                            .OnContextMenu(() => (selectedUser.Owner ?? _selectedUsers).RemoveAll(f => f.Node != null && f.Node.UID == node.UID));
             contact.Tooltip(
                 UI.VStack().Children(
                     UI.TextBlock(email),
                     UI.TextBlock(TNT.T.t("Right Click to remove."))),
                 placement: TooltipPlacement.Top);
-            var selectedUser = new SelectedUserItem(contact, node, email, name);
+            selectedUser = new SelectedUserItem(contact, node, email, name);
             MakeDraggable(selectedUser);
             _selectedUsers.Add(selectedUser);
             if (triggerAutocompleteSearch)
@@ -1061,20 +1064,21 @@ namespace Mosaik.FrontEnd.Desktop
             if(_selectedUsers.Any(s => s is SelectedUserItem u && String.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase))) return;
             
             var img = UI.Icon("fal fa-user");
+            SelectedUserItem emailItem = null;
             var contact = UI.Button("")
                             .SkipTab()
                             .Class("contacts-picker-contact")
                             .ReplaceContent(UI.HStack()
                                               .Children(img.W(24).H(24),
                                                    UI.TextBlock(email).SemiBold().Ellipsis().PL(8)))
-                            .OnContextMenu(() => _selectedUsers.RemoveAll(f => f is SelectedUserItem u && u.Email == email));
+                            .OnContextMenu(() => (emailItem.Owner ?? _selectedUsers).RemoveAll(f => f is SelectedUserItem u && u.Email == email));
             contact.Tooltip(
                 UI.VStack().Children(
                     UI.TextBlock(email),
                     UI.TextBlock(TNT.T.t("Right Click to remove."))),
                 placement: TooltipPlacement.Top);
             
-            var emailItem = new SelectedUserItem(contact, null, email, "");
+            emailItem = new SelectedUserItem(contact, null, email, "");
             MakeDraggable(emailItem);
             _selectedUsers.Add(emailItem);
         }
@@ -1099,7 +1103,7 @@ namespace Mosaik.FrontEnd.Desktop
                 _dragging = newItem;
                 // The source picker removes the chip only when a drop happens. A drag that is
                 // cancelled keeps it.
-                _wasDragged = () => _selectedUsers.Remove(newItem);
+                _wasDragged = () => (newItem.Owner ?? _selectedUsers).Remove(newItem);
                 e.As<DragEvent>().dataTransfer.effectAllowed = "move";
                 e.As<DragEvent>().dataTransfer.setDragImage(element, -10, -10);
                 element.classList.add("search-hit-dragging");
@@ -1149,6 +1153,7 @@ namespace Mosaik.FrontEnd.Desktop
                     // Removes the chip from the source before adding it here. When source and
                     // target are the same picker, this moves the chip to the end.
                     _wasDragged();
+                    _dragging.Owner = _selectedUsers;
                     _selectedUsers.Add(_dragging);
                     _dragging = null;
                     _wasDragged = null;
