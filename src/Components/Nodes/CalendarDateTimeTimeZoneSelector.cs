@@ -69,10 +69,10 @@ namespace Mosaik.Components.Nodes
                     if(!string.IsNullOrWhiteSpace(SelectedTimeZoneIANA) 
                             && _timezones.TryGetFirst(tz => SelectedTimeZoneIANA == tz.Value.IANATimeZoneIdentifier, out var timezone))
 					{
-                        // When the incoming offset already equals the zone's negated UTCOffset,
+                        // When the incoming offset already equals the zone's UTCOffset,
                         // the wall-clock time is kept as is; otherwise the moment is first
                         // converted into the selected zone.
-                        if (initDateTime.Offset != -timezone.Value.UTCOffset)
+                        if (initDateTime.Offset != timezone.Value.UTCOffset)
                         {
                             selectedDateTime = initDateTime.ToTimeZone(timezone.Value);
                         }

@@ -20,11 +20,11 @@ namespace Mosaik.FrontEnd.Helpers
         internal static string LOCAL_TIMEZONE_IANA_CODE => Script.Write<string>("Intl.DateTimeFormat().resolvedOptions().timeZone");
 
         /// <summary>
-        /// Keeps the wall-clock fields and attaches the raw getTimezoneOffset value as the offset,
-        /// with no sign flip.
+        /// Keeps the wall-clock fields and attaches the negated getTimezoneOffset value as the offset,
+        /// matching the .NET sign.
         /// </summary>
         public static DateTimeOffset ToDateTimeOffsetWithLocalTimezone(this DateTime dt) =>
-            new DateTimeOffset(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, dt.Millisecond, TimeSpan.FromMinutes(TIMEZONE_OFFSET_MINUTES));
+            new DateTimeOffset(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, dt.Millisecond, TimeSpan.FromMinutes(-TIMEZONE_OFFSET_MINUTES));
 
         /// <summary>
         /// Rebuilds the wall-clock fields without the offset and shifts them by the zone's UTC
@@ -50,9 +50,9 @@ namespace Mosaik.FrontEnd.Helpers
 
         internal static Date ToJSDate(this DateTimeOffset dateTime)
         {
-            // When the offset already equals the raw browser value, the fields are used as they
-            // are, without a conversion.
-            if (dateTime.Offset.TotalMinutes != TIMEZONE_OFFSET_MINUTES)
+            // When the offset already equals the browser's local offset, the fields are used as
+            // they are, without a conversion.
+            if (dateTime.Offset.TotalMinutes != -TIMEZONE_OFFSET_MINUTES)
             {
                 // Convert given time to local time
                 DateTimeOffset localdatetime = dateTime.ToOffset(-TimeSpan.FromMinutes(TIMEZONE_OFFSET_MINUTES));
@@ -67,9 +67,9 @@ namespace Mosaik.FrontEnd.Helpers
 
         internal static DateTimeOffset ToUTCDateTimeOffset(this Date date)
         {
-            // getMonth is zero-based, so 1 is added back. The offset is the raw getTimezoneOffset
-            // value, with no sign flip.
-            var dtOffset = new DateTimeOffset((int)date.getFullYear(), (int)date.getMonth() + 1, (int)date.getDate(), (int)date.getHours(), (int)date.getMinutes(), (int)date.getSeconds(), (int)date.getMilliseconds(), TimeSpan.FromMinutes(TIMEZONE_OFFSET_MINUTES));
+            // getMonth is zero-based, so 1 is added back. The offset is the negated getTimezoneOffset
+            // value, matching the .NET sign.
+            var dtOffset = new DateTimeOffset((int)date.getFullYear(), (int)date.getMonth() + 1, (int)date.getDate(), (int)date.getHours(), (int)date.getMinutes(), (int)date.getSeconds(), (int)date.getMilliseconds(), TimeSpan.FromMinutes(-TIMEZONE_OFFSET_MINUTES));
             return dtOffset;
         }
     }
