@@ -11,10 +11,10 @@ namespace Mosaik.FrontEnd.Helpers
         /// </summary>
         public static RegExpMatch[] MatchAll(this RegExp regExp, string text) => Script.Write<RegExpMatch[]>("{0}[Symbol.matchAll]({1}).toArray();", regExp, text);
         /// <summary>
-        /// The result of Symbol.match is null when nothing matches, so calling toArray on it
-        /// throws.
+        /// The result of Symbol.match is null when nothing matches, so an empty array is
+        /// returned instead.
         /// </summary>
-        public static string[] Match(this RegExp regExp, string text) => Script.Write<string[]>("{0}[Symbol.match]({1}).toArray();", regExp, text);
+        public static string[] Match(this RegExp regExp, string text) => Script.Write<string[]>("({0}[Symbol.match]({1}) || []);", regExp, text);
 
         /// <summary>
         /// ObjectLiteral maps these members directly onto the plain JavaScript match object.
