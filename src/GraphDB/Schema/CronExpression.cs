@@ -29,6 +29,11 @@ namespace GraphDB.Schema
         [Key(5)]
         public bool Enabled { get; set; }
 
+        [SerializationConstructor]
+        public CronExpression()
+        {
+        }
+
         /// <summary>
         /// Splits on single spaces and requires exactly five fields, e.g. "0 9 * * 1" becomes
         /// minutes 0, hours 9, weekdays 1; doubled spaces yield empty fields and throw.
