@@ -13,7 +13,8 @@ namespace Mosaik.Helpers
         public NotificationChecker(TimeSpan interval)
         {
             _interval = interval;
-            _timeoutID = 0;
+            // A non-zero value lets the first call run a check; zero is kept for a fetch in progress.
+            _timeoutID = -1;
         }
 
         public void CheckImmediately(Action<(NotificationList notifications, Exception error)> oneTimeOnlyCallback = null)
