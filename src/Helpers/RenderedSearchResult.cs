@@ -897,7 +897,7 @@ namespace Mosaik.Helpers
                                                var nameLower = kv.Value.DisplayName.ToLower();
                                                var nameFirstLetter = new String(nameLower.Where(char.IsLetter).Take(1).ToArray());
                                                var length = 1;
-                                               while(addedCommands.Contains(nameFirstLetter))
+                                               while(addedCommands.Contains(nameFirstLetter) && length < nameLower.Count(char.IsLetter))
                                                {
                                                    length++;
                                                    nameFirstLetter = new String(nameLower.Where(char.IsLetter).Take(length).ToArray());
@@ -1575,7 +1575,7 @@ namespace Mosaik.Helpers
                         await AdminBridge.LoadAdminPackage();
                         AdminBridge.ShowNodeEditorModal(node, () =>
                         {
-                            ownerSearchRenderer.RefreshSearch();
+                            ownerSearchRenderer?.RefreshSearch();
                         });
                     }).FireAndForget();
                 });
