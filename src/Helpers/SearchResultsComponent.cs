@@ -261,13 +261,13 @@ namespace Mosaik.Helpers
             }
             else
             {
-                if (_wrapResults)
+                if (_wrapResults || _horizontalScroll)
                 {
                     pageChildContainer = _resultsDiv;
                 }
                 else
                 {
-                    // The first page created this container in the non-wrapping layouts. Later
+                    // The first page created this container in the vertical non-wrapping layout. Later
                     // pages append into it so all results stay inside one scroll container.
                     pageChildContainer = (HTMLElement)_resultsDiv.querySelector(".scroll-loading-container");
                 }
