@@ -34,6 +34,7 @@ namespace Mosaik.Helpers
             // The chart sits at 6% opacity pinned to the bottom of the tile, so it reads as a
             // faint backdrop behind the content instead of competing with it.
             elem.style.opacity = "0.06";
+            elem.style.pointerEvents = "none";
 
             if (UI.Theme.IsDark)
             {
@@ -44,12 +45,12 @@ namespace Mosaik.Helpers
 
             // The component is rendered first and the chart after it, so the chart comes later in
             // the DOM and is absolutely positioned inside the shared DIV.
-            return UI.Raw(
-                UI.DIV(
-                    component.Render(),
-                    elem
-                )
+            var wrapper = UI.DIV(
+                component.Render(),
+                elem
             );
+            wrapper.style.position = "relative";
+            return UI.Raw(wrapper);
         }
 
 		/// <summary>
