@@ -10,7 +10,7 @@ public static class ThemeHelper
 {
 	private static Regex RE_HexColor = new Regex(@"#(?>[0-9a-fA-F]{3}){1,2}");
 	private static Regex RE_RGBColor = new Regex(@"rgb\s*\(\s*(\d{1,3})\s*,\s*(\d{1,3})\s*,\s*(\d{1,3})\s*\)", RegexOptions.IgnoreCase);
-	private static Regex RE_BGColor = new Regex(@"bgcolor\s*=\s*""(?=[0 - 9a - f])", RegexOptions.IgnoreCase);
+	private static Regex RE_BGColor = new Regex(@"bgcolor\s*=\s*""(?=(?:[0-9a-f]{3}){1,2}"")", RegexOptions.IgnoreCase);
 	public static readonly string LightFadedColor = "#333333";
 	public static readonly string DarkFadedColor = "#DBDBDB";
 	public static readonly string LightTextColor = "#000000";
