@@ -91,9 +91,15 @@ static class FileEntryRendererForAudio
                 return;
             
             // Picks the first excerpt ending at or after the playhead, e.g. currentTime 12.4s
-            // selects an excerpt ending at 12.5s. Throws if the playhead is past the last excerpt
-            // end or the transcript has no excerpts.
-            var (_, index, _, btn, text) = excerptsAndButtons.First(b => b.endMS >= audioElement.currentTime);
+            // selects an excerpt ending at 12.5s. If the playhead is past the last excerpt end or
+            // the transcript has no excerpts, nothing changes and polling continues.
+            var match = excerptsAndButtons.FirstOrDefault(b => b.endMS >= audioElement.currentTime);
+            if (match.btn is null)
+            {
+                window.setTimeout(_ => UpdateHighlight(), 1000);
+                return;
+            }
+            var (_, index, _, btn, text) = match;
             // Restyles only when the active excerpt changes, so the once-a-second tick does not
             // re-render or re-scroll unchanged rows.
             if (lastHighlightIndex != index)
