@@ -29,9 +29,9 @@ public static class ThemeHelper
 		htmlPreview = htmlPreview.Replace("<HEAD>", "<head>");
 		if (!htmlPreview.Contains("<head>"))
 		{
-			if (htmlPreview.Contains("<html>"))
+			if (htmlPreview.Contains("<html"))
 			{
-				htmlPreview = htmlPreview.Replace("<html>", "<html><head></head>");
+				htmlPreview = new Regex("<html[^>]*>").Replace(htmlPreview, "$0<head></head>", 1);
 			}
 			else if (htmlPreview.Contains("<div>") || htmlPreview.Contains("<span>") || htmlPreview.Contains("<p>") || htmlPreview.Contains("<pre>"))
 			{

@@ -138,7 +138,7 @@ namespace Mosaik.Views
                 // styling. Plain text and the status spans get the theme's small font size and
                 // foreground colour, and break-spaces keeps their line breaks. The check is
                 // case-sensitive, so a tag written as "<Html>" counts as plain.
-                if (!htmlPreview.Contains("<html>") && !htmlPreview.Contains("<HTML>"))
+                if (!htmlPreview.Contains("<html") && !htmlPreview.Contains("<HTML"))
                 {
                     var fontSize = Color.EvalVar("--tss-font-size-small");
                     var color = Color.EvalVar("--tss-default-foreground-color");
