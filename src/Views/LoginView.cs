@@ -850,13 +850,9 @@ namespace Mosaik.Views
                         var loginToken = await API.Login.DoLogin(data);
                         if (await LoginView.AcceptTokenAsync(loginToken, error))
                         {
-                            // The task is completed before navigating, so the awaiting code below
-                            // can also continue.
+                            // Completing the task lets the awaiting code below navigate and
+                            // continue.
                             tcs.SetResult(true);
-                            string[] urlParts = targetURL.Split(new char[] { '#' }, 2);
-                            string browserUrlCommand = urlParts.Length == 2 ? "#" + urlParts[1] : "";
-                            window.location.hash = browserUrlCommand;
-                            await continueAsyncWith.Invoke();
                         }
                         else error.Text = "Error. Contact your administrator for more information";
                     }
@@ -971,10 +967,6 @@ namespace Mosaik.Views
                     if (await LoginView.AcceptTokenAsync(loginToken, error))
                     {
                         tcs.SetResult(true);
-                        string[] urlParts = targetURL.Split(new char[] { '#' }, 2);
-                        string browserUrlCommand = urlParts.Length == 2 ? "#" + urlParts[1] : "";
-                        window.location.hash = browserUrlCommand;
-                        await continueAsyncWith.Invoke();
                     }
                     else error.Text = "Error. Contact your administrator for more information";
                 }
@@ -1062,7 +1054,11 @@ namespace Mosaik.Views
             }
             else
             {
-                DisableRenewTask();
+                if (RenewTimer != 0)
+                {
+                    window.clearInterval(RenewTimer);
+                    RenewTimer = 0;
+                }
             }
         }
 
