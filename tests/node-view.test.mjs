@@ -99,7 +99,7 @@ test('node view: one seeded node of each renderer opens with its name and conten
   }
 });
 
-test('node view: a reply to a chat message opens from its replies button; two comments are added there, an empty one is refused', async () => {
+test('node view: a reply to a chat message opens from its replies button; comments are added there with the button and with Enter, an empty one is refused, Enter pressed twice posts once', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -113,12 +113,26 @@ test('node view: a reply to a chat message opens from its replies button; two co
     const send = page.locator('button').filter({ hasText: /^\s*Comment\s*$/ });
     await box.waitFor({ timeout: 30000 });
     assert.ok(await send.isDisabled());
+    const posts = [];
+    page.on('request', r => { if (r.method() === 'POST' && r.url().includes('/api/comments/')) posts.push(JSON.parse(r.postData())); });
+    // Enter follows the button: the empty box posts nothing, and Enter pressed again while the post is held adds nothing.
+    await box.press('Enter');
+    let release;
+    const held = new Promise(r => { release = r; });
+    await page.route('**/api/comments/**', async route => { await held; await route.continue(); });
+    await box.fill('A note sent with Enter');
+    await box.press('Enter');
+    await box.press('Enter');
+    release();
+    await page.getByText('A note sent with Enter').first().waitFor({ timeout: 30000 });
+    await page.unrouteAll();
     for (const text of ['First note on the thread', 'Second note on the thread']) {
       await box.fill(text);
       await send.click();
       await page.getByText(text).first().waitFor({ timeout: 30000 });
     }
     assert.ok(await send.isDisabled());
+    assert.deepEqual(posts, ['A note sent with Enter', 'First note on the thread', 'Second note on the thread']);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();
