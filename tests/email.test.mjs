@@ -6,7 +6,7 @@ const senderTask = 'T4skAtl4sM41l00000001a';
 const jane = 'C0ntJ4n3D0e00000000001';
 const raj = 'C0ntR4jP4t3l000000001a';
 
-test('email: a mail to two contacts lists each once, is sent from the account and found by search', async () => {
+test('email: a mail to two contacts lists each once, is sent from the account and found by search; a contact dragged To › CC › BCC and right-clicked there is in no field', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -18,6 +18,20 @@ test('email: a mail to two contacts lists each once, is sent from the account an
     await page.waitForTimeout(1000);
     assert.equal(await composer.locator('.contacts-picker-contact', { hasText: 'Jane Doe' }).count(), 1);
     assert.equal(await composer.locator('.contacts-picker-contact', { hasText: 'Raj Patel' }).count(), 1);
+    // Jane dragged To › CC › BCC and right-clicked there is in no field; added to To again, the sent mail lists her once
+    // (a drag used to leave her in CC too, unseen as her chip shows in one field only).
+    await composer.locator('button:has(.fi-rr-arrows)').click();
+    const pickers = composer.locator('.embedded-contact-picker');
+    const janeIn = i => pickers.nth(i).locator('.contacts-picker-contact', { hasText: 'Jane Doe' });
+    await janeIn(0).dragTo(pickers.nth(1));
+    await janeIn(1).dragTo(pickers.nth(2));
+    assert.deepEqual([await janeIn(0).count(), await janeIn(1).count(), await janeIn(2).count()], [0, 0, 1]);
+    await janeIn(2).click({ button: 'right' });
+    assert.equal(await composer.locator('.contacts-picker-contact', { hasText: 'Jane Doe' }).count(), 0);
+    await pickers.nth(0).locator('input').pressSequentially('Jane');
+    await page.locator('.rendered-search-result', { hasText: 'Jane Doe' }).first().waitFor({ timeout: 20000 });
+    await page.keyboard.press('Enter');
+    await janeIn(0).waitFor({ timeout: 20000 });
 
     await composer.locator('.email-subject input, input.email-subject').first().fill('Contract dates for Northwind');
     await composer.getByText('Send', { exact: true }).click();
