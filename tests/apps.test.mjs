@@ -2,7 +2,7 @@ import { test } from 'node:test';
 import assert from 'node:assert/strict';
 import { start, openSignedIn } from './helpers.mjs';
 
-test('apps: Connect on an available app ends at the free plan\'s upgrade prompt; the inbox lists the seeded emails', async () => {
+test('apps: OneNote\'s Connect opens one dialog; Connect on an available app ends at the free plan\'s upgrade prompt; the inbox lists the seeded emails', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -24,6 +24,14 @@ test('apps: Connect on an available app ends at the free plan\'s upgrade prompt;
     await upgrade.waitFor({ state: 'detached', timeout: 10000 });
 
     await page.goto(app.url + '#/spaces/connect-apps');
+    // OneNote's Connect opens one dialog (the click also reached the card and opened a second).
+    const oneNote = page.locator('button.app-card:visible', { has: page.getByText('OneNote', { exact: true }) });
+    await oneNote.getByText('Connect', { exact: true }).click({ timeout: 30000 });
+    const howTo = page.locator('.tss-dialog', { hasText: 'How to connect OneNote?' });
+    await howTo.first().waitFor({ timeout: 10000 });
+    assert.equal(await howTo.count(), 1);
+    await howTo.getByText('Ok', { exact: true }).click();
+    await howTo.waitFor({ state: 'detached', timeout: 10000 });
     const card = page.locator('button:visible', { has: page.getByText('Google Drive', { exact: true }) });
     await card.getByText('Connect', { exact: true }).first().click({ timeout: 30000 });
     await page.getByText(/^Get \w+ Pro$/).first().waitFor({ timeout: 30000 });
