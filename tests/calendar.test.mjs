@@ -92,3 +92,56 @@ test('calendar: events created on the grid are edited and deleted from their pre
     await app.stop();
   }
 });
+
+test('calendar: in Berlin time, a new event keeps its editor open on a click outside once titled, is saved at the hours dragged, and Daily then Custom offers the days to repeat on', async () => {
+  const app = await start();
+  const { page } = app;
+  try {
+    // The page's time zone is Berlin (UTC+1 in December), set before the app loads.
+    const cdp = await page.context().newCDPSession(page);
+    await cdp.send('Emulation.setTimezoneOverride', { timezoneId: 'Europe/Berlin' });
+    await page.clock.setFixedTime(new Date('2026-12-16T09:00:00Z'));
+    await openSignedIn(app, 'user', 'user-password');
+    await page.goto(app.url + '#/calendar');
+    const cal = page.locator('.app-content.is-shown');
+    await cal.locator('.fc-event', { hasText: 'Atlas kick-off' }).first().waitFor({ timeout: 30000 });
+
+    // Drag over 09:00-10:00 of 15 Dec and type a title: a click outside the editor then leaves it open.
+    const col = await cal.locator('.fc-timegrid-col[data-date="2026-12-15"]').boundingBox();
+    const from = await cal.locator('.fc-timegrid-slot-lane[data-time="09:00:00"]').boundingBox();
+    const to = await cal.locator('.fc-timegrid-slot-lane[data-time="10:00:00"]').boundingBox();
+    await page.mouse.move(col.x + col.width / 2, from.y + 3);
+    await page.mouse.down();
+    await page.mouse.move(col.x + col.width / 2, to.y - 3, { steps: 5 });
+    await page.mouse.up();
+    const title = page.getByPlaceholder('Enter an event title...');
+    await title.fill('Budget sync');
+    await page.mouse.click(5, 5);
+    assert.equal(await title.inputValue({ timeout: 1000 }), 'Budget sync');
+    const times = page.locator('.tss-modal input[type=datetime-local]');
+    await times.first().waitFor({ timeout: 15000 });
+    assert.deepEqual(await times.evaluateAll(es => es.map(e => e.value)), ['2026-12-15T09:00', '2026-12-15T10:00']);
+
+    // Saved, the event is drawn and previewed at 09:00-10:00 Berlin time.
+    await page.getByText('Create Event', { exact: true }).click();
+    const event = cal.locator('.fc-event', { hasText: 'Budget sync' }).first();
+    await event.waitFor({ timeout: 15000 });
+    assert.match(await event.innerText(), /^0?9:00 - 10:00/);
+    await event.click();
+    await page.locator('.tss-modal', { hasText: 'When' }).waitFor({ timeout: 15000 });
+    assert.match(await page.locator('.tss-modal').innerText(), /15 December 2026 09:00-10:00/);
+
+    // In its editor, Daily then Custom: the custom recurrence shows the days to repeat on.
+    await page.locator('.tss-modal-header-commands button:has(.fi-rr-calendar)').click();
+    await page.locator('.tss-modal .tss-dropdown', { hasText: "Don't Repeat" }).click();
+    await page.locator('.tss-dropdown-item', { hasText: 'Daily' }).click();
+    await page.locator('.tss-modal .tss-dropdown', { hasText: 'Daily' }).click();
+    await page.locator('.tss-dropdown-item', { hasText: 'Custom' }).click();
+    const custom = page.locator('.tss-modal', { hasText: 'Custom recurrence' });
+    await custom.getByText('Ends').waitFor({ timeout: 15000 });
+    assert.ok(await custom.getByText('Repeat on').isVisible(), 'no "Repeat on" in the custom recurrence');
+    assert.deepEqual(app.errors, []);
+  } finally {
+    await app.stop();
+  }
+});
