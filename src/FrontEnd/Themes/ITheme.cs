@@ -7,6 +7,7 @@ namespace Mosaik.FrontEnd.Themes
 {
     /// <summary>
     /// Represents a complete theme.
+    /// Colors are strings. IsDark tells dark themes from light ones.
     /// </summary>
     public interface ITheme
     {
