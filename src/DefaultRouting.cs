@@ -1,9 +1,0 @@
-namespace Mosaik
-{
-    public static partial class App
-    {
-        public static partial class DefaultRouting
-        {
-        }
-    }
-}
