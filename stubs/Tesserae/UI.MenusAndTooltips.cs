@@ -43,7 +43,7 @@ namespace Tesserae
         }
     }
 
-    public static class MoreExtensionsB1
+    public static class MenuAndTooltipExtensions
     {
         /// <summary>Replaces the children with the listed ones followed by the further ones.</summary>
         public static Stack Children(this Stack stack, IEnumerable<IComponent> children, params IComponent[] more)

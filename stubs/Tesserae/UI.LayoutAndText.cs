@@ -24,7 +24,7 @@ namespace Tesserae
         }
     }
 
-    public static class MoreExtensionsB2
+    public static class LayoutAndTextExtensions
     {
         extension(UIcons icon)
         {

@@ -14,7 +14,7 @@ namespace H5.Core
 }
 
 // In the global namespace, so the members are in scope wherever an Event is used.
-public static class DomEventExtensionsB2
+public static class DomEventClipboardExtensions
 {
     extension(dom.Event e)
     {
