@@ -283,7 +283,7 @@ public partial class SearchBoxComponent : IComponent
 			{
 				RenderAutocomplete().Then(() =>
 				{
-					var splitWords = ((string) _textBox.Text).Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries)
+					var splitWords = _textBox.Text.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries)
 						.Select(a => a.Trim())
 						.Where(a => !string.IsNullOrEmpty(a));
 
@@ -300,7 +300,7 @@ public partial class SearchBoxComponent : IComponent
 		_showKnownFilters = false;
 		_defaultPlaceholder = T.t("Type something to search...");
 
-		_textBox = (TextBox) TextBox("")
+		_textBox = TextBox("")
 			.Grow()
 			.Class("search-box-input")
 			.H(48)
@@ -650,7 +650,7 @@ public partial class SearchBoxComponent : IComponent
 				}
 
 				var text = T.t("Undo");
-				var component = (Button) Button("")
+				var component = Button("")
 					.Clip()
 					.OnClick(() =>
 					{
@@ -695,7 +695,7 @@ public partial class SearchBoxComponent : IComponent
 
 			if (snapshot.FirstOrDefault(a => a.Node?.UID == AddSpaceUID) != null)
 			{
-				var component = (Button) Button("")
+				var component = Button("")
 					.Clip()
 					.OnClick(() =>
 					{
