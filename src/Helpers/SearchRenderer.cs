@@ -2225,7 +2225,7 @@ namespace Mosaik.Helpers
                         body.style.maxHeight = $"{maxContentHeight}px";
                         CreateGradientOverlay(body, maxHeightPx: maxContentHeight);
                     }
-                    card.Body = (Raw)UI.Raw(body);
+                    card.Body = UI.Raw(body);
                     HighlightComponent(card.Body, highlightPattern);
                     HighlightComponent(innerComponent, highlightPattern);
 
@@ -2262,7 +2262,7 @@ namespace Mosaik.Helpers
                     imageBg.style.backgroundColor = backgroundColor;
                     imageBg.style.borderRadius = "4px";
                 }
-                Raw imageRaw = (Raw)UI.Raw(imageBg)
+                Raw imageRaw = UI.Raw(imageBg)
                       .W(32).H(32) // Set width and heigth on wrapper for layout purposes
                       .ML(8).MR(12);
 
