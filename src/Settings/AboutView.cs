@@ -174,11 +174,11 @@ namespace Mosaik.Settings
                                     });
 
             // Shows a pause icon on the shutdown button while hovering it
-            ((Button)btnShutdown).Render().onmouseenter += (MouseEvent e) =>
+            btnShutdown.Render().onmouseenter += (MouseEvent e) =>
             {
                 btnShutdown.SetIcon(T.far.pause);
             };
-            ((Button)btnShutdown).Render().onmouseleave += (MouseEvent e) =>
+            btnShutdown.Render().onmouseleave += (MouseEvent e) =>
             {
                 btnShutdown.SetIcon(T.far.door_open);
             };
