@@ -416,7 +416,7 @@ namespace Mosaik.Components {
                     textScore.Show();
                     var score = PasswordRules.Score(tb.Text);
                     // Scores run from 0 to 4, which is also the maximum of the progress bar.
-                    pwdScore.Progress(score, 4);
+                    pwdScore.Progress(score, PasswordRules.MaximumScore);
                     string color = "var(--tss-danger-background-color)";
                     switch (score) {
                         case 0:
