@@ -316,8 +316,8 @@ public class AIAssistantSettings : IComponent
                 op(ls);
             }
 
-            // Empties the shared queue in place, since the array is readonly and cannot be
-            // reassigned; queued edits are therefore applied to exactly one save and never
+            // Empties the shared queue in place, since the list is held in a readonly field and
+            // cannot be replaced; queued edits are therefore applied to exactly one save and never
             // replayed on the next one.
             userSettings.Clear();
         }
