@@ -145,13 +145,13 @@ namespace Mosaik.Components
 			return updatedContent;
 		}
 
+		internal static IComponent RenderComment(UID128 owningNodeUID, CommentsFeed.CommentDetails comment) => RenderComment(owningNodeUID, comment, false, null);
+
 		/// <summary>
 		/// Renders the given comment
 		/// <para></para>
 		/// Allow delete is used to prevent deleting on the Report Obsolete or mark not obsolete decision
 		/// </summary>
-		internal static IComponent RenderComment(UID128 owningNodeUID, CommentsFeed.CommentDetails comment) => RenderComment(owningNodeUID, comment, false, null);
-
 		internal static IComponent RenderComment(UID128 owningNodeUID, CommentsFeed.CommentDetails comment, bool allowDelete, Action<UID128> onDeleted)
 		{
 			var profilePic = _UserRenderer.GetUserProfilePic(comment.Author.UID);

@@ -308,9 +308,6 @@ namespace Mosaik.Components
         }
 
         /// <summary>
-        /// Display a given modal in preview mode
-        /// </summary>
-        /// <summary>
         /// Shows a new modal as the node's preview, built by build(modal, window, sender): the modal, the browser window it
         /// shows in, and the node it previews.
         /// </summary>
@@ -322,6 +319,9 @@ namespace Mosaik.Components
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Display a given modal in preview mode
+        /// </summary>
         public static void ShowModalAsPreviewFor(Schema.Node node, Modal modal, RenderedSearchResult renderedHit = null)
         {
             // Get the header commands...

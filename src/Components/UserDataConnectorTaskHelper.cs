@@ -645,14 +645,14 @@ namespace Mosaik.Components
             }
         }
 
+        /// <summary>Gets the auth URL for a new connection of the given type (no task yet) and leaves the app for it.</summary>
+        public static Task StartAuthDefault(ScheduledTaskType taskType) => StartAuthDefault(taskType, null, true);
+
         /// <summary>
         /// Gets an auth URL and leaves the app for it. With no UID, or on a curiosity auth, the URL
         /// is requested by type name. Otherwise it is tied to the existing task and returns to the
         /// data-sources settings page.
         /// </summary>
-        /// <summary>Gets the auth URL for a new connection of the given type (no task yet) and leaves the app for it.</summary>
-        public static Task StartAuthDefault(ScheduledTaskType taskType) => StartAuthDefault(taskType, null, true);
-
         public static async Task StartAuthDefault(ScheduledTaskType taskType, UID128 taskUID, bool taskIsCuriosityAuth)
         {
             string authURL = null;

@@ -1730,12 +1730,12 @@ namespace Mosaik.Helpers
             return carousel;
         }
 
+        internal static void CreateGradientOverlay(HTMLElement container) => CreateGradientOverlay(container, 100);
+
         /// <summary>
         /// Masking happens only once the element is mounted and measured taller than the limit, so
         /// short content gets no fade. A zero or negative limit turns this off.
         /// </summary>
-        internal static void CreateGradientOverlay(HTMLElement container) => CreateGradientOverlay(container, 100);
-
         internal static void CreateGradientOverlay(HTMLElement container, int maxHeightPx)
         {
             if (maxHeightPx > 0)
