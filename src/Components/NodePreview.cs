@@ -732,7 +732,6 @@ namespace Mosaik.Components
 
                 foreach (var item in _openModals)
                 {
-                    var itemLocal = item;
                     var btn = Button(_("m-0 p-0 tss-btn tss-btn-nobg tss-btn-noborder"),
                         item.Icon
                     );
@@ -740,10 +739,10 @@ namespace Mosaik.Components
 
                     // The tooltip is filled in later. A label that arrives late can land on a
                     // button that has already been replaced.
-                    API.Aggregated.GetNodeType(itemLocal.UID, (type) =>
+                    API.Aggregated.GetNodeType(item.UID, (type) =>
                     {
                         var style = NodeRenderer.GetStyle(type);
-                        API.Aggregated.GetNodeLabel(itemLocal.UID, style.LabelField, (lbl) =>
+                        API.Aggregated.GetNodeLabel(item.UID, style.LabelField, (lbl) =>
                         {
                             btn.title = t($"Switch to '{lbl}'");
                         }, true, false);
@@ -752,19 +751,19 @@ namespace Mosaik.Components
                     btn.onclick = (e) =>
                     {
                         Tesserae.UI.StopEvent(e);
-                        SwitchTo(itemLocal);
+                        SwitchTo(item);
                     };
 
                     // Only the card that is currently shown is highlighted. The other icons go
                     // back to the colour they were given when opened.
-                    if (itemLocal.Modal == _currentModal)
+                    if (item.Modal == _currentModal)
                     {
-                        itemLocal.Icon.style.color = "var(--tss-primary-foreground-color)";
+                        item.Icon.style.color = "var(--tss-primary-foreground-color)";
                         btn.style.background = "var(--tss-primary-background-color)";
                     }
                     else
                     {
-                        itemLocal.Icon.style.color = itemLocal.Color;
+                        item.Icon.style.color = item.Color;
                         btn.style.background = "";
                     }
 

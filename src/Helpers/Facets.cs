@@ -124,10 +124,9 @@ namespace Mosaik.Helpers
                     var list = Tesserae.UI.VStack().Class("facet-values").W(300).MaxHeight(400.px()).ScrollY();
                     foreach (var value in Group.Facets)
                     {
-                        var v = value;
-                        list.Add(Toggle(v, IsSelected(request, v), on =>
+                        list.Add(Toggle(value, IsSelected(request, value), on =>
                         {
-                            Select(request, v, on);
+                            Select(request, value, on);
                             UpdateButton();
                             onChanged?.Invoke(closed.Token);
                         }).WS());

@@ -102,9 +102,7 @@ namespace Mosaik.FrontEnd.Admin
 
             foreach (var key in AdminRoutes.Keys)
             {
-                // A separate copy is needed so each route's closure keeps its own path.
-                var path = key;
-                Router.Register(path, async (state) => await DoRouting(path, state));
+                Router.Register(key, async (state) => await DoRouting(key, state));
             }
         }
     }
