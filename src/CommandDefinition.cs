@@ -11,61 +11,61 @@ namespace Mosaik
     public sealed class CommandDefinition : IComponent {
         private IComponent _container;
 
-        private string dpa;
+        private string _name;
 
-        public string Name {get => dpa; set => dpa = value; }
-        private string dpb;
+        public string Name {get => _name; set => _name = value; }
+        private string _shortCode;
 
-        public string ShortCode {get => dpb; set => dpb = value; }
-        private System.Action dpc;
+        public string ShortCode {get => _shortCode; set => _shortCode = value; }
+        private System.Action _action;
 
-        public System.Action Action {get => dpc; set => dpc = value; }
-        private IComponent dpd;
+        public System.Action Action {get => _action; set => _action = value; }
+        private IComponent _icon;
 
-        public IComponent Icon {get => dpd; set => dpd = value; }
-        private bool dpe;
+        public IComponent Icon {get => _icon; set => _icon = value; }
+        private bool _isOpenNode;
 
-        public bool IsOpenNode {get => dpe; private set => dpe = value; }
+        public bool IsOpenNode {get => _isOpenNode; private set => _isOpenNode = value; }
 
-        private System.Action dpf;
+        private System.Action _afterClick;
 
-        public System.Action AfterClick {private get => dpf; set => dpf = value; }
+        public System.Action AfterClick {private get => _afterClick; set => _afterClick = value; }
 
-        private bool dpg;
+        private bool _closeAfter;
 
-        public bool CloseAfter {get => dpg; private set => dpg = value; }
-        private bool dph;
+        public bool CloseAfter {get => _closeAfter; private set => _closeAfter = value; }
+        private bool _showOnViewAndPreview;
 
-        public bool ShowOnViewAndPreview {get => dph; private set => dph = value; }
-        private string dpi;
+        public bool ShowOnViewAndPreview {get => _showOnViewAndPreview; private set => _showOnViewAndPreview = value; }
+        private string _uniqueID;
 
-        internal string UniqueID {get => dpi; private set => dpi = value; }
+        internal string UniqueID {get => _uniqueID; private set => _uniqueID = value; }
 
-        private bool dpj;
+        private bool _isMultiSelectionCompatible;
 
-        internal bool IsMultiSelectionCompatible {get => dpj; private set => dpj = value; }
+        internal bool IsMultiSelectionCompatible {get => _isMultiSelectionCompatible; private set => _isMultiSelectionCompatible = value; }
 
-        private Schema.Node dpk;
+        private Schema.Node _relatedNode;
 
-        internal Schema.Node RelatedNode {get => dpk; private set => dpk = value; }
+        internal Schema.Node RelatedNode {get => _relatedNode; private set => _relatedNode = value; }
 
-        private System.Action<Schema.Node[]> dpl;
+        private System.Action<Schema.Node[]> _multiSelectionHandler;
 
-        internal System.Action<Schema.Node[]> MultiSelectionHandler {get => dpl; private set => dpl = value; }
+        internal System.Action<Schema.Node[]> MultiSelectionHandler {get => _multiSelectionHandler; private set => _multiSelectionHandler = value; }
 
 
         public bool AICommand {
             get
             {                
-                return dpm;
+                return _aiCommand;
             }
             private set
             {                
-                dpm = value;
+                _aiCommand = value;
             }
         }
 
-        private bool dpm;
+        private bool _aiCommand;
 
         private CommandDefinition() { 
             
