@@ -23,12 +23,12 @@ namespace Mosaik.FrontEnd.Components
 			_container = UI.Defer(async () =>
 			{
 				IComponent component = idleComponent;
-				int num = 0;
-				string str = _refreshText;
+				int runningCount = 0;
+				string statusText = _refreshText;
 				// Only tasks with a known state are visited, ordered by progress with tasks
 				// lacking progress first, so the first running task in that order picks the
 				// spinner text.
-				foreach ((UID.UID128 t1, DataTaskStatus.DataTaskState dataTaskState, ScheduledTaskSimpleProgress taskSimpleProgress1) in taskUIDs
+				foreach ((UID.UID128 taskUID, DataTaskStatus.DataTaskState dataTaskState, ScheduledTaskSimpleProgress progress) in taskUIDs
 							 .Where(t => DataTaskStatus._stateDict.ContainsKey(t))
 							 .Select(t => (
 								 t,
@@ -44,10 +44,10 @@ namespace Mosaik.FrontEnd.Components
 					// A finished state is shown only within 5 seconds of its deferred timestamp,
 					// or not at all if none was recorded; after that it is written back as Idle,
 					// so later renders skip it.
-					if (state == DataTaskStatus.DataTaskState.ShowAsFinished && (!DataTaskStatus._deferredShowAsFinished.TryGetValue(t1, out DateTimeOffset dateTimeOffset) || dateTimeOffset.AddSeconds(5.0) <= DateTimeOffset.UtcNow))
+					if (state == DataTaskStatus.DataTaskState.ShowAsFinished && (!DataTaskStatus._deferredShowAsFinished.TryGetValue(taskUID, out DateTimeOffset dateTimeOffset) || dateTimeOffset.AddSeconds(5.0) <= DateTimeOffset.UtcNow))
 					{
 						state = DataTaskStatus.DataTaskState.Idle;
-						DataTaskStatus._stateDict[t1] = DataTaskStatus.DataTaskState.Idle;
+						DataTaskStatus._stateDict[taskUID] = DataTaskStatus.DataTaskState.Idle;
 					}
 
 					switch (state)
@@ -55,60 +55,60 @@ namespace Mosaik.FrontEnd.Components
 						case DataTaskStatus.DataTaskState.RunningIndeterminate:
 							// Only the first running task sets the spinner and text; later ones
 							// only raise the count.
-							++num;
-							if (num == 1)
+							++runningCount;
+							if (runningCount == 1)
 							{
 								component = UI.Spinner();
-								str = taskSimpleProgress1?.Message ?? _refreshText;
+								statusText = progress?.Message ?? _refreshText;
 								break;
 							}
 							break;
 						case DataTaskStatus.DataTaskState.RunningDeterminate:
-							++num;
-							if (num == 1)
+							++runningCount;
+							if (runningCount == 1)
 							{
 								component = UI.Spinner();
-								str = taskSimpleProgress1?.Message ?? _refreshText;
+								statusText = progress?.Message ?? _refreshText;
 								break;
 							}
 							break;
 						case DataTaskStatus.DataTaskState.FrontendStarted:
-							++num;
-							if (num == 1)
+							++runningCount;
+							if (runningCount == 1)
 							{
 								component = UI.Spinner();
-								str = T.t("Starting...");
+								statusText = T.t("Starting...");
 								break;
 							}
 							break;
 						case DataTaskStatus.DataTaskState.RunningScheduledTaskWithoutProgress:
-							++num;
-							if (num == 1)
+							++runningCount;
+							if (runningCount == 1)
 							{
 								component = UI.Spinner();
-								str = T.t("Syncing...");
+								statusText = T.t("Syncing...");
 								break;
 							}
 							break;
 						default:
 							// Falls back to the idle look only while no running task has been seen
 							// yet.
-							if (num < 1)
+							if (runningCount < 1)
 							{
 								component = idleComponent;
-								str = _refreshText;
+								statusText = _refreshText;
 								break;
 							}
 							break;
 					}
 				}
 
-				if (num == 0)
+				if (runningCount == 0)
 				{
 					// Second pass for when no visited task counted as running: frontend-started or
 					// progress-less scheduled tasks still show "Syncing...". An unlisted enum
 					// value throws here.
-					bool flag = taskUIDs.Any(t =>
+					bool anySyncing = taskUIDs.Any(t =>
 					{
 						return DataTaskStatus._stateDict.TryGetValue(t, out DataTaskStatus.DataTaskState state) && state switch
 						{
@@ -123,16 +123,16 @@ namespace Mosaik.FrontEnd.Components
 							_ => throw new ArgumentOutOfRangeException()
 						};
 					});
-					if (flag)
+					if (anySyncing)
 					{
 						component = UI.Spinner();
-						str = T.t("Syncing...");
+						statusText = T.t("Syncing...");
 					}
 					else
 					{
 						// True when every task is unknown, never ran, failed or idle; otherwise
 						// some task is showing as finished, so the check mark appears.
-						bool all = taskUIDs.All(t =>
+						bool noneFinished = taskUIDs.All(t =>
 						{
 							return !DataTaskStatus._stateDict.TryGetValue(t, out DataTaskStatus.DataTaskState state) || state switch
 							{
@@ -147,30 +147,30 @@ namespace Mosaik.FrontEnd.Components
 								_ => throw new ArgumentOutOfRangeException()
 							};
 						});
-						if (!all)
+						if (!noneFinished)
 						{
 							// Re-renders after 5 seconds so the check mark times out to Idle;
 							// skipped while the app is hidden.
-							H5.Core.dom.window.setTimeout(dummy =>
+							H5.Core.dom.window.setTimeout(_ =>
 							{
 								if (App.IsHidden)
 									return;
 								_container?.Refresh();
 							}, 5000.0);
-							return UI.Icon("fal fa-check-circle", backgroundColor: "var(--tss-success-background-color)").Tooltip(str);
+							return UI.Icon("fal fa-check-circle", backgroundColor: "var(--tss-success-background-color)").Tooltip(statusText);
 						}
 					}
 				}
 
-				return component.Tooltip(str, placement: TooltipPlacement.Bottom);
+				return component.Tooltip(statusText, placement: TooltipPlacement.Bottom);
 			}).WS();
-			foreach (UID.UID128 index in taskUIDs)
+			foreach (UID.UID128 taskUID in taskUIDs)
 			{
 				// Registered by display location per task through a weak reference, so a status
 				// change can refresh this spinner without the registry keeping it alive.
-				Dictionary<DataTaskStatus.DataTaskStatusUILocation, WeakRef<IDefer>> orAdd = DataTaskStatus._containers.GetOrAdd(index, _ => new Dictionary<DataTaskStatus.DataTaskStatusUILocation, WeakRef<IDefer>>());
-				orAdd[uiLocation] = new WeakRef<IDefer>(_container);
-				DataTaskStatus.RegisterTaskStatusEventHandler(this, index);
+				Dictionary<DataTaskStatus.DataTaskStatusUILocation, WeakRef<IDefer>> containersByLocation = DataTaskStatus._containers.GetOrAdd(taskUID, _ => new Dictionary<DataTaskStatus.DataTaskStatusUILocation, WeakRef<IDefer>>());
+				containersByLocation[uiLocation] = new WeakRef<IDefer>(_container);
+				DataTaskStatus.RegisterTaskStatusEventHandler(this, taskUID);
 			}
 		}
 
