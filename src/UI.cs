@@ -729,8 +729,7 @@ namespace Mosaik
             var typesHash = filterAvailableOptionsTo != null ? filterAvailableOptionsTo.ToHashSet() : null;
             NodeOrEdgeTypeRetriever optionsRetriever = GetOptionsRetrieverForNodeOrEdgeTypes(isNode, allowInternalNodeTypes);
             var types = ObservableListOfGroupedItems.ForFlatListOfItems(optionsRetriever(typesHash));
-            var typeSelector = MultiSelectTypedDropdown.For(types, GetItemRendererForNodeOrEdgeType(isNode), true, initialSelections);
-            return typeSelector;
+            return MultiSelectTypedDropdown.For(types, GetItemRendererForNodeOrEdgeType(isNode), true, initialSelections);
         }
 
         private static SingleSelectTypedDropdown<string> NodeOrEdgeTypesSingleSelectDropdown(bool isNode, bool allowInternalNodeTypes,
@@ -739,8 +738,7 @@ namespace Mosaik
             var typesHash = filterAvailableOptionsTo != null ? filterAvailableOptionsTo.ToHashSet() : null;
             NodeOrEdgeTypeRetriever optionsRetriever = GetOptionsRetrieverForNodeOrEdgeTypes(isNode, allowInternalNodeTypes);
             var types = ObservableListOfGroupedItems.ForFlatListOfItems(optionsRetriever(typesHash));
-            var typeSelector = SingleSelectTypedDropdown.For(types, GetItemRendererForNodeOrEdgeType(isNode), true, initialSelection, offerBlankOption: offerBlankOption);
-            return typeSelector;
+            return SingleSelectTypedDropdown.For(types, GetItemRendererForNodeOrEdgeType(isNode), true, initialSelection, offerBlankOption: offerBlankOption);
         }
 
         private static Func<string, Dropdown.Item> GetItemRendererForNodeOrEdgeType(bool isNode) 
@@ -762,15 +760,13 @@ namespace Mosaik
             var languages = ObservableListOfGroupedItems.ForFlatListOfItems(DropdownValueRetrievers.GetSupportedLanguages(filterAvailableOptionsTo));
             // A nullable value is converted to an Optional, so "no selection" differs from the
             // default enum value.
-            var v4 = SingleSelectTypedDropdown.For(languages, DropdownValueRenderers.Language, true, initialSelection.OptionalFromValueType(), offerBlankOption);
-            return v4;
+            return SingleSelectTypedDropdown.For(languages, DropdownValueRenderers.Language, true, initialSelection.OptionalFromValueType(), offerBlankOption);
         }
 
         public static MultiSelectTypedDropdown<Language> LanguagesMultiSelectDropdown(HashSet<Language> filterAvailableOptionsTo = null, ReadOnlyArray<Language> initialSelections = null)
         {
             var languages = ObservableListOfGroupedItems.ForFlatListOfItems(DropdownValueRetrievers.GetSupportedLanguages(filterAvailableOptionsTo));
-            var v4 = MultiSelectTypedDropdown.For(languages, DropdownValueRenderers.Language, true, initialSelections);
-            return v4;
+            return MultiSelectTypedDropdown.For(languages, DropdownValueRenderers.Language, true, initialSelections);
         }
 
         public static SingleSelectTypedDropdown<IReadOnlyEntityInfo> EntitiesSingleSelectDropdown(
@@ -778,39 +774,34 @@ namespace Mosaik
         {
             var entities = ObservableListOfGroupedItems.ForFlatListOfItems(DropdownValueRetrievers.GetEntities(filterAvailableOptionsTo));
             // A null initial selection becomes an empty Optional, not a selected null.
-            var v4 = SingleSelectTypedDropdown.For(entities, DropdownValueRenderers.Entity, true, new Optional<IReadOnlyEntityInfo>(initialSelection, initialSelection != null), offerBlankOption);
-            return v4;
+            return SingleSelectTypedDropdown.For(entities, DropdownValueRenderers.Entity, true, new Optional<IReadOnlyEntityInfo>(initialSelection, initialSelection != null), offerBlankOption);
         }
 
         public static SingleSelectTypedDropdown<IReadOnlyEntityInfo> EntitiesSingleSelectDropdown(Func<IReadOnlyEntityInfo, bool> filterAvailableOptions = null, IReadOnlyEntityInfo initialSelection = null, bool offerBlankOption = false)
         {
             var entities = ObservableListOfGroupedItems.ForFlatListOfItems(DropdownValueRetrievers.GetEntities(filterAvailableOptions));
-            var v4 = SingleSelectTypedDropdown.For(entities, DropdownValueRenderers.Entity, true, new Optional<IReadOnlyEntityInfo>(initialSelection, initialSelection != null), offerBlankOption);
-            return v4;
+            return SingleSelectTypedDropdown.For(entities, DropdownValueRenderers.Entity, true, new Optional<IReadOnlyEntityInfo>(initialSelection, initialSelection != null), offerBlankOption);
         }
 
         public static MultiSelectTypedDropdown<IReadOnlyEntityInfo> EntitiesMultiSelectDropdown(
             HashSet<IReadOnlyEntityInfo> filterAvailableOptionsTo = null, IReadOnlyEntityInfo[] initialSelections = null)
         {
             var entities = ObservableListOfGroupedItems.ForFlatListOfItems(DropdownValueRetrievers.GetEntities(filterAvailableOptionsTo));
-            var v4 = MultiSelectTypedDropdown.For(entities, DropdownValueRenderers.Entity, true, initialSelections);
-            return v4;
+            return MultiSelectTypedDropdown.For(entities, DropdownValueRenderers.Entity, true, initialSelections);
         }
 
         public static SingleSelectTypedDropdown<IReadOnlyPipelineInfo> PipelinesSingleSelectDropdown(
             HashSet<IReadOnlyPipelineInfo> filterAvailableOptionsTo = null, IReadOnlyPipelineInfo initialSelection = null, bool offerBlankOption = false)
         {
             var entities = ObservableListOfGroupedItems.ForFlatListOfItems(DropdownValueRetrievers.GetPipelines(filterAvailableOptionsTo));
-            var v4 = SingleSelectTypedDropdown.For(entities, DropdownValueRenderers.Pipeline, true, new Optional<IReadOnlyPipelineInfo>(initialSelection, initialSelection != null), offerBlankOption);
-            return v4;
+            return SingleSelectTypedDropdown.For(entities, DropdownValueRenderers.Pipeline, true, new Optional<IReadOnlyPipelineInfo>(initialSelection, initialSelection != null), offerBlankOption);
         }
 
         public static SingleSelectTypedDropdown<IndexInfo> IndexesOfTypeDropdown(
             string restrictToNodeType = null, IndexTypes? restrictToIndexType = null, IndexInfo initialSelection = null, bool offerBlankOption = false)
         {
             var indexes = ObservableListOfGroupedItems.ForGroupsOfItems(DropdownValueRetrievers.GetIndexesOfType(restrictToNodeType, restrictToIndexType));
-            var v4 = SingleSelectTypedDropdown.For(indexes, DropdownValueRenderers.IndexOfType, true, initialSelection, offerBlankOption);
-            return v4;
+            return SingleSelectTypedDropdown.For(indexes, DropdownValueRenderers.IndexOfType, true, initialSelection, offerBlankOption);
         }
 
 
