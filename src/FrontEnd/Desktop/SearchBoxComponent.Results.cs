@@ -494,14 +494,14 @@ namespace Mosaik.FrontEnd.Desktop
             // the raw widths would give 3.
             var searchResultsWidth = _resultsContainerParent.getBoundingClientRect().As<dom.DOMRect>().width;
             var selectedItemWidth = 0.99f * _orderedAutocompleteEntries[selectedItemIndex].Render().getBoundingClientRect().As<dom.DOMRect>().width;
-            var x1 = (int)Math.Floor(searchResultsWidth / selectedItemWidth);
+            var itemsPerRow = (int)Math.Floor(searchResultsWidth / selectedItemWidth);
 
             if (isGoingUp)
             {
                 // This walks back at most one row. It stops at the first item whose own per-row
                 // count is smaller, meaning a wider item, and returns the distance to it, so the
                 // selection lands there instead of skipping past it.
-                for (var i = selectedItemIndex - 1; i > selectedItemIndex - x1; i--)
+                for (var i = selectedItemIndex - 1; i > selectedItemIndex - itemsPerRow; i--)
                 {
                     // Index 0 is never measured, so the loop breaks before reaching it.
                     if (i <= 0)
@@ -509,33 +509,33 @@ namespace Mosaik.FrontEnd.Desktop
                         break;
                     }
                     var topItemWidth = 0.99f * _orderedAutocompleteEntries[i].Render().getBoundingClientRect().As<dom.DOMRect>().width;
-                    var x2 = (int)Math.Floor(searchResultsWidth / topItemWidth);
+                    var topItemsPerRow = (int)Math.Floor(searchResultsWidth / topItemWidth);
 
-                    if (x2 < x1)
+                    if (topItemsPerRow < itemsPerRow)
                         return selectedItemIndex - i;
                 }
             }
             else
             {
                 // This mirrors the upward walk. The last entry is never measured, and if no
-                // narrower row is met a full row of x1 is returned.
-                for (var i = selectedItemIndex + 1; i < selectedItemIndex + x1; i++)
+                // narrower row is met a full row of itemsPerRow is returned.
+                for (var i = selectedItemIndex + 1; i < selectedItemIndex + itemsPerRow; i++)
                 {
                     if (i >= _orderedAutocompleteEntries.Count - 1)
                     {
                         break;
                     }
                     var bottomItemWidth = 0.99f * _orderedAutocompleteEntries[i].Render().getBoundingClientRect().As<dom.DOMRect>().width;
-                    var x3 = (int)Math.Floor(searchResultsWidth / bottomItemWidth);
+                    var bottomItemsPerRow = (int)Math.Floor(searchResultsWidth / bottomItemWidth);
 
-                    if (x3 < x1)
+                    if (bottomItemsPerRow < itemsPerRow)
                         return i - selectedItemIndex;
                 }
 
-                return x1;
+                return itemsPerRow;
             }
 
-            return x1;
+            return itemsPerRow;
         }
 
         public SearchBoxComponent ConfigureSaveSearchButton(Func<SearchRequest, Task> onClick, Action<Button> modSaveSearchBtnFn = null)
