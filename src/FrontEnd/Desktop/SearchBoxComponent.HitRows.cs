@@ -290,22 +290,22 @@ namespace Mosaik.FrontEnd.Desktop
 
                     rawBody = UI.Raw().WS();
                     var nodeRenderer = NodeRenderer.GetFor(node.Type);
-                    var xx = nodeRenderer.CompactView(node);
-                    var hm = xx.Body.Render();
-                    hm.style.overflow = "hidden";
-                    hm.style.paddingLeft = "20px";
-                    hm.classList.add("search-hit-body");
+                    var compact = nodeRenderer.CompactView(node);
+                    var bodyElement = compact.Body.Render();
+                    bodyElement.style.overflow = "hidden";
+                    bodyElement.style.paddingLeft = "20px";
+                    bodyElement.classList.add("search-hit-body");
                     // The body is clipped at 160px, and the gradient overlay uses the same height
                     // to fade the cut-off edge; change both together.
-                    hm.style.maxHeight = "160px";
+                    bodyElement.style.maxHeight = "160px";
 
-                    SearchRenderer.CreateGradientOverlay(hm, 160);
+                    SearchRenderer.CreateGradientOverlay(bodyElement, 160);
                     // The rendered element is wrapped back into a component so highlighting
                     // applies to the styled element.
-                    xx.Body = UI.Raw(hm);
-                    SearchRenderer.HighlightComponent(xx.Body, highlightPattern);
+                    compact.Body = UI.Raw(bodyElement);
+                    SearchRenderer.HighlightComponent(compact.Body, highlightPattern);
                     
-                    rawBody.Content(xx.Body);
+                    rawBody.Content(compact.Body);
                     UI.Class(rawBody, "result-with-body");
                     
                     break;
