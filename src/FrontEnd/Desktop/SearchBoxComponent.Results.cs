@@ -274,7 +274,7 @@ namespace Mosaik.FrontEnd.Desktop
                     }
                     else
                     {
-                        return T.t($"Filter by {txx(filterName)}");
+                        return T.t($"Filter by {Translate(filterName)}");
                     }
                 case "_Command":
                     var connectInSearchableAs = node.GetString("SearchableAs");

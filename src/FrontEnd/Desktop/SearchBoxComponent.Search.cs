@@ -858,7 +858,7 @@ public partial class SearchBoxComponent
 		}
 	}
 
-	private static string txx(string text) => T.t(text ?? "");
+	private static string Translate(string text) => T.t(text ?? "");
 
 	private Task RunOnMainThreadAsync(Action action)
 	{
