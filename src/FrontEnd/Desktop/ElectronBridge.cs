@@ -232,11 +232,11 @@ namespace Mosaik.FrontEnd.Desktop
 
             // A position of 0 is ignored on purpose by the > 0 test, so a url that starts with
             // "/withtoken/" has no target and falls through as a normal navigation.
-            var athToken = url.IndexOf("/withtoken/");
-            if (athToken > 0)
+            var withTokenIndex = url.IndexOf("/withtoken/");
+            if (withTokenIndex > 0)
             {
-                var targetURL = url.Substring(0, athToken);
-                var token = url.Substring(athToken + "/withtoken/".Length);
+                var targetURL = url.Substring(0, withTokenIndex);
+                var token = url.Substring(withTokenIndex + "/withtoken/".Length);
 
                 var obj = Mosaik.Views.LoginView.DeserializeToken(token);
 
