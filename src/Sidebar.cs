@@ -139,7 +139,7 @@ namespace Mosaik
             static void FixHeaderWidth()
             {
                 //fix Electron header drag region to accomodate the sidebar
-                if (Mosaik.FrontEnd.Desktop.ElectronBridge.OS == Mosaik.FrontEnd.Desktop.eOS.Windows)
+                if (Mosaik.FrontEnd.Desktop.ElectronBridge.OS == Mosaik.FrontEnd.Desktop.OS.Windows)
                 {
                     // The header can be null; its left margin is set to match the sidebar's
                     // rendered width.

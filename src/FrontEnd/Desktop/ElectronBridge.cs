@@ -15,8 +15,6 @@ using Document = H5.Core.dom.Document;
 namespace Mosaik.FrontEnd.Desktop
 {
 	public enum OS { Windows, MacOS, Linux }
-	/// <summary>The OS values under the name the sidebar gives them (eOS.Windows).</summary>
-	public static class eOS { public const OS Windows = OS.Windows; }
 
     public static class ElectronBridge
     {
