@@ -13,15 +13,10 @@ namespace Mosaik.Components
     /// </summary>
     public static class Sources
     {
-        /// <summary>
-        /// Image path per source identifier. Shared by all callers for the life of the page and
-        /// never cleared. A value may be empty.
-        /// </summary>
-        static Dictionary<string,string> _cachedSourceImages = new Dictionary<string, string>();
         /// <param name="includeEmpty">A blank source is listed under the same name as a missing one, instead of with no name.</param>
         public static SourceDisplayData GetSourceDisplay(string source, bool withCustom = true, bool ignoreComputer = false, bool includeEmpty = false)
         {
-            // A null source returns early, before any cache access, because a null dictionary key
+            // A null source returns early, before any settings lookup, because a null dictionary key
             // would throw.
             if (includeEmpty && string.IsNullOrWhiteSpace(source)) source = null;
             if (source == null) {
@@ -43,16 +38,8 @@ namespace Mosaik.Components
                 customDisplayName = displaySetting.DisplayName;
                 img = displaySetting.ImageUrl;
             }
-            // Whether or not we want to cache the source image (like on saved sessions)
-            if (_cachedSourceImages.TryGetValue(source, out var cachedImage))
-            {
-                // A custom image from user or workspace settings always wins over the cache; the
-                // cache only fills the gap when settings gave no image.
-                if (string.IsNullOrWhiteSpace(img))
-                    img = cachedImage;
-            }
             // The icon is never assigned in this method, so this test reduces to "no image yet".
-            // The built-in lookup runs only when neither settings nor the cache supplied an image.
+            // The built-in lookup runs only when settings supplied no image.
             if (string.IsNullOrWhiteSpace(img) && string.IsNullOrWhiteSpace(icon))
             {
                 img = GetSourceImage(source);
@@ -71,16 +58,12 @@ namespace Mosaik.Components
                 customDisplayName = FormatDisplayName(source);
             }
             // Substring match, so any source whose identifier contains "Computer" loses its image
-            // here, including a custom image from settings; the blank value is not cached below.
+            // here, including a custom image from settings.
             if (ignoreComputer && source.Contains("Computer")) {
                 img = "";
             }
             var res = new SourceDisplayData { DisplayName = customDisplayName, Image = img, Icon = icon };
             res.SourceImage = string.IsNullOrWhiteSpace(img) ? img : GetSourceImage(source);
-            // Only the built-in image of a non-AI source is cached, so a custom image or an
-            // assistant template image never outlives a change to settings or the selected template.
-            if (!ChatAIView.IsAISource(source) && img == GetSourceImage(source))
-                _cachedSourceImages[source] = img;
             return res;
         }
         internal static string FormatDisplayName(string displayName)
