@@ -436,20 +436,18 @@ namespace Mosaik.FrontEnd.Desktop
         }
 
         private static TaskCompletionSource<string> _authTcs;
-        private static bool _authListening;
 
         internal static Task<string> GetAuthToken()
         {
-            // A single 'here-is-your-auth' listener is kept and completes the pending request.
+            // A single 'here-is-your-auth' listener, added on the first call, completes the pending request.
+            if (_authTcs == null)
+            {
+                Action<string> callback = (t) => _authTcs.TrySetResult(t);
+                Script.Write("window.ipcRenderer.on('here-is-your-auth', (e, arg) => { {0}(arg); });", callback);
+            }
             if (_authTcs == null || _authTcs.Task.IsCompleted)
                 _authTcs = new TaskCompletionSource<string>();
             var tcs = _authTcs;
-            if (!_authListening)
-            {
-                _authListening = true;
-                Action<string> callback = (t) => _authTcs?.TrySetResult(t);
-                Script.Write("window.ipcRenderer.on('here-is-your-auth', (e, arg) => { {0}(arg); });", callback);
-            }
 
             Script.Write("window.ipcRenderer.send('log-me-in');");
             return tcs.Task;
