@@ -11,6 +11,7 @@ public static class ThemeHelper
 	private static Regex RE_HexColor = new Regex(@"#(?>[0-9a-fA-F]{3}){1,2}");
 	private static Regex RE_RGBColor = new Regex(@"rgb\s*\(\s*(\d{1,3})\s*,\s*(\d{1,3})\s*,\s*(\d{1,3})\s*\)", RegexOptions.IgnoreCase);
 	private static Regex RE_BGColor = new Regex(@"bgcolor\s*=\s*""(?=(?:[0-9a-f]{3}){1,2}"")", RegexOptions.IgnoreCase);
+	private static Regex RE_HtmlTag = new Regex(@"<html[^>]*>");
 	public static readonly string LightFadedColor = "#333333";
 	public static readonly string DarkFadedColor = "#DBDBDB";
 	public static readonly string LightTextColor = "#000000";
@@ -31,7 +32,7 @@ public static class ThemeHelper
 		{
 			if (htmlPreview.Contains("<html"))
 			{
-				htmlPreview = new Regex("<html[^>]*>").Replace(htmlPreview, "$0<head></head>", 1);
+				htmlPreview = RE_HtmlTag.Replace(htmlPreview, "$0<head></head>", 1);
 			}
 			else if (htmlPreview.Contains("<div>") || htmlPreview.Contains("<span>") || htmlPreview.Contains("<p>") || htmlPreview.Contains("<pre>"))
 			{
