@@ -119,7 +119,7 @@ test('calendar: in Berlin time, a new event keeps its editor open on a click out
     await page.mouse.click(5, 5);
     assert.equal(await title.inputValue({ timeout: 1000 }), 'Budget sync');
     const times = page.locator('.tss-modal input[type=datetime-local]');
-    await times.first().waitFor({ timeout: 15000 });
+    await times.nth(1).waitFor({ timeout: 15000 });
     assert.deepEqual(await times.evaluateAll(es => es.map(e => e.value)), ['2026-12-15T09:00', '2026-12-15T10:00']);
 
     // Saved, the event is drawn and previewed at 09:00-10:00 Berlin time.
