@@ -93,7 +93,7 @@ test('calendar: events created on the grid are edited and deleted from their pre
   }
 });
 
-test('calendar: in Berlin time, a new event keeps its editor open on a click outside once titled, is saved at the hours dragged, and Daily then Custom offers the days to repeat on', async () => {
+test('calendar: in Berlin time, a new event keeps its editor open on a click outside once titled, is saved at the hours dragged, and Daily then Custom offers the days to repeat on and keeps nothing of a cancelled change', async () => {
   const app = await start();
   const { page } = app;
   try {
@@ -140,6 +140,14 @@ test('calendar: in Berlin time, a new event keeps its editor open on a click out
     const custom = page.locator('.tss-modal', { hasText: 'Custom recurrence' });
     await custom.getByText('Ends').waitFor({ timeout: 15000 });
     assert.ok(await custom.getByText('Repeat on').isVisible(), 'no "Repeat on" in the custom recurrence');
+    // Every 3 days, then Cancel: the update sends the event daily, as picked before (the dialog's edits were kept).
+    await custom.locator('.tss-dropdown', { hasText: /^1$/ }).click();
+    await page.locator('.tss-dropdown-item', { hasText: /^3$/ }).click();
+    await custom.getByText('Cancel', { exact: true }).click();
+    const sent = page.waitForRequest(r => r.method() === 'PUT' && r.url().includes('/calendar/events/'));
+    await page.getByText('Send Update', { exact: true }).click();
+    const { Recurrence } = (await sent).postDataJSON().UpdatedEvent;
+    assert.deepEqual([Recurrence.PatternType, Recurrence.RepeatInterval], ['Daily', 1]);
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

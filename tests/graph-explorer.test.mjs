@@ -44,6 +44,16 @@ test('graph explorer: opened for seeded nodes, it draws them in its view', async
     await page.mouse.click(c.x + c.width / 2, c.y + c.height / 2, { button: 'right' });
     await page.getByText('Collapse', { exact: true }).click();
     await page.getByText('No nodes to collapse!').waitFor({ timeout: 10000 });
+    // Expand > More options... lists the neighbors' types to pick (it showed an error in their place and counted
+    // all 7 links), and its Expand brings them in.
+    await page.evaluate(() => drawnTexts.clear());
+    await page.mouse.click(c.x + c.width / 2, c.y + c.height / 2, { button: 'right' });
+    await page.getByText('Expand', { exact: true }).click();
+    await page.getByText('More options...', { exact: true }).click();
+    const dialog = page.locator('.tss-modal', { hasText: 'Expand Node' });
+    await dialog.getByText('Limit Nodes: 4').waitFor({ timeout: 10000 });
+    await dialog.locator('button', { hasText: /^Expand$/ }).click();
+    await page.waitForFunction(() => drawnTexts.has('Jane Doe'), null, { timeout: 30000 });
     assert.deepEqual(app.errors, []);
   } finally {
     await app.stop();

@@ -486,9 +486,10 @@ namespace Mosaik.Components
                 _aiBubble.classList.remove("first-time");
             };
             double refreshPositionTimeout = 0;
-            // Each call adds another capturing scroll listener and another click handler. Scroll
-            // repositioning is debounced by 10 ms.
-            window.addEventListener("scroll", (ev) =>
+            // Each call replaces the capturing scroll listener and the click handler of the
+            // previous selection. Scroll repositioning is debounced by 10 ms.
+            window.removeEventListener("scroll", _aiBubbleScrollListener, true);
+            window.addEventListener("scroll", _aiBubbleScrollListener = (ev) =>
             {
                 if (_ignoreScrollEvents) return;
                 clearTimeout(refreshPositionTimeout);

@@ -71,6 +71,7 @@ namespace Mosaik.Components
         private static HTMLElement? _aiBubble;
         private static Button? _aiBubbleButton;
         private static double _aiBubbleTimeout;
+        private static Action<Event>? _aiBubbleScrollListener;
         private static bool _ignoreScrollEvents = false;
         #endregion
         #region Class Constructors

@@ -479,7 +479,7 @@ namespace Mosaik.Components
             {
                 return;
             }
-            if (e.shiftKey)
+            if (e.shiftKey && !e.altKey)
             {
                 if (SelectedNodeIds.Contains(targetNode.id))
                 {

@@ -547,14 +547,12 @@ namespace Mosaik.Components
 
 		private Modal ExpandModal(string title, UID128[] uids, string expandButtonText, SettableObservable<(Dictionary<string, bool> NodeTypes, Dictionary<string, bool> EdgeTypes)> expandFilter, Dictionary<string, Dictionary<string, int>> summary)
 		{
-			expandFilter.Update(filter =>
-			{
-				filter.NodeTypes = summary.Keys.Where(nt => !string.IsNullOrWhiteSpace(NodeTypesEdgeTypesFilter.NodeTypeGroup(nt)))
-				.ToDictionary(nt => nt, nt => true);
+			expandFilter.Value = (
+				summary.Keys.Where(nt => !string.IsNullOrWhiteSpace(NodeTypesEdgeTypesFilter.NodeTypeGroup(nt)))
+				.ToDictionary(nt => nt, nt => true),
 
-				filter.EdgeTypes = summary.Values.SelectMany(etc => etc.Keys).Distinct()
-				.ToDictionary(et => et, et => true);
-			});
+				summary.Values.SelectMany(etc => etc.Keys).Distinct()
+				.ToDictionary(et => et, et => true));
 
 			var slider = UI.Slider(100).PaddingTop(6.px());
 			var limit = new SettableObservable<int>(0);

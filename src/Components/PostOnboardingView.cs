@@ -204,8 +204,9 @@ namespace Mosaik.Components
 
 		/// <summary>
 		/// Each skip rule calls Next again, so several skipped steps in a row are passed over in
-		/// one call. For example, on Linux with ProposeAISearch false, leaving Apps goes Clipboard,
-		/// then AI_Search, then AI_Assistant. Every assignment to the observable reaches ShowStep.
+		/// one call. For example, in a Setapp build with ProposeAISearch false, leaving AI_Assistant
+		/// goes AI_Search, then Upgrade, then OpenSearchBox. Every assignment to the observable
+		/// reaches ShowStep.
 		/// </summary>
 		void Next()
 		{
@@ -1113,8 +1114,8 @@ namespace Mosaik.Components
 			Files,
 			Apps,
 			Clipboard,
-			AI_Search,
 			AI_Assistant,
+			AI_Search,
 			Upgrade,
 			OpenSearchBox
 		}

@@ -10,7 +10,7 @@ namespace Mosaik.Helpers
     internal static class EmbeddedSearchArea
     {
         public static (Tesserae.IComponent Renderer, SearchRenderer Search, Mosaik.FrontEnd.Desktop.SearchBoxComponent SearchBox)
-            Create(FacetDisplayOptions facets, Action<Mosaik.FrontEnd.Desktop.SearchBoxComponent> customizeSearchBox = null, Action<SearchRenderer> customizeSearch = null, bool allowToggleQuickFilters = false)
+            Create(FacetDisplayOptions facets, Action<Mosaik.FrontEnd.Desktop.SearchBoxComponent> customizeSearchBox = null, Action<SearchRenderer> customizeSearch = null, bool allowToggleQuickFilters = false, bool withRanking = true)
         {
             var searchBox = new Mosaik.FrontEnd.Desktop.SearchBoxComponent(new Tesserae.Parameters(), false);
             customizeSearchBox?.Invoke(searchBox);
@@ -21,8 +21,8 @@ namespace Mosaik.Helpers
 
             Tesserae.Button rankingElement = null;
             // The ranking button and its sort options are added only when the renderer supports
-            // ranking.
-            if (search.HasRanking) {
+            // ranking, and the caller does not add its own.
+            if (withRanking && search.HasRanking) {
                 rankingElement =
                         Tesserae.UI.Button()
                     .W(36).H(36)
@@ -98,9 +98,9 @@ namespace Mosaik.Helpers
         public static async Task<(Tesserae.IComponent Renderer, SearchRenderer Search, Mosaik.FrontEnd.Desktop.SearchBoxComponent SearchBox)>
             CreateForSimilarityAsync(FacetDisplayOptions facets, string nodetype, Action<SearchRequest> requestModifier, Action<Mosaik.FrontEnd.Desktop.SearchBoxComponent> customizeSearchBox = null, Action<SearchRenderer> customizeSearch = null, int initialRankingIndex = 3)
         {
-            // Create already registers a search handler and may add a ranking button; the steps
-            // below register another handler and button on the same search box.
-            var (pane, search, searchBox) = Create(facets, customizeSearchBox, customizeSearch);
+            // Create's search handler is replaced below, and Create adds no ranking button: the
+            // steps below add the one with the similarity option.
+            var (pane, search, searchBox) = Create(facets, customizeSearchBox, customizeSearch, withRanking: false);
 
             Tesserae.Button rankingElement = null;
             if (search.HasRanking) {

@@ -20,6 +20,14 @@ namespace Mosaik.Schema
         public DateTime End { get; set; }
         public int EndOccurrencesCount { get; set; }
 
+        /// <summary>A copy with its own WeekDays array, for edits that may still be cancelled.</summary>
+        public RecurrencePattern Clone()
+        {
+            var copy = (RecurrencePattern)MemberwiseClone();
+            copy.WeekDays = (bool[])WeekDays?.Clone();
+            return copy;
+        }
+
         public IEnumerable<DayOfWeek> GetDaysOfWeek()
         {
             if (WeekDays is null) yield break;

@@ -191,18 +191,12 @@ namespace Mosaik.Settings
                         .OnChange(toggled => {
                             if (toggled)
                             {
-                                App.UserPreferences.RenderableLanguages = dropdown.Items()
-                                    .Select(item => item.Value)
-                                    .Where(lang => lang.HasValue)
-                                    .Select(lang => lang.Value)
+                                App.UserPreferences.RenderableLanguages = App.UserPreferences.RenderableLanguages
                                     .Append(l)
                                     .ToArray();
                                 return;
                             }
-                            App.UserPreferences.RenderableLanguages = dropdown.Items()
-                                .Select(item => item.Value)
-                                .Where(lang => lang.HasValue)
-                                .Select(lang => lang.Value)
+                            App.UserPreferences.RenderableLanguages = App.UserPreferences.RenderableLanguages
                                 .Where(lang => !lang.Equals(l))
                                 .ToArray();
                         });

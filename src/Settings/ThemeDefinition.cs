@@ -27,6 +27,8 @@ namespace Mosaik.Settings
         static ThemeDefinition _activeTheme;
         // The theme as chosen, whose dark variant a switch of the system's mode follows.
         static ThemeDefinition _chosenTheme;
+        // The one media query the change listener is attached to and detached from.
+        static H5.Core.dom.MediaQueryList _darkModeQuery;
 
         public ThemeDefinition(PreferredTheme source, ITheme theme)
         {
@@ -63,7 +65,7 @@ namespace Mosaik.Settings
 
         static void Activate(PreferredTheme? source, ThemeDefinition theme)
         {
-            var mq = H5.Core.dom.window.matchMedia("(prefers-color-scheme: dark)");
+            var mq = _darkModeQuery ??= H5.Core.dom.window.matchMedia("(prefers-color-scheme: dark)");
             // This is set before the switch so the active theme is never left pointing at the
             // previous theme; each branch then picks the light or dark entry for the mode.
             _activeTheme = _chosenTheme = theme;

@@ -140,8 +140,8 @@ namespace H5.Core
         {
             public bool matches => Get<bool>("matches");
             public string media => Get<string>("media");
-            public void addListener(Action<MediaQueryList> listener) => Call("addListener", listener);
-            public void removeListener(Action<MediaQueryList> listener) => Call("removeListener", listener);
+            public void addListener(Action<MediaQueryList> listener) => AddListener("change", listener, false);
+            public void removeListener(Action<MediaQueryList> listener) => RemoveListener("change", listener, false);
         }
 
         public partial class MediaQueryListEvent : Event

@@ -151,8 +151,7 @@ public class AIAssistantSettings : IComponent
     }
     
     /// <summary>
-    /// Any of these keys marks the settings as belonging to the on-device runner. LayersOnGPU is
-    /// checked here, while the options panel reads and writes GpuLayers.
+    /// Any of these keys marks the settings as belonging to the on-device runner.
     /// </summary>
     private bool HasLlamaOption(SettingsHolder ls)
     {
@@ -368,8 +367,8 @@ public class AIAssistantSettings : IComponent
 
         // Probes the three scheduled tasks in a fixed order. Each success overwrites the previous
         // result, so the last task that exists wins: the on-device task over the hosted server,
-        // and the hosted server over ChatGPT. Failures are ignored. If all three fail,
-        // _currentModelSettings stays null and HasLlamaOption below dereferences it.
+        // and the hosted server over ChatGPT. Failures are ignored. If all three fail, the
+        // settings are an empty holder, as for a task that has never been configured.
         Task.Run(async () =>
         {
             try
@@ -396,6 +395,7 @@ public class AIAssistantSettings : IComponent
             {
             }
 
+            _currentModelSettings ??= new SettingsHolder(Array.Empty<Setting>());
             _hasLlamaOption = HasLlamaOption(_currentModelSettings);
             _selectedModel.Value = GetModel(_currentModelSettings);
         });
@@ -984,17 +984,17 @@ public class AIAssistantSettings : IComponent
                         DebounceSaveSettings();
                     });
 
-                // Reads and writes "GpuLayers", while the defaults in SetSettings use
-                // "LayersOnGPU". The picker is limited to 0–100 in steps of 5.
+                // Reads and writes "LayersOnGPU", the key the defaults in SetSettings use. The
+                // picker is limited to 0–100 in steps of 5.
                 var layersOnGpuSetting = UI
-                    .NumberPicker(_currentModelSettings.GetIntValue("GpuLayers") ?? _defaultGpuLayers)
+                    .NumberPicker(_currentModelSettings.GetIntValue("LayersOnGPU") ?? _defaultGpuLayers)
                     .SetMin(0)
                     .SetMax(100)
                     .SetStep(5)
                     .OnChange((n, e) =>
                     {
                         var gpuLayers = n.Value.ToString();
-                        userSettings.Add(sh => sh.Get("GpuLayers").Value = gpuLayers);
+                        userSettings.Add(sh => sh.Get("LayersOnGPU").Value = gpuLayers);
                         DebounceSaveSettings();
                     });
 

@@ -376,11 +376,10 @@ namespace Mosaik.Components.Nodes
                 }),
                 UI.DropdownItem(TNT.T.t("Custom"), "").SelectedIf(!anySelected).OnSelected(_ =>
                 {
-                    // Reopening Custom edits the current pattern in place, and the custom dialog
-                    // updates that same object. A new default is every weekday, weekly, interval
-                    // 1, never ending, with End one year after the local start so the "On" date
-                    // picker has a value.
-                    var init = eventData.Recurrence ?? new RecurrencePattern
+                    // Reopening Custom edits a copy of the current pattern. A new default is every
+                    // weekday, weekly, interval 1, never ending, with End one year after the local
+                    // start so the "On" date picker has a value.
+                    var init = eventData.Recurrence?.Clone() ?? new RecurrencePattern
                     {
                         Start = DateTimeHelpers.ToLocalDateTime(eventData.StartUtc),
                         PatternType = RecurrencePatternType.Weekly,
@@ -394,8 +393,7 @@ namespace Mosaik.Components.Nodes
                     };
 
                     // The result is only written back when the custom dialog is confirmed with
-                    // Done. Cancel leaves eventData.Recurrence as it was, but edits already made
-                    // in the dialog still mutate a shared existing pattern object.
+                    // Done. Cancel leaves eventData.Recurrence as it was.
                     RecurrenceCustomSelector(init, calendarType, async p =>
                     {
                         eventData.Recurrence = p;
